@@ -1,0 +1,16 @@
+namespace Mobile.Banners
+{
+    /// <summary>
+    /// Kinds of upsell or locked-content banners; None means no banner is shown.
+    /// </summary>
+    public enum Banner
+    {
+        None,
+        LockedLanguageSelection,
+        LockedTranslation,
+        WordsLimitExceeded,
+        LightVersionDictionary,
+        LockedDictionary,
+        LockedCourseBook
+    }
+}

@@ -1,0 +1,103 @@
+using System;
+using SolvoVia.CoreFeedbackApi;
+using SolvoVia.ExerciseSessionApi;
+using SolvoVia.FeedbackApi;
+using SolvoVia.EntityManager.Cache;
+using MobileBackend;
+using MobileBackend.Common;
+using MobileBackend.ExerciseContent;
+using SolvoVia.Common;
+using MobileBackend.UserData;
+using SolvoVia.UserData;
+using MobileBackend.DictionaryApi;
+using MobileBackend.DictionaryApi.UiPattern;
+using Mobile.Tools;
+using SolvoVia.EntityManager;
+using MobileBackend.Achievements;
+using System.Threading.Tasks;
+using Mobile.Practice;
+using MobileBackend.MobileFeedbackApi;
+using SolvoVia.Utilities;
+
+namespace Mobile.Core.ViewModel.Practice
+{
+    public class FeedbackViewModel
+    {
+        public int FilledStarts;
+        public int GrayStars;
+        public int MaxStars;
+        public float Points;
+        public bool CanRemoveWord;
+
+        public readonly SolvoVia.CoreFeedbackApi.ExerciseSession ExerciseSession;
+        public UiSense CurrentExerciseSense { get; set; }
+        private SolvoVia.FeedbackApiResult Feedback { get; set; }
+        public PracticeSession PracticeSession { get; private set; }
+
+        public FeedbackViewModel()
+        {
+        }
+
+        /// <summary>
+        /// starsUsedCount is accepted but not used.
+        /// </summary>
+        public FeedbackViewModel(
+            SolvoVia.CoreFeedbackApi.ExerciseSession exerciseSession, 
+            MobileBackend.MobileFeedbackApi.PracticeSession practiceSession,
+            SolvoVia.FeedbackApiResult feedback,
+            int starsUsedCount)
+        {
+            Feedback = feedback;
+            PracticeSession = practiceSession;
+            ExerciseSession = exerciseSession;
+            
+            FilledStarts = exerciseSession.filledStars;
+            GrayStars = exerciseSession.greyStars;
+            // The star display always has a fixed capacity of 14.
+            MaxStars = 14;
+            // Two filled stars make one point; for example, 7 filled stars give 3.5 points.
+            Points = exerciseSession.filledStars / 2f;
+        }
+     
+        /// <summary>
+        /// Asking whether to proceed applies only when the exercise ended with no answer.
+        /// </summary>
+        public bool AskToProceedEnabled
+        {
+            get
+            {
+                return ExerciseSession.exerciseSessionResult == SolvoVia.ExerciseSessionResult.noAnswer;
+            }
+        }
+
+        public bool IsCorrectAnswer
+        {
+            get
+            {
+                return Feedback.intelligentHint.isCorrectAnswer;
+            }
+        }
+
+        public async Task SendFeedback(string title, string userMessage)
+        {
+            await ExerciseSession.SubmitFeedbackReportAsync(title, userMessage, Feedback);
+        }
+
+        public IntelligentHintViewModel GetIntelligentHintViewModel => new IntelligentHintViewModel(Feedback.intelligentHint);
+
+        public async Task ContinuePractice()
+        {  
+            await PracticeSession.ApplyExerciseResult(ExerciseSession);
+        }
+
+        /// <summary>
+        /// Records the exercise as correct regardless of the actual result, in place of the
+        /// session's own outcome.
+        /// </summary>
+        public async Task UserKnewLearningItem()
+        {
+            await PracticeSession.ApplyExerciseResult(
+                ExerciseSession, SolvoVia.ExerciseSessionResult.correct);
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using Mobile.Tools;
+
+namespace Mobile.Statistics
+{
+    /// <summary>
+    /// The title, the y position on the chart and the colour of a level marker, in that order.
+    /// </summary>
+    public sealed class LevelLabelItem : Tuple<string, float, Mobile.Tools.Color>
+    {
+        public LevelLabelItem(string one, float two, Tools.Color three)
+            : base(one, two, three)
+        {
+        }
+
+        public string Title
+        {
+            get { return this.Item1; }
+        }
+
+        public float PositionY
+        {
+            get { return this.Item2; }
+        }
+
+        public Mobile.Tools.Color Color
+        {
+            get { return this.Item3; }
+        }
+    }
+}

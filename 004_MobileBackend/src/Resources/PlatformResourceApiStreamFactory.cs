@@ -1,0 +1,50 @@
+using SolvoVia.Common;
+using System.IO;
+using SharpCompress.Compressor;
+using SharpCompress.Compressor.BZip2;
+using SharpCompress.Compressor.Deflate;
+using SharpCompress.Compressor.LZMA;
+
+namespace MobileBackend.Resources
+{
+  public static class PlatformResourceApiStreamFactory
+  {
+    public static Stream GetStreamWithMode(ResourceMode mode, string extension, Stream rawStream)
+    {
+      var compressionMode = mode == ResourceMode.Decompress
+        ? CompressionMode.Decompress
+        : CompressionMode.Compress;
+      // Any other extension, or .xz in compress mode, returns the raw stream unchanged.
+      switch (extension) {
+        case ".bz2":
+          return new BZip2Stream(rawStream, compressionMode, false, false);
+        case ".gz":
+          return new GZipStream(rawStream, compressionMode);
+        case ".xz" when mode == ResourceMode.Decompress:
+          return UncompressLzmaStream(rawStream);
+      }
+      return rawStream;
+    }
+
+    private static Stream UncompressLzmaStream(Stream compressedStream)
+    {
+      // An input of exactly 32 bytes is treated as holding no data and gives an empty stream.
+      if (compressedStream.Length == 32) {
+        return new MemoryStream();
+      }
+      // Xz files all start with 16 bytes that we just have to read and
+      // discard. The next byte is what we want, where we skip the first
+      // 7 bytes. The last 7 bytes are empty in 7-zip.
+      var unknownBytes = new byte[16];
+      compressedStream.Read(unknownBytes, 0, 16);
+      var new_header1 = new byte[1];
+      compressedStream.Read(new_header1, 0, new_header1.Length);
+      // These reads assume the stream returns all the bytes requested. A short read would shift
+      // the LZMA data.
+      compressedStream.Read(unknownBytes, 0, 7);
+
+      // Now we ready for reading the LZMA stream
+      return new LzmaStream(new_header1, compressedStream);
+    }
+  }
+}
