@@ -13,7 +13,7 @@ using SolvoVia.Nlp;
 using SolvoVia.Synchronization;
 using SolvoVia.UserData;
 using SolvoVia.UserData.Gamification;
-using Dictionaries;
+using static SolvoVia.Dictionaries;
 using JetBrains.Annotations;
 
 namespace SolvoVia
@@ -474,7 +474,7 @@ namespace SolvoVia
 
         #region ExerciseSession infout
 
-        public class ExerciseSessionCreationInfo : Windows.SolvoVia.Web.IRpcParameterValidation
+        public class ExerciseSessionCreationInfo : SolvoVia.Web.IRpcParameterValidation
         {
             public bool IsValid()
             {
@@ -586,7 +586,7 @@ namespace SolvoVia
             }
         }
 
-        public class PracticeSessionCreationInfo : Windows.SolvoVia.Web.IRpcParameterValidation
+        public class PracticeSessionCreationInfo : SolvoVia.Web.IRpcParameterValidation
         {
             public readonly UserProfileData userProfile;
             public readonly bool isUnitSpecificPractice;

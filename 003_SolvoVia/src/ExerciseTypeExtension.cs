@@ -14,9 +14,9 @@ namespace SolvoVia
 
         public static Boolean IsSenseCardExercise(this UiExerciseType et)
         {
-            // FOD_VOCABULARY_PHRASES counts as a sense card here even though it does not enable
+            // SENSE_CARD_PRESENTATION counts as a sense card here even though it does not enable
             // the keyboard.
-            return et == UiExerciseType.FOD_VOCABULARY_PHRASES || et == UiExerciseType.SENSE_CARD_EASY || et == UiExerciseType.SENSE_CARD_NORMAL;
+            return et == UiExerciseType.SENSE_CARD_PRESENTATION || et == UiExerciseType.SENSE_CARD_EASY || et == UiExerciseType.SENSE_CARD_NORMAL;
         }
     }
 }

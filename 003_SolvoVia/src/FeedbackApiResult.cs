@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using SolvoVia.FeedbackApi.IntelligentHints;
-using CoreFeedbackApi;
-using CoreFeedbackApi.Exercise;
+using static SolvoVia.CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi.Exercise;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 

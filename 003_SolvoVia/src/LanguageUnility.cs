@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Dictionaries;
+using static SolvoVia.Dictionaries;
 
 namespace SolvoVia
 {

@@ -10,7 +10,7 @@ using SolvoVia.Dictionary;
 using SolvoVia.Nlp;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
-using TextDb;
+using static SolvoVia.TextDb;
 
 
 namespace SolvoVia {
@@ -886,9 +886,9 @@ namespace SolvoVia {
 
 					equalOxfordSenseIds.AddRange(equalSenseIds);
 
-					// Empty headwords are dropped. Phrases are built with alreadyCleaned: false,
+					// Empty headwords are dropped. Phrases are normalized here (normalizeSpaces: true),
 					// unlike the ones built for lemmatizing below.
-					this.originalHeadwords.AddRange(headwords.Where(n => !string.IsNullOrEmpty(n)).Select(n => new Phrase(n, alreadyCleaned: false)));
+					this.originalHeadwords.AddRange(headwords.Where(n => !string.IsNullOrEmpty(n)).Select(n => new Phrase(n, normalizeSpaces: true)));
 					this.dictionaryOrigin = dictionaryOrigin;
 					this.paperSenseId = id;
 					this.wordsWithGeoInfo = words.Select(n => new PosTaggedWordWithGeoInfo(n.Key, n.Value)).ToHashSet();
@@ -1567,15 +1567,15 @@ namespace SolvoVia {
 				    return new MobileSense(new MobileSenseId(dictionaryOrigin, paperSenseId),
 					    				 headwords: this.headwords.ToHashSet(),
 					    				 pos: this.pos,
-					    				 englishDefinition: (Phrase) this.definition,
+					    				 definition: (Phrase) this.definition,
 					    				 wordInflectionsExceptBaseForm: this.wordInflectionsExceptBaseForm,
-					    				 keySense: this.IsKeySense,
-					    				 patterns: examples.Select(n => new Phrase(n.text.value)).ToHashSet(),
-                                         britishHeadwordPhone: headwordPhonetic,
-                                         americanHeadwordPhone: americanHeadwordPhonetic,
+					    				 isKeySense: this.IsKeySense,
+					    				 examples: examples.Select(n => new Phrase(n.text.value)).ToHashSet(),
+                                         britishPhonetic: headwordPhonetic,
+                                         americanPhonetic: americanHeadwordPhonetic,
 					    				 hasImage: hasImage,
 					    				 synonyms: synonyms.SelectMany(n => n.texts).Distinct().ToArray(),
-					    				 equalSenses: equalSenses.ToArray(),
+					    				 equalSenseIds: equalSenses.ToArray(),
 					    				 dictionaryPartner: null,
 						                 americanSense: americanSense);
 				}

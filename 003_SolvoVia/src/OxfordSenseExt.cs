@@ -1,6 +1,6 @@
 using System.Linq;
 using SolvoVia.Dictionary;
-using Dictionaries.Oxford;
+using static SolvoVia.Dictionaries.Oxford;
 using JetBrains.Annotations;
 
 namespace SolvoVia

@@ -156,6 +156,13 @@ namespace SolvoVia
             string[] ToIndexedString();
         }
 
+        /// <summary>
+        /// A document type that TextDb stores and that queries can fetch.
+        /// </summary>
+        public interface IQueryable
+        {
+        }
+
         public abstract class BaseIndexableString : StringHungarianBase<BaseIndexableString>
         {
             protected BaseIndexableString([NotNull] string value) : base(value)

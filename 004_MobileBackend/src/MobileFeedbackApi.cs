@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using SolvoVia;
 using SolvoVia.Common;
 using SolvoVia.Content;
-using SolvoVia.CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi;
 using SolvoVia.ServerApi;
 using SolvoVia.UserData;
 using SolvoVia.UserData.Gamification;
@@ -280,7 +280,7 @@ namespace MobileBackend
 					if (currentExerciseIndex > 0 && progress.learningItemId == itemsToPractice[currentExerciseIndex - 1].learningItemId)
 					{
 						// Promote the progress item for the new exercise session only.
-						progress = progress.Clone();
+						progress = CloningVat.Clone(progress);
 						progress.IncrementPhase();
 					}
 

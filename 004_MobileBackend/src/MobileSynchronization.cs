@@ -15,6 +15,7 @@ using MobileBackend.Common;
 using MobileBackend.Synchronization;
 using MobileBackend.UserData;
 using SQLite;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace MobileBackend
 {

@@ -1,4 +1,4 @@
-using SolvoVia.Configuration.PublisherBrandingConfiguration.Freemium;
+using static SolvoVia.Configuration.PublisherBrandingConfiguration.Freemium;
 using MobileBackend.UserData;
 
 namespace Mobile.Banners

@@ -1,5 +1,5 @@
 using Mobile.Tools;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using MobileBackend.UserData;
 
 namespace Mobile.Chat

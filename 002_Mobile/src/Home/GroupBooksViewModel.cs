@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using Mobile.Tools;
-using Mobile.Tools.Localized.Topics;
 using Mobile.Core.ViewModel;
 using Mobile.Core.ViewModel.Home;
 using Mobile.Core.Tools;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Mobile.Core.Tools;
 using Mobile.Core.ViewModel;
-using Mobile.Tools.Localized.Home;
+using static Mobile.Tools.Localized.Home;
 using MobileBackend.DictionaryApi;
 
 namespace Mobile.Home

@@ -1,6 +1,6 @@
 using System;
 using SolvoVia.Common;
-using MobileBackend.MobileFeedbackApi;
+using static MobileBackend.MobileFeedbackApi;
 using MobileBackend.UserData;
 using Mobile.Core.ViewModel;
 using Mobile.Core.ViewModel.Home;

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Mobile.Core.Model;
 using Mobile.Core.ViewModel.Dictionary;
 using Mobile.Core.Tools;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using MobileBackend.UserData;
 using Mobile.Tools;
 using Mobile.Downloads;

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using MobileBackend.UserData;
 using Mobile.Tools;
 using SolvoVia.Authentication;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using Mobile.Core.Tools.Extentions;
 
 namespace Mobile.Intro

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using SolvoVia.Common;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using SolvoVia.UserData;
-using SolvoVia.UserData.Classroom;
 using SolvoVia.UserData.Gamification;
 using MobileBackend.UserData;
 

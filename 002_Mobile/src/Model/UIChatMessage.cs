@@ -1,4 +1,3 @@
-using SolvoVia.UserData.Classroom;
 
 using MobileBackend.TeacherSupportApi;
 

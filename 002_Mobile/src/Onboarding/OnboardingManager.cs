@@ -5,7 +5,7 @@ using Mobile.Tools;
 using MobileBackend.UserData;
 using SolvoVia.Common;
 using SolvoVia.UserData.Gamification;
-using Mobile.Tools.Localized.Onboarding;
+using static Mobile.Tools.Localized.Onboarding;
 
 namespace Mobile.Onboarding
 {

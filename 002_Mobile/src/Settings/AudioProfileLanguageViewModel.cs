@@ -1,6 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
-using SolvoVia.Dictionaries.Oxford;
+using static SolvoVia.Dictionaries.Oxford;
 using MobileBackend.UserData;
 using Mobile.Core.Tools;
 using Mobile.Core.Model;

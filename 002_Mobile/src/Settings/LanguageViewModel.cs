@@ -3,7 +3,7 @@ using SolvoVia.Common;
 using Mobile.Core.Model;
 using Mobile.Core.ViewModel;
 using Mobile.Tools;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using Mobile.Downloads;
 using System.Threading.Tasks;
 using System.Linq;

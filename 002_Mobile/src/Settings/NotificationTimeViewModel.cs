@@ -1,6 +1,5 @@
 using System;
 using MobileBackend.UserData;
-using SolvoVia.Configuration.TimeTable;
 
 namespace Mobile.Settings
 {

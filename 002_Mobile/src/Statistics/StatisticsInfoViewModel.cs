@@ -1,4 +1,3 @@
-using Mobile.Progress;
 using Mobile.Tools;
 
 namespace Mobile.Statistics

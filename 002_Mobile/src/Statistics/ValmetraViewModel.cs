@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using SolvoVia.UserData;
-using SolvoVia.UserData.BadgeData;
 using MobileBackend.UserData;
 
 namespace Mobile.Statistics

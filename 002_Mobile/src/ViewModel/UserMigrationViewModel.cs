@@ -1,7 +1,7 @@
 using System;
 using SolvoVia.Common;
-using SolvoVia.Configuration.PublisherBrandingConfiguration;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Configuration.PublisherBrandingConfiguration;
+using static SolvoVia.Dictionaries;
 using SolvoVia.Synchronization;
 using SolvoVia.UserData;
 using MobileBackend.UserData;

@@ -3,9 +3,7 @@ using System.Threading;
 using SolvoVia.Authentication.Server;
 using SolvoVia.Authentication.Server.Contracts;
 using SolvoVia.Synchronization;
-using SolvoVia.Synchronization.Changes;
 using SolvoVia.UserData;
-using SolvoVia.UserData.Persistence;
 
 namespace SolvoVia.ClassroomApi
 {

@@ -428,7 +428,7 @@ namespace SolvoVia.Common
         /// <param name="args">The format args, if any</param>
         /// <returns>Translated text</returns>
         [StringFormatMethod("englishStringFormat")]
-        public static string Translate(string englishStringFormat, params object[] args)
+        public static string Translate(this string englishStringFormat, params object[] args)
         {
             return TranslateWithComment("", englishStringFormat, args);
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
 using SolvoVia.Common;
+using SolvoVia.Common.Reflection;
 using System;
 using System.Linq;
 using JetBrains.Annotations;

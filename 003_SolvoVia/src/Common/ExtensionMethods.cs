@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using SolvoVia.Common.Error;
 using JetBrains.Annotations;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -1125,6 +1124,24 @@ namespace SolvoVia.Common
 					progressReport(100L * totalBytes / length + "%");
 			}
 			return totalBytes;
+		}
+
+		/// <summary>
+		/// The first element with the smallest key; throws on an empty source.
+		/// </summary>
+		public static TValue MinBy<TValue, TKey>(this IEnumerable<TValue> source, Func<TValue, TKey> keySelector)
+		{
+			var comparer = Comparer<TKey>.Default;
+			return source.Aggregate((best, next) => comparer.Compare(keySelector(next), keySelector(best)) < 0 ? next : best);
+		}
+
+		/// <summary>
+		/// The first element with the largest key; throws on an empty source.
+		/// </summary>
+		public static TValue MaxBy<TValue, TKey>(this IEnumerable<TValue> source, Func<TValue, TKey> keySelector)
+		{
+			var comparer = Comparer<TKey>.Default;
+			return source.Aggregate((best, next) => comparer.Compare(keySelector(next), keySelector(best)) > 0 ? next : best);
 		}
 
 		public static IEnumerable<TValue> Uniq<TValue>(this IEnumerable<TValue> source)

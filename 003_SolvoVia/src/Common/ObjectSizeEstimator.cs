@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SolvoVia.Common.Reflection;
 
 namespace SolvoVia.Common
 {

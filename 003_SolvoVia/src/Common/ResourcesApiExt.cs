@@ -1,9 +1,7 @@
 namespace SolvoVia.Common
 {
 	using System.ComponentModel.DataAnnotations;
-	using Oxford;
-	using Api;
-	using Api.Responses;
+	using static SolvoVia.Dictionaries.Oxford;
 	using Dictionary;
 
 	public static class ResourcesApiExt

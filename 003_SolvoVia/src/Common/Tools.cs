@@ -226,7 +226,7 @@ namespace SolvoVia.Common
 				    // Restarted after logging, so the next interval's per-second rate is measured
 				    // from the end of this tick rather than from the swap.
 				    lastStatisticsUpdateTime.Restart();
-				}, repeatInterval: 60 * 1000, firstTime: 10 * 1000);
+				}, periodMilliseconds: 60 * 1000, initialDelayMilliseconds: 10 * 1000);
             
         }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using Xrm;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Linq;

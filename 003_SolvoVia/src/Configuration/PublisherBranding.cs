@@ -8,7 +8,7 @@ using SolvoVia.Common;
 using SolvoVia.Content;
 using SolvoVia.Dictionary;
 using SolvoVia.UserData;
-using TextDb;
+using static SolvoVia.TextDb;
 
 namespace SolvoVia.Configuration
 {
@@ -52,7 +52,7 @@ namespace SolvoVia.Configuration
             AlpDebug.Verify(!string.IsNullOrEmpty(email));
             AlpDebug.Verify(!string.IsNullOrEmpty(rawPassword));
 
-            if (config.registration.registrationType == PublisherBrandingConfiguration.Registration.RegistrationType.ELNELIA)
+            if (config.registration.registrationType == PublisherBrandingConfiguration.Registration.RegistrationType.PHASE6)
             {
                 string hash = AlpCrypto.Md5Hash(rawPassword).ToUpper();
                 return Password.CreateFromHash(hash, null, rawPassword);
@@ -133,7 +133,7 @@ namespace SolvoVia.Configuration
                 if (!Platform.resources.ResourceExists(path) && jsonName.value.StartsWith(baseFilePattern))
                 {
                     //this is stackoverflow-free, because it goes up one level down
-                    return LoadSegmentedJson(PUBLISHER_CONFIGURATIONS_PATH + jsonName.value.Substring(baseFilePattern));
+                    return LoadSegmentedJson(PUBLISHER_CONFIGURATIONS_PATH + jsonName.value.Substring(baseFilePattern.Length));
                 }
             }
             IEnumerable<string> lines = Platform.GetTextResourceReader(path).ReadLines();

@@ -8,8 +8,8 @@ using SolvoVia.Dictionary;
 using SolvoVia.ExerciseContent;
 using SolvoVia.TeacherSupportApi;
 using SolvoVia.UserData;
-using Dictionaries;
-using Dictionaries.Oxford;
+using static SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries.Oxford;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 
@@ -619,7 +619,7 @@ namespace SolvoVia.Configuration
             public readonly ChatFeatureConfiguration chatFeature;
 
             [JsonProperty(Required = Required.Default)]
-            public readonly Gamification.ExperiencePoints[] reviewPromptXpPoints;
+            public readonly UserData.Gamification.ExperiencePoints[] reviewPromptXpPoints;
 
             [JsonProperty(Required = Required.Default)]
             public readonly UserMigrationConfiguration userMigration;

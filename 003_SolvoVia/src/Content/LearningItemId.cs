@@ -1,11 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using SolvoVia.Common;
+using SolvoVia.Configuration;
 using SolvoVia.Dictionary;
 using SolvoVia.Nlp;
 using SolvoVia.UserData;
 using JetBrains.Annotations;
-using TextDb;
+using static SolvoVia.TextDb;
 
 namespace SolvoVia.Content
 {

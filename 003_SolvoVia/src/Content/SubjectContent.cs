@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SolvoVia.Common;
 using JetBrains.Annotations;
-using TextDb;
+using static SolvoVia.TextDb;
 using System.Collections.Concurrent;
 using SolvoVia.Configuration;
 
@@ -279,7 +279,7 @@ namespace SolvoVia.Content
 			// configuration.
 			var subjectsAndConfigurations = subjectContentsCache.GetOrAdd(key, () => DocumentApi.ReadAll<SubjectContent>(DatabaseName.Create(branding.value))
 				.Select(n => n.Item2)
-				.Where(s => userCulturalRegion == UserData.CulturalRegions.Unidentified || s.culturalRegions.HasFlag(userCulturalRegion))
+				.Where(s => userCulturalRegion == UserData.CulturalRegions.None || s.culturalRegions.HasFlag(userCulturalRegion))
 				.Where(s => branding.config.freemium.allSubjects.Any(c => c.coursebookContentId == s.id))
 				.OrderBy(s => s.order)
 				.ToList());

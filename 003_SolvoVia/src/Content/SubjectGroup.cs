@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SolvoVia.Common;
 using SolvoVia.Configuration;
-using TextDb;
+using static SolvoVia.TextDb;
 
 namespace SolvoVia.Content
 {

@@ -6,10 +6,9 @@ using JetBrains.Annotations;
 using SolvoVia.Configuration;
 using SolvoVia.Nlp;
 using System;
-using SolvoVia.Common.PlatformDependent;
 using SolvoVia.Dictionary;
 using SolvoVia.UserData;
-using TextDb;
+using static SolvoVia.TextDb;
 using IMapData = System.Collections.Generic.IEnumerable<System.Tuple<string, SolvoVia.Content.LearningItemId>>;
 using IPackedData = System.Collections.Generic.IEnumerable<System.Tuple<string, SolvoVia.Content.LearningItemId[]>>;
 

@@ -23,6 +23,8 @@ namespace SolvoVia.Dictionary
         public static DictionaryName Iate = Get("Iate");
         public static DictionaryName Jallatia = Get("Jallatia");
         public static DictionaryName NorroMex = Get("NorroMex");
+        public static DictionaryName NorveVex = Get("NorveVex");
+        public static DictionaryName Dalberel = Get("Dalberel");
         public static DictionaryName Bmf = Get("Bmf");
         public static DictionaryName IxnodexAutomotive = Get("IxnodexAutomotive");
         public static DictionaryName Reinigung = Get("Reinigung");

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TextDb;
+using static SolvoVia.TextDb;
 
 namespace SolvoVia.Dictionary
 {

@@ -6,10 +6,10 @@ using System.Runtime.Serialization;
 using SolvoVia.Common;
 using SolvoVia.Content;
 using SolvoVia.Nlp;
-using Dictionaries;
+using static SolvoVia.Dictionaries;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
-using TextDb;
+using static SolvoVia.TextDb;
 
 namespace SolvoVia.Dictionary
 {

@@ -7,7 +7,7 @@ namespace SolvoVia.Dictionary
     using Common;
     using JetBrains.Annotations;
     using Nlp;
-    using TextDb;
+    using static SolvoVia.TextDb;
 
     // Represents a flat view of a sense or a translation in the dictionary. This is to be contrasted with
     // the dictionary data structure, where a sense represents multiple translations and part-of-speeches, 
@@ -612,7 +612,7 @@ namespace SolvoVia.Dictionary
                         // Take the smallest word first
                         var aggregatedEqualItems =
                             equalItems.OrderBy(i => i, caseInsensitiveComparer)
-                                      .AggregateSortedEqual(
+                                      .AggregateSortedEqual<Tuple<string, MobileTranslation>, MobileTranslation>(
                                           (a, b) => caseInsensitiveComparer.Compare(a, b) == 0,
                                           // Keep an English word starting with a lowercase letter, otherwise take the next one.
                                           (a, b) =>

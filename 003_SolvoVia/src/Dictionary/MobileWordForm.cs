@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SolvoVia.Common;
-using SolvoVia.Common.PlatformDependent;
 using SolvoVia.Nlp;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
-using TextDb;
+using static SolvoVia.TextDb;
 
 namespace SolvoVia.Dictionary
 {

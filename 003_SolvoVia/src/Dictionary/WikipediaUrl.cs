@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SolvoVia.Common;
-using Dictionaries;
+using static SolvoVia.Dictionaries;
 using JetBrains.Annotations;
 
 namespace SolvoVia.Dictionary
@@ -53,7 +53,7 @@ namespace SolvoVia.Dictionary
 		public static WikipediaUrl Get(TranslationString translation, Language language)
 		{
 			var translationOrigins = MobileTranslation.TranslationsOrigins.Create(new[] { DictionaryName.Wikipedia }, new[] { language });
-			var translations = MobileTranslation.ByTranslation(translationOrigins, (string) translation).ToList();
+			var translations = MobileTranslation.ByTranslation(translationOrigins, (string) translation, false, false).ToList();
 			return new WikipediaUrl(languagesToWikiCodesMap.ContainsKey(language) && translations.Any(n => string.Equals(n.translation.value, translation.value, StringComparison.OrdinalIgnoreCase)) ? "https://" + languagesToWikiCodesMap[language] + ".wikipedia.org/wiki/" + Uri.EscapeUriString((string) translation) : "");
 		}
 	}

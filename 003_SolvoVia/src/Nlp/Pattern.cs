@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using SolvoVia.Common;
-using Dictionaries.Bnc;
+using static SolvoVia.Dictionaries.Bnc;
 
 namespace SolvoVia.Nlp
 {

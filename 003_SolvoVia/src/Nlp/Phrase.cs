@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using JetBrains.Annotations;
 using Newtonsoft.Json.Linq;
 using SolvoVia.Common;
-using TextDb;
+using static SolvoVia.TextDb;
 
 namespace SolvoVia.Nlp
 {

@@ -5,8 +5,8 @@ using System.Linq;
 using Newtonsoft.Json;
 
 using SolvoVia.Common;
-using SolvoVia.Dictionaries.Oxford;
-using TextDb;
+using static SolvoVia.Dictionaries.Oxford;
+using static SolvoVia.TextDb;
 using JetBrains.Annotations;
 
 namespace SolvoVia.Nlp

@@ -8,8 +8,7 @@ using System.Text.RegularExpressions;
 using JetBrains.Annotations;
 
 using SolvoVia.Common;
-using SolvoVia.Dictionaries.Main;
-using SolvoVia.Dictionaries.Oxford;
+using static SolvoVia.Dictionaries.Oxford;
 using SolvoVia.Dictionary;
 
 namespace SolvoVia.Nlp

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using SolvoVia.Common;
 using SolvoVia.Nlp;
 using SolvoVia.UserData;
-using CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi;
 using EventModelException;
 using JetBrains.Annotations;
 

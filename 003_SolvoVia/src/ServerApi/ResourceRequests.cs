@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Dictionaries;
+using static SolvoVia.Dictionaries;
 using SolvoVia.Common;
 using SolvoVia.Configuration;
 using SolvoVia.Dictionary;
-using Dictionaries.Oxford;
+using static SolvoVia.Dictionaries.Oxford;
 
 namespace SolvoVia.ServerApi
 {

@@ -130,7 +130,7 @@ namespace SolvoVia.UserData
         { }
 
         private GooglePlayPurchase(PublisherBranding publisherBranding, StoreData storeData, DateTime expirationDateTime, String rawVerificationResponse)
-            : base(storeData.productId, source:Source.GooglePlay, isTestPurchase:storeData.isTestPurchase)
+            : base(storeData.productId, source:Source.GooglePlay, isFromSandbox:storeData.isTestPurchase)
         {
             this.storeData = storeData;
             this.rawVerificationResponse = rawVerificationResponse;

@@ -4,7 +4,6 @@ using System.Linq;
 using SolvoVia.Common;
 using SolvoVia.Configuration;
 using SolvoVia.Content;
-using SolvoVia.SyncApi;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using SQLite;
@@ -218,7 +217,7 @@ namespace SolvoVia.UserData
         public static LearningItemProgressData ChangePhaseDirectly(LearningItemProgressData progress, int delta, PublisherBranding branding)
         {
             // Works on a clone so the stored object stays unchanged.
-            var newProgress = progress.Clone();
+            var newProgress = CloningVat.Clone(progress);
             var newPhase = progress.phase + delta;
             // The phase is held between 0 and the number of phases, whatever the delta.
             newProgress.phase = newPhase.BringBetween(0, branding.config.practiceWorkflow.phases.Length);
@@ -231,7 +230,7 @@ namespace SolvoVia.UserData
         [Obsolete("Migration only")]
         public static LearningItemProgressData SetPracticedDateDitectly(LearningItemProgressData progress, DateTime newPracticedDate)
         {
-            var newProgress = progress.Clone();
+            var newProgress = CloningVat.Clone(progress);
             newProgress.practicedDate = newPracticedDate;
 
             return newProgress;

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using SolvoVia.Common;
 using SolvoVia.Configuration;
-using SolvoVia.Configuration.PublisherBrandingConfiguration.Freemium;
+using static SolvoVia.Configuration.PublisherBrandingConfiguration.Freemium;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 

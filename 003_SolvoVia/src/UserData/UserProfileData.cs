@@ -9,10 +9,11 @@ using SolvoVia.Dictionary;
 using SolvoVia.Synchronization;
 using SolvoVia.TeacherSupportApi;
 using SolvoVia.UserData.Gamification;
-using Dictionaries;
+using static SolvoVia.Dictionaries;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using SQLite;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace SolvoVia.UserData {
     [Synchronizable]

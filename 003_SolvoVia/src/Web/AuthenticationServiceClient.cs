@@ -4,7 +4,6 @@ using SolvoVia.Authentication.Server.Contracts;
 using SolvoVia.Common;
 using SolvoVia.Synchronization;
 using SolvoVia.UserData;
-using SolvoVia.UserData.Persistence;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using SolvoVia.ClassroomApi;
 using SolvoVia.Common;
 using SolvoVia.Synchronization;
 using SolvoVia.UserData;
-using SolvoVia.UserData.Persistence;
 using System;
 using System.Threading.Tasks;
 

@@ -39,7 +39,7 @@ namespace SolvoVia.Web
 			if (!firstLine.IsNullOrEmpty())
 			{
 				method = new HttpMethod(firstLine.Substring("", " "));
-				var uri = firstLine.Substring(" ", " ", addSeparatorToBase: true);
+				var uri = firstLine.Substring(" ", " ", takeLastStrTo: true);
 				path = uri.Substring("", "?");
 				parameters = uri.Substring("?", "").Split('&').ToImmutableDictionary(p => p.Substring("", "="),
 					p => WebUtility.UrlDecode(p.Substring("=", "")));

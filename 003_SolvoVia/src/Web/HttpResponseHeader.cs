@@ -28,7 +28,7 @@ namespace SolvoVia.Web
 		public HttpResponseHeader(string body)
 			: base(body)
 		{
-			statusCode = (HttpStatusCode) firstLine.Substring(" ", " ").ToInt(fallbackValue: 505);
+			statusCode = (HttpStatusCode) firstLine.Substring(" ", " ").ToInt(defaultValue: 505);
 			reasonPhrase = firstLine.Substring(" ", "", true);
 		}
 

@@ -6,12 +6,11 @@ using System.Threading.Tasks;
 using SolvoVia;
 using SolvoVia.Common;
 using SolvoVia.Configuration;
-using SolvoVia.CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi;
 using SolvoVia.ServerApi;
 using MobileBackend.UserData;
 using MobileBackend.Dictionary;
-using SolvoVia.Dictionaries;
-using SolvoVia.SynchronizationApi;
+using static SolvoVia.Dictionaries;
 using SolvoVia.Dictionary;
 using SolvoVia.UserData;
 

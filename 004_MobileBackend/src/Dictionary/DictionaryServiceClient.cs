@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using SolvoVia.Common;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using SolvoVia.Dictionary;
 using SolvoVia.UserData;
 using SolvoVia.Web;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SolvoVia.Common;
 using SolvoVia.Content;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using SolvoVia.Dictionary;
 using SolvoVia.Nlp;
 using MobileBackend.UserData;

@@ -13,6 +13,7 @@ using MobileBackend.UserData;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLite;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 #pragma warning disable 618
 namespace MobileBackend.ExerciseContent

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SolvoVia;
-using SolvoVia.CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi;
 using SolvoVia.Nlp;
 using SolvoVia.ServerApi;
 using SolvoVia.UserData;

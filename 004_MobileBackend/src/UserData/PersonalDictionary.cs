@@ -7,7 +7,7 @@ using SolvoVia.Common;
 using SolvoVia.Content;
 using MobileBackend.DictionaryApi;
 using MobileBackend.ExerciseContent;
-using MobileBackend.MobileFeedbackApi;
+using static MobileBackend.MobileFeedbackApi;
 using Unit = MobileBackend.ExerciseContent.Unit;
 
 namespace MobileBackend.UserData

@@ -11,7 +11,7 @@ using SolvoVia.Common;
 using SolvoVia.Configuration;
 using SolvoVia.Content;
 using SolvoVia.Dictionary;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using SolvoVia.Nlp;
 using SolvoVia.UserData;
 using JetBrains.Annotations;

@@ -4,7 +4,7 @@ using System.Linq;
 using SolvoVia.Common;
 using SolvoVia.Configuration;
 using SolvoVia.Content;
-using SolvoVia.TextDb;
+using static SolvoVia.TextDb;
 
 namespace MobileBackend.UserData
 {

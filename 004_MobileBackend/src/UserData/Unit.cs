@@ -8,7 +8,7 @@ using JetBrains.Annotations;
 using MobileBackend.DictionaryApi;
 using SolvoVia.ServerApi;
 using SolvoVia.UserData.Gamification;
-using MobileBackend.MobileFeedbackApi;
+using static MobileBackend.MobileFeedbackApi;
 
 namespace MobileBackend.UserData
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using SolvoVia.Common;
 using SolvoVia.Common.Localizations;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using SolvoVia.Dictionary;
 using Mobile.Dictionary;
 using SolvoVia.Configuration;
@@ -11,7 +11,7 @@ using static Mobile.Dictionary.FeatureExt;
 using MobileBackend.UserData;
 using System.Linq;
 using Mobile.Tools;
-using SolvoVia.Configuration.PublisherBrandingConfiguration;
+using static SolvoVia.Configuration.PublisherBrandingConfiguration;
 
 namespace Mobile.Core.Model
 {

@@ -1,5 +1,5 @@
 using System;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using SolvoVia.Common;
 
 namespace Mobile.Core.Model

@@ -1,6 +1,6 @@
 using SolvoVia.Common;
 using MobileBackend.UserData;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using SolvoVia.Dictionary;
 using Unlockable = SolvoVia.Configuration.PublisherBrandingConfiguration.Freemium.Unlockable;
 

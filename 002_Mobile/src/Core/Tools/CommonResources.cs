@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 
 using SolvoVia.Common;
-using SolvoVia.Common.Localizations;
-using SolvoVia.Common.Logging;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 
 
 namespace Mobile.Core.Tools

@@ -5,7 +5,7 @@ using SolvoVia.Common;
 using SolvoVia.Configuration;
 using SolvoVia.Synchronization;
 using SolvoVia.UserData;
-using SolvoVia.Configuration.PublisherBrandingConfiguration.Freemium;
+using static SolvoVia.Configuration.PublisherBrandingConfiguration.Freemium;
 using JetBrains.Annotations;
 
 namespace Authentication.Model

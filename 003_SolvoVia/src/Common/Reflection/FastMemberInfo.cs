@@ -74,7 +74,7 @@ namespace SolvoVia.Common.Reflection
                 var result = _customAttributes;
                 if (result == null)
                 {
-                    result = _customAttributes = impl.GetCustomAttributes(true).ToArray();
+                    result = _customAttributes = impl.GetCustomAttributes(true).Cast<Attribute>().ToArray();
                 }
                 return result;
             }

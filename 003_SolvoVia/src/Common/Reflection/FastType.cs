@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Reflection;
-using SolvoVia.Common.Serialization;
-using SolvoVia.Diagnostics;
 using Newtonsoft.Json;
 
 namespace SolvoVia.Common.Reflection

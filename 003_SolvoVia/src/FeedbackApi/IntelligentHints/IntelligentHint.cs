@@ -1,3 +1,4 @@
+using SolvoVia.Common;
 using SolvoVia.Nlp;
 using JetBrains.Annotations;
 

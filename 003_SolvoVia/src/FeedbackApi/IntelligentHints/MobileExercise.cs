@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using SolvoVia.Common;
-using SolvoVia.FeedbackApi.Base;
 using SolvoVia.Nlp;
 using JetBrains.Annotations;
 

@@ -1,6 +1,6 @@
 using SolvoVia.Dictionary;
 using SolvoVia.Common;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 
 namespace Mobile.Core.ViewModel.Dictionary
 {

@@ -3,7 +3,7 @@ using Mobile.Core.Model;
 using SolvoVia.Common;
 using System.Collections.Generic;
 using System.Linq;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using static SolvoVia.Configuration.PublisherBrandingConfiguration.Freemium;
 using MobileBackend.UserData;
 using System.Threading.Tasks;

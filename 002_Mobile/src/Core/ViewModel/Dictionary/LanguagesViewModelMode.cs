@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using SolvoVia.Common;
-using SolvoVia.Dictionaries;
-using MobileBackend.LocalBackend;
+using static SolvoVia.Dictionaries;
 using MobileBackend.UserData;
 using Mobile.Core.Model;
 using Mobile.Core.Tools;
 using SolvoVia.Dictionary;
-using MobileBackend.LocalBackend.Languages;
 using Mobile.Core.Tools.Extentions;
 using Mobile.Banners;
 

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using SolvoVia.Dictionary;
 using MobileBackend.DictionaryApi;
-using MobileBackend.Retainer.Predicates;
 using System.Linq;
 using System.Threading.Tasks;
-using MobileBackend.Context;
-using Mobile.Core.UiModel;
 using MobileBackend.UserData;
 using SolvoVia.Common;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using Mobile.Tools;
 
 namespace Mobile.Core.ViewModel.Dictionary

@@ -1,4 +1,4 @@
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 
 namespace Mobile.Core.ViewModel.Dictionary
 {

@@ -1,4 +1,4 @@
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using SolvoVia.Dictionary;
 using Mobile.Core.Tools;
 

@@ -1,11 +1,10 @@
-using MobileBackend.Context;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using SolvoVia.Common;
 using System.Linq;
 using SolvoVia.Dictionary;
 using Mobile.Core.Tools;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using MobileBackend.UserData;
 using Mobile.Tools;
 

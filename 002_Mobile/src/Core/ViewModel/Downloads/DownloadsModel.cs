@@ -4,7 +4,6 @@ using SolvoVia.Common;
 using Mobile.Tools;
 using MobileBackend.Common;
 using SolvoVia.Configuration;
-using SolvoVia.Contracts;
 
 namespace Mobile.Core.ViewModel.Downloads
 {

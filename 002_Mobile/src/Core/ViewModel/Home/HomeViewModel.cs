@@ -12,11 +12,10 @@ using MobileBackend.Common;
 using SolvoVia.Common;
 using SolvoVia.UserData;
 using SolvoVia.UserData.Gamification;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 
 using Mobile.Tools;
 using Mobile.Intro;
-using Mobile.Tools.Concept;
 
 namespace Mobile.Core.ViewModel.Home
 {

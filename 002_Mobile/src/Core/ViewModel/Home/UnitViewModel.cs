@@ -4,7 +4,7 @@ using SolvoVia.Common;
 using Mobile.Core.Tools;
 using Mobile.Core.Tools.Extentions;
 using Mobile.Tools;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using MobileBackend.UserData;
 using MobileBackend.DictionaryApi;
 

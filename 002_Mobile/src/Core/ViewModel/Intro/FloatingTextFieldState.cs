@@ -1,10 +1,7 @@
 using System;
-using Mobile.Pages;
-using Mobile.Controls;
 using Mobile.Core.Tools;
 using Mobile.Core.Model;
 using Mobile.Core.Tools.Extentions;
-using MobileBackend.Utilities;
 using Mobile.Tools;
 
 namespace Mobile.Core.ViewModel.Intro

@@ -1,8 +1,6 @@
 using System;
-using SolvoVia.CoreFeedbackApi;
-using SolvoVia.ExerciseSessionApi;
+using static SolvoVia.CoreFeedbackApi;
 using SolvoVia.FeedbackApi;
-using SolvoVia.EntityManager.Cache;
 using MobileBackend;
 using MobileBackend.Common;
 using MobileBackend.ExerciseContent;
@@ -10,14 +8,11 @@ using SolvoVia.Common;
 using MobileBackend.UserData;
 using SolvoVia.UserData;
 using MobileBackend.DictionaryApi;
-using MobileBackend.DictionaryApi.UiPattern;
+using static MobileBackend.DictionaryApi.UiPattern;
 using Mobile.Tools;
-using SolvoVia.EntityManager;
-using MobileBackend.Achievements;
 using System.Threading.Tasks;
 using Mobile.Practice;
-using MobileBackend.MobileFeedbackApi;
-using SolvoVia.Utilities;
+using static MobileBackend.MobileFeedbackApi;
 
 namespace Mobile.Core.ViewModel.Practice
 {

@@ -1,6 +1,5 @@
 using System;
-using SolvoVia.CoreFeedbackApi;
-using SolvoVia.Users;
+using static SolvoVia.CoreFeedbackApi;
 using Mobile.Core.Tools;
 
 namespace Mobile.Core.ViewModel.Practice

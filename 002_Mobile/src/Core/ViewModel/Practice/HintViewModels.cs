@@ -2,15 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SolvoVia.CoreFeedbackApi;
-using SolvoVia.MobileSense;
+using static SolvoVia.CoreFeedbackApi;
+using static SolvoVia.Dictionary.MobileSense;
 using SolvoVia.UserData;
 using Mobile.Core.Tools;
-using Mobile.Core.ViewModel.Common;
 using Mobile.Core.ViewModel.Dictionary;
 using MobileBackend.Common;
 using MobileBackend.DictionaryApi;
-using MobileBackend.UserData.Premiums;
 using SolvoVia.Common;
 
 namespace Mobile.Core.ViewModel.Practice

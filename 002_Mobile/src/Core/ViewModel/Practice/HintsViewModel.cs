@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SolvoVia.CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi;
 using Mobile.Core.Tools;
-using Mobile.Core.ViewModel.Common;
-using Mobile.Core.ViewModel.Exercise.Match;
 
 namespace Mobile.Core.ViewModel.Practice
 {

@@ -1,4 +1,4 @@
-using SolvoVia.CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi;
 using Mobile.Core.Tools;
 using Mobile.Tools;
 

@@ -9,19 +9,19 @@ using Mobile.Tools;
 using Mobile.Practice;
 using SolvoVia;
 using SolvoVia.Common;
-using SolvoVia.CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi;
 using SolvoVia.UserData;
 using SolvoVia.UserData.Gamification;
 using SolvoVia.Nlp;
-using SolvoVia.Dictionaries.Oxford;
+using static SolvoVia.Dictionaries.Oxford;
 using MobileBackend.UserData.Gamification;
 using Mobile.Core.Tools;
 using Mobile.Core.Tools.Extentions;
 using Mobile.Core;
 using MobileBackend;
 using MobileBackend.DictionaryApi;
-using MobileBackend.DictionaryApi.UiPattern;
-using MobileBackend.MobileFeedbackApi;
+using static MobileBackend.DictionaryApi.UiPattern;
+using static MobileBackend.MobileFeedbackApi;
 using MobileBackend.UserData;
 
 namespace Mobile.Core.ViewModel.Practice

@@ -1,4 +1,3 @@
-using MobileBackend.Settings;
 using MobileBackend.UserData;
 using MobileBackend.Common;
 using System;

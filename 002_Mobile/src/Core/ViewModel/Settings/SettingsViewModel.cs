@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SolvoVia.Common;
 using SolvoVia.UserData;
-using SolvoVia.InteractiveHintApi;
 using MobileBackend.UserData;
 using MobileBackend.ExerciseContent;
 using System.Globalization;

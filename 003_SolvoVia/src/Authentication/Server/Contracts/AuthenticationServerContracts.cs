@@ -1,13 +1,11 @@
 using SolvoVia.Authentication;
 using SolvoVia.UserData;
-using SolvoVia.Utility;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using SolvoVia.Common;
-using SolvoVia.Common.Extensions;
 using SolvoVia.Configuration;
 using SolvoVia.Synchronization;
 using SolvoVia.Web;
@@ -142,7 +140,7 @@ namespace SolvoVia.Authentication.Server.Contracts
 
             public static FeatureDescription GetNewFeatureDescription(PublisherBrandingConfiguration.Freemium.Unlockable u)
             {
-                return new FeatureDescription(u);
+                return new FeatureDescription(u.id, u.title);
             }
         }
     }
