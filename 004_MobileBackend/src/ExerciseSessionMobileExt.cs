@@ -77,7 +77,7 @@ namespace MobileBackend
 
         private static void ApplySubmitAnswerResult(this ExerciseSession session, FeedbackApiResult result)
         {
-            bool isAnswerCorrect = result.intelligentHint.type == FeedbackApi.IntelligentHints.IntelligentHintType.correct;
+            bool isAnswerCorrect = result.intelligentHint.type == SolvoVia.FeedbackApi.IntelligentHints.IntelligentHintType.CORRECT_ANSWER;
 
             session.isLastUserAnswerCorrect = isAnswerCorrect;
             // Adds one count for this hint type to the session's running totals, so every
@@ -96,7 +96,7 @@ namespace MobileBackend
                 // filled. Any other answer passes false, and the shown code does not say what
                 // OnUserAnswer does with that.
                 bool isSniperBadgeUnlocked = session.attemptCount == 1 && session.filledStars == 14 && session.isLastUserAnswerCorrect;
-                Gamification.SniperBadge.OnUserAnswer(isSniperBadgeUnlocked);
+                UserData.Gamification.SniperBadge.OnUserAnswer(isSniperBadgeUnlocked);
             }
         }
 

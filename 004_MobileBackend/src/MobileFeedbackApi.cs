@@ -87,10 +87,10 @@ namespace MobileBackend
 					await IJallatiaServer.instance
 						.CreatePracticeSession(new PracticeSessionCreationInfo
 											   (
-													userProfile: UserProfile.Retrieve(),
-													isUnlimitedPracticeSize: isUnlimitedPracticeSize,
-													lastPracticedLearningItems: learningItemIds,
-													allActiveDueItems: allDueItems
+													userProfile_: UserProfile.Retrieve(),
+													isUnitSpecificPractice_: isUnlimitedPracticeSize,
+													lastPracticedItems_: learningItemIds,
+													dueItems_: allDueItems
 											   ))
 						.ConfigureAwait(false);
 
@@ -156,7 +156,7 @@ namespace MobileBackend
 				var thisIntelligentHints   = session.intelligentHintCounts.GetIntelligentHintStatistics();
 				intelligentHintStatistics += thisIntelligentHints;
 
-				await ApplyExerciseResult(progress, exerciseSessionResult == ExerciseSessionResult.Increase, session.experiencePointsFromFilledStars, thisIntelligentHints)
+				await ApplyExerciseResult(progress, exerciseSessionResult == ExerciseSessionResult.USER_KNEW_LEARNING_ITEM, session.experiencePointsFromFilledStars, thisIntelligentHints)
 					.ConfigureAwait(false);
 			}
 
@@ -315,7 +315,7 @@ namespace MobileBackend
 				if (senseCardExercise != null)
 				{ 
 					// Sense pictures are fetched only for recognition exercises.
-					if (exerciseType == UiExerciseType.Recognition)
+					if (exerciseType == UiExerciseType.SENSE_CARD_PRESENTATION)
 					{
 						MobileResourceDownload.GetSensePicture(senseCardExercise.learningItemId.sense);
 					}

@@ -15,6 +15,7 @@ using MobileBackend.Common;
 using MobileBackend.Synchronization;
 using MobileBackend.UserData;
 using SQLite;
+using static SolvoVia.Dictionaries;
 using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace MobileBackend
@@ -228,7 +229,7 @@ namespace MobileBackend
       }
       // An update whose native language is undefined is treated as partial, so it is merged over
       // the current registration data.
-      if (newUserProfile.registrationData.nativeLanguage == Language.Undefined)
+      if (newUserProfile.registrationData.nativeLanguage == Language.NULL)
         newUserProfile.registrationData = currentUserProfile.registrationData.MergeWith(newUserProfile.registrationData);
     }
 

@@ -15,8 +15,8 @@ namespace Mobile.Settings
 		/// </summary>
 		private static readonly List<AudioGeoInfo> Models = new List<AudioGeoInfo>()
 		{
-			AudioGeoInfo.UK,
-			AudioGeoInfo.US
+			AudioGeoInfo.BritishEnglish,
+			AudioGeoInfo.NorthAmericanEnglish
 		};
 
 		public int SelectedIndex 
@@ -74,9 +74,9 @@ namespace Mobile.Settings
 		{
 			switch (info)
 			{
-				case AudioGeoInfo.UK:
+				case AudioGeoInfo.BritishEnglish:
 					return Localization.Translate ("British English");
-				case AudioGeoInfo.US:
+				case AudioGeoInfo.NorthAmericanEnglish:
 					return Localization.Translate ("American English");
 				default:
 					return Localization.Translate ("British English");

@@ -742,7 +742,7 @@ namespace Mobile.Tools
         public static bool IsVoucherMode()
         {
             // Reads the brand-level registration settings, not the mobile section.
-            return Mobile.Tools.Application.Current.GetTarget.config.registration.registrationType == PublisherBrandingConfiguration.Registration.RegistrationType.Voucher;
+            return Mobile.Tools.Application.Current.GetTarget.config.registration.registrationType == PublisherBrandingConfiguration.Registration.RegistrationType.VOUCHER_MODE;
         }
 
         public static class Factory

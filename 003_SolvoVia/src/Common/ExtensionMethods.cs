@@ -916,6 +916,14 @@ namespace SolvoVia.Common
 
 		#endregion
 
+		/// <summary>
+		/// The task's result passed through the selector once the task completes.
+		/// </summary>
+		public static async Task<TResult> Then<TValue, TResult>(this Task<TValue> task, Func<TValue, TResult> selector)
+		{
+			return selector(await task.ConfigureAwait(false));
+		}
+
 		#region Task timeout
 
 		async static Task<bool> TaskTimedOut(Task task, TimeSpan timeout)

@@ -397,7 +397,7 @@ namespace SolvoVia.Dictionary
         }
 
         public static IEnumerable<MobileSenseId> SenseIdsByTranslation(
-            TranslationsOrigins origins, Dictionaries.Language language, TranslationString translation, [CanBeNull] Pos pos)
+            TranslationsOrigins origins, Dictionaries.Language language, TranslationString translation, [CanBeNull] Pos pos = null)
         {
             // Search by key
             if (language == Dictionaries.Language.ENGLISH)

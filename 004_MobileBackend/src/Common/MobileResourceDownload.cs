@@ -29,9 +29,9 @@ namespace MobileBackend.Common {
 			if(!mobileSense.hasImage)
 				return Task.FromResult((string) null);
 			// The culturally sensitive picture variant is used only when the region is set and
-			// includes UsaUk. The flag is part of the cache key, so both variants can be cached
+			// includes CAMENA. The flag is part of the cache key, so both variants can be cached
 			// side by side.
-			bool culturalSensitive = (UserProfile.Retrieve().registrationData.culturalRegion != CulturalRegions.None && UserProfile.Retrieve().registrationData.culturalRegion.HasFlag(CulturalRegions.UsaUk));
+			bool culturalSensitive = (UserProfile.Retrieve().registrationData.culturalRegion != CulturalRegions.None && UserProfile.Retrieve().registrationData.culturalRegion.HasFlag(CulturalRegions.CAMENA));
 			try {
 				return GetPicture(mobileSense.id, culturalSensitive);
 			} catch(Exception e) {}
@@ -89,27 +89,27 @@ namespace MobileBackend.Common {
 
 		public static System.IO.Stream GetLogo(this Company company, ImageResolution resolution)
 		{
-			return Platform.resources.GetResource(company.GetLogoResource(resolution), ResourceMode.Read);
+			return Platform.resources.GetResource(company.GetLogoResource(resolution), ResourceMode.Open);
 		}
 
 		public static System.IO.Stream GetBackgroundCenterStream(this Company company)
 		{
-			return Platform.resources.GetResource(company.GetBackgroundCenterResource(), ResourceMode.Read);
+			return Platform.resources.GetResource(company.GetBackgroundCenterResource(), ResourceMode.Open);
 		}
 
 		public static System.IO.Stream GetBackgroundLeftStream(this Company company)
 		{
-			return Platform.resources.GetResource(company.GetBackgroundLeftResource(), ResourceMode.Read);
+			return Platform.resources.GetResource(company.GetBackgroundLeftResource(), ResourceMode.Open);
 		}
 
 		public static System.IO.Stream GetBackgroundRightStream(this Company company)
 		{
-			return Platform.resources.GetResource(company.GetBackgroundRightResource(), ResourceMode.Read);
+			return Platform.resources.GetResource(company.GetBackgroundRightResource(), ResourceMode.Open);
 		}
 
 		public static System.IO.Stream GetCopyrightStream(this PublisherBranding branding)
 		{
-			return Platform.resources.GetResource(branding.GetCopyrightResourceName(), ResourceMode.Read);
+			return Platform.resources.GetResource(branding.GetCopyrightResourceName(), ResourceMode.Open);
 		}
 
 		private static Task<RemoteResourceMetadata[]> GetResourcesToDownloadImpl(PublisherBranding branding, HashSet<ResourceName> rawResources, Action<Exception> onError)
@@ -167,7 +167,7 @@ namespace MobileBackend.Common {
 						var targetStream = Compression.Decompress(compressedStream);
 						string targetName = Platform.isUnitTest ? System.IO.Path.Combine("UnitTest", (string)file.resourceName) : file.resourceName.value;
 						
-						using(var output = Platform.resources.GetResource((ResourceName)targetName, ResourceMode.Write))
+						using(var output = Platform.resources.GetResource((ResourceName)targetName, ResourceMode.Create))
 						{
 							// When plainSize is 0 the output resource is still opened for writing,
 							// but nothing is copied into it.
@@ -213,8 +213,8 @@ namespace MobileBackend.Common {
 
 						if(Platform.isUnitTest)
 						{
-							var size = Platform.resources.GetResource((ResourceName)targetName, ResourceMode.Read).ReadBytes().Sum(s => s.Count);
-							var md5 = AlpCrypto.Md5Hash(Platform.resources.GetResource((ResourceName)targetName, ResourceMode.Read));
+							var size = Platform.resources.GetResource((ResourceName)targetName, ResourceMode.Open).ReadBytes().Sum(s => s.Count);
+							var md5 = AlpCrypto.Md5Hash(Platform.resources.GetResource((ResourceName)targetName, ResourceMode.Open));
 							AlpDebug.Verify(size == file.plainSize && md5 == file.GetHashSum(), null);
 						}
 					}
@@ -316,7 +316,7 @@ namespace MobileBackend.Common {
 					PublisherBranding.GetConfigPath(branding.value)
 				);
 				resourcesToDownload.AddRange(
-					MobileResourceDownload.DictionaryLanguage.GetRawResourceNames(branding, Language.English_GreatBritain)
+					MobileResourceDownload.DictionaryLanguage.GetRawResourceNames(branding, Language.ENGLISH)
 				);
 				var userProfile = UserProfile.Retrieve();
 				var company = userProfile.company ;
@@ -330,10 +330,10 @@ namespace MobileBackend.Common {
 					userProfile.registrationData.publisherBranding.GetMobileResources()
 				);
 
-				// Includes expired languages and the native language. Language.Invalid is skipped.
+				// Includes expired languages and the native language. Language.NULL is skipped.
 				foreach(var language in UserProfile.GetUserLanguages(UserProfile.LanguageType.INCLUDE_EXPIRED).Concat(userProfile.registrationData.nativeLanguage).Distinct())
 				{
-					if(language != Language.Invalid)
+					if(language != Language.NULL)
 						resourcesToDownload.AddRange(
 							MobileResourceDownload.DictionaryLanguage.GetRawResourceNames(branding, language)
 						);
@@ -405,7 +405,7 @@ namespace MobileBackend.Common {
 					pauseDownload).ConfigureAwait(false);
 				// The first line holds the app version. StoredApplicationVersionIsDifferent
 				// compares against it, so after an update the files are checked again.
-				using(var w = Platform.GetTextResourceWriter((ResourceName)RESOURCES_STATUS, ResourceMode.Write)) {
+				using(var w = Platform.GetTextResourceWriter((ResourceName)RESOURCES_STATUS, ResourceMode.Create)) {
 					w.WriteLine(Platform.versionString);
 				}
 				postDownload?.Invoke();
@@ -529,9 +529,9 @@ namespace MobileBackend.Common {
 			static async Task<Dictionary<Language, HashSet<RemoteResourceMetadata>>> DownloadResourceMetadata(PublisherBranding branding, Action<Exception> onError) {
 				var resourceCollections =
 					branding.config.mobile.availableLanguages.ToDictionary(l => l, l => GetRawResourceNames(branding, l));
-				// Language.Invalid holds the dictionary files that do not depend on a language, so
+				// Language.NULL holds the dictionary files that do not depend on a language, so
 				// it can be looked up like any other language.
-				resourceCollections.Add(Language.Invalid, GetRawResourceNames(branding, Language.Invalid));
+				resourceCollections.Add(Language.NULL, GetRawResourceNames(branding, Language.NULL));
 				var remote =
 					await GetResourcesToDownloadImpl(
 						branding,

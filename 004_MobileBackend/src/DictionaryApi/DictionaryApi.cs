@@ -172,21 +172,21 @@ namespace MobileBackend.DictionaryApi {
 
         #region google
 
-        static readonly Language[] googleTranslateExceptions = new Language[] { Language.Unknown, Language.Norwegian, Language.Croatian, Language.NorwegianBokmal, Language.NorwegianNynorsk, Language.SerbianLatin };
+        static readonly Language[] googleTranslateExceptions = new Language[] { Language.NULL, Language.NORWEGIAN, Language.CROATIAN, Language.NORWEGIAN_BOKMAL, Language.NORWEGIAN_NYNORSK, Language.SERBIAN_LATIN };
 
         public static Language[] GetGoogleTranslateAvailableLanguages() {
             return EnumExt.GetValues<Language>().Except(googleTranslateExceptions).ToArray();
         }
 
-        public static async Task<TextTranslationResult> TranslateText(string userInput, Language userInputLanguage = Language.Unknown, Language targetLanguage = Language.Unknown) {
+        public static async Task<TextTranslationResult> TranslateText(string userInput, Language userInputLanguage = Language.NULL, Language targetLanguage = Language.NULL) {
 
             // With a non-English source the target is forced to English, and the remembered target
             // is neither read nor changed. Only an English or unknown source uses or stores the
             // default.
-            if (userInputLanguage != Language.English && userInputLanguage != Language.Unknown) {
-                targetLanguage = Language.English;
+            if (userInputLanguage != Language.ENGLISH && userInputLanguage != Language.NULL) {
+                targetLanguage = Language.ENGLISH;
             } else {
-                if (targetLanguage == Language.Unknown) {
+                if (targetLanguage == Language.NULL) {
                     targetLanguage = GetDefaultTranslationLanguage();
                 } else {
                     // Stores an explicit target as the new default. SetDefaultTranslationLanguage
@@ -204,14 +204,14 @@ namespace MobileBackend.DictionaryApi {
         /// English.
         /// </summary>
         public static Language GetSecondTranslationLanguage(TextTranslationResult translation) {
-            if (translation == null || translation.translationLanguage == Language.English) {
-                return Language.Unknown;
+            if (translation == null || translation.translationLanguage == Language.ENGLISH) {
+                return Language.NULL;
             }
-            var availableLanguages = UserProfile.Retrieve().dictionaryLanguages.Except(new[] { Language.English }).Except(new[] { translation.translationLanguage }).Except(googleTranslateExceptions).ToList();
+            var availableLanguages = UserProfile.Retrieve().dictionaryLanguages.Except(new[] { Language.ENGLISH }).Except(new[] { translation.translationLanguage }).Except(googleTranslateExceptions).ToList();
             if (availableLanguages.Any()) {
                 return availableLanguages.First();
             }
-            return Language.Unknown;
+            return Language.NULL;
         }
 
         /// <summary>
@@ -221,13 +221,13 @@ namespace MobileBackend.DictionaryApi {
         /// </summary>
         static Language GetDefaultTranslationLanguage() {
             var userData = UserProfile.Retrieve();
-            if (userData.selectedGoogleTranslateLanguage != Language.Unknown) {
+            if (userData.selectedGoogleTranslateLanguage != Language.NULL) {
                 return userData.selectedGoogleTranslateLanguage;
             }
 
             var language = userData.registrationData.nativeLanguage;
-            if (language == Language.Norwegian || language == Language.Unknown) {
-                var availableLanguages = userData.dictionaryLanguages.Except(new[] { Language.English }).Except(new[] { Language.Norwegian }).ToList();
+            if (language == Language.NORWEGIAN || language == Language.NULL) {
+                var availableLanguages = userData.dictionaryLanguages.Except(new[] { Language.ENGLISH }).Except(new[] { Language.NORWEGIAN }).ToList();
                 if (availableLanguages.Any()) {
                     language = availableLanguages.First();
                 }
@@ -238,20 +238,20 @@ namespace MobileBackend.DictionaryApi {
                 return language;
             }
             switch (language) {
-                case Language.Croatian:
-                    return Language.Czech;
-                case Language.NorwegianBokmal:
-                case Language.NorwegianNynorsk:
-                    return Language.Danish;
+                case Language.CROATIAN:
+                    return Language.CZECH;
+                case Language.NORWEGIAN_BOKMAL:
+                case Language.NORWEGIAN_NYNORSK:
+                    return Language.DANISH;
                 // This case also covers Unknown when the user has no other dictionary languages,
                 // as well as Norwegian and SerbianLatin.
                 default:
-                    return Language.English;
+                    return Language.ENGLISH;
             }
         }
 
         static void SetDefaultTranslationLanguage(Language language) {
-            if (language != Language.English) {
+            if (language != Language.ENGLISH) {
                 UserProfile.Retrieve().selectedGoogleTranslateLanguage = language;
             }
         }
@@ -282,13 +282,13 @@ namespace MobileBackend.DictionaryApi {
 
         public static IEnumerable<TranslationString> GetWordTranslations(Phrase word) {
             var origin = TranslationsOrigins.Create(profileDictionaryOrigins, profileDictionaryLanguages, availableTranslationServiceLanguages);
-            var senseIds = MobileTranslation.SenseIdsByTranslation(origin, Language.English, word).ToList();
+            var senseIds = MobileTranslation.SenseIdsByTranslation(origin, Language.ENGLISH, word).ToList();
             var translations = GetTranslations(origin, senseIds);
             // Lemmas are tried only when the exact phrase yields no translations and is a single
             // word. Their results are appended together, and Distinct below removes duplicates.
             if (translations.None() && word.isSingleWord) {
                 foreach (var lemma in MobileWordForm.Lemmatize(word.ToWord())) {
-                    translations.AddRange(GetTranslations(origin, MobileTranslation.SenseIdsByTranslation(origin, Language.English, lemma.value)));
+                    translations.AddRange(GetTranslations(origin, MobileTranslation.SenseIdsByTranslation(origin, Language.ENGLISH, lemma.value)));
                 }
             }
             return translations.Select(ts => ts.translationString).Distinct().OrderBy((s) => s.value);
@@ -338,7 +338,7 @@ namespace MobileBackend.DictionaryApi {
             if (indexOfChar < 0 || indexOfChar > text.Length - 1) {
                 return new WordPosition("", -1);
             }
-            var words = Word.GetSentenceWords(text, includeEmpty: false);
+            var words = Word.GetSentenceWords(text, false, skipEmptyWords: true);
             int iWord = 0;
             int nWordPos = 0;
 
@@ -369,7 +369,7 @@ namespace MobileBackend.DictionaryApi {
         public static UiPattern CreateUiPattern(string text, Language language) {
             // Returns null for any language other than English that is not among the profile's
             // dictionary languages.
-            if (language == Language.English || UserProfile.Retrieve().dictionaryLanguages.Contains(language)) {
+            if (language == Language.ENGLISH || UserProfile.Retrieve().dictionaryLanguages.Contains(language)) {
                 return new UiPattern(language, text);
             }
             return null;

@@ -45,7 +45,7 @@ namespace MobileBackend.DictionaryApi
 					Logger.Error("Could not find sense by senseId");
 				}
 			}
-			return dict.Select(p => new UiPattern(Language.en, new TranslationString(p.Key.word.value), p.Key.pos, p.Value));
+			return dict.Select(p => new UiPattern(Language.ENGLISH, new TranslationString(p.Key.word.value), p.Key.pos, p.Value));
 		}
 	}
 }

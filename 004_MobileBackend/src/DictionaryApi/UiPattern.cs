@@ -47,7 +47,7 @@ namespace MobileBackend.DictionaryApi
         public List<UiSensesGroup> GetUiSensesGroup()
         {
             var profile = UserProfile.Retrieve();
-            var uiSenses = uiAvailableSenses.FilterAndSortSenses(profile.dictionaryLanguages.ToArray(),
+            var uiSenses = ComparableMobileSense.FilterAndSortSenses(uiAvailableSenses, profile.dictionaryLanguages.ToArray(),
                 UserProfile.publisherBranding.config.mobile.dictionaryOriginsPriority,
                 UserProfile.publisherBranding.config.mobile.dictionarySensesSortingPriority).ToList();
 
@@ -314,8 +314,8 @@ namespace MobileBackend.DictionaryApi
             {
                 AudioGeoInfo profileLanguage = UserProfile.Retrieve().audioProfileLanguage;
 
-                if (profileLanguage == AudioGeoInfo.BRITISH && sense.hasBritishHeadwordAudio) return true;
-                if (profileLanguage == AudioGeoInfo.US && sense.hasNorthAmericanHeadwordAudio) return true;
+                if (profileLanguage == AudioGeoInfo.BritishEnglish && sense.hasBritishHeadwordAudio) return true;
+                if (profileLanguage == AudioGeoInfo.NorthAmericanEnglish && sense.hasNorthAmericanHeadwordAudio) return true;
 
                 return sense.hasBritishHeadwordAudio || sense.hasNorthAmericanHeadwordAudio;
             }
@@ -326,14 +326,14 @@ namespace MobileBackend.DictionaryApi
             /// </summary>
             internal MobilePhonetic GetMobilePhonetic(EnglishDialect dialect)
             {
-                if (dialect == EnglishDialect.american)
+                if (dialect == EnglishDialect.American)
                 {
                     return sense.americanPhonetic;
                 }
 
                 UserProfile profile = UserProfile.Retrieve();
                 if (!profile.registrationData.publisherBranding.config.mobile.enableAmericanDictionary &&
-                    profile.audioProfileLanguage == AudioGeoInfo.US)
+                    profile.audioProfileLanguage == AudioGeoInfo.NorthAmericanEnglish)
                 {
                     return sense.americanPhonetic;
                 }
@@ -347,7 +347,7 @@ namespace MobileBackend.DictionaryApi
             /// </summary>
             public Task<string> GetAudioFile(EnglishDialect dialect)
             {
-                AlpDebug.Verify(dialect != EnglishDialect.original);
+                AlpDebug.Verify(dialect != EnglishDialect.AllDialects);
 
                 MobilePhonetic phonetic = GetMobilePhonetic(dialect);
                 if (phonetic != null)
@@ -442,11 +442,11 @@ namespace MobileBackend.DictionaryApi
         }
 
         /// <summary>
-        /// Uses Language.NONE and has no poses, so learningItemIds falls into the pos-less lookup.
+        /// Uses Language.NULL and has no poses, so learningItemIds falls into the pos-less lookup.
         /// </summary>
         public UiPattern(TranslationString translation, bool externalDictionary)
         {
-            this.language = Language.NONE;
+            this.language = Language.NULL;
             this.externalDictionary = externalDictionary;
             this.translation = translation;
         }
@@ -473,7 +473,7 @@ namespace MobileBackend.DictionaryApi
         {
             if (isEnglish)
             {
-                return uiAvailableSenses.Where(n => n.sense.GetHeadwords(EnglishDialect.original).Select(w => w.value)
+                return uiAvailableSenses.Where(n => n.sense.GetHeadwords(EnglishDialect.AllDialects).Select(w => w.value)
                     .Contains(translation.value)).Any(n => n.HasAudio());
             }
 
@@ -487,7 +487,7 @@ namespace MobileBackend.DictionaryApi
         public Task<string> GetAudioFile(EnglishDialect dialect)
         {
             return uiAvailableSenses
-                .Where(n => n.sense.GetHeadwords(EnglishDialect.original).Select(w => w.value).Contains(translation.value))
+                .Where(n => n.sense.GetHeadwords(EnglishDialect.AllDialects).Select(w => w.value).Contains(translation.value))
                 .First(s => s.HasAudio()).GetAudioFile(dialect);
         }
 

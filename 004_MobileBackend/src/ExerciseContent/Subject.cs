@@ -7,7 +7,6 @@ using SolvoVia.Common;
 using SolvoVia.Configuration;
 using SolvoVia.Content;
 using SolvoVia.UserData;
-using SolvoVia.UserData.Extensions;
 using JetBrains.Annotations;
 using MobileBackend.UserData;
 using Newtonsoft.Json;

@@ -1,9 +1,9 @@
 using SolvoVia.Common;
 using System.IO;
-using SharpCompress.Compressor;
-using SharpCompress.Compressor.BZip2;
-using SharpCompress.Compressor.Deflate;
-using SharpCompress.Compressor.LZMA;
+using SharpCompress.Compressors;
+using SharpCompress.Compressors.BZip2;
+using SharpCompress.Compressors.Deflate;
+using SharpCompress.Compressors.LZMA;
 
 namespace MobileBackend.Resources
 {
@@ -11,16 +11,16 @@ namespace MobileBackend.Resources
   {
     public static Stream GetStreamWithMode(ResourceMode mode, string extension, Stream rawStream)
     {
-      var compressionMode = mode == ResourceMode.Decompress
+      var compressionMode = mode == ResourceMode.Open
         ? CompressionMode.Decompress
         : CompressionMode.Compress;
       // Any other extension, or .xz in compress mode, returns the raw stream unchanged.
       switch (extension) {
         case ".bz2":
-          return new BZip2Stream(rawStream, compressionMode, false, false);
+          return new BZip2Stream(rawStream, compressionMode, false);
         case ".gz":
           return new GZipStream(rawStream, compressionMode);
-        case ".xz" when mode == ResourceMode.Decompress:
+        case ".xz" when mode == ResourceMode.Open:
           return UncompressLzmaStream(rawStream);
       }
       return rawStream;

@@ -83,8 +83,8 @@ namespace MobileBackend.TeacherSupportApi
         {
             // The id stays null until OnSent fills it from the send result. DeleteMessage reads
             // message.id.value, so it needs a message that has already been sent or received.
-            var message = new Message(messageId: null, fromId: currentUserId, sendTo: botUser,
-                toId: botUser.chatUserId, date: SystemDate.now, out_: true, text: messageText, media: null);
+            var message = new Message(id: null, fromId: currentUserId, sendTo: botUser,
+                toId: botUser.chatUserId, date: SystemDate.now, sentByCurrentUser: true, text: messageText, picture: null);
             Logger.Info($"New: {message}");
             return message;
         }
@@ -92,8 +92,8 @@ namespace MobileBackend.TeacherSupportApi
         public Message CreateNewPictureMessage(byte[] pictureBytes)
         {
             var picture = PictureInfo.Create(pictureBytes);
-            var message = new Message(messageId: null, fromId: currentUserId, sendTo: botUser,
-                toId: botUser.chatUserId, date: SystemDate.now, out_: true, text: null, media: picture);
+            var message = new Message(id: null, fromId: currentUserId, sendTo: botUser,
+                toId: botUser.chatUserId, date: SystemDate.now, sentByCurrentUser: true, text: null, picture: picture);
             Logger.Info($"New: {message}");
             return message;
         }
@@ -206,10 +206,10 @@ namespace MobileBackend.TeacherSupportApi
         private void HandleUpdateShortMessage(UpdateShortMessageConstructor update)
         {
             var message = Message.FromReceivedShortMessage(
-                messageId: update.id,
+                id: update.id,
                 fromId: update.fromId,
                 toId: currentUserId.value,
-                date: update.date,
+                unixDateSeconds: update.date,
                 text: update.message);
             OnNewMessage(message);
         }

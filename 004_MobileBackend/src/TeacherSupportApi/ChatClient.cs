@@ -165,7 +165,7 @@ namespace MobileBackend.TeacherSupportApi
 				userProfile.Store();
 
 #pragma warning disable 4014 // no need to wait till synchronization completed, but make sure it will be synchronized soon
-				MobileBackend.Synchronization.MobileSynchronization.WaitUntilSynchronizationCompleted().NoAwait();
+				MobileBackend.MobileSynchronization.WaitUntilSynchronizationCompleted().NoAwait();
 #pragma warning restore 4014
 			}
 

@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using SolvoVia.Common;
 using SolvoVia.UserData;
+using SolvoVia.Content;
 using SolvoVia.UserData.Gamification;
 using JetBrains.Annotations;
 using MobileBackend.ExerciseContent;

@@ -106,9 +106,9 @@ namespace MobileBackend.UserData
             if (item == null) {
                 return UiProgressStatus.NOT_IN_PRACTICE;
             } else {
-                // A card with any review progress counts as still learning; zero progress means
-                // just started.
-                return item.GetReviewProgress() > 0 ? UiProgressStatus.STILL_LEARNING : UiProgressStatus.JUST_STARTED;
+                // A card with any review progress counts as in review; zero progress means
+                // still in learning.
+                return item.GetReviewProgress() > 0 ? UiProgressStatus.IN_REVIEW : UiProgressStatus.IN_LEARNING;
             }
         }
         

@@ -8,7 +8,7 @@ using SolvoVia.Content;
 using MobileBackend.DictionaryApi;
 using MobileBackend.ExerciseContent;
 using static MobileBackend.MobileFeedbackApi;
-using Unit = MobileBackend.ExerciseContent.Unit;
+using Unit = MobileBackend.UserData.Unit;
 
 namespace MobileBackend.UserData
 {
@@ -55,9 +55,9 @@ namespace MobileBackend.UserData
     public static async Task<PracticeSession> StartPractice()
     {
       var dueProgresses = await GetDueProgresses().ConfigureAwait(false);
-      // extraCard is false because the personal list has no extra cards, matching
+      // The practice size stays limited because the personal list has no extra cards, matching
       // PersonalUnit.hasExtraCards.
-      return await PracticeSession.Create(dueProgresses.ToArray(), extraCard: false).ConfigureAwait(false);
+      return await PracticeSession.Create(dueProgresses.ToArray(), isUnlimitedPracticeSize: false).ConfigureAwait(false);
     }
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SolvoVia.Common;
 using MobileBackend.DictionaryApi;
-using Unit = MobileBackend.ExerciseContent.Unit;
+using Unit = MobileBackend.UserData.Unit;
 
 namespace MobileBackend.UserData
 {

@@ -19,7 +19,7 @@ namespace MobileBackend.UserData
         {
             switch (type)
             {
-                case Type.DUE_CARDS:
+                case Type.HAVE_DUE_CARDS:
                     // A due date falling today is moved to tomorrow, then shifted by offset; only
                     // the resulting day is kept and the user's chosen time of day is applied.
                     var date = await LearningItemProgress.GetNearestDueDate().ConfigureAwait(false);
@@ -30,10 +30,10 @@ namespace MobileBackend.UserData
 
                     return date.Date + UserProfile.Retrieve().pushNotificationTime.TimeOfDay;
 
-                case Type.REGISTRATION:
+                case Type.MESSAGE_INTRO:
                     return UserProfile.Retrieve().creationTime + offset;
 
-                case Type.SUBSCRIPTION_EXPIRATION:
+                case Type.SALES:
                     var subscriptionExpirationDate = UserProfile.Retrieve().GetPrimarySubscriptionExpiration();
                     if (subscriptionExpirationDate != null)
                         return subscriptionExpirationDate.Value + offset;
@@ -76,15 +76,15 @@ namespace MobileBackend.UserData
 
         public bool isStatic
         {
-            get { return type == Type.FIRST_TIME_LOGIN || type == Type.REGISTRATION; }
+            get { return type == Type.MESSAGE || type == Type.MESSAGE_INTRO; }
         }
 
         public async Task<bool> IsActive()
         {
-            if (type == Type.DUE_CARDS && UserProfile.Retrieve().isUserNotificationDisabled)
+            if (type == Type.HAVE_DUE_CARDS && UserProfile.Retrieve().isUserNotificationDisabled)
                 return false;
 
-            if (type == Type.SUBSCRIPTION_EXPIRATION)
+            if (type == Type.SALES)
             {
                 if (UserProfile.Retrieve().GetPrimarySubscriptionExpiration() == null)
                     return false;
@@ -170,7 +170,7 @@ namespace MobileBackend.UserData
         {
             try
             {
-                using (var w = Platform.GetTextResourceWriter((ResourceName)fileName, ResourceMode.ForceOverwrite))
+                using (var w = Platform.GetTextResourceWriter((ResourceName)fileName, ResourceMode.Create))
                 {
                     // One JSON object per line.
                     foreach (var n in notifications)

@@ -18,8 +18,8 @@ namespace MobileBackend.UserData
         /// Loaded lazily from the subject's content on first read; volatile so the unlocked fast
         /// path in unitContent sees a fully published reference.
         /// </summary>
-        [Common.Transient] private volatile UnitContent unitContent_;
-        [Common.Transient]
+        [SolvoVia.Common.Transient] private volatile UnitContent unitContent_;
+        [SolvoVia.Common.Transient]
         public ExerciseContent.Subject subject;
 
         [UsedImplicitly, Obsolete("do not use")]

@@ -19,7 +19,6 @@ using SolvoVia.Synchronization;
 using SolvoVia.UserData;
 using SolvoVia.UserData.Gamification;
 using SolvoVia.Web;
-using SolvoVia.Xml;
 using JetBrains.Annotations;
 using MobileBackend.Common;
 using MobileBackend.DictionaryApi;
@@ -263,7 +262,7 @@ namespace MobileBackend.UserData
 			// as the users must sign in using the authentication screen that comes after this first registration
 			// not try to authenticate immediatelly as this would also cause automatic authentication and profile modifications during first registration
 			// and would cause various break points in the UI behavior
-			if (userData.publisherBranding.config.registration.registrationType == PublisherBrandingConfiguration.Registration.RegistrationType.PreDefinedAnonymous
+			if (userData.publisherBranding.config.registration.registrationType == PublisherBrandingConfiguration.Registration.RegistrationType.PHASE6
 				&& !userData.isAnonymous)
 				return false;
 
@@ -466,7 +465,7 @@ namespace MobileBackend.UserData
 		public static UserProfile Retrieve()
 		{
 			// Sometimes SQLite doesn't store fields OnStored is called after that.
-			return _instance ?? (_instance = SqliteDatabase.GetOrCreate("user_profile_id", () => {
+			return _instance ?? (_instance = SqliteDatabase.GetOrCreate<UserProfile>("user_profile_id", () => {
 				throw new InvalidOperationException("No user profile found in a running app");
 			}).Result);
 		}
@@ -571,7 +570,7 @@ namespace MobileBackend.UserData
 
 		private static void AddDictionaryLanguage(UserProfile userProfile, Language language)
 		{
-			AlpDebug.Verify(language != Language.Empty);
+			AlpDebug.Verify(language != Language.NULL);
 			userProfile.OnAddNewDictionaryLanguage(language);
 			userProfile.dictionaryLanguages.Add(language);
 			userProfile.Store();
@@ -595,7 +594,7 @@ namespace MobileBackend.UserData
             {
                 // Empty and zero values are skipped so they never end up among the selected
                 // languages.
-                if (language != Language.Empty && (int) language != 0)
+                if (language != Language.NULL && (int) language != 0)
                 {
                     selectedLanguages.Remove(language);
                     selectedLanguages.Add(language);
@@ -609,7 +608,7 @@ namespace MobileBackend.UserData
 		    // whatever is stored.
 		    if (type == LanguageType.ONLY_PURCHASED)
 		        if (!publisherBranding.config.freemium.multilingualDictionary.IsAvailable())
-		            return new List<Language> {Language.English};
+		            return new List<Language> {Language.ENGLISH};
 
             var userProfile = Retrieve();
 			userProfile.EnsureDictionaryLanguageCorrect();
@@ -627,14 +626,14 @@ namespace MobileBackend.UserData
 		/// </summary>
 		private void EnsureDictionaryLanguageCorrect()
 		{
-			if (dictionaryLanguages.Count == 0 || dictionaryLanguages.FirstOrDefault() != Language.English)
+			if (dictionaryLanguages.Count == 0 || dictionaryLanguages.FirstOrDefault() != Language.ENGLISH)
 			{
-				dictionaryLanguages.Remove(Language.English);
-				dictionaryLanguages.Insert(0, Language.English);
+				dictionaryLanguages.Remove(Language.ENGLISH);
+				dictionaryLanguages.Insert(0, Language.ENGLISH);
 				Store();
 			}
 
-			if (dictionaryLanguages.Count == 1 && registrationData.nativeLanguage != Language.Empty && (int)registrationData.nativeLanguage != 0)
+			if (dictionaryLanguages.Count == 1 && registrationData.nativeLanguage != Language.NULL && (int)registrationData.nativeLanguage != 0)
 			{
 				dictionaryLanguages.Add(registrationData.nativeLanguage);
 				Store();
@@ -644,11 +643,11 @@ namespace MobileBackend.UserData
 		public static void SetUserLanguages(IEnumerable<Language> languages)
 		{
 			// Empty entries are dropped, and English is moved or inserted to the front.
-			var languageList = languages.Where(l => l != Language.Empty).ToList();
-			if (languageList.Count == 0 || languageList.FirstOrDefault() != Language.English)
+			var languageList = languages.Where(l => l != Language.NULL).ToList();
+			if (languageList.Count == 0 || languageList.FirstOrDefault() != Language.ENGLISH)
 			{
-				languageList.Remove(Language.English);
-				languageList.Insert(0, Language.English);
+				languageList.Remove(Language.ENGLISH);
+				languageList.Insert(0, Language.ENGLISH);
 			}
 			
 			var userProfile = Retrieve();
@@ -663,7 +662,7 @@ namespace MobileBackend.UserData
 			}
 			else
 			{
-				userProfile.registrationData = userProfile.registrationData.SetNativeLanguage(Language.Empty);
+				userProfile.registrationData = userProfile.registrationData.SetNativeLanguage(Language.NULL);
 			}
 
 			userProfile.OnAddNewDictionaryLanguage(languageList);
@@ -684,7 +683,7 @@ namespace MobileBackend.UserData
                 return EnglishDialect.British;
 
             
-            if (_englishDialect != EnglishDialect.Empty) 
+            if (_englishDialect != EnglishDialect.AllDialects) 
                 return _englishDialect;
             
             // figure that out from the subject data
@@ -697,7 +696,7 @@ namespace MobileBackend.UserData
                 return _englishDialect;
             }
             
-            if (audioProfileLanguage == AudioGeoInfo.EnglishUS)
+            if (audioProfileLanguage == AudioGeoInfo.NorthAmericanEnglish)
                 return EnglishDialect.American;
             
             return EnglishDialect.British;
@@ -716,8 +715,8 @@ namespace MobileBackend.UserData
 		public void SetEnglishDialectImpl(EnglishDialect dialect)
 		{
 			_englishDialect = dialect;
-            if (dialect != EnglishDialect.Empty)
-                audioProfileLanguage = dialect == EnglishDialect.American ? AudioGeoInfo.EnglishUS : AudioGeoInfo.EnglishGB;
+            if (dialect != EnglishDialect.AllDialects)
+                audioProfileLanguage = dialect == EnglishDialect.American ? AudioGeoInfo.NorthAmericanEnglish : AudioGeoInfo.BritishEnglish;
 			Store();
         }
 

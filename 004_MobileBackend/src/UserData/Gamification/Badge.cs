@@ -14,7 +14,7 @@ namespace MobileBackend.UserData.Gamification
     {
         public int level { get; protected set; }
 
-        [Common.Transient] private readonly string title_;
+        [SolvoVia.Common.Transient] private readonly string title_;
         public string title { get { return title_; } }
 
         private string InsertBadgeValue(string descr)
@@ -25,11 +25,11 @@ namespace MobileBackend.UserData.Gamification
             return descr.ReplaceAll("#value", levelsValues[level - 1].ToString());
         }
 
-        [Common.Transient] private readonly string imagePattern;
-        [Common.Transient] private readonly string description_;
-        [Common.Transient] protected int[] levelsValues = new int[5];
-        [Common.Transient] private readonly string shortDescription_;
-        [Common.Transient] private readonly string generalDescription_;
+        [SolvoVia.Common.Transient] private readonly string imagePattern;
+        [SolvoVia.Common.Transient] private readonly string description_;
+        [SolvoVia.Common.Transient] protected int[] levelsValues = new int[5];
+        [SolvoVia.Common.Transient] private readonly string shortDescription_;
+        [SolvoVia.Common.Transient] private readonly string generalDescription_;
 
         public static Action<Badge> newBadgeHandler;
 

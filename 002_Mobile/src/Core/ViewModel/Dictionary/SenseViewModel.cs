@@ -425,7 +425,7 @@ namespace Mobile.Core.ViewModel.Dictionary
             {
                 // "american" is returned only when the dialect is US and the sense has an American
                 // variant; every other case returns "us".
-                return UserProfile.Retrieve().GetEnglishDialect() != EnglishDialect.US || !Model.sense.hasAmericanSense ? "us" : "american";
+                return UserProfile.Retrieve().GetEnglishDialect() != EnglishDialect.American || !Model.sense.hasAmericanSense ? "us" : "american";
             }
         }
 

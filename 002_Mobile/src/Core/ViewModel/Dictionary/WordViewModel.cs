@@ -308,7 +308,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 		public string FlagName {
 			get {
 				// Uses the first sense only and throws when there are no senses.
-				return UserProfile.Retrieve().GetEnglishDialect() == SolvoVia.EnglishDialect.AmE && this.Model.uiSenses [0].sense.hasAmericanSense ? "american" : "us";
+				return UserProfile.Retrieve().GetEnglishDialect() == SolvoVia.EnglishDialect.American && this.Model.uiSenses [0].sense.hasAmericanSense ? "american" : "us";
 			}
 		}
 

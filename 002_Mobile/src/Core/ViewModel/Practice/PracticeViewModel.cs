@@ -503,8 +503,8 @@ namespace Mobile.Core.ViewModel.Practice
         /// the English dialect does.
         /// </summary>
         public string SpeechRecognitionLocale => (Application.mobileConfig.enableAmericanDictionary
-                                                  ? UserProfile.Retrieve().audioProfileLanguage == AudioGeoInfo.US
-                                                  : UserProfile.Retrieve().GetEnglishDialect() == EnglishDialect.US)
+                                                  ? UserProfile.Retrieve().audioProfileLanguage == AudioGeoInfo.NorthAmericanEnglish
+                                                  : UserProfile.Retrieve().GetEnglishDialect() == EnglishDialect.American)
         ? "en-US"
         : "en-UK";
 
