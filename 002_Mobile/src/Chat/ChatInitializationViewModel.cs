@@ -158,7 +158,7 @@ namespace Mobile.Chat
 			catch (Exception)
 			{
 				ErrorMessage = Mobile.Tools.Localized.German.Chat.Registration.ErrorMessages.CodeInvalid;
-				return PhoneConfirmationResult.CodeInvalid;
+				return PhoneConfirmationResult.PhoneCodeInvalid;
 			}
 		}
 
@@ -195,9 +195,9 @@ namespace Mobile.Chat
 		{
 			switch (aResult)
 			{
-				case PhoneConfirmationResult.CodeExpired:
+				case PhoneConfirmationResult.PhoneCodeExpired:
 					return Mobile.Tools.Localized.German.Chat.Registration.ErrorMessages.CodeExpired;
-				case PhoneConfirmationResult.CodeInvalid:
+				case PhoneConfirmationResult.PhoneCodeInvalid:
 					return Mobile.Tools.Localized.German.Chat.Registration.ErrorMessages.CodeInvalid;
 				case PhoneConfirmationResult.PhoneNumberInvalid:
 					return Mobile.Tools.Localized.German.Chat.Registration.ErrorMessages.PhoneNumberInvalid;

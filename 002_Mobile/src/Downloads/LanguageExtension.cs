@@ -18,7 +18,7 @@ namespace Mobile.Downloads
 		public static Task<long> GetWordsCount(this Language language)
 		{
 			// English reports zero words without asking the dictionary store.
-			if (language.Type == SolvoVia.Dictionaries.Language.English)
+			if (language.Type == SolvoVia.Dictionaries.Language.ENGLISH)
 				return Task.FromResult(0L);
 
 			return DictionaryLanguage.GetLanguageWordsCount(UserProfile.publisherBranding, language.Type);
@@ -35,7 +35,7 @@ namespace Mobile.Downloads
 		{
 			// Replaces the stored languages with English plus this one, even when nothing is
 			// downloaded afterwards.
-			UserProfile.SetUserLanguages(new [] { SolvoVia.Dictionaries.Language.English, language.Type });
+			UserProfile.SetUserLanguages(new [] { SolvoVia.Dictionaries.Language.ENGLISH, language.Type });
 
 			// Downloads only when the resource is available; otherwise only the language setting
 			// is saved.

@@ -99,11 +99,11 @@ namespace Mobile.Home
         {
             switch (type)
             {
-                case LearningItemSortingType.DATE:
+                case LearningItemSortingType.ADDED_DATE:
                     return PersonalDictionary.Date;
                 case LearningItemSortingType.LEARNING_PROGRESS:
                     return PersonalDictionary.LearningProgress;
-                case LearningItemSortingType.ALPHABETIC:
+                case LearningItemSortingType.ALPHABETICALLY:
                     return PersonalDictionary.Alphabetic;
             }
 

@@ -16,7 +16,7 @@ namespace Mobile.Intro
 		/// <summary>
 		/// Throws if no profile is stored, since Retrieve() is dereferenced without a null check.
 		/// </summary>
-		public bool HasNativeLanguage => UserProfile.Retrieve().registrationData.nativeLanguage != Language.Invalid;
+		public bool HasNativeLanguage => UserProfile.Retrieve().registrationData.nativeLanguage != Language.NULL;
 
 		public SigninViewModel(string email)
 		{

@@ -85,25 +85,25 @@ namespace Mobile.Model
         {
             var isoLookup = new Dictionary<Language, string[]>()
             {
-                { Language.Arabic, new string[] { "ar" } },
-                { Language.BrazillianPortuguese, new string[] { "pt" } },
-                { Language.Polish, new string[] { "pl" } },
-                { Language.Spanish, new string[] { "es" } },
-                { Language.Turkish, new string[] { "tr" } },
-                { Language.Thai, new string[] { "th" } },
-                { Language.French, new string[] { "fr" } },
-                { Language.German, new string[] { "de" } },
-                { Language.Italian, new string[] { "it" } },
-                { Language.Russian, new string[] { "ru", "uk", "be", "ka", "ab" } },
-                { Language.Catalan, new string[] { "ca" } },
-                { Language.TraditionalChinease, new string[] { "zh" } },
-                { Language.SimplifiedChinease, new string[] { "zh" } },
-                { Language.Czech, new string[] { "cs" } },
-                { Language.Hungarian, new string[] { "hu" } },
-                { Language.Latin, new string[] { "la" } },
-                { Language.Portuguese, new string[] { "pt" } },
-                { Language.LatinAmericanSpanish, new string[] { "es" } },
-                { Language.Korean,  new [] {"ko"} }
+                { Language.ARABIC, new string[] { "ar" } },
+                { Language.BRAZILIAN, new string[] { "pt" } },
+                { Language.POLISH, new string[] { "pl" } },
+                { Language.SPANISH, new string[] { "es" } },
+                { Language.TURKISH, new string[] { "tr" } },
+                { Language.THAI, new string[] { "th" } },
+                { Language.FRENCH, new string[] { "fr" } },
+                { Language.GERMAN, new string[] { "de" } },
+                { Language.ITALIAN, new string[] { "it" } },
+                { Language.RUSSIAN, new string[] { "ru", "uk", "be", "ka", "ab" } },
+                { Language.CATALAN, new string[] { "ca" } },
+                { Language.ORTHODOX_CHINESE, new string[] { "zh" } },
+                { Language.SIMPLIFIED_CHINESE, new string[] { "zh" } },
+                { Language.CZECH, new string[] { "cs" } },
+                { Language.HUNGARIAN, new string[] { "hu" } },
+                { Language.LATIN, new string[] { "la" } },
+                { Language.PORTUGUESE, new string[] { "pt" } },
+                { Language.LATIN_AMERICAN_SPANISH, new string[] { "es" } },
+                { Language.KOREAN,  new [] {"ko"} }
             };
 
             if (isoLookup.ContainsKey(value))

@@ -33,7 +33,7 @@ namespace Mobile.Practice
 		{
 			get
 			{
-				if (Model.type != IntelligentHintType.Correct)
+				if (Model.type != IntelligentHintType.CORRECT_ANSWER)
 				{
 					return Colors.Clear;
 				}
@@ -46,7 +46,7 @@ namespace Mobile.Practice
 		{
 			get
 			{
-				if (Model.type != IntelligentHintType.Correct)
+				if (Model.type != IntelligentHintType.CORRECT_ANSWER)
 				{
 					return Colors.Clear;
 				}
@@ -62,7 +62,7 @@ namespace Mobile.Practice
 		{
 			get
 			{
-				if (Model.type != IntelligentHintType.Correct)
+				if (Model.type != IntelligentHintType.CORRECT_ANSWER)
 				{
 					return 16;
 				}
@@ -75,7 +75,7 @@ namespace Mobile.Practice
 		{
 			get
 			{
-				if (Model.type != IntelligentHintType.Correct)
+				if (Model.type != IntelligentHintType.CORRECT_ANSWER)
 				{
 					return false;
 				}
@@ -88,7 +88,7 @@ namespace Mobile.Practice
 		{
 			get
 			{
-				if (Model.type != IntelligentHintType.Correct)
+				if (Model.type != IntelligentHintType.CORRECT_ANSWER)
 				{
 					return Color.FromRGB(85, 85, 85, 255);
 				}
@@ -106,16 +106,16 @@ namespace Mobile.Practice
 			{
 				switch (Model.type)
 				{
-					case IntelligentHintType.Spelling:
+					case IntelligentHintType.SPELLING:
 						return File.FromPath("Images/Controller/Practice/Intelligent/btf_spelling");
 
-					case IntelligentHintType.Grammar:
+					case IntelligentHintType.GRAMMAR:
 						return File.FromPath("Images/Controller/Practice/Intelligent/btf_grammar");
 
-					case IntelligentHintType.Meaning:
+					case IntelligentHintType.SEMANTIC:
 						return File.FromPath("Images/Controller/Practice/Intelligent/btf_meaning");
 
-					case IntelligentHintType.Choice:
+					case IntelligentHintType.FLUENCY:
 						return File.FromPath("Images/Controller/Practice/Intelligent/btf_choice");
 				}
 

@@ -72,7 +72,7 @@ namespace Mobile.Refactored
                     upperOfMinLevelExperiencePoints <= maxPoints &&
                     upperLevelOfMin.value != 1)
                 {
-                    LevelLabelItems.Add(new LevelLabelItem($"{Localization.Translate("level")} {upperLevelOfMin.value}", upperLevelOfMin.levelPoints.value, Tools.Color.OxfordBlueColor()));
+                    LevelLabelItems.Add(new LevelLabelItem($"{Localization.Translate("level")} {upperLevelOfMin.value}", upperLevelOfMin.levelPoints.value, Tools.Color.DorlezoBlueColor()));
                 }
 
                 // The following level is marked only if its start lies above the highest point but

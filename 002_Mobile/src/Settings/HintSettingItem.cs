@@ -22,7 +22,7 @@ namespace Mobile.Settings
 		public static HintSettingItem TranslationHintSettingItem()
 		{
 			return new HintSettingItem (
-				UserDefaultHint.TranslationOrDefinition,
+				UserDefaultHint.Translation,
 				Localization.Translate ("Translation or Definition"),
 				"");
 		}
@@ -38,7 +38,7 @@ namespace Mobile.Settings
 		public static HintSettingItem NoHintSettingItem()
 		{
 			return new HintSettingItem (
-				UserDefaultHint.NoHint,
+				UserDefaultHint.None,
 				Localization.Translate ("No"),
 				"");
 		}
@@ -50,7 +50,7 @@ namespace Mobile.Settings
 		{
 			switch (type)
 			{
-				case UserDefaultHint.TranslationOrDefinition:
+				case UserDefaultHint.Translation:
 					return TranslationHintSettingItem ();
 				case UserDefaultHint.Definition:
 					return DefinitionHintSettingItem ();

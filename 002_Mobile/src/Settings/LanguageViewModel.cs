@@ -44,7 +44,7 @@ namespace Mobile.Settings
 
 		public bool IsEnglish
 		{
-			get { return Model.Type == SolvoVia.Dictionaries.Language.English; }
+			get { return Model.Type == SolvoVia.Dictionaries.Language.ENGLISH; }
 		}
 
 		public async Task<bool> IsResourceAvailable()

@@ -133,7 +133,7 @@ namespace Mobile.Statistics
                     LevelLabelItems.Add(
                         new LevelLabelItem(Localization.Translate("level") + " " + bronzeLevel.value,
                                            bronzeLevel.levelPoints.value,
-                                           Mobile.Tools.Color.OxfordBlueColor()));
+                                           Mobile.Tools.Color.DorlezoBlueColor()));
                 }
 
                 var bronzeLevelToShow = bronzeLevel.GetNextUserLevel();

@@ -95,7 +95,7 @@ namespace Mobile.ViewModel
 			try 
 			{
 				// The ?. on picture makes the awaited task null when there is no picture.
-				image = await Model.picture?.GetPictureBytes(isThumbnail ? MobileBackend.TeacherSupportApi.PictureInfo.SizeType.small : MobileBackend.TeacherSupportApi.PictureInfo.SizeType.big);
+				image = await Model.picture?.GetPictureBytes(isThumbnail ? MobileBackend.TeacherSupportApi.PictureInfo.SizeType.Thumb : MobileBackend.TeacherSupportApi.PictureInfo.SizeType.Full);
 			} 
 			catch (Exception e) 
 			{

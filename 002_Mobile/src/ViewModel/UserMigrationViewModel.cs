@@ -97,7 +97,7 @@ namespace Mobile.ViewModel
 					return l;
 			}
 
-			return userMigrationConfig.localizedStrings.FirstOrDefault(l => l.language == Language.English);
+			return userMigrationConfig.localizedStrings.FirstOrDefault(l => l.language == Language.ENGLISH);
 		}
 	}
 }

@@ -1152,6 +1152,13 @@ namespace SolvoVia.Common
 			return source.Aggregate((best, next) => comparer.Compare(keySelector(next), keySelector(best)) > 0 ? next : best);
 		}
 
+		public static void Swap<TValue>(this IList<TValue> list, int firstIndex, int secondIndex)
+		{
+			var first = list[firstIndex];
+			list[firstIndex] = list[secondIndex];
+			list[secondIndex] = first;
+		}
+
 		public static IEnumerable<TValue> Uniq<TValue>(this IEnumerable<TValue> source)
 		{
 			var isFirst = true;

@@ -20,7 +20,7 @@ namespace MobileBackend.UserData
         /// Groups with no matching subject are left out, and the rest are sorted by their order
         /// field.
         /// </summary>
-        public static IEnumerable<SubjectGroup> ReadAll(PublisherBranding branding) {
+        public static IEnumerable<SubjectGroup> ReadAll(this PublisherBranding branding) {
             // Each publisher branding has its own document database, named from the branding
             // value.
             var dbName = DatabaseName.Create(branding.value);

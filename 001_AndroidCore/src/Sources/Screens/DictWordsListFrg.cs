@@ -1657,7 +1657,7 @@ namespace Android.Core.Sources.Screens
             {
                 // Submit is enabled only for non-empty text. It starts enabled because the
                 // listener fires only on changes.
-                alert.GetButton((int)DialogButtonType.Positive).Enabled = !string.IsNullOrEmpty(et.Text);
+                alert.GetButton((int)DialogButtonType.Register).Enabled = !string.IsNullOrEmpty(et.Text);
             };
             alert.Show();
         }

@@ -214,8 +214,8 @@ namespace Android.Core.Sources.Utils
 		/// </summary>
 		public static void AdjustDialogStyleAndShow(AlertDialog dialog, Activity activity)
 		{
-			var pos_button = dialog.GetButton((int)DialogButtonType.Positive);
-			var neg_button = dialog.GetButton((int)DialogButtonType.Negative);
+			var pos_button = dialog.GetButton((int)DialogButtonType.Register);
+			var neg_button = dialog.GetButton((int)DialogButtonType.Text);
 			var txtColor = dialog.Context.Resources.GetColor(Resource.Color.alert_button_text);
             if (pos_button != null)
             {
@@ -789,7 +789,7 @@ namespace Android.Core.Sources.Utils
             get
             {
                 var lang = (MobileBackend.UserData.UserProfile.Retrieve() as UserProfileData).audioProfileLanguage;
-                if (lang == SolvoVia.Dictionaries.Oxford.AudioGeoInfo.US)
+                if (lang == SolvoVia.Dictionaries.Oxford.AudioGeoInfo.NorthAmericanEnglish)
                 {
                     return Java.Util.Locale.Us;
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using SolvoVia.Common;
-using SolvoVia.Common.Localizations;
 using static SolvoVia.Dictionaries;
 using SolvoVia.Dictionary;
 using Mobile.Dictionary;
@@ -58,7 +57,7 @@ namespace Mobile.Core.Model
         {
             get
             {
-                var feature = GetFeature (Type);
+                var feature = Type.GetFeature ();
                 // A dictionary with no feature entry counts as unavailable and is never passed on
                 // as null.
                 if (feature == null) {
@@ -103,7 +102,7 @@ namespace Mobile.Core.Model
         /// Name and Description are null when no feature exists for Type.
         /// </summary>
         string GetName() {
-            var feature = GetFeature (Type);
+            var feature = Type.GetFeature ();
 
             return feature?.title;
         }
@@ -131,7 +130,7 @@ namespace Mobile.Core.Model
         }
 
         string GetDescription () {
-            var feature = GetFeature (Type);
+            var feature = Type.GetFeature ();
 
             return feature?.description;
         }

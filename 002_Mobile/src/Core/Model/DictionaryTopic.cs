@@ -46,23 +46,23 @@ namespace Mobile.Core.Model
         {
             switch (type)
             {
-                case SubjectDomain.AGRICULTURE:
+                case SubjectDomain.AGRICULTURE_FORESTRY_AND_FISHERIES:
                     return new DictionaryTopic {Name = Localization.Translate("Agriculture, Forestry and Fisheries"), Type = type};
-                case SubjectDomain.AGRIFOODSTUFFS:
+                case SubjectDomain.AGRI_FOODSTUFFS:
                     return new DictionaryTopic {Name = Localization.Translate("Agri-Foodstuffs"), Type = type};
-                case SubjectDomain.BUSINESS:
+                case SubjectDomain.BUSINESS_AND_COMPETITION:
                     return new DictionaryTopic {Name = Localization.Translate("Business and Competition"), Type = type};
                 case SubjectDomain.ECONOMICS:
                     return new DictionaryTopic {Name = Localization.Translate("Economics"), Type = type};
-                case SubjectDomain.EDUCATION:
+                case SubjectDomain.EDUCATION_AND_COMMUNICATIONS:
                     return new DictionaryTopic {Name = Localization.Translate("Education and Communications"), Type = type};
-                case SubjectDomain.EMPLOYMENT:
+                case SubjectDomain.EMPLOYMENT_AND_WORKING_CONDITIONS:
                     return new DictionaryTopic{Name = Localization.Translate("Employment and Working Conditions"), Type = type};
                 case SubjectDomain.ENERGY:
                     return new DictionaryTopic {Name = Localization.Translate("Energy"), Type = type};
                 case SubjectDomain.ENVIRONMENT:
                     return new DictionaryTopic {Name = Localization.Translate("Environment"), Type = type};
-                case SubjectDomain.EUROPEAN:
+                case SubjectDomain.EUROPEAN_UNION:
                     return new DictionaryTopic {Name = Localization.Translate("European Union"), Type = type};
                 case SubjectDomain.FINANCE:
                     return new DictionaryTopic {Name = Localization.Translate("Finance"), Type = type};
@@ -70,19 +70,19 @@ namespace Mobile.Core.Model
                     return new DictionaryTopic {Name = Localization.Translate("Geography"), Type = type};
                 case SubjectDomain.INDUSTRY:
                     return new DictionaryTopic {Name = Localization.Translate("Industry"), Type = type};
-                case SubjectDomain.INTERNATIONAL_ORGAN:
+                case SubjectDomain.INTERNATIONAL_ORGANISATIONS:
                     return new DictionaryTopic {Name = Localization.Translate("International Organisations"), Type = type};
-                case SubjectDomain.INTERNATIONAL_RELAT:
+                case SubjectDomain.INTERNATIONAL_RELATIONS:
                     return new DictionaryTopic {Name = Localization.Translate("International Relations"), Type = type};
                 case SubjectDomain.LAW:
                     return new DictionaryTopic {Name = Localization.Translate("Law"), Type = type};
                 case SubjectDomain.POLITICS:
                     return new DictionaryTopic {Name = Localization.Translate("Politics"), Type = type};
-                case SubjectDomain.PRODUCTION:
+                case SubjectDomain.PRODUCTION_TECHNOLOGY_AND_RESEARCH:
                     return new DictionaryTopic {Name = Localization.Translate("Production, Technology and Research"), Type = type};
                 case SubjectDomain.SCIENCE:
                     return new DictionaryTopic {Name = Localization.Translate("Science"), Type = type};
-                case SubjectDomain.SOCIAL:
+                case SubjectDomain.SOCIAL_QUESTIONS:
                     return new DictionaryTopic {Name = Localization.Translate("Social Questions"), Type = type};
                 case SubjectDomain.TRADE:
                     return new DictionaryTopic {Name = Localization.Translate("Trade"), Type = type};

@@ -61,22 +61,22 @@ namespace Mobile.Core.Model
 
             switch (type)
             {
-                case SolvoVia.Dictionaries.Language.EN_GB:
+                case SolvoVia.Dictionaries.Language.ENGLISH:
                     baseImagePath += FlagNameEnglish;
                     break;
 
-                case SolvoVia.Dictionaries.Language.ZH_HANT:
-                case SolvoVia.Dictionaries.Language.ZH_HANS:
+                case SolvoVia.Dictionaries.Language.ORTHODOX_CHINESE:
+                case SolvoVia.Dictionaries.Language.SIMPLIFIED_CHINESE:
                     baseImagePath += FlagNameChinese;
                     break;
 
-                case SolvoVia.Dictionaries.Language.ES_419:
+                case SolvoVia.Dictionaries.Language.LATIN_AMERICAN_SPANISH:
                     baseImagePath += FlagNameLatinAmericaSpanish;
                     break;
 
                 // NONE and NS share the placeholder flag image.
-                case SolvoVia.Dictionaries.Language.NONE:
-                case SolvoVia.Dictionaries.Language.NS:
+                case SolvoVia.Dictionaries.Language.NULL:
+                case SolvoVia.Dictionaries.Language.OTHER:
                     baseImagePath += FlagNameNull;
                     break;
                 // Any other language uses its lower-case enum name, e.g. a value named FR gives
@@ -99,50 +99,50 @@ namespace Mobile.Core.Model
 
             switch (type)
             {
-                case SolvoVia.Dictionaries.Language.ZH_HANS:
+                case SolvoVia.Dictionaries.Language.SIMPLIFIED_CHINESE:
                     name = "Chinese (Simplified)";
                     break;
-                case SolvoVia.Dictionaries.Language.ZH_HANT:
+                case SolvoVia.Dictionaries.Language.ORTHODOX_CHINESE:
                     name = "Chinese (Orthodox)";
                     break;
-                case SolvoVia.Dictionaries.Language.PT_PT:
+                case SolvoVia.Dictionaries.Language.PORTUGUESE:
                     name = "Portuguese (Portugal)";
                     break;
-                case SolvoVia.Dictionaries.Language.PT_BR:
+                case SolvoVia.Dictionaries.Language.BRAZILIAN:
                     name = "Portuguese (Brazil)";
                     break;
-                case SolvoVia.Dictionaries.Language.ES_ES:
+                case SolvoVia.Dictionaries.Language.SPANISH:
                     name = "Spanish (Spain)";
                     break;
-                case SolvoVia.Dictionaries.Language.ES_419:
+                case SolvoVia.Dictionaries.Language.LATIN_AMERICAN_SPANISH:
                     name = "Spanish (Latin America)";
                     break;
-                case SolvoVia.Dictionaries.Language.ES_MX:
+                case SolvoVia.Dictionaries.Language.MEXICAN:
                     name = "Spanish (Mexico)";
                     break;
-                case SolvoVia.Dictionaries.Language.SL:
+                case SolvoVia.Dictionaries.Language.SLOVENE:
                     name = "Slovenian";
                     break;
-                case SolvoVia.Dictionaries.Language.HT:
+                case SolvoVia.Dictionaries.Language.HAITIAN_CREOLE:
                     name = "Haitian Creole";
                     break;
-                case SolvoVia.Dictionaries.Language.MY:
+                case SolvoVia.Dictionaries.Language.MYANMAR_BURMESE:
                     name = "Myanmar (Burmese)";
                     break;
-                case SolvoVia.Dictionaries.Language.NY:
+                case SolvoVia.Dictionaries.Language.NYANJA_CHICHEWA:
                     name = "Nyanja (Chichewa)";
                     break;
-                case SolvoVia.Dictionaries.Language.GD:
+                case SolvoVia.Dictionaries.Language.SCOTS_GAELIC:
                     name = "Scots Gaelic";
                     break;
-                case SolvoVia.Dictionaries.Language.SI:
+                case SolvoVia.Dictionaries.Language.SINHALA_SINHALESE:
                     name = "Sinhala (Sinhalese)";
                     break;
-                case SolvoVia.Dictionaries.Language.TL:
+                case SolvoVia.Dictionaries.Language.TAGALOG_FILIPINO:
                     name = "Tagalog (Filipino)";
                     break;
                 // NONE leaves the name empty, and the empty string is what gets translated.
-                case SolvoVia.Dictionaries.Language.NONE:
+                case SolvoVia.Dictionaries.Language.NULL:
                     break;
                 // Keeps the first character and lowercases the rest, e.g. "GERMAN" becomes
                 // "German"; single-character names are left as they are.
@@ -173,7 +173,7 @@ namespace Mobile.Core.Model
             {
                 Name = Localization.Translate(""),
                 ImageName = string.Empty,
-                Type = SolvoVia.Dictionaries.Language.NONE
+                Type = SolvoVia.Dictionaries.Language.NULL
             };
         }
     }

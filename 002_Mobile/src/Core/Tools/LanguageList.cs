@@ -30,8 +30,8 @@ namespace Mobile.Core.Tools
 
 			foreach (var key in Mobile.Tools.Application.mobileConfig.availableLanguages)
 			{
-				if (key == SolvoVia.Dictionaries.Language.English ||
-				    key == SolvoVia.Dictionaries.Language.UILocale) {
+				if (key == SolvoVia.Dictionaries.Language.ENGLISH ||
+				    key == SolvoVia.Dictionaries.Language.OTHER) {
 					continue;
 				}
 
@@ -64,7 +64,7 @@ namespace Mobile.Core.Tools
 			relevantLanguages.AddRange (restLanguage);
 			// Language.Create can return null for a key, and this call adds its result without
 			// checking it.
-			relevantLanguages.Add (Language.Create (SolvoVia.Dictionaries.Language.UILocale));
+			relevantLanguages.Add (Language.Create (SolvoVia.Dictionaries.Language.OTHER));
 
 			return relevantLanguages;
 		}

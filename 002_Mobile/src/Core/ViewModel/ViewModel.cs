@@ -145,6 +145,20 @@ namespace Mobile.Core.ViewModel
 			Models.Remove(Model);
 		}
 
+		/// <summary>
+		/// Where the first equal model stands in the sections; throws when no section holds it.
+		/// </summary>
+		public IndexPath GetModelIndexPath(TModel model)
+		{
+			for (var section = 0; section < Sections.Count; section++)
+			{
+				var row = Sections[section].IndexOf(model);
+				if (row >= 0)
+					return IndexPath.Create(section, row);
+			}
+			throw new ArgumentException("The model is in no section", nameof(model));
+		}
+
 		public List<IndexPath> GetModelsIndexPaths(List<TModel> models)
 		{
 			return models.Select(model => GetModelIndexPath(model)).ToList();

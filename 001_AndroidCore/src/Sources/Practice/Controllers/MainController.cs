@@ -254,12 +254,12 @@ namespace Android.Core.Sources.Practice.Controllers
                     return FlashcardViewHolder;
                 case UiExerciseType.Activation:
                     return FlashcardActivationViewHolder;
-                case UiExerciseType.DragAndDrop:
+                case UiExerciseType.DRAG_AND_DROP:
                     return DragAndDropViewHolder;
-                case UiExerciseType.MultipleChoice:
-                case UiExerciseType.MultipleChoiceImages:
+                case UiExerciseType.MULTIPLE_CHOICE:
+                case UiExerciseType.MULTIPLE_CHOICE_AUDIO_PROMPT:
                     return MultipleChoiceViewHolder;
-                case UiExerciseType.ImageDistractors:
+                case UiExerciseType.PICTURE_MULTIPLE_CHOICE:
                     return ImageDistractorsViewHolder;
             }
             throw new NullReferenceException("CurrentMode is not initialized");

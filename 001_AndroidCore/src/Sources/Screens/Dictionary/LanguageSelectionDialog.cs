@@ -208,10 +208,10 @@ namespace Android.Core.Sources.Screens.Dictionary
         {
             // The layout hides its own cancel button, so these calls style the builder's buttons,
             // which may be null if the builder defines none.
-            Button negativeButton = dialog.GetButton((int)DialogButtonType.Negative);
+            Button negativeButton = dialog.GetButton((int)DialogButtonType.Text);
             negativeButton.SetTextColor(Activity.Resources.GetColor(Resource.Color.primary_blue));
             FontsUtil.applyCustomFont(negativeButton, FontsUtil.BaufraMedium);
-            Button postiveButton = dialog.GetButton((int)DialogButtonType.Positive);
+            Button postiveButton = dialog.GetButton((int)DialogButtonType.Register);
             postiveButton.SetTextColor(Activity.Resources.GetColor(Resource.Color.primary_blue));
             FontsUtil.applyCustomFont(postiveButton, FontsUtil.BaufraMedium);
         }

@@ -62,7 +62,7 @@ namespace Mobile.Core.ViewModel.Dictionary
         {
 		}
 
-		public DictionaryViewModel(UiPattern pattern) : this(new[] { Language.English }.Select(x => Mobile.Core.Model.Language.Create(x))) 
+		public DictionaryViewModel(UiPattern pattern) : this(new[] { Language.ENGLISH }.Select(x => Mobile.Core.Model.Language.Create(x))) 
         {
             BilingualWordViewModel = new WordViewModel(pattern, IndexPath.Zero);
         }
@@ -200,17 +200,17 @@ namespace Mobile.Core.ViewModel.Dictionary
         {
             // The translation uses FilterString, not GTFilterString. A language counts as forced
             // only when its flag is set; otherwise Unspecified lets the service choose it.
-            var result = await DictionaryApi.TranslateText(FilterString, forceInpulLanguage ? UserInputLanguage : Language.Unspecified, forceTargetLanguage ? TargetLanguage : Language.Unspecified);
+            var result = await DictionaryApi.TranslateText(FilterString, forceInpulLanguage ? UserInputLanguage : Language.NULL, forceTargetLanguage ? TargetLanguage : Language.NULL);
 
             TranslatedText = result != null ? result.translatedText : String.Empty;
-            ForcedSourceLanguage = forceInpulLanguage && UserInputLanguage != Language.Unspecified;
+            ForcedSourceLanguage = forceInpulLanguage && UserInputLanguage != Language.NULL;
 
             // With a null result, TranslatedText becomes empty and the languages and service are
             // left as before.
             if (result != null)
             {
                 translationService = result.serviceName;
-                LanguagesViewModel.AutoDetectLanguage = forceInpulLanguage ? UserInputLanguage : Language.Unspecified;
+                LanguagesViewModel.AutoDetectLanguage = forceInpulLanguage ? UserInputLanguage : Language.NULL;
                 TargetLanguage = result.translationLanguage;
                 SecondTargetLanguage = DictionaryApi.GetSecondTranslationLanguage(result);
                 // The detected source language replaces the user's input language, so a later

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using SolvoVia.Common;
 using Mobile.Core.Model;
-using Mobile.Core.Services;
 using Mobile.Core.Tools;
 using MobileBackend;
 using MobileBackend.DictionaryApi;
@@ -33,11 +32,11 @@ namespace Mobile.Core.ViewModel.Dictionary
 
 		public List<Language> RegistrationModels { get; private set; }
 
-		public List<Settings.LanguageViewModel> AllViewModels { get; private set; }
+		public List<Mobile.Settings.LanguageViewModel> AllViewModels { get; private set; }
 
-		public List<Settings.LanguageViewModel> RegistrationViewModels { get; private set; }
+		public List<Mobile.Settings.LanguageViewModel> RegistrationViewModels { get; private set; }
 
-		public List<Settings.LanguageViewModel> GoogleTranslateModels { get; private set; }
+		public List<Mobile.Settings.LanguageViewModel> GoogleTranslateModels { get; private set; }
 
 		public AppLanguage AutoDetectLanguage { get; set; }
 
@@ -90,12 +89,12 @@ namespace Mobile.Core.ViewModel.Dictionary
 
 		public List<Language> GetLanguages()
 		{
-			return UserProfile.GetUserLanguages(UserProfile.LanguageType.AppLanguage).Select(x => Language.Create(x)).ToList();
+			return UserProfile.GetUserLanguages(UserProfile.LanguageType.INCLUDE_EXPIRED).Select(x => Language.Create(x)).ToList();
 		}
 
-		public Settings.LanguageViewModel GetViewModel(IndexPath indexPath, bool autoDetect = false)
+		public Mobile.Settings.LanguageViewModel GetViewModel(IndexPath indexPath, bool autoDetect = false)
 		{
-			Settings.LanguageViewModel viewModel;
+			Mobile.Settings.LanguageViewModel viewModel;
 
 			if (autoDetect) {
 				// Row indexes outside the active list give null, and callers treat null as nothing
@@ -125,7 +124,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 			return viewModel;
 		}
 
-		public Settings.LanguageViewModel GetViewModel(Language model)
+		public Mobile.Settings.LanguageViewModel GetViewModel(Language model)
 		{
 			return GetViewModel(GetIndexPath(model));
 		}
@@ -165,7 +164,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 		{
 			// English is never added by hand, and a language that is already selected is ignored
 			// so no duplicate appears.
-			if (language.Type == AppLanguage.English || SelectedModels.Contains(language))
+			if (language.Type == AppLanguage.ENGLISH || SelectedModels.Contains(language))
 				return;
 
 			if (Mode == LanguagesViewModelMode.Registration)
@@ -192,7 +191,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 		public async Task Deselect(Language model)
 		{
 			// English can never be removed from the selection.
-			if (model.Type == AppLanguage.English)
+			if (model.Type == AppLanguage.ENGLISH)
 				return;
 
 			if (Mode == LanguagesViewModelMode.Registration)
@@ -271,11 +270,11 @@ namespace Mobile.Core.ViewModel.Dictionary
 			return SelectedModels[indexPath.Row]; 
 		}
 
-		public async Task DownloadModel(Settings.LanguageViewModel vm)
+		public async Task DownloadModel(Mobile.Settings.LanguageViewModel vm)
 		{
 			// The language is queued for download before it is selected; the call does not wait
 			// for the download itself.
-			await Downloads.ResourceDownloadService.Shared.AddLanguageToDownloadQueue(vm.Model);
+			await Mobile.Downloads.ResourceDownloadService.Shared.AddLanguageToDownloadQueue(vm.Model);
 			await Select(vm.Model);
 		}
 			
@@ -300,7 +299,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 				// Rows 0 and 1 cannot move up, so the default language can only change by moving
 				// row 1 down.
 				var canMoveToTop = (i > 1);
-                var canMoveToBottom = (i < userLanguages.Count - 1 && userLanguages[i].Type != AppLanguage.English);
+                var canMoveToBottom = (i < userLanguages.Count - 1 && userLanguages[i].Type != AppLanguage.ENGLISH);
 
 				SelectedLanguageHeaderViewModel vm = new SelectedLanguageHeaderViewModel(
 					new SelectedLanguageHeader(LanguageDescription[i], canMoveToTop, canMoveToBottom))
@@ -372,7 +371,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 			AllModels = AllModels.Except(SelectedModels).ToList();
 			// Each view model records its own position in AllModels at creation time, so the list
 			// is rebuilt after every change to the selection.
-			AllViewModels = AllModels.Select(m => new Settings.LanguageViewModel(m, IndexPath.Create(0, AllModels.IndexOf(m)))).ToList();
+			AllViewModels = AllModels.Select(m => new Mobile.Settings.LanguageViewModel(m, IndexPath.Create(0, AllModels.IndexOf(m)))).ToList();
 			InitHeaders();
 		}
 
@@ -381,18 +380,18 @@ namespace Mobile.Core.ViewModel.Dictionary
 			RegistrationModels = LanguageList.GetOrderedAlphabeticalWithoutEnglish();
 			// Persian is appended after the alphabetical list, so during sign-up it is always the
 			// last row.
-			RegistrationModels.Add(Model.Language.Create(AppLanguage.Persian));
-			RegistrationViewModels = RegistrationModels.Select(m => new Settings.LanguageViewModel(m, IndexPath.Create(0, RegistrationModels.IndexOf(m)))).ToList();
+			RegistrationModels.Add(Model.Language.Create(AppLanguage.FARSI));
+			RegistrationViewModels = RegistrationModels.Select(m => new Mobile.Settings.LanguageViewModel(m, IndexPath.Create(0, RegistrationModels.IndexOf(m)))).ToList();
 		}
 
 		private void InitGTLanguages()
 		{
-			GoogleTranslateModels = new List<Settings.LanguageViewModel>();
+			GoogleTranslateModels = new List<Mobile.Settings.LanguageViewModel>();
 
 			// Row 0 of the auto-detect list is always the Unknown entry, and real languages start
 			// at row 1.
-			Language language = Language.Create(AppLanguage.Unknown);
-			GoogleTranslateModels.Add(new Settings.LanguageViewModel(language, IndexPath.Create(0, 0)));
+			Language language = Language.Create(AppLanguage.NULL);
+			GoogleTranslateModels.Add(new Mobile.Settings.LanguageViewModel(language, IndexPath.Create(0, 0)));
 
 			AppLanguage[] googleTranslateLanguages = DictionaryApi.GetGoogleTranslateAvailableLanguages();
 			// Languages are sorted by enum name, not by translated display name.
@@ -406,7 +405,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 				{
 					// Row indexes follow i + 1, so a language that gives null is skipped and
 					// leaves a gap in the recorded indexes.
-					GoogleTranslateModels.Add(new Settings.LanguageViewModel(language2, IndexPath.Create(0, i+1)));
+					GoogleTranslateModels.Add(new Mobile.Settings.LanguageViewModel(language2, IndexPath.Create(0, i+1)));
 				}
 			}
 		}

@@ -20,6 +20,7 @@ using SolvoVia.Content;
 using SolvoVia.Nlp;
 using System.Collections.Generic;
 using UiSense = MobileBackend.DictionaryApi.UiPattern.UiSense;
+using Language = SolvoVia.Dictionaries.Language;
 
 namespace Mobile.Core.ViewModel.Dictionary
 {
@@ -112,7 +113,7 @@ namespace Mobile.Core.ViewModel.Dictionary
         public SenseViewModel(UiSense sense, IndexPath indexPath)
             : base(sense, indexPath)
         {
-            translationsViewModel = new TranslationsViewModel(Model.sense, Language.English);
+            translationsViewModel = new TranslationsViewModel(Model.sense, Language.ENGLISH);
             Origin = new DictionaryForUISensesFeature(sense.senseId.dictionary);
         }
 
@@ -137,7 +138,7 @@ namespace Mobile.Core.ViewModel.Dictionary
             : this(sense, IndexPath.Zero)
         {
             IsExercise = true;
-            translationsViewModel = new TranslationsViewModel(Model.sense, Language.English, translations);
+            translationsViewModel = new TranslationsViewModel(Model.sense, Language.ENGLISH, translations);
         }
 
         public DictionaryForUISensesFeature Origin { get; set; }
@@ -360,7 +361,7 @@ namespace Mobile.Core.ViewModel.Dictionary
             {
                 // Before FetchProgressStatus runs, the field holds the enum default, so this
                 // result depends on whether that default equals NotStarted.
-                return _ProgressStatus != UiProgressStatus.NotStarted;
+                return _ProgressStatus != UiProgressStatus.NOT_IN_PRACTICE;
             }
         }
 
@@ -368,7 +369,7 @@ namespace Mobile.Core.ViewModel.Dictionary
         {
             get
             {
-                return _ProgressStatus == UiProgressStatus.Learning;
+                return _ProgressStatus == UiProgressStatus.IN_LEARNING;
             }
         }
 
@@ -376,7 +377,7 @@ namespace Mobile.Core.ViewModel.Dictionary
         {
             get
             {
-                return _ProgressStatus == UiProgressStatus.Review;
+                return _ProgressStatus == UiProgressStatus.IN_REVIEW;
             }
         }
 

@@ -209,7 +209,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 
         public virtual UiPattern.UiSensesGroup.GroupType SectionType(int sectionIndex)
         {
-            return UiPattern.UiSensesGroup.GroupType.Default;
+            return UiPattern.UiSensesGroup.GroupType.POS;
         }
 
         public String WikipediaUrl

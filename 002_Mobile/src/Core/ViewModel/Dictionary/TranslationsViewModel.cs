@@ -65,7 +65,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 				if (IsTranslationFromHint) {
 					return Translations;
 				}
-				var uniqueLanguages = UserProfile.GetUserLanguages (UserProfile.LanguageType.AUXILARY);
+				var uniqueLanguages = UserProfile.GetUserLanguages (UserProfile.LanguageType.ONLY_PURCHASED);
 
 				var origins = MobileTranslation.TranslationsOrigins.Create (new[] { Sense.dictionary }, UserProfile.GetAvailableTranslationServiceLanguages ());
 

@@ -47,7 +47,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 
 		public string WordText {
 			get {
-				return Model.translation as string;
+				return (string) Model.translation;
 			}
 		}
 
@@ -104,19 +104,19 @@ namespace Mobile.Core.ViewModel.Dictionary
 			get {
 				// Any status other than NotPracticing counts as practicing, which includes both
 				// Learning and InReview.
-				return _ProgressStatus != UiProgressStatus.NotPracticing;
+				return _ProgressStatus != UiProgressStatus.NOT_IN_PRACTICE;
 			}
 		}
 		public bool IsLearning {
 
 			get {
-				return _ProgressStatus == UiProgressStatus.Learning;
+				return _ProgressStatus == UiProgressStatus.IN_LEARNING;
 			}
 		}
 
 		public bool IsInReview {
 			get {
-				return _ProgressStatus == UiProgressStatus.InReview;
+				return _ProgressStatus == UiProgressStatus.IN_REVIEW;
 			}
 		}
 
@@ -142,7 +142,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 		public Home.CardListViewModel.DictionaryListMode CurrentMode { get; set; }
 
 		public bool IsPracticeViewMode {
-			get { return CurrentMode == Home.CardListViewModel.DictionaryListMode.PracticeNewStatements || CurrentMode == Home.CardListViewModel.DictionaryListMode.ReversePractice; }
+			get { return CurrentMode == Home.CardListViewModel.DictionaryListMode.Practice || CurrentMode == Home.CardListViewModel.DictionaryListMode.ReversePractice; }
 		}
 	
 
@@ -248,7 +248,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 
 			var translations = Model.GetTranslations ();
 
-			var languages = UserProfile.GetUserLanguages (UserProfile.LanguageType.AUXILARYFORDICTIONARY).ToList ();
+			var languages = UserProfile.GetUserLanguages (UserProfile.LanguageType.ONLY_PURCHASED).ToList ();
 
 
 			// The row index j follows the position in the user's language list, so rows can have

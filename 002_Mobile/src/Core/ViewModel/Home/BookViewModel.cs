@@ -12,6 +12,7 @@ using static Mobile.Tools.Localized;
 using MobileBackend.Common;
 using static MobileBackend.MobileFeedbackApi;
 using MobileBackend.UserData;
+using Unit = MobileBackend.UserData.Unit;
 using MobileBackend.ExerciseContent;
 using MobileBackend.DictionaryApi;
 

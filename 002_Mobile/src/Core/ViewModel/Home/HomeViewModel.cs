@@ -87,7 +87,7 @@ namespace Mobile.Core.ViewModel.Home
 		{
 			get 
 			{
-				return UserProfile.Retrieve().registrationData.nativeLanguage == Language.English;
+				return UserProfile.Retrieve().registrationData.nativeLanguage == Language.ENGLISH;
 			}
 		}
 
@@ -95,7 +95,7 @@ namespace Mobile.Core.ViewModel.Home
 		{
 			get 
 			{
-				return UserProfile.Retrieve().percentsToNextLevel;
+				return (float) UserProfile.Retrieve().percentsToNextLevel;
 			}
 		}
 

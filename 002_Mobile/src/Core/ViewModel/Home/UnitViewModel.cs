@@ -6,6 +6,7 @@ using Mobile.Core.Tools.Extentions;
 using Mobile.Tools;
 using static Mobile.Tools.Localized;
 using MobileBackend.UserData;
+using Unit = MobileBackend.UserData.Unit;
 using MobileBackend.DictionaryApi;
 
 namespace Mobile.Core.ViewModel.Home
@@ -140,7 +141,7 @@ namespace Mobile.Core.ViewModel.Home
 		{
 			get
 			{
-				return _uiProgressStatus == MobileBackend.UserData.UiProgressStatus.NeedsReview;
+				return _uiProgressStatus == MobileBackend.UserData.UiProgressStatus.IN_REVIEW;
 			}
 		}
 

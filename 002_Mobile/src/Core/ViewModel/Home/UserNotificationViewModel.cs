@@ -71,7 +71,7 @@ namespace Mobile.Core.ViewModel.Home
 			}
 			// Assumes two buttons: if the first is not Positive, the second is taken as Positive
 			// without checking.
-			return Model.buttons [0].type == UserNotification.NotificationButton.ButtonType.Positive  ? Model.buttons [0].name : Model.buttons [1].name;
+			return Model.buttons [0].type == UserNotification.NotificationButton.ButtonType.Register  ? Model.buttons [0].name : Model.buttons [1].name;
 		}
 
 		public string NegativeButtonTitle ()
@@ -80,7 +80,7 @@ namespace Mobile.Core.ViewModel.Home
 			{
 				return string.Empty;
 			}
-			return Model.buttons [0].type == UserNotification.NotificationButton.ButtonType.Negative  ? Model.buttons [0].name : Model.buttons [1].name;
+			return Model.buttons [0].type == UserNotification.NotificationButton.ButtonType.Text  ? Model.buttons [0].name : Model.buttons [1].name;
 		}
 
 		public string OkButtonTitle ()

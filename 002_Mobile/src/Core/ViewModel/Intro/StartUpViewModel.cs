@@ -5,7 +5,6 @@ using Mobile.Intro;
 using Mobile.Core.Tools.Extentions;
 using Mobile.Core.Model;
 
-using MobileBackend.Intro;
 using MobileBackend.UserData;
 using SolvoVia.Common;
 using Mobile.Tools;
@@ -91,7 +90,7 @@ namespace Mobile.Core.ViewModel.Intro
         {
             get
             {
-                return UserProfile.Retrieve().registrationData.nativeLanguage != SolvoVia.Dictionaries.Language.Undefined;
+                return UserProfile.Retrieve().registrationData.nativeLanguage != SolvoVia.Dictionaries.Language.NULL;
             }
         }
 

@@ -61,7 +61,7 @@ namespace Mobile.Core.ViewModel.Practice
         {
             get
             {
-                return ExerciseSession.exerciseSessionResult == SolvoVia.ExerciseSessionResult.noAnswer;
+                return ExerciseSession.exerciseSessionResult == SolvoVia.ExerciseSessionResult.USER_DIDNT_KNOW_LEARNING_ITEM;
             }
         }
 
@@ -92,7 +92,7 @@ namespace Mobile.Core.ViewModel.Practice
         public async Task UserKnewLearningItem()
         {
             await PracticeSession.ApplyExerciseResult(
-                ExerciseSession, SolvoVia.ExerciseSessionResult.correct);
+                ExerciseSession, SolvoVia.ExerciseSessionResult.USER_KNEW_LEARNING_ITEM);
         }
     }
 }

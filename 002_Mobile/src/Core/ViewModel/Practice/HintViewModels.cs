@@ -364,7 +364,7 @@ namespace Mobile.Core.ViewModel.Practice
         {
             var hintTranslations = Model.translations;
             var translations = new List<Translation>();
-            var myLanguages = MobileBackend.UserData.UserProfile.GetUserLanguages(MobileBackend.UserData.UserProfile.LanguageType.Native).ToList();
+            var myLanguages = MobileBackend.UserData.UserProfile.GetUserLanguages(MobileBackend.UserData.UserProfile.LanguageType.ONLY_PURCHASED).ToList();
             for (int i = 0; i < myLanguages.Count; i++)
             {
                 if (!hintTranslations.ContainsKey(myLanguages[i]))
@@ -376,7 +376,7 @@ namespace Mobile.Core.ViewModel.Practice
                 translations.Add(translation);
             }
 
-            var translatoinsVM = new TranslationsViewModel(null, SolvoVia.Dictionaries.Language.English, translations);
+            var translatoinsVM = new TranslationsViewModel(null, SolvoVia.Dictionaries.Language.ENGLISH, translations);
             await translatoinsVM.FetchAsync();
 
             return translatoinsVM;

@@ -97,9 +97,9 @@ namespace Mobile.Core.ViewModel.Practice
         {
             switch (hint)
             {
-                case SolvoVia.UserData.UserDefaultHint.Translate:
+                case SolvoVia.UserData.UserDefaultHint.Translation:
                     return typeof(TranslationHintViewModel);
-                case SolvoVia.UserData.UserDefaultHint.Define:
+                case SolvoVia.UserData.UserDefaultHint.Definition:
                     return typeof(DefinitionHintViewModel);
             }
 

@@ -39,7 +39,7 @@ namespace Mobile.Core.ViewModel.Practice
 
         public ExerciseSession CurrentExerciseSession { get; set; }
 
-        public UiExerciseType CurrentExerciseType => CurrentExerciseSession?.exerciseType ?? UiExerciseType.GapSentence;
+        public UiExerciseType CurrentExerciseType => CurrentExerciseSession?.exerciseType ?? UiExerciseType.GAP_EXERCISE;
 
         public bool IsAndroid { get; set; }
 
@@ -318,25 +318,25 @@ namespace Mobile.Core.ViewModel.Practice
 
         public bool IsForceFinished => CurrentExerciseSession == null;
 
-        public bool IsSensePresentation => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.SensePresentation;
+        public bool IsSensePresentation => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.SENSE_CARD_PRESENTATION;
 
-        public bool IsSenseEasy => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.SenseEasy;
+        public bool IsSenseEasy => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.SENSE_CARD_EASY;
 
-        public bool IsSenseNormal => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.SenseNormal;
+        public bool IsSenseNormal => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.SENSE_CARD_NORMAL;
 
-        public bool IsTapTheWord => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.SensePresentationScramble;
+        public bool IsTapTheWord => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.TAP_THE_WORD;
 
-        public bool IsGapExercise => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.GapSentence;
+        public bool IsGapExercise => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.GAP_EXERCISE;
 
         public bool IsActivation => IsTapTheWord || IsSensePresentation;
 
-        public bool IsDragAndDrop => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.DragAndDrop;
+        public bool IsDragAndDrop => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.DRAG_AND_DROP;
 
         public bool IsMultipleChoice => CurrentExerciseSession != null &&
-                                       (CurrentExerciseSession.exerciseType == UiExerciseType.MultipleChoice ||
-                                       CurrentExerciseSession.exerciseType == UiExerciseType.MultipleChoiceImage);
+                                       (CurrentExerciseSession.exerciseType == UiExerciseType.MULTIPLE_CHOICE ||
+                                       CurrentExerciseSession.exerciseType == UiExerciseType.MULTIPLE_CHOICE_AUDIO_PROMPT);
 
-        public bool IsImageDistractors => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.ImageDistractors;
+        public bool IsImageDistractors => CurrentExerciseSession != null && CurrentExerciseSession.exerciseType == UiExerciseType.PICTURE_MULTIPLE_CHOICE;
 
         public bool IsActivatedCorrectAnswer
             => CurrentExerciseSession != null && CurrentExerciseSession.IsCorrectAnswerIgnoreCase(ActivationInputWordIndex);
@@ -835,7 +835,7 @@ namespace Mobile.Core.ViewModel.Practice
 
         void InitImageDistractions()
         {
-            if (CurrentExerciseType != UiExerciseType.ImageDistractors)
+            if (CurrentExerciseType != UiExerciseType.PICTURE_MULTIPLE_CHOICE)
                 return;
             
             var imageDistractors = CurrentExercise as PictureMultipleChoiceExercise;
@@ -853,8 +853,8 @@ namespace Mobile.Core.ViewModel.Practice
 
         void InitMultipleChoiceList()
         {
-            if (CurrentExerciseType != UiExerciseType.MultipleChoice
-                && CurrentExerciseType != UiExerciseType.MultipleChoiceImage)
+            if (CurrentExerciseType != UiExerciseType.MULTIPLE_CHOICE
+                && CurrentExerciseType != UiExerciseType.MULTIPLE_CHOICE_AUDIO_PROMPT)
                 return;
 
             // The correct answer is added to the distractor options before shuffling, so the
@@ -866,7 +866,7 @@ namespace Mobile.Core.ViewModel.Practice
 
         void InitDragAndDropSnippets()
         {
-            if (CurrentExerciseType != UiExerciseType.DragAndDrop)
+            if (CurrentExerciseType != UiExerciseType.DRAG_AND_DROP)
                 return;
 
             // A second shuffle is tried if the first kept the original order, so the puzzle

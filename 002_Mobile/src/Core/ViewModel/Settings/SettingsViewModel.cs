@@ -95,7 +95,7 @@ namespace Mobile.Core.ViewModel.Settings
                     // If English is the last language, the item before it keeps its ", "
                     // separator, because the check uses the index rather than the count of names
                     // kept.
-                    if (ShowPrefferableEnglish && userLanguages[i].Type == SolvoVia.Dictionaries.Language.EN)
+                    if (ShowPrefferableEnglish && userLanguages[i].Type == SolvoVia.Dictionaries.Language.ENGLISH)
                     {
                         continue;
                     }
