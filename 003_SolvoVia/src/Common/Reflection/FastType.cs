@@ -332,8 +332,10 @@ namespace SolvoVia.Common.Reflection
         {
             get
             {
+                // .NET Core collections have two copy constructors (Dictionary takes an IDictionary
+                // or an IEnumerable of pairs); either copies, so the first is taken.
                 return
-                    GetConstructors().VerifySingleOrDefault(
+                    GetConstructors().FirstOrDefault(
                         c =>
                             c.GetParameters().Length == 1 &&
                             c.GetParameters()[0].ParameterType.GetTypeInfo().IsAssignableFrom(impl));
