@@ -23,6 +23,7 @@ namespace SolvoVia.Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), "SolvoVia.Tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) => Directory.Delete(folder, true);
             Logger.Initialize(new DiscardingLogWriter());
             var platform = new TestPlatform();
             instance = platform;
