@@ -95,7 +95,7 @@ namespace Mobile.Statistics
                     // Every day in a month adds one data point, but only the first of them gets
                     // the month name as its title; the rest get blank titles, so ChartData and
                     // ChartTitles stay the same length.
-                    LastStatistics.GroupBy(p => p.date.Month)
+                    LastStatistics.GroupBy(p => new { p.date.Year, p.date.Month })
                                   .Select(g => g.ToList())
                                   .ToList()
                                   .ForEach(
