@@ -16,8 +16,6 @@ namespace SolvoVia.Tests
             + "{\"$type\":\"SolvoVia.CoreFeedbackApi+PictureHint, SolvoVia\",\"imageFileName\":\"cat.png\",\"name\":\"Picture\"},"
             + "{\"$type\":\"SolvoVia.CoreFeedbackApi+FirstLetterHint, SolvoVia\",\"firstLetters\":\"c\",\"cost\":3,\"name\":\"First letter\"}]}";
 
-        const string registrationJson = "{\"userId\":\"u-1\",\"name\":\"ann\",\"login\":\"ann@example.org\",\"firstName\":\"Ann\",\"lastName\":\"Lee\",\"nativeLanguage\":\"GERMAN\",\"doubleOptIn\":true}";
-
         public JsonTests()
         {
             _ = TestPlatform.Root;
@@ -49,16 +47,30 @@ namespace SolvoVia.Tests
         [Fact]
         public void DiffCarriesOnlyChangedMembersAndUpdatesAnOldCopy()
         {
-            var old = Json.Deserialize<UserProfileData.RegistrationData>(registrationJson);
-            var updatedJson = registrationJson.Replace("\"Lee\"", "\"Li\"").Replace("\"ann\"", "\"annie\"");
-            var updated = Json.Deserialize<UserProfileData.RegistrationData>(updatedJson);
+            var old = Json.Deserialize<ExerciseSession>(sessionJson);
+            var updated = Json.Deserialize<ExerciseSession>(sessionJson.Replace("\"filledStars\":3", "\"filledStars\":1").Replace("\"attemptCount\":1", "\"attemptCount\":2"));
 
             var diff = Json.CreateDiff(old, updated);
-            var copy = Json.Deserialize<UserProfileData.RegistrationData>(registrationJson);
+            var copy = Json.Deserialize<ExerciseSession>(sessionJson);
             Json.PopulateFromDiff(copy, diff);
 
-            Assert.Equal(new[] { "lastName", "name" }, JObject.Parse(diff).Properties().Select(p => p.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "attemptCount", "filledStars" }, JObject.Parse(diff).Properties().Select(p => p.Name).OrderBy(n => n));
+            Assert.Equal((1, 2), (copy.filledStars, copy.attemptCount));
             Assert.Equal(Json.Serialize(updated), Json.Serialize(copy));
+        }
+
+        [Fact]
+        public void ExerciseReadTwiceIsEqualWithEqualHashes()
+        {
+            const string exerciseJson = "{\"learningItemId\":\"oald-1\",\"words\":[{\"text\":\"cat\",\"separator\":\"\"}],\"options\":[\"cat\",\"dog\"],\"correctOption\":\"cat\"}";
+
+            var first = Json.Deserialize<MultipleChoiceExercise>(exerciseJson);
+            var second = Json.Deserialize<MultipleChoiceExercise>(exerciseJson);
+            var other = Json.Deserialize<MultipleChoiceExercise>(exerciseJson.Replace("\"text\":\"cat\"", "\"text\":\"cats\""));
+
+            Assert.Equal(first, second);
+            Assert.Equal(first.GetHashCode(), second.GetHashCode());
+            Assert.NotEqual(first, other);
         }
     }
 }

@@ -9,8 +9,7 @@ namespace SolvoVia.Tests
     /// <summary>
     /// Resource files travel gzip-compressed (and Rijndael-encrypted); the download
     /// (MobileResourceDownload) reads them back through AlpCrypto.Decrypt and then
-    /// Compression.Decompress. The cipher is left out here: AlpCrypto's key is 33 bytes long,
-    /// which BouncyCastle's Rijndael refuses.
+    /// Compression.Decompress.
     /// </summary>
     public class ResourcePackingTests
     {
@@ -27,13 +26,13 @@ namespace SolvoVia.Tests
         [InlineData(0)]
         [InlineData(1)]
         [InlineData(300000)] // several of TransformingStream's 64 KiB reads
-        public void CompressedResourceDecompressesToTheSameBytes(int size)
+        public void PackedResourceUnpacksToTheSameBytes(int size)
         {
             var text = string.Concat(Enumerable.Range(0, size / 20 + 1).Select(i => "sense" + i + "|Grüße\t" + (i * 7919 % 1000) + "\n"));
             var plain = Encoding.UTF8.GetBytes(text).Take(size).ToArray();
 
-            var packed = ReadAll(new MemoryStream(plain).Compress());
-            var unpacked = ReadAll(new MemoryStream(packed).Decompress());
+            var packed = ReadAll(new MemoryStream(plain).Compress().Encrypt());
+            var unpacked = ReadAll(new MemoryStream(packed).Decrypt().Decompress());
 
             Assert.Equal(plain, unpacked);
             Assert.True(size < 1000 || packed.Length < plain.Length / 2);

@@ -144,7 +144,7 @@ namespace SolvoVia.Common
 		static BufferedBlockCipher GetCypher(bool forEncryption)
 		{
 			var cipher = new PaddedBufferedBlockCipher(new RijndaelEngine(256));
-			var key = new KeyParameter(password.ToUtfBytes());
+			var key = new KeyParameter(password.ToUtfBytes(false));
 			cipher.Init(forEncryption,key);
 			return cipher;
 		}

@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using SolvoVia.Common.Reflection;
 
 namespace SolvoVia.Common.Utils
@@ -49,20 +51,18 @@ namespace SolvoVia.Common.Utils
         }
 
         /// <summary>
-        /// A copy of newValue in which the fields that equal oldValue's are left at their defaults,
-        /// so that serializing it without defaults gives only what changed.
+        /// The members that JSON carries and that differ between the two values, under their JSON
+        /// names with their new values; populating the old value from it gives the new one.
         /// </summary>
-        public static object Diff<TValue>(TValue oldValue, TValue newValue)
+        public static Dictionary<string, object> Diff<TValue>(TValue oldValue, TValue newValue)
         {
-            if (oldValue == null || newValue == null || oldValue.GetType() != newValue.GetType())
-                return newValue;
-
-            var diff = Platform.CreateUninitializedObject(newValue.GetType());
-            foreach (var field in newValue.GetFastType().GetAllInstanceFields())
+            var contract = (JsonObjectContract) Json.serializationSettings.GetSerializer(null).ContractResolver.ResolveContract(newValue.GetType());
+            var diff = new Dictionary<string, object>();
+            foreach (var property in contract.Properties.Where(p => !p.Ignored && p.Readable))
             {
-                var value = field.GetValue(newValue);
-                if (!ValueEquals(field.GetValue(oldValue), value))
-                    field.SetValue(diff, value);
+                var value = property.ValueProvider.GetValue(newValue);
+                if (!ValueEquals(property.ValueProvider.GetValue(oldValue), value))
+                    diff[property.PropertyName] = value;
             }
             return diff;
         }
@@ -87,6 +87,8 @@ namespace SolvoVia.Common.Utils
                 return true;
             if (value1 == null || value2 == null)
                 return false;
+            if (!(value1 is string) && !(value1 is IEnumerable) && !value1.GetFastType().DefinesHashCode())
+                return ReflectionEquals(value1, value2);
             if (value1 is string || !(value1 is IEnumerable) || !(value2 is IEnumerable))
                 return value1.Equals(value2);
             var items2 = ((IEnumerable) value2).Cast<object>().ToList();
@@ -98,6 +100,8 @@ namespace SolvoVia.Common.Utils
         {
             if (value == null)
                 return 0;
+            if (!(value is string) && !(value is IEnumerable) && !value.GetFastType().DefinesHashCode())
+                return ReflectionHashCode(value);
             if (value is string || !(value is IEnumerable))
                 return value.GetHashCode();
             unchecked
