@@ -107,7 +107,7 @@ namespace Android.Core
 			{
 				// On an RPC error the loader is not dismissed here, but the alpha values below are
 				// still applied from whatever subscription state exists.
-				Utils.HandleManagedErrorAndCreateDialog(Activity, e);
+				Utils.HandleManagedErrorAndCreateDialog(Activity, e, null, CommonResources.ButtonText.Ok);
 			}
 
 			// Unavailable actions are drawn at 40% opacity; available ones at full opacity.

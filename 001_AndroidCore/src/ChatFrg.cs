@@ -13,7 +13,7 @@ using Android.Core.Sources;
 using Android.Core.Sources.Base;
 using Android.Core.Sources.Utils;
 using Mobile.Chat;
-using Mobile.Tools.Localized.German;
+using static Mobile.Tools.Localized.German;
 using Mobile.ViewModel;
 using MobileBackend.TeacherSupportApi;
 using System;
@@ -24,6 +24,8 @@ using SolvoVia.Common;
 using SolvoVia.TeacherSupportApi;
 using Android.Core.Sources.Screens.Practice;
 using Mobile.Interface;
+using Chat = Mobile.Tools.Localized.German.Chat;
+using Message = MobileBackend.TeacherSupportApi.Message;
 
 namespace Android.Core
 {
@@ -500,23 +502,23 @@ namespace Android.Core
 				RecyclerView.ViewHolder holder = null;
 				switch (viewType)
 				{
-					case ChatMessageType.ContactMessage:
-					case ChatMessageType.TeacherMessage:
+					case ChatMessageType.IncomingMessage:
+					case ChatMessageType.IncomingSystemMessage:
 						holder = new IncomingMessageViewHolder
 						(LayoutInflater.From(parent.Context).
 						Inflate(Resource.Layout.incoming_message_row, parent, false));
 						break;
-					case ChatMessageType.ClientMessage:
+					case ChatMessageType.OutgoingMessage:
 						holder = new OutgoingMessageViewHolder
 						(LayoutInflater.From(parent.Context).
 						Inflate(Resource.Layout.outgoing_message_row, parent, false));
 						break;
-					case ChatMessageType.ContactPicture:
+					case ChatMessageType.IncomingImage:
 						holder = new IncomingImageMessageViewHolder
 						(LayoutInflater.From(parent.Context).
 						Inflate(Resource.Layout.incoming_image_row, parent, false));
 						break;
-					case ChatMessageType.ClientPicture:
+					case ChatMessageType.OutgoingImage:
 						holder = new OutgoingImageMessageViewHolder
 						(LayoutInflater.From(parent.Context).
 						Inflate(Resource.Layout.outgoing_image_row, parent, false));

@@ -4,7 +4,7 @@ using Android.Content;
 using Android.Core.Sources.Utils;
 using Android.Widget;
 using Android.Views;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 
 namespace Android.Core
 {

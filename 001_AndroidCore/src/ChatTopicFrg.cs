@@ -126,7 +126,7 @@ namespace Android.Core
 			{
 				await ChatTypeViewModel.UpdateSubscriptions();
 			}
-			catch (Exception e) { Utils.HandleManagedErrorAndCreateDialog(Activity, e); }
+			catch (Exception e) { Utils.HandleManagedErrorAndCreateDialog(Activity, e, null, Mobile.Core.Tools.CommonResources.ButtonText.Ok); }
 
 			await ViewModel.FetchAsync();
 

@@ -9,7 +9,7 @@ using Android.Support.V4.View;
 using Android.Views;
 using Android.Widget;
 using Mobile.Chat;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using Microsoft.AppCenter.Crashes;
 
 namespace Android.Core

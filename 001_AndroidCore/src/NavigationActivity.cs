@@ -14,7 +14,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Core.Sources;
 using Android.Core.Sources.Base;
-using Android.Core.Sources.Screens.Login;
 using Android.Core.Sources.Utils;
 using Android.Core.Sources.Widgets;
 using Mobile.Tools;

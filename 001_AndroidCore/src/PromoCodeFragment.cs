@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.OS;
 using Android.Support.V4.App;
 using Android.Support.V7.Widget;
@@ -10,9 +11,7 @@ using Android.Widget;
 using Android.Core.Sources.Base;
 using Android.Core.Sources.Utils;
 using Mobile.Tools;
-using Mobile.Tools.Authorization;
-using Mobile.Tools.Preferences;
-using CommonToolsSource;
+using static Mobile.Tools.Preferences;
 
 namespace Android.Core
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Util;
@@ -67,8 +68,8 @@ namespace Android.Core
             BadgeTextView.Visibility = ViewStates.Gone;
 
             // Both inner views are marked so they are left out of tap handling.
-            BadgeTextView.MarkAsTapIgnored();
-            ButtonTextView.MarkAsTapIgnored();
+            TapWordController.MarkAsTapIgnored(BadgeTextView);
+            TapWordController.MarkAsTapIgnored(ButtonTextView);
         }
 
         /// <summary>

@@ -120,5 +120,19 @@ namespace SolvoVia
             { "yo", Language.YORUBA },
             { "zu", Language.ZULU }            
         };
+
+        /// <summary>
+        /// The short code shown beside a language name: the first code that maps to it here, so
+        /// ENGLISH gives "en". A language without a code, such as NULL, gives an empty string.
+        /// </summary>
+        public static string ToShortString(Language language)
+        {
+            foreach (var pair in languageIsoCodesToJallatiaMap)
+            {
+                if (pair.Value == language)
+                    return pair.Key;
+            }
+            return string.Empty;
+        }
     }
 }

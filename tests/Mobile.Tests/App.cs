@@ -26,6 +26,8 @@ namespace Mobile.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(configFile));
             // Sign-up's length rule for passwords is on, as a branding can ask.
             System.IO.File.WriteAllText(configFile, "{\"branding\": {\"registration\": {\"registrationType\": \"NORMAL\"}, \"mobile\": {\"registration\": {\"requiresCharacterNumber\": true}}}}");
+            // The configuration is downloaded already, for this version of the app.
+            System.IO.File.WriteAllText(Path.Combine(DataFolder, "resources_status"), SolvoVia.Common.Platform.versionString);
             await PlatformImplementation.Initialize(() => PublisherBranding.Get(BRANDING), e => throw e,
                 new PlatformSettings("http://127.0.0.1:9/", DataFolder));
             Application.Current.InitTarget(PublisherBranding.Get(BRANDING));

@@ -39,6 +39,7 @@ namespace MobileBackend.Tests
             var configFolder = Path.Combine(dataFolder, PublisherBranding.PUBLISHER_CONFIGURATIONS_PATH);
             Directory.CreateDirectory(configFolder);
             File.WriteAllText(Path.Combine(configFolder, BRANDING + ".json"), BRANDING_JSON);
+            File.WriteAllText(Path.Combine(dataFolder, "resources_status"), SolvoVia.Common.Platform.versionString);
             // The downloaded coursebook content, here with no coursebooks.
             Directory.CreateDirectory(Path.Combine(dataFolder, "TextDb/SubjectContent", BRANDING));
             File.WriteAllText(Path.Combine(dataFolder, "TextDb/SubjectContent", BRANDING, "documents.text"), "");

@@ -19,6 +19,7 @@ namespace SolvoVia.Tests
             var folder = Path.Combine(Path.GetTempPath(), "SolvoVia.Tests-" + Guid.NewGuid().ToString("N"));
             AppDomain.CurrentDomain.ProcessExit += (sender, args) => Directory.Delete(folder, true);
             Write(folder, new ResourceName(PublisherBranding.PUBLISHER_CONFIGURATIONS_PATH + BRANDING + ".json"), "{\"branding\": {\"mobile\": {}}}");
+            Write(folder, new ResourceName("resources_status"), Platform.versionString);
             PlatformImplementation.Initialize(() => PublisherBranding.Get(BRANDING), e => throw e,
                 new PlatformSettings("http://127.0.0.1:9/", folder)).Wait();
             return folder;

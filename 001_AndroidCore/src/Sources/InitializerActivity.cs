@@ -3,34 +3,24 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Android.Core.Sources.Adapters;
-using Android.Core.Sources.Fragments;
 using Android.Support.V7.Widget;
 using Android.Support.V7.App;
 using Android.Support.V4.App;
 using System;
 using Android.Core.Sources.Screens.Dictionary;
-using Android.Core.Sources.Aux;
-using Android.Core.Sources.Screens.Video;
 using Android.Support.V4.View;
 using Android.Graphics;
 using Dialog = Android.App.Dialog;
 using Android.Content;
-using Android.Core.Sources.Components.Progress;
 using Android.Support.V7.Widget.Helper;
 using Android.Core.Sources.Screens;
-using Android.Core.Sources.Interfaces;
 using Java.Lang;
 using Android.Media;
-using Android.Core.Sources.Screens.TestsBooster;
 using Fragment = Android.Support.V4.App.Fragment;
 using Android.Core.Sources.Utils;
 using Android.Text;
 using Mobile.Tools;
-using Android.Core.Sources.Screens.SplitScreen;
-using Android.Core.Sources.Screens.JarFruitOfTheDay;
 using Android.Core.Sources.Utils.Extension;
-using Android.Core.Sources.Screens.Sessions;
 using Exception = System.Exception;
 using String = System.String;
 
@@ -75,7 +65,7 @@ namespace Android.Core.Sources
             // mRoot is only assigned after mTapController is created, so a non-null root means the
             // controller exists. A consumed tap stops the event from reaching the normal view
             // dispatch.
-            if (mRoot != null && Preferences.IsTapAWordEnabled()
+            if (mRoot != null && Mobile.Tools.Preferences.IsTapAWordEnabled()
                 && mTapController.DispatchTouchEvent(e, mRoot))
             {
                 return true;

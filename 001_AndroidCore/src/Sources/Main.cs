@@ -12,7 +12,7 @@ using JallatiaPlatform.Common;
 using MobileBackend.UserData;
 using Plugin.InAppBilling;
 using Android.Support.V4.App;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using Mobile.Tools;
 using Mobile.Intro;
 using System;
@@ -92,7 +92,7 @@ namespace Android.Core.Sources
         public string VoucherCode;
         public string DiscountMode;
 
-        public Unit PendingUnit { get; set; }
+        public MobileBackend.UserData.Unit PendingUnit { get; set; }
         public BookViewModel PendingPracticeBook { get; set; }
         public bool NavigateHome { get; set; }
         public static bool ShouldReloginLater;
@@ -266,7 +266,7 @@ namespace Android.Core.Sources
                                     .LeaveBreadcrumb(BreadcrumbsCollector.BreadcrumbAction.Event, "PlatformImplementation.Initialized!");
                 // The chat tab is included only when chat is enabled; all other tabs keep the same
                 // order.
-                if (Preferences.IsChatEnabled())
+                if (Mobile.Tools.Preferences.IsChatEnabled())
                 {
                     Tab.SetupTabs(Tab.HOME_SCREEN, Tab.DICTIONARY, Tab.STATISTICS, Tab.CHAT, Tab.SETTINGS, Tab.CONTENT);
                 }

@@ -30,10 +30,9 @@ using MobileBackend;
 using System.Diagnostics;
 using Plugin.InAppBilling;
 using Plugin.InAppBilling.Abstractions;
-using Mobile.Tools.Localized;
-using Mobile.Core.Tools.CommonResources;
+using static Mobile.Tools.Localized;
+using static Mobile.Core.Tools.CommonResources;
 using SolvoVia.Common;
-using SolvoVia.Common.Api;
 using SolvoVia.Authentication.Server.Contracts;
 using Android.Core.Sources.Models;
 using Android.Core.Sources.Notification;
@@ -278,7 +277,7 @@ namespace Android.Core.Sources
             OnCreateRoutine(savedInstanceState);
 
             RetrieveUserProfileIfNull();
-            var vm = new StartUpViewModel(StartUpViewModel.RegistrationState.Firebase, StartUpViewModel.Icon.Firebase);
+            var vm = new StartUpViewModel();
             if (vm.ShowFirebaseScreen)
             {
                 StartFirebaseActivity();
@@ -389,7 +388,7 @@ namespace Android.Core.Sources
 
         public Task LoadBooks()
         {
-            mBooksViewModel = new BooksViewModel(BooksViewModel.BooksListType.Dashboard);
+            mBooksViewModel = new BooksViewModel(BooksViewModel.BooksListType.ActivatedOnly);
             return mBooksViewModel.FetchAsync();
         }
 

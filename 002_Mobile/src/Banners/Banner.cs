@@ -11,6 +11,10 @@ namespace Mobile.Banners
         WordsLimitExceeded,
         LightVersionDictionary,
         LockedDictionary,
-        LockedCourseBook
+        LockedCourseBook,
+        /// <summary>
+        /// Premium promotion; no position produces it yet and the branding has no unlock banner for it.
+        /// </summary>
+        PremiumPromo
     }
 }

@@ -130,6 +130,17 @@ namespace Mobile.Tools
             BannerSensesItemViewTapped,
             BannerLanguageSelectionViewTapped,
             BannerDictionaryViewTapped,
+
+            // Events the Android screens log under these names; they have no case in either
+            // switch, so they go out as select_content with the member name as parameter.
+            // Purchase screen opened from the dictionary list, the senses list and a coursebook's units
+            DictLList_AllFeatures_Tap,
+            SensesScreenBuyDictionaryTap,
+            PurchaseScreenOpenedAudioCoursesSingleBook,
+            // Personal dictionary sort dialog opened
+            DictLList_Sort,
+            // Logged after a successful sign-up, before the resources download
+            TUTORIAL_START,
         }
 
         #region Protected properties

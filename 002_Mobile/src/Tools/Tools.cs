@@ -243,6 +243,11 @@ namespace Mobile.Tools
         }
 
         public static Color GreenSummary = Color.FromRGB(109, 163, 77);
+        /// <summary>
+        /// The statistics screens' on-track text and target line; the summary green, declared after
+        /// it so the copy is made once GreenSummary is set.
+        /// </summary>
+        public static Color OxfordGreen = GreenSummary;
 
         public static Color GrayLight = Color.FromRGB(244, 241, 233);
 

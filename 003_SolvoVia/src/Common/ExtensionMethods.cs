@@ -826,6 +826,15 @@ namespace SolvoVia.Common
 			return obj;
 		}
 
+		/// <summary>
+		/// Hands the value to the function and returns its result, so a transformation can follow a
+		/// member chain: count.Pipe(c => c + 1).
+		/// </summary>
+		public static TResult Pipe<TValue, TResult>(this TValue value, Func<TValue, TResult> function)
+		{
+			return function(value);
+		}
+
 		#region Task extensions
 
 		public static void SuppressUnhandledExceptions(this Task task, Action<Exception> exceptionHandler = null)

@@ -11,6 +11,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using MobileBackend.Common;
 using MobileBackend.Dictionary;
 using MobileBackend.ServerApi;
 using MobileBackend.UserData;
@@ -26,6 +27,7 @@ using SolvoVia.ServerApi;
 using SolvoVia.Synchronization;
 using SolvoVia.TeacherSupportApi;
 using SolvoVia.TeacherSupportApi.TelegramNew;
+using SolvoVia.UserData;
 using SolvoVia.Web;
 
 namespace JallatiaPlatform.Common
@@ -53,8 +55,9 @@ namespace JallatiaPlatform.Common
 
         /// <summary>
         /// Sets up the platform, the JSON settings and every RPC client from the settings, then opens
-        /// the user's profile for the branding that getTarget names. A failure goes to onError and
-        /// leaves the platform uninitialized.
+        /// the user's profile for the branding that getTarget names, once the branding's configuration
+        /// is downloaded (a failed download goes to onError and is retried). A failure goes to onError
+        /// and leaves the platform uninitialized.
         /// </summary>
         public static Task Initialize(Func<PublisherBranding> getTarget, Action<Exception> onError)
         {
@@ -66,7 +69,7 @@ namespace JallatiaPlatform.Common
             initialized = false;
             try
             {
-                await Task.Run(() =>
+                await Task.Run(async () =>
                 {
                     Directory.CreateDirectory(settings.dataFolder);
                     instance = new PlatformImplementation(getTarget);
@@ -75,6 +78,7 @@ namespace JallatiaPlatform.Common
                     Logger.Initialize(CreateLogWriter(Path.Combine(settings.dataFolder, LOG_FILE), false));
                     Json.SetBinderSettings(() => new JsonSerializerSettings {SerializationBinder = Json.JallatiaSerializationBinder.instance});
                     CreateClients(settings.serverUrl);
+                    await MobileResourceDownload.Initial.DownloadPublisherConfig(getTarget(), onError).ConfigureAwait(false);
                     UserProfile.Initialize(getTarget(), Path.Combine(settings.dataFolder, USER_DATA_FILE));
                 }).ConfigureAwait(false);
                 initialized = true;
@@ -83,6 +87,20 @@ namespace JallatiaPlatform.Common
             {
                 onError(e);
             }
+        }
+
+        /// <summary>
+        /// Sets up the platform alone, for a process that serves the app rather than runs it:
+        /// threads, sockets, JSON, resources under resourcesFolder and a log, with no clients and no
+        /// user data.
+        /// </summary>
+        public static void InitializeServer(string resourcesFolder, string logFile)
+        {
+            instance = new PlatformImplementation(() => null);
+            type = PlatformType.None;
+            Platform.Initialize(new PlatformResourcesApi(resourcesFolder), Environment.ProcessorCount);
+            Logger.Initialize(CreateLogWriter(logFile, true));
+            Json.SetBinderSettings(() => new JsonSerializerSettings {SerializationBinder = Json.JallatiaSerializationBinder.instance});
         }
 
         private static void CreateClients(string serverUrl)
@@ -126,6 +144,8 @@ namespace JallatiaPlatform.Common
             header.Append("Content-Type: application/json; charset=UTF-8\r\n");
             header.Append($"Content-Length: {bodyBytes.Length}\r\n");
             header.Append("Connection: close\r\n");
+            if (JallatiaEnvironment.userId != null)
+                header.Append($"Jallatia-User-ID: {JallatiaEnvironment.userId}\r\n");
             foreach (var extraHeader in extraHeaders ?? new Dictionary<string, string>())
                 header.Append($"{extraHeader.Key}: {extraHeader.Value}\r\n");
             header.Append("\r\n");

@@ -1,10 +1,9 @@
-using Android.Core.Sources.Home;
 using Android.Core.Sources.Utils.Extension;
 using Android.OS;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 
 namespace Android.Core.Sources.Base
 {

@@ -11,7 +11,6 @@ using Android.Widget;
 using Android.Text;
 using Android.Text.Style;
 using SolvoVia.Common;
-using Android.Core.Sources.Screens.Login.Register;
 using Android.Core.Sources.Utils;
 using Mobile.Core.ViewModel.Downloads;
 using Mobile.Tools;

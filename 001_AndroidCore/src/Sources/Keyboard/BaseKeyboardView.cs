@@ -4,6 +4,7 @@ using System.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Runtime;

@@ -1,4 +1,4 @@
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 
 namespace Android.Core.Sources.Models
 {
@@ -12,16 +12,20 @@ namespace Android.Core.Sources.Models
             BADGES = 2
         }
 
+        public const int EXPERIENCE_TAB_INDEX = (int)TabId.EXPERIENCE;
+        public const int VALMETRA_TAB_INDEX = (int)TabId.VALMETRA;
+        public const int BADGES_TAB_INDEX = (int)TabId.BADGES;
+
         public static string GetTitleString(TabId tabId)
         {
             switch (tabId)
             {
                 case TabId.EXPERIENCE:
-                    return Statistics.ExperienceLabel;
+                    return Mobile.Tools.Localized.Statistics.ExperienceLabel;
                 case TabId.VALMETRA:
-                    return Statistics.ValmetraLabel;
+                    return Mobile.Tools.Localized.Statistics.ValmetraLabel;
                 case TabId.BADGES:
-                    return Statistics.BadgesLabel;
+                    return Mobile.Tools.Localized.Statistics.BadgesLabel;
                 default:
                     return "";
             }

@@ -5,7 +5,7 @@ using Android.Core.Sources.Screens.Settings;
 using Android.Core.Sources.Screens.Wizard;
 using Mobile.Core.Tools;
 using Mobile.Tools;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 
 namespace Android.Core.Sources.Models
 {
@@ -24,7 +24,7 @@ namespace Android.Core.Sources.Models
         /// </summary>
         public static readonly Tab HOME_SCREEN = new Tab(Resource.Drawable.home, "", typeof(HomeFrg));
         public static readonly Tab DICTIONARY = new Tab(Resource.Drawable.dictionary, CommonResources.Title.Dictionary, typeof(DictWordsListFrg));
-        public static readonly Tab STATISTICS = new Tab(Resource.Drawable.statistics, Statistics.ScreenTitle, typeof(StatisticsFrg));
+        public static readonly Tab STATISTICS = new Tab(Resource.Drawable.statistics, Mobile.Tools.Localized.Statistics.ScreenTitle, typeof(StatisticsFrg));
         public static readonly Tab SETTINGS = new Tab(Resource.Drawable.settings, Settings.ScreenTitle, typeof(SettingsFrg));
         /// <summary>
         /// Content reuses the settings title text.
@@ -38,7 +38,7 @@ namespace Android.Core.Sources.Models
         /// Positions follow array order and replace any earlier setup; each Tab is a shared static,
         /// so its Position changes for every holder.
         /// </summary>
-        public static void SetupTabs(Tab[] items)
+        public static void SetupTabs(params Tab[] items)
         {
             mTabs.Clear();
 

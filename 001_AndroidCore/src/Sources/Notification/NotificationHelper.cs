@@ -95,7 +95,7 @@ namespace Android.Core.Sources.Notification
             {
                 return;
             }
-            long millisecond = notificationDate.DateTimeToMillis();
+            long millisecond = Utils.Utils.DateTimeToMillis(notificationDate);
             var notificationIntent = new Intent(context, typeof(NotificationAlarmReceiver));
             // Static reminders use type 0 and others 1, so at most one shown notification per kind
             // exists at a time.

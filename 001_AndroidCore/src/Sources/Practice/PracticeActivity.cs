@@ -18,7 +18,7 @@ using Android.Graphics;
 using Mobile.Core.ViewModel.Practice;
 using SolvoVia;
 using Mobile.Core.ViewModel.Dictionary;
-using SolvoVia.CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi;
 using Mobile.Tools;
 using MobileBackend.UserData.Gamification;
 using Android.Support.V4.App;
@@ -78,10 +78,10 @@ namespace Android.Core.Sources.Practice
 
         private FrameLayout mContentFlipper;
         private TextView mScreenTitle;
-        private Animation mSlideInAnim;
-        private Animation mSlideOutAnim;
-        private Animation mAnimationShake;
-        private Animation mAnimationShakeVertical;
+        private Android.Views.Animations.Animation mSlideInAnim;
+        private Android.Views.Animations.Animation mSlideOutAnim;
+        private Android.Views.Animations.Animation mAnimationShake;
+        private Android.Views.Animations.Animation mAnimationShakeVertical;
         private View mSummaryContainer;
         private SenseViewModel mRidSenseModel;
 
@@ -166,7 +166,7 @@ namespace Android.Core.Sources.Practice
             return null;
         }
 
-        private void TranslateFlashCardContent(object sender, Animation.AnimationEndEventArgs e)
+        private void TranslateFlashCardContent(object sender, Android.Views.Animations.Animation.AnimationEndEventArgs e)
         {
             if (MainController.EditText == null) return;
 
@@ -260,20 +260,20 @@ namespace Android.Core.Sources.Practice
 
             if (mainApp.PendingUnit != null)
             {
-                fbNamespace = FirebaseEvent.PracticeSessionOpenedFromUnit;
+                fbNamespace = FirebaseEvent.StartPracticeFromUnit;
                 practiceModel = new PracticeViewModel(mainApp.PendingUnit);
             }
             else if (mainApp.PendingPracticeBook != null)
             {
                 fbNamespace = mainApp.PendingPracticeBook is PersonalDictionaryViewModel ?
-                    FirebaseEvent.PracticeSessionOpenedFromPersonalDictionary :
-                    FirebaseEvent.PracticeSessionOpenedFromHome;
+                    FirebaseEvent.StartPracticeFromHomePersonalDictionary :
+                    FirebaseEvent.StartPracticeFromHomeCoursebook;
 
                 practiceModel = new PracticeViewModel(mainApp.PendingPracticeBook);
             }
             else
             {
-                fbNamespace = FirebaseEvent.PracticeSessionOpenedFromPopUp;
+                fbNamespace = FirebaseEvent.StartPracticeFromHomeGeneral;
                 practiceModel = new PracticeViewModel();
             }
 
@@ -527,7 +527,7 @@ namespace Android.Core.Sources.Practice
             senseDetailsFrg.OnDismiss = async () =>
             {
                 var uiProgressStatus = await Model.GetCurrentExerciseSense.GetUiProgressStatus();
-                if (uiProgressStatus == UiProgressStatus.Available)
+                if (uiProgressStatus == UiProgressStatus.NOT_IN_PRACTICE)
                 {
                     HideFeedbackContainer();
                     await StartExerciseAsyncIfNeeded();
@@ -734,33 +734,33 @@ namespace Android.Core.Sources.Practice
 
                 switch (mode)
                 {
-                    case UiExerciseType.TapTheWordExercise:
+                    case UiExerciseType.TAP_THE_WORD:
                         SetUpActivationStyle();
                         break;
 
-                    case UiExerciseType.SingleChoiceGap:
-                    case UiExerciseType.MultipleChoiceGap:
+                    case UiExerciseType.MULTIPLE_CHOICE:
+                    case UiExerciseType.MULTIPLE_CHOICE_AUDIO_PROMPT:
                         await SetUpMuiltipleChoiceStyle();
                         break;
 
-                    case UiExerciseType.ImageDistractionExercise:
+                    case UiExerciseType.PICTURE_MULTIPLE_CHOICE:
                         await SetUpImageDistractorsStyle();
                         break;
 
-                    case UiExerciseType.DragAndDropDistractionExercise:
+                    case UiExerciseType.DRAG_AND_DROP:
                         await SetUpDragAndDropStyle();
                         break;
 
-                    case UiExerciseType.GapExercise:
+                    case UiExerciseType.GAP_EXERCISE:
                         SetUpPracticeStyle();
                         break;
 
-                    case UiExerciseType.Flashcard:
-                    case UiExerciseType.FlashcardEasy:
+                    case UiExerciseType.SENSE_CARD_NORMAL:
+                    case UiExerciseType.SENSE_CARD_EASY:
                         await SetUpFlashcardStyle();
                         break;
 
-                    case UiExerciseType.FlashcardActivation:
+                    case UiExerciseType.SENSE_CARD_PRESENTATION:
                         SetUpFlashcardActivationStyle();
                         OpenFlashcardActivation();
                         break;
@@ -775,7 +775,7 @@ namespace Android.Core.Sources.Practice
             {
                 MainController.Keyboard?.showCustomKeyboard(MainController.EditText);
 
-                if (mode == UiExerciseType.FlashcardEasy)
+                if (mode == UiExerciseType.SENSE_CARD_EASY)
                 {
                     await SetUpFlashcardStyle();
                 }
@@ -803,37 +803,37 @@ namespace Android.Core.Sources.Practice
 
             switch (MainController.CurrentMode)
             {
-                case UiExerciseType.TapTheWordExercise:
+                case UiExerciseType.TAP_THE_WORD:
                     mContentFlipper.AddView(MainController.GetPage(0, mContentFlipper));
                     break;
 
-                case UiExerciseType.GapExercise:
+                case UiExerciseType.GAP_EXERCISE:
                     mContentFlipper.AddView(MainController.GetPage(1, mContentFlipper));
                     Log.Debug(Tag, "## Content switched to "
-                    + (MainController.CurrentMode == UiExerciseType.GapExercise ? "GAP_SENTENCE" : "SENTENCE_ACTIVATION"));
+                    + (MainController.CurrentMode == UiExerciseType.GAP_EXERCISE ? "GAP_SENTENCE" : "SENTENCE_ACTIVATION"));
                     break;
 
-                case UiExerciseType.Flashcard:
-                case UiExerciseType.FlashcardEasy:
+                case UiExerciseType.SENSE_CARD_NORMAL:
+                case UiExerciseType.SENSE_CARD_EASY:
                     mContentFlipper.AddView(MainController.GetPage(2, mContentFlipper));
                     Log.Debug(Tag, "## Content switched to FLASHCARD");
                     break;
 
-                case UiExerciseType.FlashcardActivation:
+                case UiExerciseType.SENSE_CARD_PRESENTATION:
                     mContentFlipper.AddView(MainController.GetPage(3, mContentFlipper));
                     Log.Debug(Tag, "## Content switched to FLASHCARD_ACTIVATION");
                     break;
 
-                case UiExerciseType.DragAndDropDistractionExercise:
+                case UiExerciseType.DRAG_AND_DROP:
                     mContentFlipper.AddView(MainController.GetPage(4, mContentFlipper));
                     break;
 
-                case UiExerciseType.SingleChoiceGap:
-                case UiExerciseType.MultipleChoiceGap:
+                case UiExerciseType.MULTIPLE_CHOICE:
+                case UiExerciseType.MULTIPLE_CHOICE_AUDIO_PROMPT:
                     mContentFlipper.AddView(MainController.GetPage(5, mContentFlipper));
                     break;
 
-                case UiExerciseType.ImageDistractionExercise:
+                case UiExerciseType.PICTURE_MULTIPLE_CHOICE:
                     mContentFlipper.AddView(MainController.GetPage(6, mContentFlipper));
                     break;
             }
@@ -1044,7 +1044,7 @@ namespace Android.Core.Sources.Practice
 
         public async Task RemoveWordFromPracticeSession()
         {
-            FirebaseEventLogger.LogEvent(FirebaseEvent.RemoveWordOnPracticePress);
+            FirebaseEventLogger.LogEvent(FirebaseEvent.RemoveWordFromSensePresentationExercise);
             await Model.RemoveFromPractice();
             await StartExerciseAsyncIfNeeded();
         }
@@ -1052,7 +1052,7 @@ namespace Android.Core.Sources.Practice
         private void UpdateGiveUpHintVisibility()
         {
             //Flashcard
-            if (MainController.CurrentMode == UiExerciseType.Flashcard)
+            if (MainController.CurrentMode == UiExerciseType.SENSE_CARD_NORMAL)
             {
                 MainController.FlashcardViewHolder.GiveupHintIcon.Visibility = ViewStates.Visible;
             }
@@ -1160,7 +1160,7 @@ namespace Android.Core.Sources.Practice
             }
         }
 
-        private Animation SlideInBottomAnim()
+        private Android.Views.Animations.Animation SlideInBottomAnim()
         {
             if (mSlideInAnim != null) return mSlideInAnim;
 
@@ -1169,7 +1169,7 @@ namespace Android.Core.Sources.Practice
             return mSlideInAnim;
         }
 
-        private Animation SlideOutBottomAnim()
+        private Android.Views.Animations.Animation SlideOutBottomAnim()
         {
             if (mSlideOutAnim != null) return mSlideOutAnim;
 
@@ -1389,7 +1389,7 @@ namespace Android.Core.Sources.Practice
             // types are joined straight onto the next text.
             MainController.DragAndDropViewHolder.ResultTextView.Text +=
                 snippet.text +
-                ((snippet.type == SnippetType.EXERCISE) || (snippet.type == SnippetType.EXERCISE_CHALLENGE) ?
+                ((snippet.type == SnippetType.FULL_WORD) || (snippet.type == SnippetType.END) ?
                     " " : string.Empty);
 
             MainController.DragAndDropViewHolder.ResultTextView.Invalidate();
@@ -1491,7 +1491,7 @@ namespace Android.Core.Sources.Practice
             if (IsInGiveupState()) return;
 
             HintsController.UseGiveUpHint();
-            FirebaseEventLogger.LogEvent(FirebaseEvent.GiveUpPress);
+            FirebaseEventLogger.LogEvent(FirebaseEvent.ExerciseGiveUpTapped);
             DoGiveUp();
         }
 
@@ -1957,7 +1957,7 @@ namespace Android.Core.Sources.Practice
         {
             try
             {
-                FirebaseEventLogger.LogEvent(FirebaseEvent.FinishButtonPress);
+                FirebaseEventLogger.LogEvent(FirebaseEvent.PracticeClosed);
                 SetLoading(true);
 
                 await Model.CancelSession();
@@ -1979,7 +1979,7 @@ namespace Android.Core.Sources.Practice
         private void OnMicrophoneClick()
         {
             StartOrStopSpeechRecording();
-            FirebaseEventLogger.LogEvent(FirebaseEvent.PracticeOnMicrophonePress);
+            FirebaseEventLogger.LogEvent(FirebaseEvent.VoiceAnswer);
         }
 
         private void StartOrStopSpeechRecording()
@@ -2160,7 +2160,7 @@ namespace Android.Core.Sources.Practice
 
         private void OnSkipClick()
         {
-            FirebaseEventLogger.LogEvent(FirebaseEvent.PracticeSkipButtonPress);
+            FirebaseEventLogger.LogEvent(FirebaseEvent.ExerciseSkipped);
 
             Model.Skip();
             StartExerciseAsyncIfNeeded();
@@ -2443,7 +2443,7 @@ namespace Android.Core.Sources.Practice
                 translationServiceImageView.Visibility = string.IsNullOrEmpty(serviceImage) ? ViewStates.Gone : ViewStates.Visible;
                 if (!string.IsNullOrEmpty(serviceImage))
                 {
-                    ImageUtils.SetAdjustedBitmapFromFileOrFromCache(translationServiceImageView, serviceImage);
+                    ImageUtils.SetAdjustedBitmapFromFileOrFromCache(translationServiceImageView, serviceImage, false);
                 }
 
                 translationFlagImageView.SetImageDrawable(ImageUtils.GetFlagDrawableByFilePathName(flagImage ?? string.Empty, translationFlagImageView.Context));

@@ -1,6 +1,7 @@
 using Android.Content;
 using Android.Core.Sources.Base;
 using Android.Core.Sources.Practice.Widgets;
+using Android.Core.Sources.Statistics;
 using Android.Core.Sources.Utils;
 using Android.Graphics;
 using Android.OS;
@@ -183,7 +184,7 @@ namespace Android.Core.Sources.Practice
             scrollableView.Scrolled += UpdateScrollButton;
             // Starting in Hidden makes the following call return early, since UpdateScrollButton
             // ignores a state equal to the current one.
-            currentScrollState = PracticeViewModel.ScrollButtonState.Hidden;
+            currentScrollState = PracticeViewModel.ScrollButtonState.None;
             UpdateScrollButton(currentScrollState);
         }
 
@@ -201,7 +202,7 @@ namespace Android.Core.Sources.Practice
             if (currentScrollState == state)
                 return;
 
-            if (state == PracticeViewModel.ScrollButtonState.Hidden)
+            if (state == PracticeViewModel.ScrollButtonState.None)
             {
                 scrollButton.Visibility = ViewStates.Gone;
                 // Hiding returns before currentScrollState is updated, so the field keeps the last
@@ -211,8 +212,8 @@ namespace Android.Core.Sources.Practice
 
             // One arrow image serves both directions: ShownDown turns it 180 degrees, otherwise it
             // points at 0.
-            scrollButton.Rotation = state == PracticeViewModel.ScrollButtonState.ShownDown ? 180 : 0;
-            scrollButton.SetVisibilityWithAnimation(state != PracticeViewModel.ScrollButtonState.Hidden, null);
+            scrollButton.Rotation = state == PracticeViewModel.ScrollButtonState.Down ? 180 : 0;
+            scrollButton.SetVisibilityWithAnimation(state != PracticeViewModel.ScrollButtonState.None, null);
             scrollButton.Invalidate();
             currentScrollState = state;
         }

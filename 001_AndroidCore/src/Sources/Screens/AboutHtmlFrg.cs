@@ -104,11 +104,11 @@ namespace Android.Core.Sources.Screens
         {
             switch (type)
             {
-                case AboutTableType.Logo:
+                case AboutTableType.Undefined:
                     return Resource.Drawable.logo;
-                case AboutTableType.WhatsNew:
+                case AboutTableType.WhatsNewItem:
                     return Resource.Drawable.whats_new_large;
-                case AboutTableType.Copyright:
+                case AboutTableType.ImpressumItem:
                     return Resource.Drawable.copyright_large;
                 default:
                     // Any type other than these three throws, so each new AboutTableType needs a

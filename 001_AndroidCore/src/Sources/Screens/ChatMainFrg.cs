@@ -5,16 +5,12 @@ using Android.Widget;
 using Android.App;
 using Android.Content;
 using Android.Runtime;
-using AndroidApp.Sources.Screens.Chat;
-using Android.Core.Sources.Base.Helpers;
 using Android.Core.Sources.Screens.Chat;
 using Android.Support.V4.App;
-using SolvoVia.Core;
-using SolvoVia.Core.Models;
 using SolvoVia.TeacherSupportApi;
 using Mobile;
 using Mobile.Chat;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using Android.Core.Sources.Base;
 
 namespace Android.Core.Sources.Screens

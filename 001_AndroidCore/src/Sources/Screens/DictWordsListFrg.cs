@@ -266,20 +266,20 @@ namespace Android.Core.Sources.Screens
         {
             if (sender == ListReverseTabButton)
             {
-                Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictLList_Reverse);
-                cardListModel.CurrentMode = CardListViewModel.DictionaryListMode.ReverseCards;
+                Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictionaryReversePracticeTabTapped);
+                cardListModel.CurrentMode = CardListViewModel.DictionaryListMode.ReversePractice;
             }
 
             if (sender == ListExpandedTabButton)
             {
-                Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictLList_Expanded);
-                cardListModel.CurrentMode = CardListViewModel.DictionaryListMode.ExpandedDictionaryCards;
+                Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictionaryExpandedTabTapped);
+                cardListModel.CurrentMode = CardListViewModel.DictionaryListMode.ExpandedList;
             }
 
             if (sender == ListPracticeTabButton)
             {
-                Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictLList_Practice);
-                cardListModel.CurrentMode = CardListViewModel.DictionaryListMode.LearningCards;
+                Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictionaryPracticeTabTapped);
+                cardListModel.CurrentMode = CardListViewModel.DictionaryListMode.Practice;
             }
 
             // The mode is copied to tabMode so the next LoadCardList keeps this tab instead of the
@@ -294,9 +294,9 @@ namespace Android.Core.Sources.Screens
 
         protected virtual void UpdateButtons()
         {
-            SetButtonMode(ListReverseTabButton, cardListModel.CurrentMode == CardListViewModel.DictionaryListMode.ReverseCards);
-            SetButtonMode(ListExpandedTabButton, cardListModel.CurrentMode == CardListViewModel.DictionaryListMode.ExpandedDictionaryCards);
-            SetButtonMode(ListPracticeTabButton, cardListModel.CurrentMode == CardListViewModel.DictionaryListMode.LearningCards);
+            SetButtonMode(ListReverseTabButton, cardListModel.CurrentMode == CardListViewModel.DictionaryListMode.ReversePractice);
+            SetButtonMode(ListExpandedTabButton, cardListModel.CurrentMode == CardListViewModel.DictionaryListMode.ExpandedList);
+            SetButtonMode(ListPracticeTabButton, cardListModel.CurrentMode == CardListViewModel.DictionaryListMode.Practice);
         }
 
         /// <summary>
@@ -542,8 +542,8 @@ namespace Android.Core.Sources.Screens
 
         private View mNothingFoundView;
         TextView labelCheckSpelling;
-        protected Animation mAnimationOutTop;
-        protected Animation mAnimationInTop;
+        protected Android.Views.Animations.Animation mAnimationOutTop;
+        protected Android.Views.Animations.Animation mAnimationInTop;
         private DictionaryViewModel mDictModel;
         private View mRootView;
 
@@ -701,7 +701,7 @@ namespace Android.Core.Sources.Screens
                 mDictModel = CreateDictionaryModel();
             }
 
-            if (mDictModel.GetFilterMode == DictionaryViewModel.FilterMode.Dictionary || IsTapAnyWord)
+            if (mDictModel.GetFilterMode == DictionaryViewModel.FilterMode.None || IsTapAnyWord)
             {
                 FilterIcon.Visibility = ViewStates.Gone;
                 return;
@@ -748,7 +748,7 @@ namespace Android.Core.Sources.Screens
                     return;
                 }
 
-                Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictLList_LangChange_Tap);
+                Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictionaryLanguageSelectorTapped);
                 mLanguageSelectionDialog.IsShown = true;
                 Utils.Utils.HideKeyboard(View);
                 mLanguageSelectionDialog.Show(FragmentManager, null);
@@ -1106,9 +1106,9 @@ namespace Android.Core.Sources.Screens
                 return;
             }
 
-            if (Mobile.Banners.FreemiumBannerViewModel.BannerNeeded(Mobile.Banners.BannerPosition.AddToPractice, new DictionaryDescription(SolvoVia.Dictionary.DictionaryName.Jallatia)))
+            if (Mobile.Banners.FreemiumBannerViewModel.BannerNeeded(Mobile.Banners.BannerPosition.SensesScreen_Bottom, new DictionaryDescription(SolvoVia.Dictionary.DictionaryName.Jallatia)))
             {
-                var model = Mobile.Banners.FreemiumBannerViewModel.Create(Mobile.Banners.BannerPosition.PracticeSession, new AddToPracticeDescription(), "", "");
+                var model = Mobile.Banners.FreemiumBannerViewModel.Create(Mobile.Banners.BannerPosition.SensesScreen_Bottom, new AddToPracticeDescription(), "", "");
                 model.PurchaseDescription = new DictionaryDescription(SolvoVia.Dictionary.DictionaryName.Jallatia);
                 Banner.SetFreemiumBannerModel(model);
                 Banner.Visibility = ViewStates.Visible;
@@ -1217,7 +1217,7 @@ namespace Android.Core.Sources.Screens
 
         private void ShowFiltersTooltip()
         {
-            if (Preferences.ShowDictionaryTopics())
+            if (Mobile.Tools.Preferences.ShowDictionaryTopics())
             {
                 OnboardingManager.NeedToShowTutorialPopup(new Onboarding.AndroidOnboardingItem(BaseOnboardingItem.Dictionary.TopicsButton, FilterIcon));
             }
@@ -1229,7 +1229,7 @@ namespace Android.Core.Sources.Screens
 
         private async void OnWordSelected(WordViewModel model)
         {
-            Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictLList_OpenCard);
+            Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictionarySearchResultTapped);
             mProgressBar.Visibility = ViewStates.Visible;
             if (model.IsBilingual)
             {
@@ -1271,7 +1271,7 @@ namespace Android.Core.Sources.Screens
             Dictionary.TapWordController.MarkAsTapIgnored(gtBottomText);
             Dictionary.TapWordController.MarkAsTapIgnored(gtInstructionText);
 
-            SetInstructionLabel(WordTranslateResult.Succes);
+            SetInstructionLabel(WordTranslateResult.Success);
 
             SetAutoDetectView();
 
@@ -1279,7 +1279,7 @@ namespace Android.Core.Sources.Screens
             {
                 // Swapping targets needs two target languages. With only one the touch does
                 // nothing.
-                if (mDictModel.SecondTargetLanguage == SolvoVia.Dictionaries.Language.Unknown)
+                if (mDictModel.SecondTargetLanguage == SolvoVia.Dictionaries.Language.NULL)
                 {
                     return;
                 }
@@ -1306,7 +1306,7 @@ namespace Android.Core.Sources.Screens
             ReloadGTTextView(gtTopText, mSearchView.Query);
             ReloadGTTextView(gtBottomText, mDictModel.TranslatedText);
 
-            SetInstructionLabel(string.IsNullOrEmpty(mDictModel.TranslatedText) ? WordTranslateResult.NotFound : WordTranslateResult.Succes);
+            SetInstructionLabel(string.IsNullOrEmpty(mDictModel.TranslatedText) ? WordTranslateResult.RequestWord : WordTranslateResult.Success);
 
             UpdateTranslationServiceImage();
         }
@@ -1314,22 +1314,22 @@ namespace Android.Core.Sources.Screens
         private void ReloadBottomFlags()
         {
             gtBottomSecondFlag.SetImageDrawable(Utils.ImageUtils.GetFlagDrawableByFilePathName(Language.GetFlagImagePath(mDictModel.TargetLanguage), Context));
-            gtBottomSecondFlag.Visibility = mDictModel.SecondTargetLanguage != SolvoVia.Dictionaries.Language.Unknown ? ViewStates.Visible : ViewStates.Gone;
-            gtBottomFirstFlag.SetImageDrawable(Utils.ImageUtils.GetFlagDrawableByFilePathName(Language.GetFlagImagePath(mDictModel.SecondTargetLanguage == SolvoVia.Dictionaries.Language.Unknown ? mDictModel.TargetLanguage : mDictModel.SecondTargetLanguage), Context));
-            gtBottomSwipeFlags.Visibility = mDictModel.SecondTargetLanguage == SolvoVia.Dictionaries.Language.Unknown ? ViewStates.Gone : ViewStates.Visible;
+            gtBottomSecondFlag.Visibility = mDictModel.SecondTargetLanguage != SolvoVia.Dictionaries.Language.NULL ? ViewStates.Visible : ViewStates.Gone;
+            gtBottomFirstFlag.SetImageDrawable(Utils.ImageUtils.GetFlagDrawableByFilePathName(Language.GetFlagImagePath(mDictModel.SecondTargetLanguage == SolvoVia.Dictionaries.Language.NULL ? mDictModel.TargetLanguage : mDictModel.SecondTargetLanguage), Context));
+            gtBottomSwipeFlags.Visibility = mDictModel.SecondTargetLanguage == SolvoVia.Dictionaries.Language.NULL ? ViewStates.Gone : ViewStates.Visible;
         }
 
         private void ReloadAutoDetecView()
         {
-            bool languageNotUnknown = mDictModel.UserInputLanguage != SolvoVia.Dictionaries.Language.Unknown;
+            bool languageNotUnknown = mDictModel.UserInputLanguage != SolvoVia.Dictionaries.Language.NULL;
             // Without a forced source language the label reads "AutoDetect (" plus the name when
             // the language is known, or just "AutoDetect". With a forced language only the name is
             // shown.
             var autoDetect = !mDictModel.ForcedSourceLanguage & languageNotUnknown ? Localized.Dictionary.AutoDetect + " (" : !mDictModel.ForcedSourceLanguage ? Localized.Dictionary.AutoDetect : string.Empty;
             gtADStartText.Text = autoDetect + Language.Create(mDictModel.UserInputLanguage).Name;
             gtADFlag.SetImageDrawable(Utils.ImageUtils.GetFlagDrawableByFilePathName(Language.GetFlagImagePath(mDictModel.UserInputLanguage), Context));
-            gtADEndText.Visibility = mDictModel.ForcedSourceLanguage || mDictModel.UserInputLanguage == SolvoVia.Dictionaries.Language.Unknown ? ViewStates.Invisible : ViewStates.Visible;
-            gtADFlag.Visibility = mDictModel.UserInputLanguage == SolvoVia.Dictionaries.Language.Unknown ? ViewStates.Gone : ViewStates.Visible;
+            gtADEndText.Visibility = mDictModel.ForcedSourceLanguage || mDictModel.UserInputLanguage == SolvoVia.Dictionaries.Language.NULL ? ViewStates.Invisible : ViewStates.Visible;
+            gtADFlag.Visibility = mDictModel.UserInputLanguage == SolvoVia.Dictionaries.Language.NULL ? ViewStates.Gone : ViewStates.Visible;
 
         }
 
@@ -1370,27 +1370,27 @@ namespace Android.Core.Sources.Screens
         private async Task UpdateTranslationServiceImage()
         {
             var imagePath = await mDictModel.GetServiceImageFile(Utils.Utils.GetDeviceScreenResulotion(Activity));
-            Utils.ImageUtils.SetAdjustedBitmapFromFileOrFromCache(translationServiceImageView, imagePath);
+            Utils.ImageUtils.SetAdjustedBitmapFromFileOrFromCache(translationServiceImageView, imagePath, false);
         }
 
-        private void SetInstructionLabel(WordTranslateResult result, SolvoVia.Dictionaries.Language language = SolvoVia.Dictionaries.Language.Unknown)
+        private void SetInstructionLabel(WordTranslateResult result, SolvoVia.Dictionaries.Language language = SolvoVia.Dictionaries.Language.NULL)
         {
-            gtInstructionText.SetBackgroundDrawable(result == WordTranslateResult.Succes ? Resources.GetDrawable(Resource.Drawable.yellow_rounded_greenbg_border) : Resources.GetDrawable(Resource.Drawable.yellow_rounded_border));
-            gtInstructionText.SetTextColor(result == WordTranslateResult.Succes ? Utils.ColorExtensions.ToAndroidColor(Mobile.Tools.Colors.Dictionary.GTInstructionTextColor) : Utils.ColorExtensions.ToAndroidColor(Mobile.Tools.Color.FromRGB(0, 0, 0, 255)));
+            gtInstructionText.SetBackgroundDrawable(result == WordTranslateResult.Success ? Resources.GetDrawable(Resource.Drawable.yellow_rounded_greenbg_border) : Resources.GetDrawable(Resource.Drawable.yellow_rounded_border));
+            gtInstructionText.SetTextColor(result == WordTranslateResult.Success ? Utils.ColorExtensions.ToAndroidColor(Mobile.Tools.Colors.Dictionary.GTInstructionTextColor) : Utils.ColorExtensions.ToAndroidColor(Mobile.Tools.Color.FromRGB(0, 0, 0, 255)));
             Utils.FontsUtil.applyCustomFont(gtInstructionText, Utils.FontsUtil.BaufraMedium);
 
             switch (result)
             {
-                case WordTranslateResult.Succes:
+                case WordTranslateResult.Success:
                     SetSuccesInstructionLabelState();
                     break;
-                case WordTranslateResult.NotFound:
+                case WordTranslateResult.RequestWord:
                     SetRequestWordInstructionLabelState();
                     break;
-                case WordTranslateResult.NeedAddLanguage:
+                case WordTranslateResult.AddToDictionary:
                     SetAddLanguageInstructionLabelState(language);
                     break;
-                case WordTranslateResult.NotSupportedLanguage:
+                case WordTranslateResult.NotSupported:
                     SetNotSupportedInstructionLabelState();
                     break;
             }
@@ -1413,7 +1413,7 @@ namespace Android.Core.Sources.Screens
             gtInstructionText.Text = instructionStr;
             // Highlights the language name at its first occurrence in the formatted string. This
             // assumes the localized template contains the name.
-            Utils.TextViewUtil.HighlightTextRangeWithAnimation(languageName, gtInstructionText, new Range(instructionStr.IndexOf(languageName), languageName.Length), SolvoVia.CoreFeedbackApi.Exercise.HighlightingColor.START_LL);
+            Utils.TextViewUtil.HighlightTextRangeWithAnimation(languageName, gtInstructionText, new Range(instructionStr.IndexOf(languageName), languageName.Length), SolvoVia.CoreFeedbackApi.Exercise.HighlightingColor.Red, null);
         }
 
         private void SetRequestWordInstructionLabelState()
@@ -1475,10 +1475,10 @@ namespace Android.Core.Sources.Screens
             var language = sender == gtTopText ? mDictModel.UserInputLanguage : mDictModel.TargetLanguage;
             MobileBackend.DictionaryApi.UiPattern uiPattern = null;
             var result = mDictModel.TryGetSense(word, language, out uiPattern);
-            Utils.TextViewUtil.HighlightTextRangeWithAnimation(word, sender, new Range(wordOffset, word.Length), result == WordTranslateResult.Succes ? SolvoVia.CoreFeedbackApi.Exercise.HighlightingColor.END_MM : SolvoVia.CoreFeedbackApi.Exercise.HighlightingColor.START_LL);
+            Utils.TextViewUtil.HighlightTextRangeWithAnimation(word, sender, new Range(wordOffset, word.Length), result == WordTranslateResult.Success ? SolvoVia.CoreFeedbackApi.Exercise.HighlightingColor.Green : SolvoVia.CoreFeedbackApi.Exercise.HighlightingColor.Red, null);
 
             SetInstructionLabel(result, language);
-            if (result == WordTranslateResult.Succes)
+            if (result == WordTranslateResult.Success)
             {
                 Activity.RunOnUiThread(() =>
                 {
@@ -1517,7 +1517,7 @@ namespace Android.Core.Sources.Screens
 
         private async void OnChangeActiveLanguages(object sender, Mobile.Core.ViewModel.Dictionary.LanguagesViewModel languagesViewModel)
         {
-            Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictLList_ActLangChange);
+            Utils.FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.DictionaryLanguageChanged);
 
             RefreshSelectedLanguages(languagesViewModel);
             ChangeLangFilterForList();
@@ -1615,7 +1615,7 @@ namespace Android.Core.Sources.Screens
 
         private void SetUpNoWordsFound(bool onError = false)
         {
-            if (Preferences.IsRequestWordEnabled())
+            if (Mobile.Tools.Preferences.IsRequestWordEnabled())
             {
                 var requestWordTitle = onError ? Localized.Dictionary.ConnectToTheInternerToSearchOnline : Localized.Dictionary.CheckSpelling;
                 var requestWordClickableTitle = Utils.TextViewUtil.CreateClickableSpan(Localized.Dictionary.RequestWordButtonTitle, Activity, (View v) =>
@@ -1657,7 +1657,7 @@ namespace Android.Core.Sources.Screens
             {
                 // Submit is enabled only for non-empty text. It starts enabled because the
                 // listener fires only on changes.
-                alert.GetButton((int)DialogButtonType.Register).Enabled = !string.IsNullOrEmpty(et.Text);
+                alert.GetButton((int)DialogButtonType.Positive).Enabled = !string.IsNullOrEmpty(et.Text);
             };
             alert.Show();
         }

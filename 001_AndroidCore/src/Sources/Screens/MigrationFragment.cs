@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using Android.Core.Sources.Base;
-using Android.Core.Sources.Screens.Login;
 using Android.Core.Sources.Utils;
 using Android.Graphics;
 using Android.OS;
@@ -11,8 +10,7 @@ using Android.Text;
 using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
-using SolvoVia.Dictionaries;
-using Mobile.Core.Login;
+using static SolvoVia.Dictionaries;
 using Mobile.Tools;
 using Mobile.ViewModel;
 
@@ -26,7 +24,7 @@ namespace Android.Core.Sources.Screens
 		private TextView descriptionLabel;
 		private UserMigrationViewModel viewModel;
 
-		private Language selectedLanguage = Language.English;
+		private Language selectedLanguage = Language.ENGLISH;
 		private ImageButton selectedButton;
 
 		private Dictionary<ImageButton, Language> localizedMap;
@@ -40,7 +38,7 @@ namespace Android.Core.Sources.Screens
 		public MigrationFragment(UserMigrationViewModel viewModel)
 		{
 			this.viewModel = viewModel;
-			selectedLanguage = Language.English;
+			selectedLanguage = Language.ENGLISH;
 		}
 
 		public override void OnCreate(Bundle savedInstanceState)
@@ -88,14 +86,14 @@ namespace Android.Core.Sources.Screens
 			// Maps each flag button to the language whose texts it shows; the buttons are the
 			// keys, so each one must be a distinct view.
 			localizedMap = new Dictionary<ImageButton, Language>();
-			localizedMap.Add(root.FindViewById<ImageButton>(Resource.Id.english_button), Language.English);
-			localizedMap.Add(root.FindViewById<ImageButton>(Resource.Id.spanish_button), Language.Spanish);
-			localizedMap.Add(root.FindViewById<ImageButton>(Resource.Id.polish_button), Language.Polish);
-			localizedMap.Add(root.FindViewById<ImageButton>(Resource.Id.turkish_button), Language.Turkish);
+			localizedMap.Add(root.FindViewById<ImageButton>(Resource.Id.english_button), Language.ENGLISH);
+			localizedMap.Add(root.FindViewById<ImageButton>(Resource.Id.spanish_button), Language.SPANISH);
+			localizedMap.Add(root.FindViewById<ImageButton>(Resource.Id.polish_button), Language.POLISH);
+			localizedMap.Add(root.FindViewById<ImageButton>(Resource.Id.turkish_button), Language.TURKISH);
 
 			// Each flag starts with the unselected background; the click passes the sender back so
 			// the map can resolve its language.
-			foreach (var (key, _) in localizedMap)
+			foreach (var key in localizedMap.Keys)
 			{
 				var f = key;
 				f.SetBackgroundColor(Android.Graphics.Color.White);
@@ -108,7 +106,7 @@ namespace Android.Core.Sources.Screens
 			}
 
 			// English is selected first so every label has text before the user chooses a flag.
-			OnLanguageChange(localizedMap.Where(p => p.Value == Language.English).Select(p => p.Key).FirstOrDefault());
+			OnLanguageChange(localizedMap.Where(p => p.Value == Language.ENGLISH).Select(p => p.Key).FirstOrDefault());
 
 			return root;
 		}

@@ -10,7 +10,7 @@ using Android.Support.V4.App;
 using Android.Views;
 using Mobile.Core;
 using Mobile.Tools;
-using Mobile.Tools.FirebaseEventsLoggingHelper;
+using static Mobile.Tools.FirebaseEventsLoggingHelper;
 
 namespace Android.Core.Sources.Screens
 {
@@ -115,13 +115,13 @@ namespace Android.Core.Sources.Screens
                 switch (position)
                 {
                     case StatisticsBottomTab.EXPERIENCE_TAB_INDEX:
-                        FirebaseEventLogger.LogEvent(FirebaseEvent.ExperienceView);
+                        FirebaseEventLogger.LogEvent(FirebaseEvent.StatisticsExperienceSelected);
                         break;
                     case StatisticsBottomTab.VALMETRA_TAB_INDEX:
-                        FirebaseEventLogger.LogEvent(FirebaseEvent.VALMETRAView);
+                        FirebaseEventLogger.LogEvent(FirebaseEvent.StatisticsValmetraSelected);
                         break;
                     case StatisticsBottomTab.BADGES_TAB_INDEX:
-                        FirebaseEventLogger.LogEvent(FirebaseEvent.BadgesView);
+                        FirebaseEventLogger.LogEvent(FirebaseEvent.StatisticsBadgesSelected);
                         break;
                 }
             }

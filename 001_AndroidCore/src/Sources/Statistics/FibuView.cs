@@ -7,6 +7,7 @@ using Android.Util;
 using Android.Views;
 using Mobile.Statistics;
 using Android.Core.Sources.Utils.Extension;
+using Android.Core.Sources.Practice.Widgets;
 using Color = Android.Graphics.Color;
 using PointF = Android.Graphics.PointF;
 

@@ -15,7 +15,7 @@ using Android.Core.Sources.Screens.Wizard;
 using Mobile.Tools;
 using Android.Core.Sources.Expansion;
 using Mobile.ViewModel;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using Mobile.Core.ViewModel.Intro;
 using static Android.Core.Sources.Utils.FirebaseEventLogger;
 using static Android.Core.Sources.Utils.FontsUtil;
@@ -70,12 +70,12 @@ namespace Android.Core.Sources.Tutorial
 
                 descriptionView.Text = pages[position].Description;
 
-                SetDefinitionSenseValueFontSize(descriptionView);
+                descriptionView.SetDefinitionSenseValueFontSize();
 
                 // Colors and dots are reset on every instantiation because pages are recreated as
                 // the pager swipes back and forth.
                 dotsIndicator.InactiveDotColor = Resource.Color.bronze_middle;
-                dotsIndicator.InitDots(pages.Count);
+                dotsIndicator.InitDots(pages.Count, position);
                 dotsIndicator.SetCurrentPage(position);
 
                 // A name with no matching drawable resolves to 0, which leaves the image empty.
@@ -141,16 +141,14 @@ namespace Android.Core.Sources.Tutorial
             // Throws if started without extras, so the intent must come from GetIntent.
             IsStartedFromAbout = Intent.Extras.GetBoolean(StartedFromAbout);
 
-            // From the About screen registration is forced; from first launch the user may skip
-            // it.
-            StartUpViewModel = new StartUpViewModel(IsStartedFromAbout ? StartUpViewModel.RegistrationState.FORCED : StartUpViewModel.RegistrationState.CAN_SKIP, StartUpViewModel.Icon.Tutorial);
+            StartUpViewModel = new StartUpViewModel();
 
             mPager = FindViewById<ViewPager>(Resource.Id.tutorial_view_pager);
             startBtn = FindViewById<TextView>(Resource.Id.tutorial_start_btn);
 
             var tutorialItems = TutorialXMLLoader.LoadTutorialItems(Assets.Open("Tutorial.xml"));
 
-            applyCustomFont(startBtn, BaufraDemibold);
+            startBtn.applyCustomFont(BaufraDemibold);
             startBtn.Text = IsStartedFromAbout ? Mobile.Tools.Localized.Common.Button.Ok : Mobile.Tools.Preferences.GetTutorialButtonText();
             startBtn.Click += OnTutorialCompleted;
 
@@ -174,7 +172,7 @@ namespace Android.Core.Sources.Tutorial
             }
             else
             {
-                LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.Onb_Tutorial_Completed);
+                LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.TutorialFinished);
                 StartNextActivity();
             }
         }

@@ -18,7 +18,7 @@ namespace Android.Core.Sources.Utils
         {
         }
 
-        public class ProgressBarAnimation : Animation
+        public class ProgressBarAnimation : Android.Views.Animations.Animation
         {
             readonly float from;
             readonly ProgressBar progressBar;

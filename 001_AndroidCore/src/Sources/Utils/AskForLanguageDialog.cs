@@ -1,7 +1,6 @@
 using Android.App;
-using Mobile.Core.Tools.CommonResources;
+using static Mobile.Core.Tools.CommonResources;
 using Mobile.Tools;
-using Android.Core.Sources.Activities;
 
 namespace Android.Core.Sources.Utils
 {

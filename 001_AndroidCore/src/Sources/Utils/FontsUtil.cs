@@ -3,12 +3,11 @@ using Android.Graphics;
 using Android.Text;
 using Android.Text.Style;
 using Android.Widget;
-using MobileBackend.Core;
 using SolvoVia.Common;
 
 namespace Android.Core.Sources.Utils
 {
-    public class FontsUtil
+    public static class FontsUtil
     {
         public static Typeface TimesNewRoman { get; private set; }
 
@@ -39,7 +38,7 @@ namespace Android.Core.Sources.Utils
             BaufraRegular = Typeface.CreateFromAsset(context.Assets, "Fonts/baufra-jallatia-regular.ttf");
         }
 
-        public static void applyCustomFont(TextView view, Typeface typeface)
+        public static void applyCustomFont(this TextView view, Typeface typeface)
         {
             view.Typeface = typeface;
             // Subpixel text is switched on together with the custom font so that glyphs are laid
@@ -50,13 +49,13 @@ namespace Android.Core.Sources.Utils
         /// <summary>
         /// Button derives from TextView, so this overload does the same work as the TextView one.
         /// </summary>
-        public static void applyCustomFont(Button view, Typeface typeface)
+        public static void applyCustomFont(this Button view, Typeface typeface)
         {
             view.Typeface = typeface;
             view.PaintFlags |= PaintFlags.SubpixelText;
         }
 
-        public static void applyCustomFont(TextView view, Typeface typeface, Color? color, int size = 0)
+        public static void applyCustomFont(this TextView view, Typeface typeface, Color? color, int size = 0)
         {
             applyCustomFont(view, typeface);
 
@@ -72,7 +71,7 @@ namespace Android.Core.Sources.Utils
             }
         }
 
-        public static void ApplyFontSize(TextView view, int dimension)
+        public static void ApplyFontSize(this TextView view, int dimension)
         {
             // The dimension is already in pixels, so it is set as Px to stop it being scaled
             // twice.
@@ -106,12 +105,12 @@ namespace Android.Core.Sources.Utils
         /// <summary>
         /// Uses the same dimension as the definition sense value.
         /// </summary>
-        public static void SetRegistrationValueFontSize(TextView textView)
+        public static void SetRegistrationValueFontSize(this TextView textView)
         {
             textView.TextSize = GetFontSize(Resource.Dimension.definition_sense_value_font, textView.Context);
         }
 
-        public static void SetDefinitionSenseValueFontSize(TextView textView)
+        public static void SetDefinitionSenseValueFontSize(this TextView textView)
         {
             textView.TextSize = GetFontSize(Resource.Dimension.definition_sense_value_font, textView.Context);
         }
@@ -133,7 +132,7 @@ namespace Android.Core.Sources.Utils
             textView.TextSize = GetFontSize(Resource.Dimension.definition_sense_value_font, textView.Context);
         }
 
-        public static void SetDefinitionTitleFontSize(TextView textView)
+        public static void SetDefinitionTitleFontSize(this TextView textView)
         {
             textView.TextSize = GetFontSize(Resource.Dimension.definition_title_font, textView.Context);
         }
@@ -141,7 +140,7 @@ namespace Android.Core.Sources.Utils
         /// <summary>
         /// Uses the same dimension as the definition title.
         /// </summary>
-        public static void SetExamplesFontSize(TextView textView)
+        public static void SetExamplesFontSize(this TextView textView)
         {
             textView.TextSize = GetFontSize(Resource.Dimension.definition_title_font, textView.Context);
         }

@@ -1,5 +1,4 @@
 using System;
-using Android.Core.Sources.Home;
 using Mobile.Core.ViewModel.Dictionary;
 
 namespace Android.Core.Sources.Utils

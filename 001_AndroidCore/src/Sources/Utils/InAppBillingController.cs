@@ -6,7 +6,7 @@ using Android.App;
 using Android.Util;
 using SolvoVia.Authentication.Server.Contracts;
 using SolvoVia.Common;
-using SolvoVia.Configuration.PublisherBrandingConfiguration.Freemium;
+using static SolvoVia.Configuration.PublisherBrandingConfiguration.Freemium;
 using Java.Lang;
 using Mobile.Core.Tools;
 using Mobile.Tools;
@@ -66,8 +66,8 @@ namespace Android.Core.Sources.Utils
 		{
 			try
 			{
-				Notification notification =
-					new Notification(Notification.PurchaseStatusChanged, this, success);
+				Mobile.Tools.Notification notification =
+					new Mobile.Tools.Notification(Mobile.Tools.Notification.PurchaseStatusChanged, this, success);
 				NotificationCenter.Default.PostNotification(notification);
 			}
 			catch

@@ -12,7 +12,7 @@ namespace Android.Core.Sources.Utils
     /// <summary>
     /// Plays sounds through one lazily created MediaPlayer that is reused until ReleasePlayer.
     /// </summary>
-    public class SoundHelper : Mobile.Tools.ISoundHelper
+    public class SoundHelper : ISoundHelper
     {
         private Context mContext;
         private MediaPlayer mMediaPlayerInstance;

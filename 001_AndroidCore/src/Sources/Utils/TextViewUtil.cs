@@ -8,7 +8,7 @@ using Android.Text.Style;
 using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
-using SolvoVia.CoreFeedbackApi.Exercise;
+using static SolvoVia.CoreFeedbackApi.Exercise;
 using Android.Core.Sources.Screens.Registration;
 using Color = Android.Graphics.Color;
 using Object = Java.Lang.Object;
@@ -99,7 +99,7 @@ namespace Android.Core.Sources.Utils
 		/// Range must lie within the control's current text, or SetSpan throws; only red and green
 		/// are accepted.
 		/// </summary>
-		public static void HighlightTextRangeWithAnimation(String text, TextView control, Mobile.Tools.Range range, HighlightingColor color, Animation anim, bool applyBackColor = true)
+		public static void HighlightTextRangeWithAnimation(String text, TextView control, Mobile.Tools.Range range, HighlightingColor color, Android.Views.Animations.Animation anim, bool applyBackColor = true)
 		{
 			var str = new SpannableStringBuilder(control.TextFormatted);
 			Mobile.Tools.Color highlightColor, textColor;

@@ -26,12 +26,9 @@ using Android.Widget;
 using Android.Speech.Tts;
 
 using SolvoVia.UserData;
-using SolvoVia.UserData.GooglePlayPurchase;
+using static SolvoVia.UserData.GooglePlayPurchase;
 
 using MobileBackend;
-using MobileBackend.PersistentDataStore;
-using MobileBackend.ExtSystemConnect;
-using MobileBackend.BackendConnect;
 using Plugin.InAppBilling.Abstractions;
 
 using Java.Util;
@@ -39,12 +36,10 @@ using Java.Lang;
 using Mobile.Tools;
 using Java.IO;
 using SolvoVia.Common;
-using MobileBackend.BackendConnect.Data;
 using Microsoft.AppCenter.Crashes;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using Mobile.Core.Tools;
 using Android.Core.Sources.Utils.Extension;
-using SolvoVia.Common.Exceptions;
 using Android.Core;
 
 using AlertDialog = Android.App.AlertDialog;
@@ -73,7 +68,7 @@ namespace Android.Core.Sources.Utils
 			return text.Substring(0, pos) + replace + text.Substring(pos + search.Length);
 		}
 
-		public static void ConsumeAllClicks(View rootView)
+		public static void ConsumeAllClicks(this View rootView)
 		{
 			rootView.Touch += (s, e) => {
 				e.Handled = true;
@@ -212,10 +207,10 @@ namespace Android.Core.Sources.Utils
 		/// Buttons exist only after Create(), so both buttons are null-checked. Show is skipped for
 		/// a finishing or destroyed activity, where it would fail.
 		/// </summary>
-		public static void AdjustDialogStyleAndShow(AlertDialog dialog, Activity activity)
+		public static void AdjustDialogStyleAndShow(this AlertDialog dialog, Activity activity)
 		{
-			var pos_button = dialog.GetButton((int)DialogButtonType.Register);
-			var neg_button = dialog.GetButton((int)DialogButtonType.Text);
+			var pos_button = dialog.GetButton((int)DialogButtonType.Positive);
+			var neg_button = dialog.GetButton((int)DialogButtonType.Negative);
 			var txtColor = dialog.Context.Resources.GetColor(Resource.Color.alert_button_text);
             if (pos_button != null)
             {
@@ -261,7 +256,7 @@ namespace Android.Core.Sources.Utils
 				{
 					Java.Security.MessageDigest md = Java.Security.MessageDigest.GetInstance("SHA");
 					md.Update(signature.ToByteArray());
-					Log.Info("Utils", "KeyHash: " + Android.Util.Base64.EncodeToString(md.Digest(), Base64Flags.None));
+					Log.Info("Utils", "KeyHash: " + Android.Util.Base64.EncodeToString(md.Digest(), Base64Flags.Default));
 				}
 			} catch (PackageManager.NameNotFoundException e)
 			{
@@ -368,7 +363,7 @@ namespace Android.Core.Sources.Utils
             return (int)Android.OS.Build.VERSION.SdkInt;
         }
 
-        public static void HideKeyboard(View view, bool clearFocus = false)
+        public static void HideKeyboard(this View view, bool clearFocus = false)
         {
             if (view == null) {
                 return;
@@ -420,9 +415,9 @@ namespace Android.Core.Sources.Utils
 			    context.PackageName,
 			    orderId: p.Id,
 			    productId: p.ProductId,
-			    payload: p.Payload,
-			    timestamp: p.TransactionDateUtc.Ticks,
-			    purchaseSate: (int)p.State,
+			    developerPayload: p.Payload,
+			    purchaseTime: p.TransactionDateUtc.Ticks,
+			    purchaseState: (int)p.State,
 			    purchaseToken: p.PurchaseToken,
 			    signature: signature);
 	    }
@@ -725,7 +720,7 @@ namespace Android.Core.Sources.Utils
 		{
 			if (ctx == null)
 			{
-				return ImageResolution.LOW;
+				return ImageResolution.ANDROID_MDPI;
 			}
 
 			var dnesity = ctx.Resources.DisplayMetrics.Density;
@@ -733,23 +728,23 @@ namespace Android.Core.Sources.Utils
 
 			if (dnesity >= 4)
 			{
-				return isTablet ? ImageResolution.XX_HIGH_10 : ImageResolution.XX_HIGH;
+				return isTablet ? ImageResolution.ANDROID_XXXHDPI_TABLET : ImageResolution.ANDROID_XXXHDPI;
 			}
 			if (dnesity >= 3)
 			{
-				return isTablet ? ImageResolution.X_HIGH_10 : ImageResolution.X_HIGH;
+				return isTablet ? ImageResolution.ANDROID_XXHDPI_TABLET : ImageResolution.ANDROID_XXHDPI;
 			}
 			if (dnesity >= 2)
 			{
-				return isTablet ? ImageResolution.HIGH_10 : ImageResolution.HIGH;
+				return isTablet ? ImageResolution.ANDROID_XHDPI_TABLET : ImageResolution.ANDROID_XHDPI;
 			}
 			if (dnesity >= 1.5)
 			{
-				return isTablet ? ImageResolution.MED_10 : ImageResolution.MED;
+				return isTablet ? ImageResolution.ANDROID_HDPI_TABLET : ImageResolution.ANDROID_HDPI;
 			}
 			else
 			{
-				return isTablet ? ImageResolution.MED_10 : ImageResolution.MED;
+				return isTablet ? ImageResolution.ANDROID_HDPI_TABLET : ImageResolution.ANDROID_HDPI;
 			}
 		}
     }

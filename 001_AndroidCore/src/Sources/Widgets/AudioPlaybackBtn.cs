@@ -6,7 +6,7 @@ using Android.Net;
 using Android.Support.V4.Content;
 using Android.Util;
 using Android.Widget;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using System;
 using Android.Core.Sources.Utils;
 using Java.Lang;

@@ -108,19 +108,19 @@ namespace Android.Core.Sources.Widgets
             else
             {
                 if (CurrentTab.TabModel == Tab.HOME_SCREEN)
-                    FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.TabHomeScreen);
+                    FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.HomeMenuSelected);
 
                 if (CurrentTab.TabModel == Tab.DICTIONARY)
-                    FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.TabDictionary);
+                    FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.DictionaryMenuSelected);
 
                 if (CurrentTab.TabModel == Tab.STATISTICS)
-                    FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.TabStatistics);
+                    FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.StatisticsMenuSelected);
 
                 if (CurrentTab.TabModel == Tab.SETTINGS)
-                    FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.TabSettings);
+                    FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.SettingsMenuSelected);
                 
                 if (CurrentTab.TabModel == Tab.CONTENT)
-                    FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.TabContent);
+                    FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.ContentSelectorMenuSelected);
             }
         }
 

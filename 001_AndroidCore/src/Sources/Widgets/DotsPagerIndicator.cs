@@ -8,7 +8,7 @@ using Android.Widget;
 using static Android.Core.Sources.Utils.FirebaseEventLogger;
 using Android.Core.Sources.Tutorial;
 using Android.Views.Animations;
-using Mobile.Tools.FirebaseEventsLoggingHelper;
+using static Mobile.Tools.FirebaseEventsLoggingHelper;
 
 namespace Android.Core.Sources.Widgets
 {
@@ -74,7 +74,7 @@ namespace Android.Core.Sources.Widgets
 		{
 			if (this.Context is TutorialAct && currentPage > 0 && !(this.Context as TutorialAct).IsStartedFromAbout)
 			{
-				LogEvent(FirebaseEvent.TutorialSwipe);
+				LogEvent(FirebaseEvent.TutotialSwiped);
 			}
 			for (int i = 0; i < dotsCount; i++)
 			{

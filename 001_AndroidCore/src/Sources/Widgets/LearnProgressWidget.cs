@@ -1,6 +1,7 @@
 using System;
 using Android.Content;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.Graphics.Drawables;
 using Android.Text;
 using Android.Text.Style;
@@ -11,9 +12,8 @@ using Java.Lang;
 using Mobile.Tools;
 using AndroidColor = Android.Graphics.Color;
 using AndroidResource = Android.Core.Resource;
-using Android.Core.Sources.Extensions;
 using Android.Core.Sources.Utils;
-using Android.Core.Sources.Utils.AnimationsUtils;
+using static Android.Core.Sources.Utils.AnimationsUtils;
 using Android.Support.V4.Content;
 
 namespace Android.Core.Sources.Widgets

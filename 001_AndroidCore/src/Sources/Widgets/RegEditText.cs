@@ -1,5 +1,4 @@
 using System;
-using Mobile.Tools.AnalyticsHelper;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
@@ -8,7 +7,6 @@ using Android.Text.Method;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Android.Core.Sources.Activities;
 using Android.Core.Sources.Utils;
 
 namespace Android.Core.Sources.Widgets

@@ -93,7 +93,7 @@ namespace Android.Core.Sources.Widgets
             // Converts dp to px with rounding. For example, 16 × 2.0 + 0.5 gives 32.
             float scaledSizePx = (int)(TEXT_SIZE * density + 0.5f);
             textPaint.TextSize = scaledSizePx;
-            textPaint.TextAlign = Paint.Align.Center;
+            textPaint.TextAlign = Android.Graphics.Paint.Align.Center;
 
             textPaint.Color = textColor;
             textPaint.SetTypeface(FontsUtil.BaufraMedium);
@@ -114,7 +114,7 @@ namespace Android.Core.Sources.Widgets
                 Paint strokePaint = new Paint();
                 strokePaint.Color = colorCheckedBackground;
                 strokePaint.StrokeWidth = 3;
-                strokePaint.SetStyle(Paint.Style.Stroke);
+                strokePaint.SetStyle(Android.Graphics.Paint.Style.Stroke);
 
                 canvas.DrawRect(0, 0, Width, Height, strokePaint);
                 textPaint.Color = InactiveButtonText.Value;
@@ -125,7 +125,7 @@ namespace Android.Core.Sources.Widgets
             canvas.DrawText(Text, mX, y, textPaint);
 
             var contourPaint = new Paint() { Color = Color.LightGray };
-            contourPaint.SetStyle(Paint.Style.Stroke);
+            contourPaint.SetStyle(Android.Graphics.Paint.Style.Stroke);
             var bounds = new Rect(0, 0, Width, Height);
             canvas.DrawRect(bounds, contourPaint);
         }

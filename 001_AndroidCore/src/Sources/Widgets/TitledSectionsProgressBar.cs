@@ -2,7 +2,7 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 
 namespace Android.Core.Sources.Widgets
 {

@@ -3,7 +3,7 @@ using SolvoVia;
 using Android.Core.Sources.Practice.ViewHolder;
 using Android.Core.Sources.Utils;
 using Android.Core.Sources.Utils.Extension;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using Mobile.Core.ViewModel.Dictionary;
 using Android.Graphics;
 using Android.OS;
@@ -237,7 +237,7 @@ namespace Android.Core.Sources.Practice.Controllers
         }
 
         /// <summary>
-        /// FlashcardActivation shares FlashcardViewHolder with Flashcard, while Activation uses
+        /// SENSE_CARD_EASY shares FlashcardViewHolder with SENSE_CARD_NORMAL, while SENSE_CARD_PRESENTATION uses
         /// FlashcardActivationViewHolder. Both multiple-choice modes share one holder. Any mode not
         /// listed throws.
         /// </summary>
@@ -245,14 +245,14 @@ namespace Android.Core.Sources.Practice.Controllers
         {
             switch (CurrentMode)
             {
-                case UiExerciseType.Single:
+                case UiExerciseType.TAP_THE_WORD:
                     return ActivationViewHolder;
-                case UiExerciseType.Gap:
+                case UiExerciseType.GAP_EXERCISE:
                     return GapExerciceViewHolder;
-                case UiExerciseType.FlashcardActivation:
-                case UiExerciseType.Flashcard:
+                case UiExerciseType.SENSE_CARD_EASY:
+                case UiExerciseType.SENSE_CARD_NORMAL:
                     return FlashcardViewHolder;
-                case UiExerciseType.Activation:
+                case UiExerciseType.SENSE_CARD_PRESENTATION:
                     return FlashcardActivationViewHolder;
                 case UiExerciseType.DRAG_AND_DROP:
                     return DragAndDropViewHolder;
@@ -326,16 +326,16 @@ namespace Android.Core.Sources.Practice.Controllers
             if (currentScrollState == state)
                 return;
 
-            if (state == ScrollButtonState.Hidden)
+            if (state == ScrollButtonState.None)
             {
                 ScrollButton.Visibility = ViewStates.Gone;
                 return;
             }
 
             // One arrow icon serves both directions; it is rotated 180 degrees for scrolling up.
-            ScrollButton.Rotation = (state == ScrollButtonState.TapToScrollUp) ? 180 : 0;
+            ScrollButton.Rotation = (state == ScrollButtonState.Up) ? 180 : 0;
 
-            ImageUtils.SetVisibilityWithAnimation(ScrollButton, state != ScrollButtonState.Hidden);
+            ImageUtils.SetVisibilityWithAnimation(ScrollButton, state != ScrollButtonState.None);
 
             ScrollButton.Invalidate();
 
@@ -358,7 +358,7 @@ namespace Android.Core.Sources.Practice.Controllers
 
             ScrollableView.SizeChanged += UpdateFadeView;
 
-            currentScrollState = ScrollButtonState.Hidden;
+            currentScrollState = ScrollButtonState.None;
 
             UpdateScrollButton(currentScrollState);
         }

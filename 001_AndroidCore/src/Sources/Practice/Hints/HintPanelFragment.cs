@@ -6,7 +6,6 @@ using Android.Core.Sources.Practice.Widgets;
 using Android.Core.Sources.Screens;
 using Android.Core.Sources.Screens.Home.RecyclerViewUtils;
 using Android.Core.Sources.Screens.Practice;
-using Android.Core.Sources.Screens.Practice.Bonus;
 using Android.Core.Sources.Utils;
 using Android.OS;
 using Android.Support.V7.Widget;
@@ -225,12 +224,12 @@ namespace Android.Core.Sources.Practice.Hints
 
 			// Default event for definition hints that are not translations. Multiple-choice
 			// selections also log it, because their branch sets no other event.
-			FirebaseEventsLoggingHelper.FirebaseEvent hintEvent = FirebaseEventsLoggingHelper.FirebaseEvent.flashcard_hint_video_used;
+			FirebaseEventsLoggingHelper.FirebaseEvent hintEvent = FirebaseEventsLoggingHelper.FirebaseEvent.DefinitionHintSelected;
 
 			if (model is ImageHintViewModel) {
 				var imageModel = model as ImageHintViewModel;
 				InputProvider.ShowPicture(imageModel.LoadImageAsync(), model.IsActivated);
-				hintEvent = FirebaseEventsLoggingHelper.FirebaseEvent.flashcard_hint_image_used;
+				hintEvent = FirebaseEventsLoggingHelper.FirebaseEvent.ImageHintSelected;
 			}
 			else if (model is MultipleChoiceHintViewModel) {
 				mHintDetailsPanel.Visibility = ViewStates.Gone;
@@ -240,30 +239,30 @@ namespace Android.Core.Sources.Practice.Hints
 				InputProvider.HideKeyboardIfSmallHeight();
 				mHintDetailsPanel.Visibility = ViewStates.Visible;
 				hintEvent = (model is ExternalTranslationHintViewModel)
-					? FirebaseEventsLoggingHelper.FirebaseEvent.flashcard_hint_ex_translation_used
+					? FirebaseEventsLoggingHelper.FirebaseEvent.ExternalTranslationHintSelected
 					: (model is TranslationHintViewModel)
-						? FirebaseEventsLoggingHelper.FirebaseEvent.flashcard_hint_translation_used
-						: FirebaseEventsLoggingHelper.FirebaseEvent.flashcard_hint_video_used;
+						? FirebaseEventsLoggingHelper.FirebaseEvent.TranslationHintSelected
+						: FirebaseEventsLoggingHelper.FirebaseEvent.DefinitionHintSelected;
 			} else if (model is FirstLetterHintViewModel) {
 				var letter = ((FirstLetterHintViewModel)model).FirstLetter;
 				InputProvider.UpdateEditText(letter);
 				if (InputProvider.SmallHeight) {
 					mHintDetailsPanel.Visibility = ViewStates.Gone;
 				}
-				hintEvent = FirebaseEventsLoggingHelper.FirebaseEvent.flashcard_hint_fl_used;
+				hintEvent = FirebaseEventsLoggingHelper.FirebaseEvent.FirstLetterHintSelected;
 			} else if (model is HighlightHintViewModel) {
 				var hlModel = model as HighlightHintViewModel;
 				InputProvider.DisableKeyboardKeys(hlModel.Keys);
 				if (InputProvider.SmallHeight) {
 					mHintDetailsPanel.Visibility = ViewStates.Gone;
 				}
-				hintEvent = FirebaseEventsLoggingHelper.FirebaseEvent.flashcard_hint_highlight_used;
+				hintEvent = FirebaseEventsLoggingHelper.FirebaseEvent.KeyboardHintSelected;
 			} else if (model is AudioHintViewModel) {
 				mAdapter.InitAudioPlayback(model);
 				// An audio hint always ends up active, so the toggle above can only start
 				// playback, never stop it.
 				if (!model.IsActivated) HintsViewModel.ToggleHintActivation(model);
-				hintEvent = FirebaseEventsLoggingHelper.FirebaseEvent.flashcard_hint_audio_used;
+				hintEvent = FirebaseEventsLoggingHelper.FirebaseEvent.AudioHintSelected;
 			}
 
 			// Hints applied by forced use are not logged as user actions.

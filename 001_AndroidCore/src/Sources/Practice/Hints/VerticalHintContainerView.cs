@@ -12,14 +12,14 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using SolvoVia.CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi;
 using SolvoVia.Dictionary;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using Java.IO;
 using Mobile.Core.ViewModel.Dictionary;
 using Mobile.Core.ViewModel.Practice;
 using Mobile.Tools;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using File = Mobile.Tools.File;
 
 namespace Android.Core.Sources.Practice.Hints
@@ -186,7 +186,7 @@ namespace Android.Core.Sources.Practice.Hints
             List<Translation> translations = viewModel.TranslationHintViewModel?.Model == null
                 ? null
                 : TranslationHintExtentions.GetTranslations(viewModel.TranslationHintViewModel.Model);
-            var translationsViewModel = new TranslationsViewModel(viewModel.GetCurrentExerciseSense.sense, Language.English, translations);
+            var translationsViewModel = new TranslationsViewModel(viewModel.GetCurrentExerciseSense.sense, Language.ENGLISH, translations);
             await translationsViewModel.FetchAsync();
             for (var i = 0; i < translationsViewModel.ViewModels.Count; i++)
             {

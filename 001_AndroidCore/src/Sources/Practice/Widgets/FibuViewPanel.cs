@@ -4,10 +4,11 @@ using Android.Graphics;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using Android.Core.Sources.Statistics;
 using Android.Core.Sources.Utils;
 using Mobile.Core.Tools;
 using Mobile.Tools;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using Color = Android.Graphics.Color;
 
 namespace Android.Core.Sources.Practice.Widgets
@@ -50,10 +51,10 @@ namespace Android.Core.Sources.Practice.Widgets
                 view.FindViewById<TextView>(Resource.Id.labelMeaning),
                 view.FindViewById<TextView>(Resource.Id.labelWordChoice)
             };
-            labels[0].Text = Statistics.Valmetra.Spelling;
-            labels[1].Text = Statistics.Valmetra.Grammar;
-            labels[2].Text = Statistics.Valmetra.Meaning;
-            labels[3].Text = Statistics.Valmetra.WordChoice;
+            labels[0].Text = Mobile.Tools.Localized.Statistics.Valmetra.Spelling;
+            labels[1].Text = Mobile.Tools.Localized.Statistics.Valmetra.Grammar;
+            labels[2].Text = Mobile.Tools.Localized.Statistics.Valmetra.Meaning;
+            labels[3].Text = Mobile.Tools.Localized.Statistics.Valmetra.WordChoice;
             for (var i = 0; i < labels.Length; i++)
             {
                 labels[i].applyCustomFont(FontsUtil.BaufraRegular);
@@ -99,10 +100,10 @@ namespace Android.Core.Sources.Practice.Widgets
         {
             // Each format string takes the percent as its argument, so the label text is replaced
             // whole rather than appended to.
-            FindViewById<TextView>(Resource.Id.labelSpelling).Text = string.Format(Statistics.Valmetra.SpellingWithPercent, spellingPercent);
-            FindViewById<TextView>(Resource.Id.labelGrammar).Text = string.Format(Statistics.Valmetra.GrammarWithPercent, grammarPercent);
-            FindViewById<TextView>(Resource.Id.labelMeaning).Text = string.Format(Statistics.Valmetra.MeaningWithPercent, semanticPercent);
-            FindViewById<TextView>(Resource.Id.labelWordChoice).Text = string.Format(Statistics.Valmetra.WordChoiceWithPercent, fluencyPercent);
+            FindViewById<TextView>(Resource.Id.labelSpelling).Text = string.Format(Mobile.Tools.Localized.Statistics.Valmetra.SpellingWithPercent, spellingPercent);
+            FindViewById<TextView>(Resource.Id.labelGrammar).Text = string.Format(Mobile.Tools.Localized.Statistics.Valmetra.GrammarWithPercent, grammarPercent);
+            FindViewById<TextView>(Resource.Id.labelMeaning).Text = string.Format(Mobile.Tools.Localized.Statistics.Valmetra.MeaningWithPercent, semanticPercent);
+            FindViewById<TextView>(Resource.Id.labelWordChoice).Text = string.Format(Mobile.Tools.Localized.Statistics.Valmetra.WordChoiceWithPercent, fluencyPercent);
         }
     }
 }

@@ -2,13 +2,14 @@ using Android.App;
 using Android.Core.Sources.Screens.Dictionary;
 using Android.Core.Sources.Utils;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.OS;
 using Android.Views;
 using Mobile.Core.ViewModel.Dictionary;
 using SolvoVia.Common;
 using System;
 using System.Threading.Tasks;
-using MobileBackend.DictionaryApi.UiPattern;
+using static MobileBackend.DictionaryApi.UiPattern;
 using Mobile.Tools;
 
 namespace Android.Core.Sources.Practice.Widgets

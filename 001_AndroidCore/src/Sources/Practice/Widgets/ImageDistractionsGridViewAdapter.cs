@@ -4,7 +4,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;
-using SolvoVia.CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi;
 using Android.Core.Sources.Utils;
 using Android.Support.V4.App;
 using static Android.Views.ViewGroup;

@@ -76,7 +76,7 @@ namespace Android.Core.Sources.Practice.Widgets {
 			// takes no space beside the message.
 			LeftImageView.Visibility = string.IsNullOrEmpty(viewModel.ImagePath.Path) ? ViewStates.Gone : ViewStates.Visible;
 			if (!string.IsNullOrEmpty(viewModel.ImagePath.Path)) {
-				ImageUtils.SetAdjustedBitmap(LeftImageView, viewModel.ImagePath.Path);
+				ImageUtils.SetAdjustedBitmap(LeftImageView, viewModel.ImagePath.Path, false);
 			}
 		}
 

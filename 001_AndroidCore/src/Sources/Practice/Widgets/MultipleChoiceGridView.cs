@@ -5,6 +5,7 @@ using Android.Content.Res;
 using Android.Core.Sources.Screens.Dictionary;
 using Android.Core.Sources.Utils;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Util;

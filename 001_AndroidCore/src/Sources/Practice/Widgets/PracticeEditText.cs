@@ -3,9 +3,10 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using SolvoVia.Common;
-using SolvoVia.CoreFeedbackApi.Exercise;
+using static SolvoVia.CoreFeedbackApi.Exercise;
 using Android.Content;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.Graphics.Drawables;
 using Android.Text;
 using Android.Text.Method;
@@ -25,7 +26,7 @@ using Math = System.Math;
 using String = System.String;
 using Mobile.Core.ViewModel.Practice;
 using Mobile.Tools;
-using OxyPlot.Reporting;
+using Mobile.Core.Tools.Extentions;
 using Resource = Android.Core.Resource;
 using Android.Core.Sources.Utils.Extension;
 
@@ -178,18 +179,18 @@ namespace Android.Core.Sources.Practice.Widgets
         {
             switch (highlightingColor)
             {
-                case HighlightingColor.Custom:
+                case HighlightingColor.Bold:
                     // Custom highlights are drawn bold by the foreground span alone, so they have
                     // no background; SetSpan will then receive null.
                     return null;
 
-                case HighlightingColor.Correct:
+                case HighlightingColor.Green:
                     return new BackgroundColorSpan(Color.Rgb(216, 241, 208));
 
-                case HighlightingColor.Incorrect:
+                case HighlightingColor.Red:
                     return new BackgroundColorSpan(Color.Rgb(247, 224, 222));
 
-                case HighlightingColor.Incomplete:
+                case HighlightingColor.Yellow:
                     return new BackgroundColorSpan(Color.Rgb(250, 240, 222));
 
                 default:
@@ -201,16 +202,16 @@ namespace Android.Core.Sources.Practice.Widgets
         {
             switch (highlightingColor)
             {
-                case HighlightingColor.Custom:
+                case HighlightingColor.Bold:
                     return new StyleSpan(TypefaceStyle.Bold);
 
-                case HighlightingColor.Correct:
+                case HighlightingColor.Green:
                     return new ForegroundColorSpan(Color.Rgb(32, 148, 29));
 
-                case HighlightingColor.Incorrect:
+                case HighlightingColor.Red:
                     return new ForegroundColorSpan(Color.Rgb(222, 0, 1));
 
-                case HighlightingColor.Incomplete:
+                case HighlightingColor.Yellow:
                     return new ForegroundColorSpan(Color.Rgb(255, 177, 42));
 
                 default:
@@ -381,7 +382,7 @@ namespace Android.Core.Sources.Practice.Widgets
         private bool IsSingleWord =>
             mModel != null && mModel.IsSingleWordExercise || mStart.IsNullOrEmpty() && mEnd.IsNullOrEmpty();
 
-        public void SetAnswer([JetBrains.Annotations.NotNull] string text, bool highlight)
+        public void SetAnswer([JetBrains.Annotations.NotNull] string text, bool highlight = false)
         {
             if (text == null) throw new ArgumentNullException(nameof(text));
 
@@ -614,7 +615,7 @@ namespace Android.Core.Sources.Practice.Widgets
         }
 
         //Получает только выделенные bold-ом тексты
-        private IEnumerable<PracticeViewModel.Highlight> BoldSpans => mModel?.Highlights.Where(highlight => highlight.Type == HighlightingColor.Custom);
+        private IEnumerable<PracticeViewModel.Highlight> BoldSpans => mModel?.Highlights.Where(highlight => highlight.Type == HighlightingColor.Bold);
 
         private int GetLineNumByPosition(int position)
         {

@@ -66,13 +66,13 @@ namespace Android.Core.Sources.Practice.Widgets
             ScrollChange -= NestedScrollView_ScrollChange;
             ScrollChange += NestedScrollView_ScrollChange;
             // The first state is DOWN when there is content below, otherwise NONE.
-            scrollState = CanScrollVertically(1) ? PracticeViewModel.ScrollButtonState.DOWN : PracticeViewModel.ScrollButtonState.NONE;
+            scrollState = CanScrollVertically(1) ? PracticeViewModel.ScrollButtonState.Down : PracticeViewModel.ScrollButtonState.None;
             Scrolled?.Invoke(scrollState);
         }
 
         public void Scroll()
         {
-            if (scrollState == PracticeViewModel.ScrollButtonState.DOWN)
+            if (scrollState == PracticeViewModel.ScrollButtonState.Down)
             {
                 // Height is used as the target offset, and the scroll is clamped to the available
                 // range.
@@ -86,7 +86,7 @@ namespace Android.Core.Sources.Practice.Widgets
         {
             // A move toward the top gives DOWN, and any other change, including no vertical
             // change, gives UP.
-            scrollState = (e.OldScrollY > e.ScrollY) ? PracticeViewModel.ScrollButtonState.DOWN : PracticeViewModel.ScrollButtonState.UP;
+            scrollState = (e.OldScrollY > e.ScrollY) ? PracticeViewModel.ScrollButtonState.Down : PracticeViewModel.ScrollButtonState.Up;
             Scrolled?.Invoke(scrollState);
         }
 

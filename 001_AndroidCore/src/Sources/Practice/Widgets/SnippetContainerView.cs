@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SolvoVia.CoreFeedbackApi;
+using static SolvoVia.CoreFeedbackApi;
 using Android.App;
 using Android.Content;
 using Android.Core.Sources.Screens.Dictionary;
@@ -160,7 +160,7 @@ namespace Android.Core.Sources.Practice.Widgets {
 
                 RelativeLayout.LayoutParams layoutParams = new RelativeLayout.LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent) {
                     BottomMargin = LineMargin,
-                    RightMargin = item.type == SnippetType.fullWord || item.type == SnippetType.fixedWord ? fullWordStartSpacing : snippetStartSpacing
+                    RightMargin = item.type == SnippetType.FULL_WORD || item.type == SnippetType.END ? fullWordStartSpacing : snippetStartSpacing
                 };
 
                 // The layout wraps to a new row when the current length plus this snippet plus the
@@ -269,11 +269,11 @@ namespace Android.Core.Sources.Practice.Widgets {
 
             zigZagLinearLayout.Invalidate();
 
-            Animation animation = AnimationUtils.LoadAnimation(zigZagLinearLayout.Context, Resource.Animation.button_shake);
+            Android.Views.Animations.Animation animation = AnimationUtils.LoadAnimation(zigZagLinearLayout.Context, Resource.Animation.button_shake);
             // The shake does not keep its end state, and the red background is cleared when it
             // finishes.
             animation.FillAfter = false;
-            animation.AnimationEnd += (object sender, Animation.AnimationEndEventArgs e) => {
+            animation.AnimationEnd += (object sender, Android.Views.Animations.Animation.AnimationEndEventArgs e) => {
                 zigZagLinearLayout.Red = false;
                 zigZagLinearLayout.Invalidate();
             };

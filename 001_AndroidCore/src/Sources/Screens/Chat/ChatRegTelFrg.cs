@@ -6,7 +6,7 @@ using Android.Support.V7.App;
 using Android.Text;
 using Android.Support.V7.Widget;
 using Android.Text.Method;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using Android.Text.Style;
 using Android.Content;
 using Android.Views.InputMethods;
@@ -18,9 +18,6 @@ using Android.Support.Design.Widget;
 using Mobile.Chat;
 using Mobile.Tools;
 using SolvoVia.TeacherSupportApi;
-using SolvoVia.Firebase;
-using SolvoVia.Analytics;
-using Mobile.Tools.Firebase;
 
 namespace Android.Core.Sources.Screens.Chat
 {

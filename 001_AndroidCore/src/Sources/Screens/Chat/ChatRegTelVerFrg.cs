@@ -41,7 +41,7 @@ namespace Android.Core.Sources.Screens.Chat
             };
 
             Bundle setdata = new Bundle();
-            setdata.PutString(MODEL_ID, viewModel.SelectedTopic.Model.SerializeSimple());
+            setdata.PutString(MODEL_ID, SolvoVia.Common.Json.SerializeSimple(viewModel.SelectedTopic.Model));
 
             frg.Arguments = setdata;
             return frg;

@@ -219,7 +219,7 @@ namespace Android.Core.Sources.Screens.Classes
         /// </summary>
         public override void OnSaveInstanceState(Bundle outState)
         {
-            outState.PutString(MODEL_ID, mModel.SerializeSimple());
+            outState.PutString(MODEL_ID, SolvoVia.Common.Json.SerializeSimple(mModel));
             base.OnSaveInstanceState(outState);
         }
         /// <summary>

@@ -8,7 +8,7 @@ using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Mobile.Core.Tools.CommonResources;
+using static Mobile.Core.Tools.CommonResources;
 using Mobile.Settings;
 using Mobile.Tools;
 using System;

@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.Graphics.Drawables;
 using Android.Graphics.Drawables.Shapes;
 using Android.OS;
@@ -13,7 +14,7 @@ using Android.Text.Style;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using Android.Core.Sources.Utils;
 using Java.Lang;
 using Mobile.Core.ViewModel.Dictionary;
@@ -176,10 +177,10 @@ namespace Android.Core.Sources.Screens.Dictionary
 
                 FontsUtil.applyCustomFont(TitleTextView, FontsUtil.BaufraMedium);
                 // The auto-detect entry shows the localized detect label and hides its flag.
-                TitleTextView.Text = viewModel.Model.Type == SolvoVia.Dictionaries.Language.AutoDetect ? Localized.Dictionary.DetectLanguage : viewModel.Model.Name;
+                TitleTextView.Text = viewModel.Model.Type == SolvoVia.Dictionaries.Language.NULL ? Localized.Dictionary.DetectLanguage : viewModel.Model.Name;
                 TitleTextView.SetTextColor(viewModel.IsAutoDetect ? Color.Black : Resources.GetColor(Resource.Color.bronze_middle));
                 FlagImageView.SetImageDrawable(ImageUtils.GetFlagDrawableByFilePathName(viewModel.ImageName, Context));
-                FlagImageView.Visibility = viewModel.Model.Type == SolvoVia.Dictionaries.Language.AutoDetect ? ViewStates.Invisible : ViewStates.Visible;
+                FlagImageView.Visibility = viewModel.Model.Type == SolvoVia.Dictionaries.Language.NULL ? ViewStates.Invisible : ViewStates.Visible;
             }
         }
     }

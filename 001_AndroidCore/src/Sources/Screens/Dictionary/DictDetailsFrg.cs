@@ -13,9 +13,7 @@ using Plugin.InAppBilling;
 using Java.Lang;
 using Mobile.Core.ViewModel.Home;
 using Mobile.Core.ViewModel;
-using Mobile.Core.Controllers;
 using Mobile.Tools;
-using Android.Core.Sources.Screens.Base;
 using Android.Core.Sources.Screens.Home;
 using Android.Core.Sources.Utils;
 using Android.Core.Sources.Widgets;
@@ -280,7 +278,7 @@ namespace Android.Core.Sources.Screens.Dictionary
         {
             if (BannerNeeded())
             {
-                var viewModel = FreemiumBannerViewModel.Create(BannerPosition.BrowseBook, new CoursebookDescription(bookViewModel.Model));
+                var viewModel = FreemiumBannerViewModel.Create(BannerPosition.UnitsScreen_Bottom, new CoursebookDescription(bookViewModel.Model));
                 mBanner.SetFreemiumBannerModel(viewModel);
             }
             else
@@ -293,12 +291,12 @@ namespace Android.Core.Sources.Screens.Dictionary
         {
             // The banner only shows when the book is loaded and the buy button is gone, so banner
             // and button never appear together.
-            return bookViewModel != null && buyButton.Visibility == ViewStates.Gone && FreemiumBannerViewModel.BannerNeeded(BannerPosition.BrowseBook, new CoursebookDescription(bookViewModel.Model));
+            return bookViewModel != null && buyButton.Visibility == ViewStates.Gone && FreemiumBannerViewModel.BannerNeeded(BannerPosition.UnitsScreen_Bottom, new CoursebookDescription(bookViewModel.Model));
         }
 
         void OnBannerClick()
         {
-            FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.purchase_details_screen);
+            FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.BannerDictionaryViewTapped);
             FeatureScreenProvider.OpenPurchaseScreen(new CoursebookDescription(bookViewModel.Model), NavigationActivity);
         }
 

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Support.V7.Widget;
@@ -89,7 +90,7 @@ namespace Android.Core.Sources.Screens.Dictionary
                 // The event is logged only when a coursebook word is switched off, before the
                 // state changes, so IsInCoursebook still reflects the word being removed.
                 if (model.IsInCoursebook && !isChecked)
-                    FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.COURSEBOOK_REMOVED_WORD);
+                    FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.UnitItemDeactived);
 
                 await model.ActivateOrDeactivate();
 
@@ -132,7 +133,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 
 				// The reveal only applies in Phonetics and FlashCards. In any other mode the touch
 				// is passed on unhandled.
-				if (listMode != CardListViewModel.DictionaryListMode.Phonetics && listMode != CardListViewModel.DictionaryListMode.FlashCards)
+				if (listMode != CardListViewModel.DictionaryListMode.Practice && listMode != CardListViewModel.DictionaryListMode.ReversePractice)
                     return false;
 
 				Adapter.AnimatePracticeView(ViewHolder, wordViewModel);
@@ -191,12 +192,12 @@ namespace Android.Core.Sources.Screens.Dictionary
             // change from reaching the listener of this row or of a previously bound row.
             h.activateWord.SetOnCheckedChangeListener(new CheckListener(h, this));
 
-            h.senseView.Visibility = model.CurrentMode != CardListViewModel.DictionaryListMode.Word ? ViewStates.Visible : ViewStates.Gone;
+            h.senseView.Visibility = model.CurrentMode != CardListViewModel.DictionaryListMode.WordsList ? ViewStates.Visible : ViewStates.Gone;
             h.senseView.SetBackgroundColor(GetRowColor(model));
             // Phonetics starts with the sense area faded and FlashCards starts with the headword
             // faded. The tap reveal animates the faded part back to full alpha.
-            h.senseView.Alpha = model.CurrentMode == CardListViewModel.DictionaryListMode.Phonetics ? invisibleViewAlpha : visibleViewAlpha;
-            h.Word.Alpha = model.CurrentMode == CardListViewModel.DictionaryListMode.FlashCards ? invisibleViewAlpha : visibleViewAlpha;
+            h.senseView.Alpha = model.CurrentMode == CardListViewModel.DictionaryListMode.Practice ? invisibleViewAlpha : visibleViewAlpha;
+            h.Word.Alpha = model.CurrentMode == CardListViewModel.DictionaryListMode.ReversePractice ? invisibleViewAlpha : visibleViewAlpha;
             h.root.SetOnTouchListener(new TouchListener(h, this));
 
 			SetUpViewMode(h, model);
@@ -244,7 +245,7 @@ namespace Android.Core.Sources.Screens.Dictionary
             anim.Duration = animationLenght;
             // In Phonetics the sense area is revealed; in every other mode that reaches here the
             // headword is revealed.
-            var viewToAnimate = model.CurrentMode != CardListViewModel.DictionaryListMode.Phonetics ? h.Word : h.senseView;
+            View viewToAnimate = model.CurrentMode != CardListViewModel.DictionaryListMode.Practice ? h.Word : h.senseView;
 
 			viewToAnimate.StartAnimation(anim);
             // The mode is captured now so that after the delays a mode switch can be detected and
@@ -283,7 +284,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 
 		private void ApplyPracticeText(ViewHolder h, WordViewModel model)
 		{
-			if (model.CurrentMode == CardListViewModel.DictionaryListMode.FlashCards)
+			if (model.CurrentMode == CardListViewModel.DictionaryListMode.ReversePractice)
 			{
                 SetHeadwordTextWithFlag(h, model, true);
 			}

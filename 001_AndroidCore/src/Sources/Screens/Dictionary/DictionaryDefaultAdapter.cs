@@ -11,7 +11,7 @@ using Mobile.Core.ViewModel.Dictionary;
 using Mobile.Core.ViewModel;
 using Mobile.Core.Tools;
 using Mobile.Interface;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using Android.Core.Sources.Utils;
 using MobileBackend.DictionaryApi;
 

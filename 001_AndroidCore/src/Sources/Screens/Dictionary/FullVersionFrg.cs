@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Android.Content;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.OS;
 using Android.Text;
 using Android.Text.Method;
@@ -9,11 +10,10 @@ using Android.Text.Style;
 using Android.Views;
 using Android.Widget;
 using Android.Core.Sources.Base;
-using Android.Core.Sources.Screens.Purchase;
 using Android.Core.Sources.Utils;
 using Android.Core.Sources.Widgets;
 using SolvoVia.Common;
-using SolvoVia.CoreFeedbackApi.Exercise;
+using static SolvoVia.CoreFeedbackApi.Exercise;
 using Mobile.Core.ViewModel.Dictionary;
 using Mobile.Tools;
 using static Android.Core.Sources.Utils.Utils;
@@ -69,10 +69,10 @@ namespace Android.Core.Sources.Screens.Dictionary
             base.OnCreate(savedInstanceState);
             // The observer is added in OnCreate but removed in OnStop, so after the fragment has
             // been stopped once it no longer hears purchase changes until it is created again.
-            NotificationCenter.Default.AddObserver(PurchaseStatusChanged, Notification.PurchaseStatusChanged);
+            NotificationCenter.Default.AddObserver(PurchaseStatusChanged, Mobile.Tools.Notification.PurchaseStatusChanged);
             if (base.Arguments != null)
             {
-                mFeaturesModel = ExtractObjectOrHandleNull<FeaturesViewModel>(base.Arguments, typeof(FeaturesViewModel).Name,
+                mFeaturesModel = BundleJsonHelper.ExtractObjectOrHandleNull<FeaturesViewModel>(base.Arguments, typeof(FeaturesViewModel).Name,
                     this, false);
             }
         }
@@ -92,7 +92,7 @@ namespace Android.Core.Sources.Screens.Dictionary
         public override void OnStop()
         {
             base.OnStop();
-            NotificationCenter.Default.RemoveObserver(PurchaseStatusChanged, Notification.PurchaseStatusChanged);
+            NotificationCenter.Default.RemoveObserver(PurchaseStatusChanged, Mobile.Tools.Notification.PurchaseStatusChanged);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -104,7 +104,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 
             mInflater = inflater;
 
-            ConsumeAllClicks(root);
+            root.ConsumeAllClicks();
 
             mBuyButton = root.FindViewById<Button>(Resource.Id.full_buy_button);
 
@@ -126,7 +126,7 @@ namespace Android.Core.Sources.Screens.Dictionary
                 {
                     TextViewUtil.HighlightTextRangeWithAnimation(daysLeft, mHeaderTitle,
                         new Range(daysLeftIndex, daysLeft.Length),
-                        HighlightingColor.Fit, null);
+                        HighlightingColor.Green, null);
                 }
             }
             else
@@ -302,7 +302,7 @@ namespace Android.Core.Sources.Screens.Dictionary
         }
 
 
-        private void PurchaseStatusChanged(Notification notification)
+        private void PurchaseStatusChanged(Mobile.Tools.Notification notification)
         {
             // Only a true value in InfoObject, meaning the purchase succeeded, closes the screen;
             // a null notification converts to false.

@@ -20,13 +20,13 @@ using Mobile.Downloads;
 using Mobile.Core.Model;
 using Mobile.Interface;
 using Mobile.Core.Tools;
-using SolvoVia.Dictionaries;
-using Debug = Mobile.Tools.Debug;
+using static SolvoVia.Dictionaries;
+using Debug = SolvoVia.Common.AlpDebug;
 using Language = Mobile.Core.Model.Language;
 using Mobile.Settings;
 using Android.Views.InputMethods;
 using SolvoVia;
-using Mobile.Tools.FirebaseEventsLoggingHelper;
+using static Mobile.Tools.FirebaseEventsLoggingHelper;
 
 namespace Android.Core.Sources.Screens.Dictionary
 {
@@ -208,10 +208,10 @@ namespace Android.Core.Sources.Screens.Dictionary
         {
             // The layout hides its own cancel button, so these calls style the builder's buttons,
             // which may be null if the builder defines none.
-            Button negativeButton = dialog.GetButton((int)DialogButtonType.Text);
+            Button negativeButton = dialog.GetButton((int)DialogButtonType.Negative);
             negativeButton.SetTextColor(Activity.Resources.GetColor(Resource.Color.primary_blue));
             FontsUtil.applyCustomFont(negativeButton, FontsUtil.BaufraMedium);
-            Button postiveButton = dialog.GetButton((int)DialogButtonType.Register);
+            Button postiveButton = dialog.GetButton((int)DialogButtonType.Positive);
             postiveButton.SetTextColor(Activity.Resources.GetColor(Resource.Color.primary_blue));
             FontsUtil.applyCustomFont(postiveButton, FontsUtil.BaufraMedium);
         }
@@ -245,7 +245,7 @@ namespace Android.Core.Sources.Screens.Dictionary
         {
             // Dismisses before the purchase flow starts, so the dialog does not stay on top of it.
             Dismiss();
-            FirebaseEventLogger.LogEvent(FirebaseEvent.UnlockedLanguageFEB);
+            FirebaseEventLogger.LogEvent(FirebaseEvent.BannerLanguageSelectionViewTapped);
             PurchaseAction();
         }
     }

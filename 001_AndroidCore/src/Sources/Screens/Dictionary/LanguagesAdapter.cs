@@ -18,7 +18,7 @@ using Android.Core.Sources.Widgets;
 using Android.Core.Sources.Utils;
 using Mobile.Settings;
 using Mobile.Interface;
-using Debug = Mobile.Tools.Debug;
+using Debug = SolvoVia.Common.AlpDebug;
 using Mobile.Core.Tools;
 
 namespace Android.Core.Sources.Screens.Dictionary

@@ -4,7 +4,7 @@ using Android.Text;
 using Android.App;
 using Mobile.Core.ViewModel.Dictionary;
 using Android.Views;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using Android.Views.InputMethods;
 using Android.Content.Res;
 using Android.Support.V4.Content;
@@ -13,7 +13,7 @@ using Android.Core.Sources.Utils;
 using Mobile.Settings;
 using Mobile.Interface;
 using Android.Gestures;
-using Debug = Mobile.Tools.Debug;
+using Debug = SolvoVia.Common.AlpDebug;
 using Language = Mobile.Core.Model.Language;
 using Java.Lang;
 using Mobile.Core.Model;
@@ -167,9 +167,9 @@ namespace Android.Core.Sources.Screens.Dictionary
         public void Reload(LanguageViewModel viewModel)
         {
             // English shows the localized default-language label instead of its model name.
-            HeaderTextView.Text = SolvoVia.Dictionaries.Language.ToShortString(viewModel.Model.Type);
-            ModelTextView.Text = viewModel.Model.Type == SolvoVia.Dictionaries.Language.English ? Mobile.Tools.Localized.Dictionary.DefaultLang : viewModel.Model.Name;
-            FlagImageView.SetImageDrawable(ImageUtils.GetFlagDrawableByFilePathName(viewModel.LanguageImage, Context));
+            HeaderTextView.Text = SolvoVia.LanguageUnility.ToShortString(viewModel.Model.Type);
+            ModelTextView.Text = viewModel.Language;
+            FlagImageView.SetImageDrawable(ImageUtils.GetFlagDrawableByFilePathName(viewModel.ImageName, Context));
         }
     }
 }

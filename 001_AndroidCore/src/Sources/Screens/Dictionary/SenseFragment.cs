@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Core.Sources.Base;
 using Android.Core.Sources.Onboarding;
 using Android.Core.Sources.Practice;
-using Android.Core.Sources.Screens.Menu;
 using Android.Core.Sources.Utils;
 using Android.Core.Sources.Utils.Extension;
 using Android.Core.Sources.Widgets;
@@ -19,12 +18,10 @@ using Android.Views;
 using Android.Widget;
 using SolvoVia.Common;
 using SolvoVia.Dictionary;
-using SolvoVia.Dictionaries;
+using static SolvoVia.Dictionaries;
 using MobileBackend;
-using MobileBackend.Bridges;
 using MobileBackend.DictionaryApi;
 using static MobileBackend.DictionaryApi.UiPattern;
-using MobileBackend.Managers;
 using Mobile.Banners;
 using Mobile.Core.Model;
 using Mobile.Core.Tools;
@@ -32,20 +29,18 @@ using Mobile.Core.ViewModel;
 using Mobile.Core.ViewModel.Dictionary;
 using Mobile.Onboarding;
 using Mobile.Tools;
-using Mobile.Tools.FirebaseEventsLoggingHelper;
+using static Mobile.Tools.FirebaseEventsLoggingHelper;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 using File = Mobile.Tools.File;
 using Java.IO;
-using SolvoVia.Common.Extension;
 using Color = Android.Graphics.Color;
 using Bitmap = Android.Graphics.Bitmap;
 using JFile = Java.IO.File;
 using OriginalColor = Mobile.Tools.Color;
 using SColor = System.Drawing.Color;
 using Application = Mobile.Tools.Application;
-using Android.Core.Sources.Extension;
 
 namespace Android.Core.Sources.Screens.Dictionary
 {
@@ -142,7 +137,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 		public override void OnCreate(Bundle savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
-			FirebaseEventLogger.LogEvent(FirebaseEvent.DictionarySenseOpen);
+			FirebaseEventLogger.LogEvent(FirebaseEvent.SenseScreenOpen);
 			OnboardingManager.PageDidPresentATooltip = false;
 			if (Arguments != null)
 			{
@@ -315,7 +310,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 			// The pronunciation event is logged only outside a practice session.
 			if (!IsPracticeSessionNow)
 			{
-				FirebaseEventLogger.LogEvent(FirebaseEvent.DictionarySensePronunciation);
+				FirebaseEventLogger.LogEvent(FirebaseEvent.SenseAudioTapped);
 			}
 			var context = Activity;
 			try
@@ -404,7 +399,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 				fullText = TextUtils.ConcatFormatted(fullText, tagLine);
 			}
 			var subjAndUnitsText = await mSenseViewModel.GetSubjectUnitsTitles();
-			if (!ExtensionMethods.IsNullOrEmpty(subjAndUnitsText))
+			if (!SolvoVia.Common.ExtensionMethods.IsNullOrEmpty(subjAndUnitsText))
 			{
 				string sensePrefix = Localized.Dictionary.SenseAvailableFrom;
 				var beforeSubjects = new SpannableString(sensePrefix + subjAndUnitsText);
@@ -425,7 +420,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 		/// </summary>
 		private void UpdateBanner()
 		{
-			mBannerNeeded = mSenseViewModel.BannerNeeded(BannerPosition.DictConcreteSensePage);
+			mBannerNeeded = mSenseViewModel.BannerNeeded(BannerPosition.SenseScreen_Bottom);
 			UpdateTrialWordsRemainedState();
 			if (IsFlashcardActivation || IsPracticeSessionNow)
 			{
@@ -433,10 +428,10 @@ namespace Android.Core.Sources.Screens.Dictionary
 			}
 			else if (mBannerNeeded)
 			{
-				var freemiumBannerViewModel = FreemiumBannerViewModel.Create(BannerPosition.DictConcreteSensePage, new AddToPracticeDescription());
+				var freemiumBannerViewModel = FreemiumBannerViewModel.Create(BannerPosition.SenseScreen_Bottom, new AddToPracticeDescription());
 				// Banners whose type is not AddToPractice point the purchase screen at the
 				// Essential dictionary; the add-to-practice banner keeps the practice description.
-				freemiumBannerViewModel.PurchaseDescription = freemiumBannerViewModel.BannerType != Banner.AddToPractice
+				freemiumBannerViewModel.PurchaseDescription = freemiumBannerViewModel.BannerType != Banner.WordsLimitExceeded
 					? (PurchaseDescription)new DictionaryDescription(DictionaryName.Essential)
 					: new AddToPracticeDescription();
 				mBanner.SetFreemiumBannerModel(freemiumBannerViewModel);
@@ -465,7 +460,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 
 		private void OnBannerClick(bool fromTranslation = false)
         {    
-            FirebaseEventLogger.LogEvent(fromTranslation ? FirebaseEvent.DictionaryFreemiumFull_translation : FirebaseEvent.DictionaryFreemiumFull_logo);
+            FirebaseEventLogger.LogEvent(fromTranslation ? FirebaseEvent.BannerSenseViewTranslationAvailableTapped : FirebaseEvent.BannerSenseViewTapped);
 			OpenDictDetailsOrFullFeaturesFrg();
         }
 
@@ -665,7 +660,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 
 		private async void AddToPractice()
 		{
-			FirebaseEventLogger.LogEvent(FirebaseEvent.DictionarySenseAdd);
+			FirebaseEventLogger.LogEvent(FirebaseEvent.SenseAddToPractice);
 			await mSenseViewModel.AddToPractice();
 			Android.Util.Log.Debug("DictConcreateSenseFrg", "## ADDED TO PRACTICE!");
 			if (Activity == null)
@@ -730,7 +725,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 			UpdateTitleValueView("collocations_view", "collocations_title", "collocations_value", Localized.Dictionary.CollocationHeader, mSenseViewModel.Collocations);
 			UpdateTitleValueView("synonyms_view", "synonyms_title", "synonyms_value", Localized.Dictionary.SynonymsHeader, mSenseViewModel.Synonyms);
 			var synonymsTextView = rootView.FindViewById(Resource.Id.synonyms_value);
-			synonymsTextView.MarkAsTapIgnored();
+			TapWordController.MarkAsTapIgnored(synonymsTextView);
 			// Removing the handler before adding it keeps one handler per view across repeated
 			// initialisation.
 			synonymsTextView.Touch -= TopTextOnTouch;
@@ -762,13 +757,13 @@ namespace Android.Core.Sources.Screens.Dictionary
 			exampleLabel.SetTextColor(Application.Current.Colors.PrimaryCorporate.ToAndroidColor());
 			// The null check comes after mExamplesViewModel.FetchAsync has already been called, so
 			// a null view model throws there before this line is reached.
-			if (mExamplesViewModel == null || mExamplesViewModel.GetRowsCount() == 0)
+			if (mExamplesViewModel == null || mExamplesViewModel.GetRowsCount(0) == 0)
 			{
 				exampleLabel.Visibility = ViewStates.Gone;
 				return;
 			}
 			var examplesView = rootView.FindViewById<LinearLayout>(Resource.Id.usages_list);
-			for (int i = 0; i < mExamplesViewModel.GetRowsCount(); i++)
+			for (int i = 0; i < mExamplesViewModel.GetRowsCount(0); i++)
 			{
 				var model = mExamplesViewModel.GetModel(IndexPath.CreateFlat(i));
 				if (model != null)
@@ -864,7 +859,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 						var description = translationItemView.FindViewById<TextView>(Resource.Id.language);
 						var flag = translationItemView.FindViewById<ImageView>(Resource.Id.language_flag);
 						description.Text = translation.Description;
-						description.MarkAsTapIgnored();
+						TapWordController.MarkAsTapIgnored(description);
 						FontsUtil.applyCustomFont(description, FontsUtil.BaufraMedium);
 						description.SetDefinitionSenseValueFontSize();
 						flag.SetImageDrawable(ImageUtils.GetFlagDrawableByFilePathName(translation.FlagImageFile.Path, Activity));
@@ -1004,7 +999,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 			UiPattern offset = null;
 			// A direct sense match opens that sense's list; otherwise a dictionary search is
 			// opened with the raw tapped text.
-			if (mSenseViewModel.TryGetSense(word, Language.English, ref offset))
+			if (mSenseViewModel.TryGetSense(word, SolvoVia.Dictionaries.Language.ENGLISH, out offset))
 			{
 				OpenSensesScreen(offset);
 			}
@@ -1042,7 +1037,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 		{
 			expanded = !expanded;
 			imageCollapsebutton.SetImageResource(expanded ? Resource.Drawable.decrease : Resource.Drawable.increase);
-			topView.LayoutTransition.EnableTransitionType(LayoutTransitionType.Changing);
+			topView.LayoutTransition.EnableTransitionType(Android.Animation.LayoutTransitionType.Changing);
 			topView.LayoutTransition.SetDuration(animDuration);
 			mImageDefinition.LayoutParameters = new FrameLayout.LayoutParams(expanded ? expandedWidth : (int)(expandedWidth * scaleValue),
 				expanded ? expandedHeight : (int)(expandedHeight * scaleValue))

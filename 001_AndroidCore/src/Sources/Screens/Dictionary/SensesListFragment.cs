@@ -35,11 +35,9 @@ using Color = Android.Graphics.Color;
 using XamColor = Mobile.Tools.Color;
 using FirebaseEvents = Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent;
 using Mobile.Banners;
-using Mobile.Core.JallatiaAPI;
 using Mobile.Core.ViewModel;
 using Mobile.Core.ViewModel.Dictionary;
 using Mobile.Onboarding;
-using MobileBackend.Subscription;
 using Mobile.Tools;
 
 namespace Android.Core.Sources.Screens.Dictionary
@@ -196,7 +194,7 @@ namespace Android.Core.Sources.Screens.Dictionary
             mTabsList.SetLayoutManager(new LinearLayoutManager(Activity, (int) Orientation.Horizontal, false));
             mTabsList.ScrollBarStyle = ScrollbarStyles.InsideOverlay;
             mTabsList.HasFixedSize = true;
-            mTabsList.AddItemDecoration(new SpacesItemDecoration(Resources.DisplayMetrics));
+            mTabsList.AddItemDecoration(new SpacesItemDecoration(Resources.DisplayMetrics, -1));
 
             mSensesList = v.FindViewById<RecyclerView>(Resource.Id.senses_list);
             mSensesList.SetLayoutManager(new LinearLayoutManager(Activity, (int) Orientation.Vertical, false));
@@ -282,20 +280,20 @@ namespace Android.Core.Sources.Screens.Dictionary
                 return;
             }
             
-            var isPositionOnedbanner          = FreemiumBannerViewModel.BannerNeeded(BannerPosition.DictionarySenses,
+            var isPositionOnedbanner          = FreemiumBannerViewModel.BannerNeeded(BannerPosition.SensesScreen_LockedDictionary,
                                                 new DictionaryDescription(mSensesModel.GetSelectedDictionaryType)) && !mSensesModel.IsDictionaryUnlocked;
-            var isPositionTwobanner           = FreemiumBannerViewModel.BannerNeeded(BannerPosition.DictionaryAddToPractice,
+            var isPositionTwobanner           = FreemiumBannerViewModel.BannerNeeded(BannerPosition.SensesScreen_Bottom,
                                                 new DictionaryDescription(mSensesModel.GetSelectedDictionaryType));
             
             // Only the add-to-practice banner is shown here, and only when the senses banner
             // condition is false. Nothing in this method sets the banner back to Visible.
             if(isPositionTwobanner && !isPositionOnedbanner)
             {
-                var bannerModel                   = FreemiumBannerViewModel.Create(BannerPosition.AddToPractice, new AddToPracticeDescription(), "", "");
+                var bannerModel                   = FreemiumBannerViewModel.Create(BannerPosition.SensesScreen_Bottom, new AddToPracticeDescription(), "", "");
 
                 // Any banner type other than ADD_TO_PRACTICE is pointed at the Essential
                 // dictionary purchase.
-                bannerModel.PurchaseDescription = bannerModel.BannerType != Banner.ADD_TO_PRACTICE ? new DictionaryDescription(DictionaryName.Essential) : (PurchaseDescription) new AddToPracticeDescription();
+                bannerModel.PurchaseDescription = bannerModel.BannerType != Banner.WordsLimitExceeded ? new DictionaryDescription(DictionaryName.Essential) : (PurchaseDescription) new AddToPracticeDescription();
                 mBanner.SetFreemiumBannerModel(bannerModel);
             }
             else
@@ -306,7 +304,7 @@ namespace Android.Core.Sources.Screens.Dictionary
         
         private void OnBannerClick()
         {
-            FirebaseEventLogger.LogEvent(FirebaseEvents.SensesScreenBuyBannerTap);
+            FirebaseEventLogger.LogEvent(FirebaseEvents.BannerSensesViewTapped);
             OpenDictDetailsOrFullFeaturesFrg(mSensesModel.GetSelectedDictionaryType);
         }
 
@@ -398,7 +396,7 @@ namespace Android.Core.Sources.Screens.Dictionary
         }
         void AudioPlaybackOnClick(object sender, EventArgs eventArgs)
         {
-            FirebaseEventLogger.LogEvent(FirebaseEvents.SensesListPlayWithJallatiaAudio);
+            FirebaseEventLogger.LogEvent(FirebaseEvents.SenseAudioTapped);
             var context = Activity;
             
             // Wait blocks the UI thread until playback preparation finishes. The callbacks marshal
@@ -611,7 +609,7 @@ namespace Android.Core.Sources.Screens.Dictionary
                 
                 // The one-tab mode shows the practice switch and the inline details. Otherwise it
                 // shows a chevron that opens the sense screen.
-                if (Preferences.IsOneTabDictionaryEnabled())
+                if (Mobile.Tools.Preferences.IsOneTabDictionaryEnabled())
                 {
                     h.MoreArrow.Visibility = ViewStates.Gone;
                     h.ToggleSwitch.Visibility = ViewStates.Visible;
@@ -718,10 +716,10 @@ namespace Android.Core.Sources.Screens.Dictionary
                 // Section types other than the two listed keep the header font set in the holder.
                 switch (mDataSet.SectionType(model.IndexPath.Section))
                 {
-                    case UiPattern.UiSensesGroup.GroupType.ANY_USER_SUBSCRIPTION_UI_SENSES:
+                    case UiPattern.UiSensesGroup.GroupType.DICTIONARY:
                         FontsUtil.applyCustomFont(h.HeaderView, FontsUtil.BaufraMedium, null, 14);
                         break;
-                    case UiPattern.UiSensesGroup.GroupType.BASIC_USER_SUBSCRIPTION_UI_SENSES:
+                    case UiPattern.UiSensesGroup.GroupType.POS:
                         FontsUtil.applyCustomFont(h.HeaderView, FontsUtil.BaufraMedium, null, 12);
                         // Headers of the basic-subscription group are shown in upper case at 12
                         // sp.
@@ -758,7 +756,7 @@ namespace Android.Core.Sources.Screens.Dictionary
                         if (senseViewModel.IsDictionarySenseAvailable)
                         {
                             mOuter.OnSenseSelected(senseViewModel);
-                            FirebaseEventLogger.LogEvent(FirebaseEvents.SensesScreenFlipTap);
+                            FirebaseEventLogger.LogEvent(FirebaseEvents.SensesListSenseTap);
                         } else
                         {
                             mOuter.OpenDictDetailsOrFullFeaturesFrg(senseViewModel.DictionaryOrigin);
@@ -788,7 +786,7 @@ namespace Android.Core.Sources.Screens.Dictionary
                     
                     if (args.IsChecked)
                     {
-                        FirebaseEventLogger.LogEvent(FirebaseEvents.SensesScreenAddToPractice);
+                        FirebaseEventLogger.LogEvent(FirebaseEvents.SensesListActivateToggleTapped);
                         await senseViewModel.AddToPractice();
                     }
                     else

@@ -12,6 +12,7 @@ using Android.Widget;
 using Android.Core.Sources.Onboarding.Tooltip;
 using Android.Core.Sources.Utils;
 using Android.Core.Sources.Utils.Extension;
+using Android.Core.Sources.Widgets;
 using SolvoVia.Common;
 using MobileBackend.DictionaryApi;
 using Math = System.Math;

@@ -54,12 +54,12 @@ namespace Android.Core.Sources.Screens.Home
                     // set on another row. Any failure leaves the previous images in place.
                     var file = await model.CoverImageFile();
                     int drawableCoverImageId = Utils.Utils.BookCoverImagePathToDrawableId(h.BookCoverImage.Context, file.Path, false, false);
-                    ImageUtils.SetAdjustedBitmapFromResourcesOrFromCache(h.BookCoverImage, drawableCoverImageId);
+                    ImageUtils.SetAdjustedBitmapFromResourcesOrFromCache(h.BookCoverImage, drawableCoverImageId, false);
 
                     // Makes the same lookup with the same arguments as above, so both views
                     // receive the same drawable.
                     var drawableCoverId = Utils.Utils.BookCoverImagePathToDrawableId(h.BookCoverImage.Context, file.Path, false, false);
-                    ImageUtils.SetAdjustedBitmapFromResourcesOrFromCache(h.BookCover, drawableCoverId);
+                    ImageUtils.SetAdjustedBitmapFromResourcesOrFromCache(h.BookCover, drawableCoverId, false);
 
                 }
                 catch (Exception)

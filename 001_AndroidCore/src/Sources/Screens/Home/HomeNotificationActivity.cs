@@ -118,7 +118,7 @@ namespace Android.Core.Sources.Screens.Home
             // Accept always dismisses the notification first; only sign-up ones also open
             // registration.
             OnDismiss(model);
-            if (model.Type() == UserNotificationViewModel.NotificationType.SIGN_UP)
+            if (model.Type() == UserNotificationViewModel.NotificationType.Register)
             {
                 var intent = new Intent(this, typeof(RegistrationActivity));
                 // Flag read by the registration screen to know how it was opened.

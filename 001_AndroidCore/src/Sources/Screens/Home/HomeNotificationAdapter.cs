@@ -124,10 +124,10 @@ namespace Android.Core.Sources.Screens.Home
 
                 // Info notifications show a single OK button; others show the positive and
                 // negative pair.
-                ButtonsContainer.Visibility = model.Type() == UserNotificationViewModel.NotificationType.INFO ? ViewStates.Gone : ViewStates.Visible;
+                ButtonsContainer.Visibility = model.Type() == UserNotificationViewModel.NotificationType.Info ? ViewStates.Gone : ViewStates.Visible;
 
                 OKButton.Text = model.OkButtonTitle();
-                OKButton.Visibility = model.Type() == UserNotificationViewModel.NotificationType.INFO ? ViewStates.Visible : ViewStates.Gone;
+                OKButton.Visibility = model.Type() == UserNotificationViewModel.NotificationType.Info ? ViewStates.Visible : ViewStates.Gone;
                 OKButton.Click -= OnButtonClick;
                 OKButton.Click += OnButtonClick;
             }

@@ -138,7 +138,7 @@ namespace Android.Core.Sources.Screens.Home
 		        }
 		        else
 		        {
-		            FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.SettingsLanguageChanged);
+		            FirebaseEventLogger.LogEvent(mProfile.registrationData.isAnonymous ? Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.OnboardingAnonymusLanguageSelected : Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.OnboardingRegisteredLanguageSelected);
 		        }
 		    }
 		    catch (System.Exception exception)

@@ -42,7 +42,7 @@ namespace Android.Core.Sources.Screens.Home
         public override int ItemCount
         {
             // Adds one row only when a header has been set; a null dataset counts as zero units.
-            get { return (mDataSet == null ? 0 : mDataSet.GetRowsCount()) + (mHeader == null ? 0 : 1); }
+            get { return (mDataSet == null ? 0 : mDataSet.GetRowsCount(0)) + (mHeader == null ? 0 : 1); }
         }
 
         public virtual int GetRealPosition(int pos)
@@ -352,7 +352,7 @@ namespace Android.Core.Sources.Screens.Home
                 // visibility the recycled view already had.
                 if (model.IsActive || isHeader)
                 {
-                    UnitIcon.SetImageResource(model.PracticeStatus == Unit.PracticeStatus.NoneAdaptive ? Resource.Drawable.unitreview : Resource.Drawable.unitpractice);
+                    UnitIcon.SetImageResource(model.PracticeStatus == Unit.PracticeStatus.Repeat ? Resource.Drawable.unitreview : Resource.Drawable.unitpractice);
                     UnitRect.SetBackgroundResource(textColorId);
 
                     ProgressVisibility = ViewStates.Visible;

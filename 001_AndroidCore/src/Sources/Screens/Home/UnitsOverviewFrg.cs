@@ -150,7 +150,7 @@ namespace Android.Core.Sources.Screens.Home
 
         private void OnBannerClick()
         {
-            FirebaseEventLogger.LogEvent(FirebaseEvent.PurchaseBannerClickedAudioCoursesSingleBook);
+            FirebaseEventLogger.LogEvent(FirebaseEvent.BannerUnitsViewTapped);
             OpenDictDetailsOrFullFeaturesFrg();
         }
 
@@ -159,11 +159,11 @@ namespace Android.Core.Sources.Screens.Home
             // The banner is hidden permanently once not needed; a later refresh can fill it but
             // does not make it visible again.
             if (Mobile.Banners.FreemiumBannerViewModel.BannerNeeded(
-                BannerPosition.UnitsOverView,
+                BannerPosition.UnitsScreen_Bottom,
                 UnitsViewModel.CoursebookViewModel.Model))
             {
                 var bannerModel = Mobile.Banners.FreemiumBannerViewModel.Create(
-                    BannerPosition.UnitsOverView,
+                    BannerPosition.UnitsScreen_Bottom,
                     UnitsViewModel.CoursebookViewModel.Model);
                 mBanner.SetFreemiumBannerModel(bannerModel);
             }
@@ -302,15 +302,15 @@ namespace Android.Core.Sources.Screens.Home
             var img = layout.FindViewById<ImageView>(Resource.Id.bookCoverImage);
 
             var coverImage = UnitsViewModel.CoverImageFile.Path;
-            var resBg = Utils.Utils.BookCoverImagePathToDrawableId(Activity, coverImage, useBlurred: false);
-            var resImg = Utils.Utils.BookCoverImagePathToDrawableId(Activity, coverImage, useBlurred: true);
+            var resBg = Utils.Utils.BookCoverImagePathToDrawableId(Activity, coverImage, false);
+            var resImg = Utils.Utils.BookCoverImagePathToDrawableId(Activity, coverImage, true);
 
             // Bundled drawables are applied first, then the cover file path is applied over them
             // for both views.
-            ImageUtils.SetAdjustedBitmapFromResourcesOrFromCache(layout, resBg, largerDimension: false);
-            ImageUtils.SetAdjustedBitmapFromResourcesOrFromCache(img, resImg, largerDimension: false);
-            ImageUtils.SetAdjustedBitmap(layout, coverImage, largerDimension: false);
-            ImageUtils.SetAdjustedBitmap(img, coverImage, largerDimension: false);
+            ImageUtils.SetAdjustedBitmapFromResourcesOrFromCache(layout, resBg, false);
+            ImageUtils.SetAdjustedBitmapFromResourcesOrFromCache(img, resImg, false);
+            ImageUtils.SetAdjustedBitmap(layout, coverImage, false);
+            ImageUtils.SetAdjustedBitmap(img, coverImage, false);
         }
 
         private void OpenDictionary()

@@ -11,9 +11,6 @@ using System.Threading.Tasks;
 using Android.Graphics;
 using Java.IO;
 using Android.Core.Sources.Widgets;
-using Mobile.Tools.Periodic;
-using MobileBackend.Periodic;
-using Mobile.Core.Periodic;
 using Android.Support.V4.Content;
 
 namespace Android.Core.Sources.Screens.Practice

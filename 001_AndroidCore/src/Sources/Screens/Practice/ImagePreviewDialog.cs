@@ -10,9 +10,6 @@ using Android.Graphics.Drawables;
 using Android.Graphics;
 using Java.IO;
 using Android.Core.Sources.Widgets;
-using Mobile.Tools.Periodic;
-using MobileBackend.Periodic;
-using Mobile.Core.Periodic;
 using Android.Support.V4.Content;
 using Mobile.ViewModel;
 

@@ -135,7 +135,7 @@ namespace Android.Core.Sources.Screens.Registration
                 else
                 {
                     // log the Registration event
-                    FirebaseEventLogger.LogEvent (FirebaseEventsLoggingHelper.FirebaseEvent.REGISTRATION);
+                    FirebaseEventLogger.LogEvent (FirebaseEventsLoggingHelper.FirebaseEvent.RegisterIn);
                     FirebaseEventLogger.LogEvent (FirebaseEventsLoggingHelper.FirebaseEvent.TUTORIAL_START);
 
                     // After a one second pause, the continuation switches back to the UI thread
@@ -144,7 +144,7 @@ namespace Android.Core.Sources.Screens.Registration
                     {
                         mActivity.RunOnUiThread (()=>
                         {
-                            Main.Instance.ShowWelcomeScreen = Preferences.IsChatEnabled();
+                            Main.Instance.ShowWelcomeScreen = Mobile.Tools.Preferences.IsChatEnabled();
                             mActivity.DownloadResources();
                         });
                     });

@@ -158,7 +158,7 @@ namespace Android.Core.Sources.Screens.Registration
             et.Hint = hint;
 
             int editTextSize = Resources.GetInteger(Resource.Integer.registr_edittext_size);
-            FontsUtil.applyCustomFont (et, FontsUtil.BaufraRegular, fontSize: editTextSize);
+            FontsUtil.applyCustomFont (et, FontsUtil.BaufraRegular, null, editTextSize);
 
             et.FocusChange += (object sender, View.FocusChangeEventArgs args) =>
             {

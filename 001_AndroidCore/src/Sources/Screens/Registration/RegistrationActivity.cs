@@ -12,7 +12,6 @@ using Android.Graphics.Drawables;
 using Android.Support.V4.App;
 using Android.Support.V7.Widget;
 using Android.Core.Sources.Base;
-using Android.Core.Sources.Logs;
 using Android.Core.Sources.Screens.Home;
 using Android.Core.Sources.Screens.Registration.Signin;
 using Android.Core.Sources.Utils;
@@ -29,6 +28,7 @@ using Mobile.Core.ViewMode.Intro;
 using Mobile.Core.ViewModel.Intro;
 using Android.Core.Sources.Expansion;
 using static Android.Core.Sources.Utils.FontsUtil;
+using static Android.Core.Sources.Screens.Registration.RegistrFragmentValidator;
 
 namespace Android.Core.Sources.Screens.Registration
 {
@@ -61,7 +61,7 @@ namespace Android.Core.Sources.Screens.Registration
 
 		private View topsSpaceView;
 
-		private readonly StartUpViewModel RegViewModel = new StartUpViewModel(StartUpViewModel.RegistrationState.New, StartUpViewModel.Icon.Login);
+		private readonly StartUpViewModel RegViewModel = new StartUpViewModel();
 
 		public bool WasStartedFromSettings = false;
 
@@ -93,7 +93,7 @@ namespace Android.Core.Sources.Screens.Registration
 			// views exist. OnResume can then run with emailTextView still null.
 			await Main.InitializeIfNeeded();
 
-			if (Preferences.ShowFacebookButton())
+			if (Mobile.Tools.Preferences.ShowFacebookButton())
 			{
 				// The SDK is initialised under the same preference that later decides whether
 				// InitFbButton runs. fbCallback is therefore created only when this is true.
@@ -119,10 +119,10 @@ namespace Android.Core.Sources.Screens.Registration
 				// Opening from settings marks the learner as having already used the chatbot. The
 				// same flag shows the close button and hides skip registration.
 				if (WasStartedFromSettings)
-					RegViewModel.State = StartUpViewModel.RegistrationState.V_HasUsedChatbot;
+					RegViewModel.State = StartUpViewModel.RegistrationState.Continue;
 			}
 
-			if (Preferences.ShowFacebookButton())
+			if (Mobile.Tools.Preferences.ShowFacebookButton())
 			{
 				InitFbButton();
 			}
@@ -236,7 +236,7 @@ namespace Android.Core.Sources.Screens.Registration
 			TextView skipRegButton = FindViewById<TextView>(Resource.Id.skip_registration_button);
 			skipRegButton.Text = Mobile.Tools.Localized.Autorization.SignIn.SkipRegistration;
 
-			applyCustomFont(skipRegButton, BaufraDemibold);
+			skipRegButton.applyCustomFont(BaufraDemibold);
 
 			skipRegButton.Visibility = WasStartedFromSettings ? ViewStates.Gone : ViewStates.Visible;
 
@@ -321,14 +321,14 @@ namespace Android.Core.Sources.Screens.Registration
 			fbButton.Text = Mobile.Tools.Localized.Autorization.SignIn.SignInFacebook;
 			fbCallback = CallbackManagerFactory.Create();
 			LoginManager.Instance.RegisterCallback(fbCallback, this);
-			applyCustomFont(fbButton, BaufraDemibold);
+			fbButton.applyCustomFont(BaufraDemibold);
 
 			fbButton.Click += FBButtonPressed;
 
 			FindViewById<FrameLayout>(Resource.Id.or_layout).Visibility = ViewStates.Visible;
 
 			TextView orLabel = FindViewById<TextView>(Resource.Id.or_label);
-			applyCustomFont(orLabel, BaufraRegular);
+			orLabel.applyCustomFont(BaufraRegular);
 			orLabel.Text = Mobile.Tools.Localized.Autorization.SignIn.OR;
 		}
 
@@ -365,14 +365,14 @@ namespace Android.Core.Sources.Screens.Registration
 		private void InitContinueButton()
 		{
 			continueButton.Text = Mobile.Tools.Localized.Autorization.SignIn.Continue;
-			applyCustomFont(continueButton, BaufraDemibold);
+			continueButton.applyCustomFont(BaufraDemibold);
 			continueButton.Click += OnContinueButtonClick;
 			continueButton.AddBrandingRoundedFillStyle();
 		}
 
 		private void OnSkipRegistrationButtonClick(object sender, EventArgs args)
 		{
-			Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent eventToLog = Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.IntroAppNotRegistered;
+			Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent eventToLog = Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.SkipRegistration;
 			FirebaseEventLogger.LogEvent(eventToLog);
 
 			StartActivity(typeof(IntroActivity));
@@ -414,7 +414,7 @@ namespace Android.Core.Sources.Screens.Registration
 
 		private void StartSignupFlow()
 		{
-			ShowFragment(new SignupFrg(new SignupViewModel(RegViewModel.Email, StartUpViewModel.RegistrationState.New)));
+			ShowFragment(new SignupFrg(new SignupViewModel(RegViewModel.Email, StartUpViewModel.RegistrationState.Init)));
 		}
 
 		protected override void OnActivityResult(int requestCode, Android.App.Result resultCode, Intent data)
@@ -452,11 +452,11 @@ namespace Android.Core.Sources.Screens.Registration
 				emailTextView.Enabled = true;
 				SetNextButtonEnabled(true);
 			}
-			else if (MobileBackend.UserData.UserProfile.Retrieve().registrationData.nativeLanguage == SolvoVia.Dictionaries.Language.None)
+			else if (MobileBackend.UserData.UserProfile.Retrieve().registrationData.nativeLanguage == SolvoVia.Dictionaries.Language.NULL)
 			{
 				StartActivity(typeof(IntroActivity));
 
-				FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.OpenFBRegistration);
+				FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.LoginViaFacebook);
 			}
 			else
 			{

@@ -87,7 +87,7 @@ namespace Android.Core.Sources.Screens.Registration
 			// branch taken in NextStep.
 			nextStepButt.Text = viewModel.HasNativeLanguage ? Autorization.SignUp.Finish : Autorization.SignUp.Next;
 			
-			applyCustomFont(nextStepButt, BaufraDemibold, Resources.GetColor(Resource.Color.white));
+			nextStepButt.applyCustomFont(BaufraDemibold, Resources.GetColor(Resource.Color.white));
 			nextStepButt.ApplyFontSize(Resource.Dimension.base14_text);
 			emailTextView.SetRegistrationValueFontSize();
 			nextStepButt.Click += (a, b) =>
@@ -96,7 +96,7 @@ namespace Android.Core.Sources.Screens.Registration
 				// second tap cannot start a second sign-up. Each exit of NextStep has to undo
 				// this.
 				ShowWaitProgress(true);
-				DisableField(new[] { nextStepButt, lastNameTv, firstNameTv, passwordTv, confirmPasswordTv });
+				DisableField(new[] { nextStepButt, lastNameTv, firstNameTv, passwordTv, confirmPasswordTv }, true);
 				nextStepButt.Clickable = false;
 				NextStep();
 			};
@@ -177,7 +177,7 @@ namespace Android.Core.Sources.Screens.Registration
 				policySwitcher.CheckedChange += (a, b) => SetNextButtonEnabled(Validate());
 
 				TextView newsletterTv = root.FindViewById<TextView>(Resource.Id.newsletter_tv);
-				applyCustomFont(newsletterTv, BaufraRegular);
+				newsletterTv.applyCustomFont(BaufraRegular);
 				newsletterTv.Text = Autorization.SignUp.Newsletter;
 				newsletterTv.SetRegistrationValueFontSize();
 
@@ -225,7 +225,7 @@ namespace Android.Core.Sources.Screens.Registration
 					}
 					else
 					{
-						FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.RegistrationEnteredPassword);
+						FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.RegisterIn);
 
 						ShowP6Dialog(Autorization.SignUp.SignUpTitle, Autorization.SignUp.ClickLink);
 					}
@@ -260,7 +260,7 @@ namespace Android.Core.Sources.Screens.Registration
 						}
 						else
 						{
-							FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.RegistrationEnteredPassword);
+							FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.RegisterIn);
 
 							// After a short 1000 ms wait, the continuation runs off the UI thread.
 							// The preference read and the switch to resource download are
@@ -270,7 +270,7 @@ namespace Android.Core.Sources.Screens.Registration
 							{
 								mActivity.RunOnUiThread(() =>
 								{
-									Main.Instance.ShowWelcomeScreen = Preferences.IsChatEnabled();
+									Main.Instance.ShowWelcomeScreen = Mobile.Tools.Preferences.IsChatEnabled();
 									mActivity.DownloadResources();
 								});
 							});

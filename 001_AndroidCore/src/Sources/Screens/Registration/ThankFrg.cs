@@ -7,18 +7,14 @@ using Android.Widget;
 using Android.Util;
 using Android.Graphics;
 using Android.Runtime;
-using JavaInteropUtils = Java.Interop.JavaInteropUtils;
 using Android.Core.Sources.Utils;
 using Android.Graphics.Drawables;
 using Mobile.Core.ViewMode.Intro;
 using Mobile.Core.Tools;
-using ListViewAdapter = Mobile.Core.Adapters.ListViewAdapter;
 using Mobile.Settings;
 using Mobile.Tools;
-using Mobile.Tools.Repositories;
 using Localized = Mobile.Tools.Localized;
 using Fragment = Android.Support.V4.App.Fragment;
-using Mobile.Core.Sources.Repositories;
 
 namespace Android.Core.Sources.Screens.Registration
 {

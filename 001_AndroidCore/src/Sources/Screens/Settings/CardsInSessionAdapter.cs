@@ -28,7 +28,7 @@ namespace Android.Core.Sources.Screens.Settings
             row.Clickable = true;
 
             var cardCountTv = row.FindViewById<TextView>(Resource.Id.cardCount);
-            applyCustomFont (cardCountTv, BaufraDemibold);
+            cardCountTv.applyCustomFont(BaufraDemibold);
 
             row.Click += (sender, e) => OnClick(position);
             int count = mViewModel.CardsCount[position];

@@ -10,7 +10,7 @@ using Android.Core.Sources.Widgets;
 using System;
 using SolvoVia.Common;
 using Mobile.Tools;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using Mobile.Core.ViewModel.Downloads;
 using static Android.App.TimePickerDialog;
 

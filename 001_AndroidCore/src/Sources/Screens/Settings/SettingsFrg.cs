@@ -17,6 +17,7 @@ using MobileBackend;
 using Java.Lang;
 using Mobile.Core.Model;
 using Mobile.Core.Tools;
+using Mobile.Core.ViewModel;
 using Mobile.Core.ViewModel.Settings;
 using Mobile.Core.ViewModel.Dictionary;
 using Mobile.Settings;
@@ -27,12 +28,11 @@ using MobileBackend.UserData;
 using Android.Core.Sources.Base;
 using Android.Core.Sources.Tutorial;
 using Android.Core.Sources.Utils;
-using Android.Core.Sources.Utils.CallbackWrapers;
+using static Android.Core.Sources.Utils.CallbackWrapers;
 using Android.Core.Sources.Widgets;
 using SolvoVia.UserData;
 using Mobile.Intro;
 using Android.Core.Sources.Screens.Dictionary;
-using Mobile.Core.Tools.Settings;
 using Application = Mobile.Tools.Application;
 using OnItemClickListener = Android.Core.Sources.Utils.CallbackWrapers.OnItemClickListener;
 using ListPopupWindow = Android.Support.V7.Widget.ListPopupWindow;
@@ -406,7 +406,7 @@ namespace Android.Core.Sources.Screens.Settings
 			var panelTutorial = view.FindViewById<LinearLayout>(Resource.Id.panelTutorial);
 			// With optimized onboarding off, the tutorial block is hidden and its handlers are
 			// never attached.
-			if (!Preferences.IsOptimizedOnboardingEnabled())
+			if (!Mobile.Tools.Preferences.IsOptimizedOnboardingEnabled())
 			{
 				panelTutorial.Visibility = ViewStates.Gone;
 				return;
@@ -751,7 +751,7 @@ namespace Android.Core.Sources.Screens.Settings
 
 		string GetCopyrigthDataString()
 		{
-			var aboutTxt = mSettings.GetCopyright().ToByteArray();
+			var aboutTxt = StreamConvert.ToByteArray(mSettings.GetCopyright());
 			return Encoding.Default.GetString(aboutTxt);
 		}
 
@@ -770,7 +770,7 @@ namespace Android.Core.Sources.Screens.Settings
 		{
 			// After a language change the label is refreshed from the view model; the last
 			// argument opens the purchase screen for the Essential dictionary.
-			var dlg = new LanguageSelectionDialog(new LanguagesViewModel(LanguagesViewModelMode.ChangeLanguage), (sender, model) => labelCurrentLang.Text = mSettings.UserLanguage, OpenDictDetailsOrFullFeaturesFrg);
+			var dlg = new LanguageSelectionDialog(new LanguagesViewModel(LanguagesViewModelMode.Regular), (sender, model) => labelCurrentLang.Text = mSettings.UserLanguage, OpenDictDetailsOrFullFeaturesFrg);
 			dlg.Show(FragmentManager, null);
 		}
 
@@ -792,7 +792,7 @@ namespace Android.Core.Sources.Screens.Settings
 				}
 				catch (System.Exception e)
 				{
-					e.ShowExceptionHandledDlg(Activity);
+					Utils.ShowExceptionHandledDlg(e, Activity);
 				}
 			});
 

@@ -9,7 +9,6 @@ using Android.Support.V7.App;
 using Android.Widget;
 using Android.Core.Sources.Base;
 using Android.Core.Sources.Expansion;
-using Android.Core.Sources.Resources.widgets;
 using Android.Core.Sources.Screens.Home;
 using Android.Core.Sources.Screens.Registration;
 using Android.Core.Sources.Utils;
@@ -20,21 +19,18 @@ using Mobile.Core.ViewModel.Intro;
 using Mobile.Intro;
 using Mobile;
 using Mobile.Tools;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using MobileBackend.UserData;
 using Plugin.InAppBilling.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Android.Core.Sources.Screens.Login;
-using Android.Core.Sources.Screens.Tutorial;
 using Java.Util;
 using Android.Core.Sources.Tutorial;
 using Mobile.Core.Tools.Extentions;
 using Mobile.ViewModel;
-using static Android.Core.Sources.Screens.Home.MigrationFragment;
-using Android.Core.Sources.Screens.SignUp;
+using static Android.Core.Sources.Screens.MigrationFragment;
 
 namespace Android.Core.Sources.Screens.Splash
 {
@@ -374,7 +370,7 @@ namespace Android.Core.Sources.Screens.Splash
             CustomFontDialog dialog = new CustomFontDialog(this);
             dialog.SetDialogTitle(Profile.ConfirmLogin);
             dialog.SetDialogMessage(FirebaseLoginManager.GetLogoutMessage());
-            dialog.SetNegativeButton(Practice.Continue, async (a, b) => 
+            dialog.SetNegativeButton(Mobile.Tools.Localized.Practice.Continue, async (a, b) => 
             {
                 await this.OnReloginConfirmed();
             });

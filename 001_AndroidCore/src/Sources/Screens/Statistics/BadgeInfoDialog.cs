@@ -5,7 +5,7 @@ using Android.Views;
 using Android.Widget;
 using Android.Webkit;
 using Mobile.Core.ViewModel.Statistics;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using Android.Core.Sources.Widgets;
 using Android.Graphics;
 using Android.Content.Res;

@@ -4,6 +4,7 @@ using System.Linq;
 using Android.Core.Sources.Base;
 using Android.Core.Sources.Utils;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -13,11 +14,10 @@ using OxyPlot.Axes;
 using OxyPlot.Xamarin.Android;
 using Mobile.Refactored;
 using Mobile.Tools;
-using Mobile.Tools.FirebaseEventsLoggingHelper;
+using static Mobile.Tools.FirebaseEventsLoggingHelper;
 using Java.Util;
-using Mobile.Tools.Localized;
+using static Mobile.Tools.Localized;
 using Android.Core.Sources.Widgets;
-using Android.Core.Sources.Screens.UIElements;
 
 namespace Android.Core.Sources.Screens.Statistics
 {
@@ -130,15 +130,15 @@ namespace Android.Core.Sources.Screens.Statistics
             switch (index)
             {
                 case 0:
-                    FirebaseEventLogger.LogEvent(FirebaseEvent.TM_Statistics1);
+                    FirebaseEventLogger.LogEvent(FirebaseEvent.StatisticsWeekSelected);
                     this.periodSelected = ChartDataPeriod.Week;
                     break;
                 case 1:
-                    FirebaseEventLogger.LogEvent(FirebaseEvent.TM_Statistics2);
+                    FirebaseEventLogger.LogEvent(FirebaseEvent.StatisticsMonthSelected);
                     this.periodSelected = ChartDataPeriod.Month;
                     break;
                 case 2:
-                    FirebaseEventLogger.LogEvent(FirebaseEvent.TM_Statistics3);
+                    FirebaseEventLogger.LogEvent(FirebaseEvent.StatisticsYearSelected);
                     this.periodSelected = ChartDataPeriod.Year;
                     break;
             }
@@ -164,7 +164,7 @@ namespace Android.Core.Sources.Screens.Statistics
                 // Every child of the group is assumed to be a SegmentedControlButton; any other
                 // child leaves segment null here.
                 segment.Checked = false;
-                segment.RefreshSegmentText();
+                Utils.Utils.RefreshSegmentText(segment);
             }
         }
 

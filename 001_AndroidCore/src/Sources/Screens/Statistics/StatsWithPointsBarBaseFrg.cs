@@ -6,9 +6,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Mobile;
-using Mobile.Communication.Apis;
 using Mobile.Model;
-using Mobile.Model.Gamification;
 using Mobile.Refactored;
 using Mobile.Tools;
 using Android.Core.Sources.Utils;
@@ -16,9 +14,9 @@ using Android.Graphics;
 using Android.Util;
 using OxyPlot;
 using OxyPlot.Annotations;
+using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Xamarin.Android;
-using Mobile.Tools.Apis;
 
 namespace Android.Core.Sources.Screens.Statistics
 {
@@ -84,7 +82,7 @@ namespace Android.Core.Sources.Screens.Statistics
         {
             // Skips the update when the host is not a MainActivity or has been destroyed, since
             // the footer needs its Resources.
-            if (!(Activity is MainActivity activity) || activity.IsActivityDestroyed()) return;
+            if (!(Activity is MainActivity activity) || Utils.Utils.IsActivityDestroyed(activity)) return;
 
             InitHeader(rootView.FindViewById<ViewGroup>(Resource.Id.statistic_header));
 
@@ -189,7 +187,7 @@ namespace Android.Core.Sources.Screens.Statistics
 
         protected void PopulatePlotViewWithData()
         {
-            dataY = viewModel.ChartStatisticObjects.Select(x => x.points).ToList();
+            dataY = viewModel.ChartStatisticObjects.Select(x => (float)x.points).ToList();
             dataX = viewModel.ChartDates;
 
             dataTitles = viewModel.ChartStatisticObjects.Select(x => x.Title).ToList();

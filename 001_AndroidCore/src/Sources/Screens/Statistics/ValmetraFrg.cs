@@ -10,6 +10,7 @@ using Mobile.Refactored;
 using Android.Core.Sources.Practice.Widgets;
 using OxyPlot.Xamarin.Android;
 using Android.Core.Sources.Utils;
+using Android.Core.Sources.Statistics;
 using Mobile.Statistics;
 
 namespace Android.Core.Sources.Screens.Statistics
@@ -58,7 +59,7 @@ namespace Android.Core.Sources.Screens.Statistics
 			}
 		}
 
-		protected override void ReloadChart(ChartDataPeriod period)
+		protected override void ReloadChart(Mobile.Refactored.ChartDataPeriod period)
 		{
 			PopulatePlotViewWithData();
 		}

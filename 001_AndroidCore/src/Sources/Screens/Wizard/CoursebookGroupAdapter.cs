@@ -2,7 +2,7 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using Mobile.Home.GroupBooksViewModel;
+using static Mobile.Home.GroupBooksViewModel;
 using System.Collections.Generic;
 using Android.Core.Sources.Utils;
 using Mobile.Tools;

@@ -2,7 +2,7 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Mobile.Home.GroupBooksViewModel;
+using static Mobile.Home.GroupBooksViewModel;
 using System;
 using Android.Core.Sources.Base;
 using Android.Core.Sources.Utils;
@@ -120,7 +120,7 @@ namespace Android.Core.Sources.Screens.Wizard
                 {
                     // ShowReadyFragment also logs this event, so the base flow records it twice
                     // per confirm.
-                    FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.contentConnectedCoursebookWizardDone);
+                    FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.OnboardingContentSelectorFinished);
                     ShowReadyFragment();
                 }
                 else
@@ -129,11 +129,11 @@ namespace Android.Core.Sources.Screens.Wizard
                     // events.
                     for(int i = 0; i < viewModel.DeactivatedBooksCount; i++)
                     {
-                        FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.contentCentralCoursebookRemoved);
+                        FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.WordListsRemoved);
                     }
                     for (int i = 0; i < viewModel.ActivatedBooksCount; i++)
                     {
-                        FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.contentCentralCoursebookAdded);
+                        FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.WordListAdded);
                     }
 
                     // A non-single group was reached through an extra screen, so a second back
@@ -196,7 +196,7 @@ namespace Android.Core.Sources.Screens.Wizard
             // behind.
             intent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
             StartActivity(intent);
-            FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.contentConnectedCoursebookWizardDone);
+            FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.OnboardingContentSelectorFinished);
         }
 
         /// <summary>

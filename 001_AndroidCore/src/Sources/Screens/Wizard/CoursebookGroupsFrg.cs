@@ -50,7 +50,7 @@ namespace Android.Core.Sources.Screens.Wizard
             SetNavigationBarHidden(true);
             // FromStart must be set before OnCreate, since it picks the view model state that
             // decides close button and OK behaviour.
-            ViewModel = new GroupBooksViewModel(FromStart ? GroupBooksViewModel.State.Setup : GroupBooksViewModel.State.Add);
+            ViewModel = new GroupBooksViewModel(FromStart ? GroupBooksViewModel.State.Intro : GroupBooksViewModel.State.Menu);
             // async void: the view may be built before fetching ends, so UpdateData on resume
             // shows the loaded data later.
             await ViewModel.FetchAsync();
@@ -93,7 +93,7 @@ namespace Android.Core.Sources.Screens.Wizard
             // screens cannot be reached with Back.
             intent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.ClearTask);
             StartActivity(intent);
-            FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.CompleteTheSetup);
+            FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.OnboardingContentSelectorFinished);
         }
 
         protected virtual void ShowDetailsFragment(GroupBookViewModel model)
@@ -109,7 +109,7 @@ namespace Android.Core.Sources.Screens.Wizard
             var closeButton = rootView.FindViewById<ImageView>(Resource.Id.close_button);
             // During first setup there is no close button; the user can only leave by confirming a
             // selection.
-            closeButton.Visibility = ViewModel.ViewState == GroupBooksViewModel.State.Setup ? ViewStates.Gone : ViewStates.Visible;
+            closeButton.Visibility = ViewModel.ViewState == GroupBooksViewModel.State.Intro ? ViewStates.Gone : ViewStates.Visible;
             closeButton.Click += (sender, e) =>
             {
                 OnBackButtonPressed();
@@ -128,11 +128,11 @@ namespace Android.Core.Sources.Screens.Wizard
                 // navigating away.
                 await ViewModel.SaveActivation();
 
-                if (ViewModel.ViewState == GroupBooksViewModel.State.Setup)
+                if (ViewModel.ViewState == GroupBooksViewModel.State.Intro)
                 {
                     // In setup flow CompleteTheSetup is logged here and again inside
                     // ShowReadyFragment, so it fires twice per completion.
-                    FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.CompleteTheSetup);
+                    FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.OnboardingContentSelectorFinished);
                     ShowReadyFragment();
                 }
                 else
@@ -140,11 +140,11 @@ namespace Android.Core.Sources.Screens.Wizard
                     // One analytics event is logged per book; a count of zero logs nothing.
                     for (int i = 0; i < ViewModel.GetDeactivatedBooksCount(); i++)
                     {
-                        FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.CoursebookDeactivated);
+                        FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.WordListsRemoved);
                     }
                     for(int i = 0; i < ViewModel.GetActivatedBooksCount(); i++)
                     {
-                        FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.CoursebookActivated);
+                        FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.WordListAdded);
                     }
                     OnBackButtonPressed();
                 }

@@ -239,7 +239,7 @@ namespace Android.Core.Sources.Screens.Wizard
                     // the book as pending.
                     await viewModel.DeActivate();
                     bookStateChanged?.Invoke();
-                    FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.CoursebookDeactivated);
+                    FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.WordListsRemoved);
                 });
                 dlg.SetPositiveButton(CommonResources.ButtonText.No, (a, b) => { });
                 dlg.Show();

@@ -8,11 +8,9 @@ using Android.Graphics;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Mobile.Business.DataManagers.SubjectDataManager;
 using Mobile.Core.ViewModel.Home;
 using Mobile.Tools;
-using Mobile.Tools.FirebaseEventsLoggingHelper;
-using MobileBackend.Builders.UrlHelpers;
+using static Mobile.Tools.FirebaseEventsLoggingHelper;
 
 namespace Android.Core.Sources.Screens.Wizard
 {
@@ -59,7 +57,7 @@ namespace Android.Core.Sources.Screens.Wizard
             base.OnCreate(savedInstanceState);
             // OnCreateView reads viewModel, so it must be created here before the awaits, since
             // the fetch may still be running when the view is built.
-            viewModel = new BooksViewModel(Mobile.Core.ViewModel.Home.BooksViewModel.BooksListType.MyCoursebooks);
+            viewModel = new BooksViewModel(Mobile.Core.ViewModel.Home.BooksViewModel.BooksListType.ActivatedOnly);
             await viewModel.FetchAsync();
             await viewModel.DownloadCovers();
         }
@@ -157,7 +155,7 @@ namespace Android.Core.Sources.Screens.Wizard
         {
             // Only real taps from the footer carry a sender and count as an analytics event.
             if (sender != null) {
-                FirebaseEventLogger.LogEvent(FirebaseEvent.ITEM_ADD_DID_TAP);
+                FirebaseEventLogger.LogEvent(FirebaseEvent.WordListsAddClicked);
             }
 
             // Detaches item clicks while the add flow runs; OnResume and DidAppearFromBackStack

@@ -2,7 +2,6 @@ using System;
 using Android.Animation;
 using Android.Content;
 using Android.Core.Sources.Base;
-using Android.Core.Sources.Dashboard;
 using Android.Core.Sources.Utils;
 using Android.OS;
 using Android.Runtime;

@@ -33,7 +33,7 @@ namespace Android.Core.Sources.Widgets.FrameAnimator
         {
             this.sh = sh;
             this.sv = sv;
-            cache = new MemoryLimitedLruCache((int) (Runtime.GetRuntime().MaxMemory() / 4));
+            cache = new MemoryLimitedLruCache((int) (Java.Lang.Runtime.GetRuntime().MaxMemory() / 4));
         }
 
         public void setRunning(bool run)

@@ -442,6 +442,19 @@ namespace Mobile.Core.ViewModel.Dictionary
             {
 				SelectedLanguageHeader = selectedLanguageHeader;
             }
+
+            public string HeaderText => SelectedLanguageHeader?.Title;
+
+            /// <summary>
+            /// A header holds one selected language, so its section has one row, or none without a
+            /// language.
+            /// </summary>
+            public int RowsCount => Language == null ? 0 : 1;
+
+            public Mobile.Settings.LanguageViewModel GetViewModel(int row)
+            {
+                return new Mobile.Settings.LanguageViewModel(Language, IndexPath.Create(0, row));
+            }
         }
 	}
 }

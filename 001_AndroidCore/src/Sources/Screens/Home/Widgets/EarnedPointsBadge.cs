@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.Util;
 using Android.Widget;
 using Android.Core.Sources.Utils;

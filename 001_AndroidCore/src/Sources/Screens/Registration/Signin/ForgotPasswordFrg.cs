@@ -1,5 +1,6 @@
 using System;
 using Android.Core.Sources.Utils;
+using Android.Core.Sources.Utils.Extension;
 using Android.OS;
 using Android.Runtime;
 using Android.Support.V7.App;
@@ -12,7 +13,6 @@ using Mobile.Intro;
 using Mobile.Tools;
 using Localized = Mobile.Tools.Localized;
 using EventArgs = System.EventArgs;
-using Mobile.Core.Sources.Repositories;
 
 namespace Android.Core.Sources.Screens.Registration.Signin
 {
@@ -78,9 +78,9 @@ namespace Android.Core.Sources.Screens.Registration.Signin
 			FontsUtil.applyCustomFont(nextStepButt, FontsUtil.BaufraDemibold);
             nextStepButt.Click += (a, b) =>
             {
-                // enable: true is passed when the request starts and enable: false when it ends;
+                // disable: true is passed when the request starts and disable: false when it ends;
                 // the flag's meaning comes from the base class.
-                DisableField(new View[] { nextStepButt, emailTv }, enable: true);
+                DisableField(new View[] { nextStepButt, emailTv }, disable: true);
                 ShowWaitProgress(true);
                 NextStep();
             };
@@ -113,7 +113,7 @@ namespace Android.Core.Sources.Screens.Registration.Signin
 			if (!Utils.HasNetworkConnection (mActivity))
 			{
 				ShowWaitProgress (false);
-				DisableField (new View[]{ nextStepButt, emailTv }, enable: false);
+				DisableField (new View[]{ nextStepButt, emailTv }, disable: false);
 				Utils.HandleNoConnection (Activity, false, CommonResources.Message.CantConnect);
 				return;
 			}
@@ -146,7 +146,7 @@ namespace Android.Core.Sources.Screens.Registration.Signin
 
 		    // Runs after success, error or exception, since the catch does not rethrow.
 		    ShowWaitProgress (false);
-			DisableField (new View[]{ nextStepButt, emailTv }, enable: false);
+			DisableField (new View[]{ nextStepButt, emailTv }, disable: false);
 		}
     }
 }

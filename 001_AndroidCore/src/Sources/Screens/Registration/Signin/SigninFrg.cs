@@ -7,12 +7,12 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Android.Core.Sources.Screens.Home;
 using Android.Core.Sources.Utils;
+using Android.Core.Sources.Utils.Extension;
 using Mobile.Core.Tools;
 using Mobile.Intro;
 using Mobile.Tools;
 using Localized = Mobile.Tools.Localized;
 using EventArgs = System.EventArgs;
-using Mobile.Core.Sources.Repositories;
 
 namespace Android.Core.Sources.Screens.Registration.Signin
 {
@@ -78,7 +78,7 @@ namespace Android.Core.Sources.Screens.Registration.Signin
             nextStepButt.Click += (sender, args) =>
             {
                 ShowWaitProgress(true);
-                DisableField(new View[] { nextStepButt, forgotButt, passwordTv }, enable: true);
+                DisableField(new View[] { nextStepButt, forgotButt, passwordTv }, disable: true);
                 NextStep();
             };
 
@@ -112,7 +112,7 @@ namespace Android.Core.Sources.Screens.Registration.Signin
 			if (!Utils.HasNetworkConnection (mActivity))
 			{
 				ShowWaitProgress (false);
-				DisableField(new View[]{ nextStepButt, forgotButt, passwordTv}, enable: false);
+				DisableField(new View[]{ nextStepButt, forgotButt, passwordTv}, disable: false);
 				Utils.HandleNoConnection (Activity, false, CommonResources.Message.CantConnect);
 				return;
 			}
@@ -124,11 +124,11 @@ namespace Android.Core.Sources.Screens.Registration.Signin
 				{
 					// A non-null error is a rejected sign-in and is shown as an incorrect password
 					// dialog. The finally still restores the state.
-					Utils.CreateDialog(mActivity, Localized.Autorization.SignIn.IncorrectPassword, error.Message).Show();
+					Utils.CreateDialog(mActivity, Localized.Autorization.SignIn.IncorrectPassword, error.Message, null, CommonResources.ButtonText.Ok).Show();
 					return;
 				}
 
-				FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.LoggedIn);
+				FirebaseEventLogger.LogEvent(Mobile.Tools.FirebaseEventsLoggingHelper.FirebaseEvent.LogIn);
 				// Users without a native language go to language selection first; the rest go
 				// straight to the content download.
 				if (!signinViewModel.HasNativeLanguage)
@@ -143,7 +143,7 @@ namespace Android.Core.Sources.Screens.Registration.Signin
 			finally 
 			{
 				ShowWaitProgress(false);
-				DisableField (new View[]{ nextStepButt, forgotButt, passwordTv}, enable: false);
+				DisableField (new View[]{ nextStepButt, forgotButt, passwordTv}, disable: false);
 			}
 		}
 
