@@ -24,8 +24,10 @@ namespace Android.App
         static ContextImpl defaultContext;
         static readonly object sync = new object();
 
+        static string externalStorageRoot;
         public static string DataRoot { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "android-standin", "data");
-        public static string ExternalStorageRoot { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "android-standin", "sdcard");
+        // The shared storage (sdcard): Host.DataFolder/sdcard unless set.
+        public static string ExternalStorageRoot { get => externalStorageRoot ?? System.IO.Path.Combine(Host.DataFolder, "sdcard"); set => externalStorageRoot = value; }
 
         public static ContextImpl Default
         {
@@ -55,7 +57,8 @@ namespace Android.App
         }
 
         public PackageInfo PackageInfo { get; }
-        public string DataDir => System.IO.Path.Combine(DataRoot, PackageName);
+        // The app's own data folder (files, shared_prefs, databases): Host.DataFolder.
+        public string DataDir => Host.DataFolder;
 
         // The application object, once the host made it; Application.Context answers it.
         public Application Application { get; set; }
@@ -116,7 +119,7 @@ namespace Android.App
         {
             switch (name)
             {
-                case AlarmService: return new AlarmManager();
+                case AlarmService: return AlarmManager.Instance;
                 case NotificationService: return new NotificationManager();
                 case ClipboardService: return new ClipboardManager();
                 case ConnectivityService: return new Android.Net.ConnectivityManager();
@@ -134,7 +137,7 @@ namespace Android.App
             lock (preferences)
             {
                 if (!preferences.TryGetValue(name ?? "null", out var p))
-                    preferences[name ?? "null"] = p = new SharedPreferencesImpl(name);
+                    preferences[name ?? "null"] = p = new SharedPreferencesImpl(name, System.IO.Path.Combine(DataDir, "shared_prefs", (name ?? "null") + ".prefs"));
                 return p;
             }
         }
@@ -142,23 +145,44 @@ namespace Android.App
         public override void StartActivity(Intent intent) => StartActivity(intent, null);
         public override void StartActivity(Intent intent, Bundle options) => StartActivity(this, intent, -1, options);
 
+        // An intent for one of the app's activities is queued for the host's UI thread; one for another app is
+        // written as a line and kept in Host.ExternalIntents.
         internal static void StartActivity(Context source, Intent intent, int requestCode, Bundle options)
         {
             if (intent == null) throw new NullPointerException();
-            lock (ActivityStarts) ActivityStarts.Add(new ActivityStart(source, new Intent(intent), requestCode, options));
+            var type = Host.ResolveActivity(intent);
+            if (type == null) { Host.External(intent); return; }
+            var copy = new Intent(intent);
+            if (copy.Component?.Type != type) copy.SetComponent(new ComponentName(source, type));
+            lock (ActivityStarts) ActivityStarts.Add(new ActivityStart(source, copy, requestCode, options));
+            Host.RequestPump();
         }
 
         public override ComponentName StartService(Intent service)
         {
-            lock (ServiceStarts) ServiceStarts.Add(new Intent(service));
-            return service.Component;
+            var type = Host.ResolveComponent(service, typeof(Service));
+            if (type == null) { Log.Warn("Host", "Unable to start service " + service + ": not found"); return null; }
+            var copy = new Intent(service);
+            if (copy.Component?.Type != type) copy.SetComponent(new ComponentName(this, type));
+            lock (ServiceStarts) ServiceStarts.Add(copy);
+            Host.RequestPump();
+            return copy.Component;
         }
 
-        public override bool StopService(Intent service) => false;
+        public override bool StopService(Intent service) => Host.StopService(Host.ResolveComponent(service, typeof(Service)));
 
-        // Delivered on the main looper, to every receiver whose filter has the intent's action.
+        // Delivered on the main looper: to the receiver class the intent names (a new instance, as for a manifest
+        // receiver), else to every registered receiver whose filter has the intent's action.
         public override void SendBroadcast(Intent intent)
         {
+            if (intent.Component != null)
+            {
+                var type = Host.ResolveComponent(intent, typeof(BroadcastReceiver));
+                var explicitIntent = new Intent(intent);
+                if (type != null)
+                    new Handler(Looper.MainLooper).Post(() => Host.Guard(type.Name + ".OnReceive", () => ((BroadcastReceiver)Host.Instantiate(type)).OnReceive(ApplicationContext, explicitIntent)));
+                return;
+            }
             List<BroadcastReceiver> targets;
             lock (receivers) targets = receivers.Where(r => r.Value.HasAction(intent.Action)).Select(r => r.Key).ToList();
             var copy = new Intent(intent);
@@ -204,15 +228,67 @@ namespace Android.App
         public Bundle Options { get; }
     }
 
-    // In-memory shared preferences (android.app.SharedPreferencesImpl); Commit and Apply publish the editor's changes.
+    // Shared preferences (android.app.SharedPreferencesImpl) kept in a file: loaded on first use, written on
+    // Commit/Apply, one `type key value` line per entry (key and values URI-escaped; a set's values comma-separated).
     internal sealed class SharedPreferencesImpl : Java.Lang.Object, ISharedPreferences
     {
         readonly object sync = new object();
         readonly Dictionary<string, object> map = new Dictionary<string, object>();
         readonly List<ISharedPreferencesOnSharedPreferenceChangeListener> listeners = new List<ISharedPreferencesOnSharedPreferenceChangeListener>();
 
-        public SharedPreferencesImpl(string name) { Name = name; }
+        public SharedPreferencesImpl(string name, string path = null)
+        {
+            Name = name;
+            Path = path;
+            if (path != null && System.IO.File.Exists(path))
+                foreach (var line in System.IO.File.ReadAllLines(path))
+                {
+                    var f = line.Split(' ');
+                    if (f.Length == 3) map[System.Uri.UnescapeDataString(f[1])] = Parse(f[0], f[2]);
+                }
+        }
+
         public string Name { get; }
+        public string Path { get; }
+
+        static readonly System.Globalization.CultureInfo Inv = System.Globalization.CultureInfo.InvariantCulture;
+        static string Esc(string s) => System.Uri.EscapeDataString(s);
+
+        static object Parse(string type, string v)
+        {
+            switch (type)
+            {
+                case "boolean": return bool.Parse(v);
+                case "int": return int.Parse(v, Inv);
+                case "long": return long.Parse(v, Inv);
+                case "float": return float.Parse(v, Inv);
+                case "set": return new HashSet<string>(v.Length == 0 ? new string[0] : v.Split(',').Select(System.Uri.UnescapeDataString));
+                default: return System.Uri.UnescapeDataString(v);
+            }
+        }
+
+        static string Line(KeyValuePair<string, object> kv)
+        {
+            switch (kv.Value)
+            {
+                case bool b: return "boolean " + Esc(kv.Key) + " " + (b ? "true" : "false");
+                case int i: return "int " + Esc(kv.Key) + " " + i.ToString(Inv);
+                case long l: return "long " + Esc(kv.Key) + " " + l.ToString(Inv);
+                case float f: return "float " + Esc(kv.Key) + " " + f.ToString("R", Inv);
+                case HashSet<string> set: return "set " + Esc(kv.Key) + " " + string.Join(",", set.Select(Esc));
+                default: return "string " + Esc(kv.Key) + " " + Esc(kv.Value.ToString());
+            }
+        }
+
+        // Called under the lock: writes the whole file (through a temporary file, as Android does).
+        void Save()
+        {
+            if (Path == null) return;
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(Path));
+            System.IO.File.WriteAllLines(Path + ".tmp", map.Select(Line));
+            if (System.IO.File.Exists(Path)) System.IO.File.Delete(Path);
+            System.IO.File.Move(Path + ".tmp", Path);
+        }
 
         public IDictionary<string, object> All { get { lock (sync) return new Dictionary<string, object>(map); } }
         public bool Contains(string key) { lock (sync) return map.ContainsKey(key); }
@@ -254,6 +330,7 @@ namespace Android.App
                     if (kv.Value == null) { if (map.Remove(kv.Key)) changed.Add(kv.Key); }
                     else { map[kv.Key] = kv.Value; changed.Add(kv.Key); }
                 }
+                Save();
                 toNotify = listeners.ToList();
             }
             foreach (var key in changed)
@@ -357,8 +434,8 @@ namespace Android.App
 
         public virtual Intent Intent { get; set; }
         public Application Application => Android.App.Application.Context as Application;
-        public virtual bool IsFinishing { get; private set; }
-        public virtual bool IsDestroyed { get; private set; }
+        public virtual bool IsFinishing { get; internal set; }
+        public virtual bool IsDestroyed { get; internal set; }
         public virtual bool IsChangingConfigurations => false;
         public virtual ComponentName ComponentName => new ComponentName(this, GetType());
         public virtual ComponentName CallingActivity { get; internal set; }
@@ -410,10 +487,11 @@ namespace Android.App
 
         public bool RequestWindowFeature(WindowFeatures featureId) => Window.RequestFeature(featureId);
 
-        public virtual void Finish() => IsFinishing = true;
+        // As on Android, finishing is carried out by the host after the current message (Host: lifecycle, result).
+        public virtual void Finish() { IsFinishing = true; Host.RequestPump(); }
         public virtual void FinishAffinity() => Finish();
         public virtual void FinishAndRemoveTask() => Finish();
-        public virtual void FinishActivity(int requestCode) { }
+        public virtual void FinishActivity(int requestCode) => Host.FinishActivity(this, requestCode);
         public virtual bool MoveTaskToBack(bool nonRoot) => false;
 
         public void SetResult(Result resultCode) { ResultCode = resultCode; ResultData = null; }
@@ -446,6 +524,40 @@ namespace Android.App
         }
 
         public virtual bool ShouldShowRequestPermissionRationale(string permission) => false;
+
+        // The host drives the lifecycle through these.
+        internal void PerformCreate() => OnCreate(null);
+        internal void PerformPostCreate() => OnPostCreate(null);
+        internal void PerformStart() => OnStart();
+        internal void PerformRestart() => OnRestart();
+        internal void PerformResume() { OnResume(); OnPostResume(); MakeVisible(); }
+        internal void PerformPause() => OnPause();
+        internal void PerformStop() { OnStop(); if (window?.PeekDecorView() is View decor) decor.Visibility = ViewStates.Invisible; }
+        internal void PerformDestroy()
+        {
+            OnDestroy();
+            if (!windowAdded) return;
+            windowAdded = false;
+            WindowManager.RemoveViewImmediate(window.DecorView);
+            OnDetachedFromWindow();
+        }
+
+        // As ActivityThread does after a resume: the first time, the decor is added to the window manager (the views
+        // are attached to the window, then the activity hears OnAttachedToWindow); a stopped activity's decor is
+        // invisible until it shows again.
+        bool windowAdded;
+        void MakeVisible()
+        {
+            if (IsFinishing) return;
+            var decor = Window.DecorView;
+            decor.Visibility = ViewStates.Visible;
+            if (windowAdded) return;
+            windowAdded = true;
+            WindowManager.AddView(decor, null);
+            OnAttachedToWindow();
+        }
+        internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
+        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
         protected virtual void OnCreate(Bundle savedInstanceState) => Application?.DispatchActivityCreated(this, savedInstanceState);
         protected virtual void OnPostCreate(Bundle savedInstanceState) { }
@@ -490,16 +602,28 @@ namespace Android.App
         }
     }
 
+    // Dialog: Show creates it (OnCreate once), starts it and puts its window on the screen, i.e. in Shown, the list the
+    // host reads as the open dialogs; Hide takes the window off the screen while the dialog stays showing. Dismiss and
+    // Cancel take it away; as on Android, the show, cancel and dismiss listeners hear of it in a message on the UI thread.
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
+        // The dialogs on the screen now, oldest first (Host.Dialogs).
+        internal static readonly List<Dialog> Shown = new List<Dialog>();
+
         Window window;
         IDialogInterfaceOnDismissListener dismissListener;
         IDialogInterfaceOnCancelListener cancelListener;
         IDialogInterfaceOnShowListener showListener;
-        bool created;
+        bool created, canceled;
 
         public Dialog(Context context) : this(context, 0) { }
-        public Dialog(Context context, int themeResId) { Context = new ContextThemeWrapper(context, themeResId); }
+        public Dialog(Context context, int themeResId)
+        {
+            Context = new ContextThemeWrapper(context, themeResId);
+            var c = context;
+            while (c is ContextWrapper w && !(c is Activity)) c = w.BaseContext;
+            OwnerActivity = c as Activity;
+        }
         protected Dialog(Context context, bool cancelable, EventHandler cancelHandler) : this(context) { Cancelable = cancelable; if (cancelHandler != null) CancelEvent += cancelHandler; }
         protected Dialog(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
@@ -511,7 +635,7 @@ namespace Android.App
         public Activity OwnerActivity { get; set; }
         public virtual Window Window => window ??= new Window(Context);
         public LayoutInflater LayoutInflater => Window.LayoutInflater;
-        public View CurrentFocus => null;
+        public View CurrentFocus => window?.CurrentFocus;
 
         public event EventHandler DismissEvent;
         public event EventHandler CancelEvent;
@@ -530,43 +654,83 @@ namespace Android.App
         public void Create()
         {
             if (created) return;
-            created = true;
             OnCreate(null);
+            created = true;
+        }
+
+        static void Post(Action action) => new Handler(Looper.MainLooper).Post(action);
+
+        static void SetOnScreen(Dialog dialog, bool on)
+        {
+            lock (Shown)
+            {
+                Shown.Remove(dialog);
+                if (on) Shown.Add(dialog);
+            }
         }
 
         public virtual void Show()
         {
-            if (IsShowing) return;
+            var decor = Window.DecorView;
+            if (IsShowing)
+            {
+                decor.Visibility = ViewStates.Visible;
+                SetOnScreen(this, true);
+                return;
+            }
+            canceled = false;
             Create();
             OnStart();
+            decor.Visibility = ViewStates.Visible;
+            decor.DispatchAttachedToWindow();
             IsShowing = true;
-            showListener?.OnShow(this);
-            ShowEvent?.Invoke(this, EventArgs.Empty);
+            SetOnScreen(this, true);
+            OnAttachedToWindow();
+            var listener = showListener;
+            Post(() => { listener?.OnShow(this); ShowEvent?.Invoke(this, EventArgs.Empty); });
         }
 
-        public virtual void Hide() { }
+        public virtual void Hide()
+        {
+            if (window?.PeekDecorView() is View decor) decor.Visibility = ViewStates.Gone;
+            SetOnScreen(this, false);
+        }
 
         public virtual void Dismiss()
         {
+            if (Looper.MainLooper.IsCurrentThread) DismissDialog();
+            else Post(DismissDialog);
+        }
+
+        void DismissDialog()
+        {
             if (!IsShowing) return;
-            IsShowing = false;
+            window?.PeekDecorView()?.DispatchDetachedFromWindow();
+            SetOnScreen(this, false);
+            OnDetachedFromWindow();
             OnStop();
-            dismissListener?.OnDismiss(this);
-            DismissEvent?.Invoke(this, EventArgs.Empty);
+            IsShowing = false;
+            var listener = dismissListener;
+            Post(() => { listener?.OnDismiss(this); DismissEvent?.Invoke(this, EventArgs.Empty); });
         }
 
         public virtual void Cancel()
         {
-            cancelListener?.OnCancel(this);
-            CancelEvent?.Invoke(this, EventArgs.Empty);
+            if (!canceled)
+            {
+                canceled = true;
+                var listener = cancelListener;
+                Post(() => { listener?.OnCancel(this); CancelEvent?.Invoke(this, EventArgs.Empty); });
+            }
             Dismiss();
         }
 
         public virtual void SetCancelable(bool flag) => Cancelable = flag;
         public virtual void SetCanceledOnTouchOutside(bool cancel) { CanceledOnTouchOutside = cancel; if (cancel) Cancelable = true; }
-        public virtual void SetTitle(int titleId) => Title = Context.GetString(titleId);
-        public virtual void SetTitle(string title) => Title = title;
-        public virtual void SetTitle(ICharSequence title) => Title = title?.ToString();
+        public virtual void SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
+        public virtual void SetTitle(string title) { Title = title; OnTitleChanged(title); }
+        public virtual void SetTitle(ICharSequence title) => SetTitle(title?.ToString());
+        internal virtual void OnTitleChanged(string title) => Window.SetTitle(title);
         public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListener = listener;
         public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
         public void SetOnShowListener(IDialogInterfaceOnShowListener listener) => showListener = listener;
@@ -580,101 +744,286 @@ namespace Android.App
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
     }
 
-    public class AlertDialog : Dialog
+    // android.app.AlertController, plain: what the builder set, and the content OnCreate builds from it into the
+    // dialog's window: the title (android:id/title), the message (android:id/message), the item list, the custom view and
+    // the buttons android:id/button3, button2, button1 (neutral, negative, positive; Gone while without text). A button's
+    // click runs its handler, then dismisses the dialog; a plain item's click runs the items handler and dismisses.
+    internal sealed class AlertController
     {
+        readonly Dictionary<int, KeyValuePair<string, EventHandler<DialogClickEventArgs>>> buttonDefs = new Dictionary<int, KeyValuePair<string, EventHandler<DialogClickEventArgs>>>();
         readonly Dictionary<int, Android.Widget.Button> buttons = new Dictionary<int, Android.Widget.Button>();
-        readonly Dictionary<int, EventHandler<DialogClickEventArgs>> buttonHandlers = new Dictionary<int, EventHandler<DialogClickEventArgs>>();
+        Android.Widget.TextView titleView, messageView;
+        Android.Widget.FrameLayout customPanel;
 
-        protected AlertDialog(Context context) : base(context) { }
-        protected AlertDialog(Context context, int themeResId) : base(context, themeResId) { }
-        protected AlertDialog(Context context, bool cancelable, EventHandler cancelHandler) : base(context, cancelable, cancelHandler) { }
-        protected AlertDialog(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public AlertController(Dialog dialog) { Dialog = dialog; }
 
+        public Dialog Dialog { get; }
         public string Message { get; private set; }
         public View View { get; private set; }
-        public int IconId { get; private set; }
-        public IList<string> Items { get; private set; }
-        public EventHandler<DialogClickEventArgs> ItemsHandler { get; private set; }
+        public int ViewLayoutResId { get; private set; }
+        public int IconId { get; set; }
+        public Android.Graphics.Drawables.Drawable Icon { get; set; }
+        public IList<string> Items { get; set; }
+        public Android.Widget.IListAdapter Adapter { get; set; }
+        public EventHandler<DialogClickEventArgs> ItemsHandler { get; set; }
+        public EventHandler<DialogMultiChoiceClickEventArgs> MultiChoiceHandler { get; set; }
+        public Android.Widget.ChoiceMode ChoiceMode { get; set; }
+        public int CheckedItem { get; set; } = -1;
+        public bool[] CheckedItems { get; set; }
+        public Android.Widget.ListView ListView { get; private set; }
 
-        public void SetMessage(string message) => Message = message;
-        public void SetMessage(ICharSequence message) => Message = message?.ToString();
-        public void SetView(View view) => View = view;
-        public void SetIcon(int resId) => IconId = resId;
+        public void SetTitle(string title)
+        {
+            if (titleView == null) return;
+            titleView.Text = title;
+            titleView.Visibility = string.IsNullOrEmpty(title) ? ViewStates.Gone : ViewStates.Visible;
+        }
+
+        public void SetMessage(string message)
+        {
+            Message = message;
+            if (messageView == null) return;
+            messageView.Text = message;
+            messageView.Visibility = string.IsNullOrEmpty(message) ? ViewStates.Gone : ViewStates.Visible;
+        }
+
+        public void SetView(View view) { View = view; ViewLayoutResId = 0; PlaceView(); }
+        public void SetView(int layoutResId) { View = null; ViewLayoutResId = layoutResId; PlaceView(); }
+
+        void PlaceView()
+        {
+            if (customPanel == null) return;
+            customPanel.RemoveAllViews();
+            var view = View ?? (ViewLayoutResId != 0 ? LayoutInflater.From(Dialog.Context).Inflate(ViewLayoutResId, customPanel, false) : null);
+            if (view != null)
+            {
+                if (view.Parent is ViewGroup parent) parent.RemoveView(view);
+                customPanel.AddView(view);
+            }
+            customPanel.Visibility = view == null ? ViewStates.Gone : ViewStates.Visible;
+        }
 
         public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
         {
-            var button = new Android.Widget.Button(Context) { Text = text };
-            button.Click += (s, e) =>
-            {
-                handler?.Invoke(this, new DialogClickEventArgs(whichButton));
-                Dismiss();
-            };
-            buttons[whichButton] = button;
-            buttonHandlers[whichButton] = handler;
+            buttonDefs[whichButton] = new KeyValuePair<string, EventHandler<DialogClickEventArgs>>(text, handler);
+            UpdateButton(whichButton);
         }
 
+        void UpdateButton(int which)
+        {
+            if (!buttons.TryGetValue(which, out var button)) return;
+            buttonDefs.TryGetValue(which, out var def);
+            button.Text = def.Key;
+            button.Visibility = string.IsNullOrEmpty(def.Key) ? ViewStates.Gone : ViewStates.Visible;
+        }
+
+        public Android.Widget.Button GetButton(int whichButton) => buttons.TryGetValue(whichButton, out var b) ? b : null;
+
+        sealed class ClickListener : Java.Lang.Object, View.IOnClickListener
+        {
+            readonly Action<View> action;
+            public ClickListener(Action<View> action) { this.action = action; }
+            public void OnClick(View v) => action(v);
+        }
+
+        // AlertController.installContent: the dialog's content view, built once (from Dialog.OnCreate).
+        public void InstallContent()
+        {
+            var context = Dialog.Context;
+            var root = new Android.Widget.LinearLayout(context) { Orientation = Android.Widget.Orientation.Vertical };
+            titleView = new Android.Widget.TextView(context) { Id = Android.Resource.Id.Title };
+            root.AddView(titleView);
+            SetTitle(Dialog.Title);
+            messageView = new Android.Widget.TextView(context) { Id = Android.Resource.Id.Message };
+            root.AddView(messageView);
+            SetMessage(Message);
+            if (Items != null || Adapter != null)
+            {
+                ListView = new Android.Widget.ListView(context) { ChoiceMode = ChoiceMode };
+                ListView.Adapter = Adapter ?? new ItemsAdapter(this);
+                if (ChoiceMode == Android.Widget.ChoiceMode.Single && CheckedItem >= 0) ListView.SetItemChecked(CheckedItem, true);
+                if (ChoiceMode == Android.Widget.ChoiceMode.Multiple && CheckedItems != null)
+                    for (int i = 0; i < CheckedItems.Length; i++) if (CheckedItems[i]) ListView.SetItemChecked(i, true);
+                ListView.ItemClick += OnItemClick;
+                root.AddView(ListView);
+            }
+            customPanel = new Android.Widget.FrameLayout(context);
+            root.AddView(customPanel);
+            PlaceView();
+            var buttonPanel = new Android.Widget.LinearLayout(context) { Orientation = Android.Widget.Orientation.Horizontal };
+            foreach (var (which, id) in new[] { ((int)DialogButtonType.Neutral, Android.Resource.Id.Button3), ((int)DialogButtonType.Negative, Android.Resource.Id.Button2), ((int)DialogButtonType.Positive, Android.Resource.Id.Button1) })
+            {
+                var button = new Android.Widget.Button(context) { Id = id };
+                button.SetOnClickListener(new ClickListener(v =>
+                {
+                    if (buttonDefs.TryGetValue(which, out var def)) def.Value?.Invoke(Dialog, new DialogClickEventArgs(which));
+                    Dialog.Dismiss();
+                }));
+                buttons[which] = button;
+                buttonPanel.AddView(button);
+                UpdateButton(which);
+            }
+            root.AddView(buttonPanel);
+            Dialog.Window.SetContentView(root);
+        }
+
+        void OnItemClick(object sender, Android.Widget.AdapterView.ItemClickEventArgs e)
+        {
+            if (ChoiceMode == Android.Widget.ChoiceMode.Multiple)
+            {
+                bool isChecked = ListView.IsItemChecked(e.Position);
+                if (CheckedItems != null && e.Position < CheckedItems.Length) CheckedItems[e.Position] = isChecked;
+                MultiChoiceHandler?.Invoke(Dialog, new DialogMultiChoiceClickEventArgs(e.Position, isChecked));
+                return;
+            }
+            ItemsHandler?.Invoke(Dialog, new DialogClickEventArgs(e.Position));
+            if (ChoiceMode != Android.Widget.ChoiceMode.Single) Dialog.Dismiss();
+        }
+
+        // The rows of SetItems / SetSingleChoiceItems / SetMultiChoiceItems: one text per item, checkable in a choice list.
+        sealed class ItemsAdapter : Android.Widget.BaseAdapter
+        {
+            readonly AlertController alert;
+            public ItemsAdapter(AlertController alert) { this.alert = alert; }
+            public override int Count => alert.Items.Count;
+            public override Java.Lang.Object GetItem(int position) => new Java.Lang.String(alert.Items[position]);
+            public override long GetItemId(int position) => position;
+            public override View GetView(int position, View convertView, ViewGroup parent)
+            {
+                var text = convertView as Android.Widget.TextView ?? (alert.ChoiceMode == Android.Widget.ChoiceMode.None
+                    ? new Android.Widget.TextView(parent.Context) : new Android.Widget.CheckedTextView(parent.Context));
+                text.Text = alert.Items[position];
+                if (text is Android.Widget.CheckedTextView check) check.Checked = alert.ListView?.IsItemChecked(position) ?? false;
+                return text;
+            }
+        }
+    }
+
+    // What AlertDialog.Builder (framework and support) collects, applied to the dialog on Create as Android's
+    // AlertController.AlertParams does.
+    internal sealed class AlertParams
+    {
+        readonly List<Action<AlertController>> steps = new List<Action<AlertController>>();
+
+        public AlertParams(Context context) { Context = context; }
+
+        public Context Context { get; }
+        public bool Cancelable { get; set; } = true;
+        public IDialogInterfaceOnDismissListener DismissListener { get; set; }
+        public IDialogInterfaceOnCancelListener CancelListener { get; set; }
+        public EventHandler DismissHandler { get; set; }
+        public EventHandler CancelHandler { get; set; }
+
+        public void Add(Action<AlertController> step) => steps.Add(step);
+        public string Text(int resId) => Context.GetString(resId);
+
+        public void SetItems(IList<string> items, EventHandler<DialogClickEventArgs> handler) => Add(a => { a.Items = items; a.ItemsHandler = handler; a.ChoiceMode = Android.Widget.ChoiceMode.None; });
+        public void SetSingleChoiceItems(IList<string> items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
+            => Add(a => { a.Items = items; a.ItemsHandler = handler; a.CheckedItem = checkedItem; a.ChoiceMode = Android.Widget.ChoiceMode.Single; });
+        public void SetMultiChoiceItems(IList<string> items, bool[] checkedItems, EventHandler<DialogMultiChoiceClickEventArgs> handler)
+            => Add(a => { a.Items = items; a.MultiChoiceHandler = handler; a.CheckedItems = checkedItems; a.ChoiceMode = Android.Widget.ChoiceMode.Multiple; });
+        public void SetAdapter(Android.Widget.IListAdapter adapter, EventHandler<DialogClickEventArgs> handler) => Add(a => { a.Adapter = adapter; a.ItemsHandler = handler; });
+
+        public static EventHandler<DialogClickEventArgs> Handler(IDialogInterfaceOnClickListener listener)
+            => listener == null ? null : (EventHandler<DialogClickEventArgs>)((sender, e) => listener.OnClick((IDialogInterface)sender, e.Which));
+
+        public void Apply(AlertController alert)
+        {
+            foreach (var step in steps) step(alert);
+            var dialog = alert.Dialog;
+            dialog.SetCancelable(Cancelable);
+            if (Cancelable) dialog.SetCanceledOnTouchOutside(true);
+            dialog.SetOnCancelListener(CancelListener);
+            dialog.SetOnDismissListener(DismissListener);
+            if (CancelHandler != null) dialog.CancelEvent += CancelHandler;
+            if (DismissHandler != null) dialog.DismissEvent += DismissHandler;
+        }
+    }
+
+    public class AlertDialog : Dialog
+    {
+        internal readonly AlertController Alert;
+
+        protected AlertDialog(Context context) : this(context, 0) { }
+        protected AlertDialog(Context context, int themeResId) : base(context, themeResId) { Alert = new AlertController(this); }
+        protected AlertDialog(Context context, bool cancelable, EventHandler cancelHandler) : base(context, cancelable, cancelHandler) { Alert = new AlertController(this); }
+        protected AlertDialog(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { Alert = new AlertController(this); }
+
+        public Android.Widget.ListView ListView => Alert.ListView;
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            Alert.InstallContent();
+        }
+
+        internal override void OnTitleChanged(string title) => Alert.SetTitle(title);
+
+        public void SetMessage(string message) => Alert.SetMessage(message);
+        public void SetMessage(ICharSequence message) => Alert.SetMessage(message?.ToString());
+        public void SetView(View view) => Alert.SetView(view);
+        public void SetIcon(int resId) => Alert.IconId = resId;
+        public void SetIcon(Android.Graphics.Drawables.Drawable icon) => Alert.Icon = icon;
+
+        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) => Alert.SetButton(whichButton, text, handler);
+        public void SetButton(int whichButton, string text, IDialogInterfaceOnClickListener listener) => Alert.SetButton(whichButton, text, AlertParams.Handler(listener));
         public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Positive, text, handler);
         public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Negative, text, handler);
         public void SetButton3(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Neutral, text, handler);
 
-        // As on Android, the buttons exist once the dialog is created (shown).
-        public Android.Widget.Button GetButton(int whichButton) => IsShowing && buttons.TryGetValue(whichButton, out var b) ? b : null;
-
-        internal void SetItems(IList<string> items, EventHandler<DialogClickEventArgs> handler) { Items = items; ItemsHandler = handler; }
-
-        // Selecting list item `which`, as a tap on it would.
-        public void SelectItem(int which)
-        {
-            ItemsHandler?.Invoke(this, new DialogClickEventArgs(which));
-            Dismiss();
-        }
+        // As on Android, the buttons exist once the dialog is created (by Create or Show); unset ones are Gone.
+        public Android.Widget.Button GetButton(int whichButton) => Alert.GetButton(whichButton);
 
         public class Builder : Java.Lang.Object
         {
-            readonly List<Action<AlertDialog>> steps = new List<Action<AlertDialog>>();
-            bool cancelable = true;
-            IDialogInterfaceOnDismissListener dismissListener;
-            IDialogInterfaceOnCancelListener cancelListener;
-            EventHandler dismissHandler;
+            readonly AlertParams p;
 
             public Builder(Context context) : this(context, 0) { }
-            public Builder(Context context, int themeResId) { Context = context; ThemeResId = themeResId; }
+            public Builder(Context context, int themeResId) { p = new AlertParams(context); ThemeResId = themeResId; }
 
-            public Context Context { get; }
+            public Context Context => p.Context;
             int ThemeResId { get; }
 
-            Builder Step(Action<AlertDialog> step) { steps.Add(step); return this; }
+            Builder Step(Action<AlertController> step) { p.Add(step); return this; }
 
-            public Builder SetTitle(string title) => Step(d => d.SetTitle(title));
-            public Builder SetTitle(ICharSequence title) => Step(d => d.SetTitle(title));
-            public Builder SetTitle(int titleId) => Step(d => d.SetTitle(titleId));
-            public Builder SetMessage(string message) => Step(d => d.SetMessage(message));
-            public Builder SetMessage(ICharSequence message) => Step(d => d.SetMessage(message));
-            public Builder SetMessage(int messageId) => Step(d => d.SetMessage(Context.GetString(messageId)));
-            public Builder SetIcon(int iconId) => Step(d => d.SetIcon(iconId));
-            public Builder SetView(View view) => Step(d => d.SetView(view));
-            public Builder SetView(int layoutResId) => Step(d => d.SetView(d.LayoutInflater.Inflate(layoutResId, null)));
-            public Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Positive, text, handler));
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Positive, Context.GetString(textId), handler));
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Negative, text, handler));
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Negative, Context.GetString(textId), handler));
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Neutral, text, handler));
-            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Neutral, Context.GetString(textId), handler));
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetItems(items, handler));
-            public Builder SetItems(ICharSequence[] items, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetItems(items.Select(i => i?.ToString()).ToArray(), handler));
-            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { dismissListener = listener; return this; }
-            public Builder SetOnDismissListener(EventHandler handler) { dismissHandler = handler; return this; }
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { cancelListener = listener; return this; }
+            public Builder SetTitle(string title) => Step(a => a.Dialog.SetTitle(title));
+            public Builder SetTitle(ICharSequence title) => SetTitle(title?.ToString());
+            public Builder SetTitle(int titleId) => SetTitle(p.Text(titleId));
+            public Builder SetMessage(string message) => Step(a => a.SetMessage(message));
+            public Builder SetMessage(ICharSequence message) => SetMessage(message?.ToString());
+            public Builder SetMessage(int messageId) => SetMessage(p.Text(messageId));
+            public Builder SetIcon(int iconId) => Step(a => a.IconId = iconId);
+            public Builder SetIcon(Android.Graphics.Drawables.Drawable icon) => Step(a => a.Icon = icon);
+            public Builder SetView(View view) => Step(a => a.SetView(view));
+            public Builder SetView(int layoutResId) => Step(a => a.SetView(layoutResId));
+            public Builder SetCancelable(bool cancelable) { p.Cancelable = cancelable; return this; }
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(a => a.SetButton((int)DialogButtonType.Positive, text, handler));
+            public Builder SetPositiveButton(ICharSequence text, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(text?.ToString(), handler);
+            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(p.Text(textId), handler);
+            public Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) => SetPositiveButton(text, AlertParams.Handler(listener));
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(a => a.SetButton((int)DialogButtonType.Negative, text, handler));
+            public Builder SetNegativeButton(ICharSequence text, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(text?.ToString(), handler);
+            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(p.Text(textId), handler);
+            public Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) => SetNegativeButton(text, AlertParams.Handler(listener));
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(a => a.SetButton((int)DialogButtonType.Neutral, text, handler));
+            public Builder SetNeutralButton(ICharSequence text, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(text?.ToString(), handler);
+            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(p.Text(textId), handler);
+            public Builder SetNeutralButton(string text, IDialogInterfaceOnClickListener listener) => SetNeutralButton(text, AlertParams.Handler(listener));
+            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { p.SetItems(items, handler); return this; }
+            public Builder SetItems(ICharSequence[] items, EventHandler<DialogClickEventArgs> handler) => SetItems(items?.Select(i => i?.ToString()).ToArray(), handler);
+            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(Context.Resources.GetStringArray(itemsId), handler);
+            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { p.SetSingleChoiceItems(items, checkedItem, handler); return this; }
+            public Builder SetMultiChoiceItems(string[] items, bool[] checkedItems, EventHandler<DialogMultiChoiceClickEventArgs> handler) { p.SetMultiChoiceItems(items, checkedItems, handler); return this; }
+            public Builder SetAdapter(Android.Widget.IListAdapter adapter, EventHandler<DialogClickEventArgs> handler) { p.SetAdapter(adapter, handler); return this; }
+            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { p.DismissListener = listener; return this; }
+            public Builder SetOnDismissListener(EventHandler handler) { p.DismissHandler = handler; return this; }
+            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { p.CancelListener = listener; return this; }
+            public Builder SetOnCancelListener(EventHandler handler) { p.CancelHandler = handler; return this; }
 
             public virtual AlertDialog Create()
             {
                 var dialog = new AlertDialog(Context, ThemeResId);
-                foreach (var step in steps) step(dialog);
-                dialog.SetCancelable(cancelable);
-                if (dismissListener != null) dialog.SetOnDismissListener(dismissListener);
-                if (dismissHandler != null) dialog.DismissEvent += dismissHandler;
-                if (cancelListener != null) dialog.SetOnCancelListener(cancelListener);
+                p.Apply(dialog.Alert);
                 return dialog;
             }
 
@@ -687,6 +1036,8 @@ namespace Android.App
         }
     }
 
+    // DatePickerDialog: its content is a DatePicker with the given date; OK (positive) gives the picker's date to the
+    // listener, Cancel (negative) cancels.
     public class DatePickerDialog : AlertDialog
     {
         readonly IOnDateSetListener listener;
@@ -695,8 +1046,11 @@ namespace Android.App
         public DatePickerDialog(Context context, IOnDateSetListener listener, int year, int month, int dayOfMonth) : base(context)
         {
             this.listener = listener;
-            DatePicker = new Android.Widget.DatePicker(context);
+            DatePicker = new Android.Widget.DatePicker(Context);
             DatePicker.UpdateDate(year, month, dayOfMonth);
+            SetView(DatePicker);
+            SetButton((int)DialogButtonType.Positive, "OK", OnClick);
+            SetButton((int)DialogButtonType.Negative, "Cancel", OnClick);
         }
 
         public DatePickerDialog(Context context, EventHandler<DateSetEventArgs> callBack, int year, int monthOfYear, int dayOfMonth) : this(context, (IOnDateSetListener)null, year, monthOfYear, dayOfMonth)
@@ -708,12 +1062,14 @@ namespace Android.App
 
         public void UpdateDate(int year, int month, int dayOfMonth) => DatePicker.UpdateDate(year, month, dayOfMonth);
 
-        // The picker's date is confirmed, as the positive button does.
-        public void ConfirmDate()
+        void OnClick(object sender, DialogClickEventArgs e)
         {
-            listener?.OnDateSet(DatePicker, DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth);
-            handler?.Invoke(this, new DateSetEventArgs(DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth));
-            Dismiss();
+            if (e.Which == (int)DialogButtonType.Positive)
+            {
+                listener?.OnDateSet(DatePicker, DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth);
+                handler?.Invoke(this, new DateSetEventArgs(DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth));
+            }
+            else Cancel();
         }
 
         public interface IOnDateSetListener : IJavaObject, IDisposable
@@ -731,6 +1087,8 @@ namespace Android.App
         }
     }
 
+    // TimePickerDialog: its content is a TimePicker with the given time; OK (positive) gives the picker's time to the
+    // listener, Cancel (negative) cancels.
     public class TimePickerDialog : AlertDialog
     {
         readonly IOnTimeSetListener listener;
@@ -739,9 +1097,11 @@ namespace Android.App
         public TimePickerDialog(Context context, IOnTimeSetListener listener, int hourOfDay, int minute, bool is24HourView) : base(context)
         {
             this.listener = listener;
-            HourOfDay = hourOfDay;
-            Minute = minute;
-            Is24HourView = is24HourView;
+            TimePicker = new Android.Widget.TimePicker(Context) { Hour = hourOfDay, Minute = minute };
+            TimePicker.SetIs24HourView(new Java.Lang.Boolean(is24HourView));
+            SetView(TimePicker);
+            SetButton((int)DialogButtonType.Positive, "OK", OnClick);
+            SetButton((int)DialogButtonType.Negative, "Cancel", OnClick);
         }
 
         public TimePickerDialog(Context context, EventHandler<TimeSetEventArgs> callBack, int hourOfDay, int minute, bool is24HourView) : this(context, (IOnTimeSetListener)null, hourOfDay, minute, is24HourView)
@@ -749,18 +1109,18 @@ namespace Android.App
             handler = callBack;
         }
 
-        public int HourOfDay { get; private set; }
-        public int Minute { get; private set; }
-        public bool Is24HourView { get; }
+        internal Android.Widget.TimePicker TimePicker { get; }
 
-        public void UpdateTime(int hourOfDay, int minuteOfHour) { HourOfDay = hourOfDay; Minute = minuteOfHour; }
+        public void UpdateTime(int hourOfDay, int minuteOfHour) { TimePicker.Hour = hourOfDay; TimePicker.Minute = minuteOfHour; }
 
-        // The picker's time is confirmed, as the positive button does.
-        public void ConfirmTime()
+        void OnClick(object sender, DialogClickEventArgs e)
         {
-            listener?.OnTimeSet(null, HourOfDay, Minute);
-            handler?.Invoke(this, new TimeSetEventArgs(HourOfDay, Minute));
-            Dismiss();
+            if (e.Which == (int)DialogButtonType.Positive)
+            {
+                listener?.OnTimeSet(TimePicker, TimePicker.Hour, TimePicker.Minute);
+                handler?.Invoke(this, new TimeSetEventArgs(TimePicker.Hour, TimePicker.Minute));
+            }
+            else Cancel();
         }
 
         public interface IOnTimeSetListener : IJavaObject, IDisposable
@@ -803,11 +1163,13 @@ namespace Android.App
         public virtual void OnTaskRemoved(Intent rootIntent) { }
         public virtual void OnConfigurationChanged(Configuration newConfig) { }
 
-        // Set once the service asked to be stopped; the host ends it.
+        // Set once the service asked to be stopped; the host ends it (OnDestroy on the UI thread), unless it was
+        // started again after startId.
         public bool StopSelfRequested { get; private set; }
-        public void StopSelf() => StopSelfRequested = true;
-        public void StopSelf(int startId) => StopSelf();
-        public bool StopSelfResult(int startId) { StopSelf(); return true; }
+        internal int LastStartId { get; set; }
+        public void StopSelf() => StopSelf(-1);
+        public void StopSelf(int startId) { StopSelfRequested = true; Host.StopSelf(this, startId); }
+        public bool StopSelfResult(int startId) { StopSelf(startId); return startId < 0 || startId == LastStartId; }
         public void StartForeground(int id, Notification notification) { }
         public void StopForeground(bool removeNotification) { }
     }
@@ -846,6 +1208,7 @@ namespace Android.App
 
         void Work()
         {
+            int last = -1;
             while (true)
             {
                 KeyValuePair<Intent, int> next;
@@ -854,10 +1217,10 @@ namespace Android.App
                     if (pending.Count == 0) { worker = null; break; }
                     next = pending.Dequeue();
                 }
-                OnHandleIntent(next.Key);
+                last = next.Value;
+                Host.Guard(GetType().Name + ".OnHandleIntent", () => OnHandleIntent(next.Key));
             }
-            StopSelf();
-            OnDestroy();
+            StopSelf(last);
         }
     }
 
@@ -869,9 +1232,11 @@ namespace Android.App
         ElapsedRealtime = 3,
     }
 
-    // Keeps the set alarms; the host fires the ones that are due.
+    // Keeps the set alarms (one system service); the host fires the ones that are due (Host.DeliverAlarms).
     public class AlarmManager : Java.Lang.Object
     {
+        internal static readonly AlarmManager Instance = new AlarmManager();
+
         public const long IntervalFifteenMinutes = 900000L;
         public const long IntervalHalfHour = 1800000L;
         public const long IntervalHour = 3600000L;
@@ -899,6 +1264,26 @@ namespace Android.App
         public void SetInexactRepeating(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation) => Add(new Alarm(type, triggerAtMillis, intervalMillis, operation));
         public void Cancel(PendingIntent operation) { lock (alarms) alarms.RemoveAll(a => a.Operation.Equals(operation)); }
 
+        // Takes the alarms due now (all when `all`), rescheduling the repeating ones after now.
+        internal List<Alarm> TakeDue(bool all)
+        {
+            lock (alarms)
+            {
+                var due = alarms.Where(a => all || a.TriggerAtMillis <= a.Now()).ToList();
+                foreach (var a in due)
+                {
+                    alarms.Remove(a);
+                    if (a.IntervalMillis > 0)
+                    {
+                        long next = a.TriggerAtMillis, now = a.Now();
+                        do next += a.IntervalMillis; while (next <= now);
+                        alarms.Add(new Alarm(a.Type, next, a.IntervalMillis, a.Operation));
+                    }
+                }
+                return due;
+            }
+        }
+
         public sealed class Alarm
         {
             internal Alarm(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation)
@@ -909,6 +1294,7 @@ namespace Android.App
             public long TriggerAtMillis { get; }
             public long IntervalMillis { get; }
             public PendingIntent Operation { get; }
+            internal long Now() => Type == AlarmType.RtcWakeup || Type == AlarmType.Rtc ? JavaSystem.CurrentTimeMillis() : SystemClock.ElapsedRealtime();
         }
     }
 

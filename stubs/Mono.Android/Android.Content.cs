@@ -97,6 +97,9 @@ namespace Android.Content
             baseContext = @base;
         }
 
+        // The host attaches the base context when it creates the component (Android.App.Host).
+        internal void Attach(Context @base) => AttachBaseContext(@base);
+
         public override Context ApplicationContext => BaseContext.ApplicationContext;
         public override ApplicationInfo ApplicationInfo => BaseContext.ApplicationInfo;
         public override AssetManager Assets => BaseContext.Assets;

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Android (Mono.Android): Android.OS. Bundle is a key/value store; Handler posts into its
-// Looper's MessageQueue, which the host drains (Looper.Loop, or DispatchPending for one pass).
+// Looper's MessageQueue, which the host's UI thread drains (Android.App.Host; Looper.Loop, or DispatchPending for one pass).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -49,6 +49,7 @@ namespace Android.OS
         public void PutAll(Bundle bundle) { foreach (var kv in bundle.map) map[kv.Key] = kv.Value; }
 
         void Set(string key, object value) => map[key ?? ""] = value;
+        internal object GetRaw(string key) => key != null && map.TryGetValue(key, out var v) ? v : null;
         T Get<T>(string key, T defaultValue) => key != null && map.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
 
         public Java.Lang.Object Get(string key)
@@ -186,6 +187,24 @@ namespace Android.OS
                     int wait = messages.Count > 0 ? (int)System.Math.Min(int.MaxValue, messages[0].When - now) : Timeout.Infinite;
                     Monitor.Wait(messages, wait);
                 }
+                return null;
+            }
+        }
+
+        // Waits at most maxWaitMs for a message to be due and takes it; null on timeout or when woken.
+        internal Message Poll(int maxWaitMs)
+        {
+            lock (messages)
+            {
+                long now = SystemClock.UptimeMillis();
+                if (messages.Count > 0 && messages[0].When <= now)
+                {
+                    var msg = messages[0];
+                    messages.RemoveAt(0);
+                    return msg;
+                }
+                int wait = messages.Count > 0 ? (int)System.Math.Min(maxWaitMs, messages[0].When - now) : maxWaitMs;
+                Monitor.Wait(messages, System.Math.Max(1, wait));
                 return null;
             }
         }
@@ -459,7 +478,9 @@ namespace Android.OS
         // As on Android, killing the own process ends it.
         public static void KillProcess(int pid)
         {
-            if (pid == MyPid()) System.Environment.Exit(0);
+            if (pid != MyPid()) return;
+            Console.WriteLine("Process killed.");
+            System.Environment.Exit(0);
         }
 
         public static void SetThreadPriority(ThreadPriority priority) { }

@@ -1552,9 +1552,9 @@ namespace Android.Views
         }
     }
 
-    // LayoutInflater: Android's is abstract (PhoneLayoutInflater is the real one). Inflating XML layouts is the host's
-    // part (a later step overrides Inflate); until then Inflate makes an empty FrameLayout for the layout's root.
-    public class LayoutInflater : Java.Lang.Object
+    // LayoutInflater: Android's is abstract (PhoneLayoutInflater is the real one). Inflating the XML layouts is in
+    // Android.Views.LayoutInflater.cs.
+    public partial class LayoutInflater : Java.Lang.Object
     {
         protected LayoutInflater(Context context) { Context = context; }
         protected LayoutInflater(LayoutInflater original, Context newContext) { Context = newContext; Factory = original?.Factory; Factory2 = original?.Factory2; }
@@ -1571,19 +1571,7 @@ namespace Android.Views
         public static LayoutInflater FromContext(Context context) => From(context);
         public virtual LayoutInflater CloneInContext(Context newContext) => Create(newContext);
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
-        public virtual View Inflate(int resource, ViewGroup root, bool attachToRoot)
-        {
-            var view = new Android.Widget.FrameLayout(Context);
-            if (root != null)
-            {
-                var lp = root.GenerateLayoutParams((IAttributeSet)null);
-                if (attachToRoot) { root.AddView(view, lp); return root; }
-                view.LayoutParameters = lp;
-            }
-            return view;
-        }
         public virtual View Inflate(System.Xml.XmlReader parser, ViewGroup root) => Inflate(parser, root, root != null);
-        public virtual View Inflate(System.Xml.XmlReader parser, ViewGroup root, bool attachToRoot) => Inflate(0, root, attachToRoot);
         public interface IFactory : IJavaObject, IDisposable { View OnCreateView(string name, Context context, IAttributeSet attrs); }
         public interface IFactory2 : IFactory { View OnCreateView(View parent, string name, Context context, IAttributeSet attrs); }
     }

@@ -548,10 +548,12 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
+        public EditText(Context context) : base(context) { InitBackground(); }
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { InitBackground(); }
+        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { InitBackground(); }
+        public EditText(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { InitBackground(); }
+        // The theme's edit text style gives the field its background (?android:attr/editTextBackground, a state list).
+        void InitBackground() { if (Background == null) Background = new StateListDrawable(); }
         protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         protected override bool DefaultEditable => true;
         protected override IMovementMethod DefaultMovementMethod => ArrowKeyMovementMethod.Instance;
@@ -802,10 +804,19 @@ namespace Android.Widget
     {
         int max = 100, min, progress, secondary;
         bool indeterminate;
-        public ProgressBar(Context context) : base(context) { }
-        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ProgressBar(Context context) : base(context) { InitDrawables(); }
+        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { InitDrawables(); }
         // The horizontal style (android.R.attr.progressBarStyleHorizontal) is a determinate bar; the others spin.
-        public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { indeterminate = defStyleAttr != ProgressBarStyleHorizontal; }
+        public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { indeterminate = defStyleAttr != ProgressBarStyleHorizontal; InitDrawables(); }
+        // The theme's progress bar style gives each bar its drawables: the layer list (background, secondary
+        // progress, progress) and the indeterminate animation.
+        void InitDrawables()
+        {
+            var layers = new LayerDrawable(new Drawable[] { new ColorDrawable(), new ColorDrawable(), new ColorDrawable() });
+            layers.SetId(0, Android.Resource.Id.Background); layers.SetId(1, Android.Resource.Id.SecondaryProgress); layers.SetId(2, Android.Resource.Id.Progress);
+            ProgressDrawable = layers;
+            IndeterminateDrawable = new ColorDrawable();
+        }
         public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context, attrs, defStyleAttr) { }
         protected ProgressBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         internal const int ProgressBarStyleHorizontal = 0x01010078; // android.R.attr.progressBarStyleHorizontal

@@ -1,4 +1,4 @@
-// Stand-in for Telegram.Net.Core (MTProto client library), which no package registry serves: the types and members the project calls, as plain data.
+// Stand-in for Telegram.Net.Core (MTProto client library), which no package registry serves: the types and members the project calls.
 using System;
 
 namespace Telegram.Net.Core
@@ -10,6 +10,15 @@ namespace Telegram.Net.Core
     public class TelegramReqestException : Exception
     {
         public string errorMessage;
+
+        public TelegramReqestException()
+        {
+        }
+
+        public TelegramReqestException(string errorMessage) : base(errorMessage)
+        {
+            this.errorMessage = errorMessage;
+        }
     }
 
     public class ConnectionStateEventArgs : EventArgs

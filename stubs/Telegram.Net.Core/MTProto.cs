@@ -44,6 +44,9 @@ namespace Telegram.Net.Core.MTProto
         authSentCode,
         authAuthorization,
         contactsImportedContacts,
+        chat,
+        inputFileLocation,
+        messageMediaEmpty,
     }
 
     public abstract class TLObject
@@ -174,6 +177,15 @@ namespace Telegram.Net.Core.MTProto
     {
     }
 
+    public class ChatConstructor : Chat
+    {
+        public override Constructor constructor => Constructor.chat;
+
+        public int id;
+        public string title;
+        public int participantsCount;
+    }
+
     public abstract class Peer : TLObject
     {
     }
@@ -236,11 +248,22 @@ namespace Telegram.Net.Core.MTProto
     {
         public override Constructor constructor => Constructor.messageService;
 
+        public int id;
+        public int fromId;
         public Peer toId;
+        /// <summary>
+        /// Unix time in seconds.
+        /// </summary>
+        public int date;
     }
 
     public abstract class MessageMedia : TLObject
     {
+    }
+
+    public class MessageMediaEmptyConstructor : MessageMedia
+    {
+        public override Constructor constructor => Constructor.messageMediaEmpty;
     }
 
     public class MessageMediaPhotoConstructor : MessageMedia
@@ -286,6 +309,11 @@ namespace Telegram.Net.Core.MTProto
     public class FileLocationConstructor : FileLocation
     {
         public override Constructor constructor => Constructor.fileLocation;
+
+        public int dcId;
+        public long volumeId;
+        public int localId;
+        public long secret;
     }
 
     #endregion
@@ -408,6 +436,8 @@ namespace Telegram.Net.Core.MTProto
     public class AuthAuthorizationConstructor : TLObject
     {
         public override Constructor constructor => Constructor.authAuthorization;
+
+        public User user;
     }
 
     public class ContactsImportedContactsConstructor : TLObject
@@ -499,10 +529,31 @@ namespace Telegram.Net.Core.MTProto
     public class InputFileConstructor : InputFile
     {
         public override Constructor constructor => Constructor.inputFile;
+
+        public long id;
+        public int parts;
+        public string name;
+        public string md5Checksum;
     }
 
     public abstract class InputFileLocation : TLObject
     {
+    }
+
+    public class InputFileLocationConstructor : InputFileLocation
+    {
+        public override Constructor constructor => Constructor.inputFileLocation;
+
+        public long volumeId;
+        public int localId;
+        public long secret;
+
+        public InputFileLocationConstructor(long volumeId, int localId, long secret)
+        {
+            this.volumeId = volumeId;
+            this.localId = localId;
+            this.secret = secret;
+        }
     }
 
     #endregion

@@ -1,6 +1,6 @@
 // Stand-in for the Xamarin.Android support libraries: Android.Support.Design.Widget (TabLayout, AppBarLayout,
-// CoordinatorLayout, Snackbar). TabLayout holds its tabs and tells its listeners of selections; Snackbar.Show writes
-// its text to the log.
+// CoordinatorLayout, Snackbar). TabLayout holds its tabs, shows each as a tappable tab view (icon and text, or the tab's
+// custom view) in a strip and tells its listeners of selections; Snackbar.Show writes its text to the log.
 namespace Android.Support.Design.Widget
 {
     using System;
@@ -22,12 +22,17 @@ namespace Android.Support.Design.Widget
 
         readonly List<Tab> tabs = new List<Tab>();
         readonly List<IOnTabSelectedListener> selectedListeners = new List<IOnTabSelectedListener>();
+        readonly LinearLayout strip;
         IOnTabSelectedListener selectedListener;
         Tab selectedTab;
 
-        public TabLayout(Context context) : base(context) { }
-        public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public TabLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public TabLayout(Context context) : this(context, null) { }
+        public TabLayout(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
+        public TabLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+            strip = new LinearLayout(context) { Orientation = Orientation.Horizontal };
+            AddView(strip, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+        }
 
         public event EventHandler<TabSelectedEventArgs> TabSelected;
         public event EventHandler<TabUnselectedEventArgs> TabUnselected;
@@ -49,6 +54,7 @@ namespace Android.Support.Design.Widget
             if (tab.Parent != this)
                 throw new Java.Lang.IllegalArgumentException("Tab belongs to a different TabLayout.");
             tabs.Insert(position, tab);
+            strip.AddView(tab.View, position, new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.MatchParent));
             UpdatePositions(position);
             if (setSelected)
                 tab.Select();
@@ -68,6 +74,7 @@ namespace Android.Support.Design.Widget
             int selectedPosition = SelectedTabPosition;
             var removed = tabs[position];
             tabs.RemoveAt(position);
+            strip.RemoveView(removed.View);
             removed.Position = Tab.InvalidPosition;
             UpdatePositions(position);
             if (selectedPosition == position)
@@ -79,6 +86,7 @@ namespace Android.Support.Design.Widget
             foreach (var tab in tabs)
                 tab.Position = Tab.InvalidPosition;
             tabs.Clear();
+            strip.RemoveAllViews();
             selectedTab = null;
         }
 
@@ -120,6 +128,8 @@ namespace Android.Support.Design.Widget
             if (current != null)
                 Dispatch(l => l.OnTabUnselected(current), () => TabUnselected?.Invoke(this, new TabUnselectedEventArgs(current)));
             selectedTab = tab;
+            foreach (var t in tabs)
+                t.View.Selected = t == tab;
             if (tab != null)
                 Dispatch(l => l.OnTabSelected(tab), () => TabSelected?.Invoke(this, new TabSelectedEventArgs(tab)));
         }
@@ -139,13 +149,67 @@ namespace Android.Support.Design.Widget
             void OnTabUnselected(Tab tab);
         }
 
+        // The tab's view (Android's TabLayout.TabView): a tap selects the tab.
+        internal sealed class TabView : LinearLayout
+        {
+            readonly Tab tab;
+            readonly ImageView icon;
+            readonly TextView text;
+            View custom;
+
+            public TabView(Context context, Tab tab) : base(context)
+            {
+                this.tab = tab;
+                Orientation = Orientation.Vertical;
+                Clickable = true;
+                Focusable = true;
+                icon = new ImageView(context) { Visibility = ViewStates.Gone };
+                text = new TextView(context) { Visibility = ViewStates.Gone };
+                AddView(icon);
+                AddView(text);
+            }
+
+            public override bool PerformClick()
+            {
+                base.PerformClick();
+                tab.Select();
+                return true;
+            }
+
+            public void Update()
+            {
+                if (custom != tab.CustomView)
+                {
+                    if (custom != null)
+                        RemoveView(custom);
+                    custom = tab.CustomView;
+                    if (custom != null)
+                    {
+                        if (custom.Parent is ViewGroup parent)
+                            parent.RemoveView(custom);
+                        AddView(custom);
+                    }
+                }
+                icon.SetImageDrawable(tab.Icon);
+                icon.Visibility = custom == null && tab.Icon != null ? ViewStates.Visible : ViewStates.Gone;
+                text.Text = tab.Text;
+                text.Visibility = custom == null && !string.IsNullOrEmpty(tab.Text) ? ViewStates.Visible : ViewStates.Gone;
+                ContentDescription = tab.ContentDescription;
+            }
+        }
+
         public sealed class Tab : Java.Lang.Object
         {
             public const int InvalidPosition = -1;
 
-            internal Tab(TabLayout parent) { Parent = parent; }
+            internal Tab(TabLayout parent)
+            {
+                Parent = parent;
+                View = new TabView(parent.Context, this);
+            }
 
             internal TabLayout Parent { get; }
+            internal TabView View { get; }
             public int Position { get; internal set; } = InvalidPosition;
             public Drawable Icon { get; private set; }
             public Java.Lang.ICharSequence TextFormatted { get; private set; }
@@ -156,14 +220,16 @@ namespace Android.Support.Design.Widget
             public View CustomView { get; private set; }
             public bool IsSelected => Parent != null && Parent.SelectedTabPosition == Position;
 
-            public Tab SetIcon(Drawable icon) { Icon = icon; return this; }
+            Tab Updated() { View.Update(); return this; }
+
+            public Tab SetIcon(Drawable icon) { Icon = icon; return Updated(); }
             public Tab SetIcon(int resId) => SetIcon(Parent.Context.GetDrawable(resId));
-            public Tab SetText(Java.Lang.ICharSequence text) { TextFormatted = text; return this; }
-            public Tab SetText(string text) { TextFormatted = text == null ? null : (Java.Lang.ICharSequence)new Java.Lang.String(text); return this; }
+            public Tab SetText(Java.Lang.ICharSequence text) { TextFormatted = text; return Updated(); }
+            public Tab SetText(string text) { TextFormatted = text == null ? null : (Java.Lang.ICharSequence)new Java.Lang.String(text); return Updated(); }
             public Tab SetText(int resId) => SetText(Parent.Context.Resources.GetString(resId));
-            public Tab SetContentDescription(string contentDesc) { ContentDescriptionFormatted = contentDesc == null ? null : (Java.Lang.ICharSequence)new Java.Lang.String(contentDesc); return this; }
+            public Tab SetContentDescription(string contentDesc) { ContentDescriptionFormatted = contentDesc == null ? null : (Java.Lang.ICharSequence)new Java.Lang.String(contentDesc); return Updated(); }
             public Tab SetTag(Java.Lang.Object tag) { Tag = tag; return this; }
-            public Tab SetCustomView(View view) { CustomView = view; return this; }
+            public Tab SetCustomView(View view) { CustomView = view; return Updated(); }
             public Tab SetCustomView(int resId) => SetCustomView(LayoutInflater.From(Parent.Context).Inflate(resId, null));
 
             public void Select()

@@ -1,5 +1,7 @@
 // Stand-in for the Xamarin.Android support libraries: Android.Support.V4.View (ViewPager, PagerAdapter). ViewPager keeps
-// its adapter and current item, tells its listeners when the item changes, and takes its pages from the adapter.
+// its adapter and current item, tells its listeners when the item changes, and takes its pages from the adapter: the
+// current one and its neighbours, on the UI thread's next turn after the adapter, its data or the current item changed
+// (Android does it in its layout pass); the current page is the visible one.
 namespace Android.Support.V4.View
 {
     using System;
@@ -43,8 +45,8 @@ namespace Android.Support.V4.View
     }
 
     // ViewPager: keeps its adapter and current item and tells its listeners when the item changes. As Android's, it
-    // asks the adapter for the pages around the current one when measured (populate), lays them side by side and
-    // scrolls to the current one.
+    // asks the adapter for the pages around the current one (populate: when measured, and posted after a change), lays
+    // them side by side and scrolls to the current one; only the current page is Visible, the others Invisible.
     public class ViewPager : ViewGroup
     {
         public const int ScrollStateIdle = 0;
@@ -63,6 +65,7 @@ namespace Android.Support.V4.View
         PagerAdapter adapter;
         int currentItem;
         int offscreenPageLimit = 1;
+        bool populatePosted, populating;
 
         public ViewPager(Context context) : base(context) { }
         public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -105,6 +108,7 @@ namespace Android.Support.V4.View
                 if (adapter != null)
                     adapter.DataSetChanged += OnAdapterDataSetChanged;
                 RequestLayout();
+                PostPopulate();
             }
         }
 
@@ -128,7 +132,9 @@ namespace Android.Support.V4.View
             currentItem = item;
             if (changed)
                 DispatchOnPageSelected(item);
+            UpdatePageVisibility();
             RequestLayout();
+            PostPopulate();
         }
 
         // Android's dataSetChanged: pages whose object is no longer in the adapter are destroyed, moved ones renumbered.
@@ -160,13 +166,63 @@ namespace Android.Support.V4.View
             if (adapter.Count > 0 && currentItem >= adapter.Count)
                 SetCurrentItem(adapter.Count - 1, false);
             RequestLayout();
+            PostPopulate();
+        }
+
+        void PostPopulate()
+        {
+            if (populatePosted)
+                return;
+            populatePosted = true;
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+            {
+                if (populatePosted)
+                    Populate();
+            });
+        }
+
+        void UpdatePageVisibility()
+        {
+            if (adapter == null)
+                return;
+            foreach (var child in RawChildren.ToArray())
+                UpdatePageVisibility(child);
+        }
+
+        void UpdatePageVisibility(View child)
+        {
+            int position = PositionOfChild(child);
+            if (position >= 0)
+                child.Visibility = position == currentItem ? ViewStates.Visible : ViewStates.Invisible;
+        }
+
+        public override void OnViewAdded(View child)
+        {
+            base.OnViewAdded(child);
+            if (adapter != null)
+                UpdatePageVisibility(child);
         }
 
         // Android's populate: the pages within OffscreenPageLimit of the current one exist, the others are destroyed.
         void Populate()
         {
-            if (adapter == null)
+            populatePosted = false;
+            if (adapter == null || populating)
                 return;
+            populating = true;
+            try
+            {
+                PopulateItems();
+            }
+            finally
+            {
+                populating = false;
+            }
+            UpdatePageVisibility();
+        }
+
+        void PopulateItems()
+        {
             int count = adapter.Count;
             adapter.StartUpdate(this);
             int start = Math.Max(0, currentItem - offscreenPageLimit);

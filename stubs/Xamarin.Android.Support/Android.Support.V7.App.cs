@@ -1,5 +1,5 @@
 // Stand-in for the Xamarin.Android support libraries: Android.Support.V7.App (AppCompatActivity, ActionBar, AlertDialog).
-// The action bar and dialogs keep their state; showing them on a screen is the running host's work.
+// The action bar keeps its state (and shows/hides its toolbar); AlertDialog builds its content as the framework's does.
 namespace Android.Support.V7.App
 {
     using System;
@@ -79,133 +79,92 @@ namespace Android.Support.V7.App
         public AppCompatDialog(Context context, int theme) : base(context, theme) { }
     }
 
-    // AlertDialog: keeps title, message, view, items and buttons. Once it is shown, GetButton gives the button for a
-    // DialogButtonType value; clicking it calls the handler given for it and dismisses the dialog, as Android does.
+    // AlertDialog (support): as the framework's, its content (title, message, items, custom view, buttons with the
+    // framework ids) is built when it is created; a button's click runs its handler and dismisses the dialog.
     public class AlertDialog : AppCompatDialog
     {
-        readonly Dictionary<int, Button> buttons = new Dictionary<int, Button>();
+        internal readonly Android.App.AlertController Alert;
 
-        protected AlertDialog(Context context) : base(context) { }
-        protected AlertDialog(Context context, int themeResId) : base(context, themeResId) { }
+        protected AlertDialog(Context context) : this(context, 0) { }
+        protected AlertDialog(Context context, int themeResId) : base(context, themeResId) { Alert = new Android.App.AlertController(this); }
 
-        public string Message { get; private set; }
-        public View CustomView { get; private set; }
-        public int IconId { get; private set; }
-        public Drawable Icon { get; private set; }
-        public IList<string> Items { get; private set; }
-        public EventHandler<DialogClickEventArgs> ItemsHandler { get; private set; }
-        public ListView ListView { get; internal set; }
+        public ListView ListView => Alert.ListView;
 
-        public Button GetButton(int whichButton) => IsShowing && buttons.TryGetValue(whichButton, out var button) ? button : null;
-
-        public void SetMessage(string message) => Message = message;
-        public void SetMessage(Java.Lang.ICharSequence message) => Message = message?.ToString();
-        public void SetView(View view) => CustomView = view;
-        public void SetIcon(int resId) { IconId = resId; Icon = null; }
-        public void SetIcon(Drawable icon) { Icon = icon; IconId = 0; }
-
-        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
+        protected override void OnCreate(Android.OS.Bundle savedInstanceState)
         {
-            var button = new Button(Context) { Text = text };
-            button.Click += (sender, e) =>
-            {
-                handler?.Invoke(this, new DialogClickEventArgs(whichButton));
-                Dismiss();
-            };
-            buttons[whichButton] = button;
+            base.OnCreate(savedInstanceState);
+            Alert.InstallContent();
         }
 
-        public void SetButton(int whichButton, string text, IDialogInterfaceOnClickListener listener)
-            => SetButton(whichButton, text, listener == null ? null : (EventHandler<DialogClickEventArgs>)((sender, e) => listener.OnClick(this, e.Which)));
+        internal override void OnTitleChanged(string title) => Alert.SetTitle(title);
 
-        internal void SetItems(IList<string> items, EventHandler<DialogClickEventArgs> handler)
-        {
-            Items = items;
-            ItemsHandler = handler;
-        }
+        public Button GetButton(int whichButton) => Alert.GetButton(whichButton);
 
-        // Selecting list item `which`, as a tap on it would.
-        public void SelectItem(int which)
-        {
-            ItemsHandler?.Invoke(this, new DialogClickEventArgs(which));
-            Dismiss();
-        }
+        public void SetMessage(string message) => Alert.SetMessage(message);
+        public void SetMessage(Java.Lang.ICharSequence message) => Alert.SetMessage(message?.ToString());
+        public void SetView(View view) => Alert.SetView(view);
+        public void SetIcon(int resId) => Alert.IconId = resId;
+        public void SetIcon(Drawable icon) => Alert.Icon = icon;
+        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) => Alert.SetButton(whichButton, text, handler);
+        public void SetButton(int whichButton, string text, IDialogInterfaceOnClickListener listener) => Alert.SetButton(whichButton, text, Android.App.AlertParams.Handler(listener));
 
         public class Builder : Java.Lang.Object
         {
-            readonly List<Action<AlertDialog>> steps = new List<Action<AlertDialog>>();
+            readonly Android.App.AlertParams p;
             readonly int themeResId;
-            bool cancelable = true;
-            IDialogInterfaceOnDismissListener dismissListener;
-            IDialogInterfaceOnCancelListener cancelListener;
-            EventHandler dismissHandler;
-            EventHandler cancelHandler;
 
             public Builder(Context context) : this(context, 0) { }
             public Builder(Context context, int themeResId)
             {
-                Context = context;
+                p = new Android.App.AlertParams(context);
                 this.themeResId = themeResId;
             }
 
-            public Context Context { get; }
+            public Context Context => p.Context;
 
-            Builder Step(Action<AlertDialog> step) { steps.Add(step); return this; }
-            string GetText(int resId) => Context.GetString(resId);
+            Builder Step(Action<Android.App.AlertController> step) { p.Add(step); return this; }
+            Builder SetButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler) => Step(a => a.SetButton((int)which, text, handler));
 
-            public Builder SetTitle(string title) => Step(d => d.SetTitle(title));
-            public Builder SetTitle(Java.Lang.ICharSequence title) => Step(d => d.SetTitle(title));
-            public Builder SetTitle(int titleId) => Step(d => d.SetTitle(titleId));
-            public Builder SetMessage(string message) => Step(d => d.SetMessage(message));
-            public Builder SetMessage(Java.Lang.ICharSequence message) => Step(d => d.SetMessage(message));
-            public Builder SetMessage(int messageId) => Step(d => d.SetMessage(GetText(messageId)));
-            public Builder SetIcon(int iconId) => Step(d => d.SetIcon(iconId));
-            public Builder SetIcon(Drawable icon) => Step(d => d.SetIcon(icon));
-            public Builder SetView(View view) => Step(d => d.SetView(view));
-            public Builder SetView(int layoutResId) => Step(d => d.SetView(d.LayoutInflater.Inflate(layoutResId, null)));
-            public Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetItems(items, handler));
-            public Builder SetItems(Java.Lang.ICharSequence[] items, EventHandler<DialogClickEventArgs> handler)
-                => Step(d => d.SetItems(items == null ? null : Array.ConvertAll(items, i => i?.ToString()), handler));
-            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetItems(Context.Resources.GetStringArray(itemsId), handler));
-
-            Builder SetButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)which, text, handler));
-            Builder SetButton(DialogButtonType which, string text, IDialogInterfaceOnClickListener listener) => Step(d => d.SetButton((int)which, text, listener));
+            public Builder SetTitle(string title) => Step(a => a.Dialog.SetTitle(title));
+            public Builder SetTitle(Java.Lang.ICharSequence title) => SetTitle(title?.ToString());
+            public Builder SetTitle(int titleId) => SetTitle(p.Text(titleId));
+            public Builder SetMessage(string message) => Step(a => a.SetMessage(message));
+            public Builder SetMessage(Java.Lang.ICharSequence message) => SetMessage(message?.ToString());
+            public Builder SetMessage(int messageId) => SetMessage(p.Text(messageId));
+            public Builder SetIcon(int iconId) => Step(a => a.IconId = iconId);
+            public Builder SetIcon(Drawable icon) => Step(a => a.Icon = icon);
+            public Builder SetView(View view) => Step(a => a.SetView(view));
+            public Builder SetView(int layoutResId) => Step(a => a.SetView(layoutResId));
+            public Builder SetCancelable(bool cancelable) { p.Cancelable = cancelable; return this; }
+            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { p.SetItems(items, handler); return this; }
+            public Builder SetItems(Java.Lang.ICharSequence[] items, EventHandler<DialogClickEventArgs> handler) => SetItems(items == null ? null : Array.ConvertAll(items, i => i?.ToString()), handler);
+            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(Context.Resources.GetStringArray(itemsId), handler);
+            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { p.SetSingleChoiceItems(items, checkedItem, handler); return this; }
+            public Builder SetMultiChoiceItems(string[] items, bool[] checkedItems, EventHandler<DialogMultiChoiceClickEventArgs> handler) { p.SetMultiChoiceItems(items, checkedItems, handler); return this; }
+            public Builder SetAdapter(IListAdapter adapter, EventHandler<DialogClickEventArgs> handler) { p.SetAdapter(adapter, handler); return this; }
 
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Positive, text, handler);
-            public Builder SetPositiveButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Positive, text?.ToString(), handler);
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Positive, GetText(textId), handler);
-            public Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) => SetButton(DialogButtonType.Positive, text, listener);
+            public Builder SetPositiveButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(text?.ToString(), handler);
+            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(p.Text(textId), handler);
+            public Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) => SetPositiveButton(text, Android.App.AlertParams.Handler(listener));
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Negative, text, handler);
-            public Builder SetNegativeButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Negative, text?.ToString(), handler);
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Negative, GetText(textId), handler);
-            public Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) => SetButton(DialogButtonType.Negative, text, listener);
+            public Builder SetNegativeButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(text?.ToString(), handler);
+            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(p.Text(textId), handler);
+            public Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) => SetNegativeButton(text, Android.App.AlertParams.Handler(listener));
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Neutral, text, handler);
-            public Builder SetNeutralButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Neutral, text?.ToString(), handler);
-            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Neutral, GetText(textId), handler);
-            public Builder SetNeutralButton(string text, IDialogInterfaceOnClickListener listener) => SetButton(DialogButtonType.Neutral, text, listener);
+            public Builder SetNeutralButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(text?.ToString(), handler);
+            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(p.Text(textId), handler);
+            public Builder SetNeutralButton(string text, IDialogInterfaceOnClickListener listener) => SetNeutralButton(text, Android.App.AlertParams.Handler(listener));
 
-            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { dismissListener = listener; return this; }
-            public Builder SetOnDismissListener(EventHandler handler) { dismissHandler = handler; return this; }
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { cancelListener = listener; return this; }
-            public Builder SetOnCancelListener(EventHandler handler) { cancelHandler = handler; return this; }
+            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { p.DismissListener = listener; return this; }
+            public Builder SetOnDismissListener(EventHandler handler) { p.DismissHandler = handler; return this; }
+            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { p.CancelListener = listener; return this; }
+            public Builder SetOnCancelListener(EventHandler handler) { p.CancelHandler = handler; return this; }
 
             public AlertDialog Create()
             {
                 var dialog = new AlertDialog(Context, themeResId);
-                foreach (var step in steps)
-                    step(dialog);
-                dialog.SetCancelable(cancelable);
-                if (cancelable)
-                    dialog.SetCanceledOnTouchOutside(true);
-                if (dismissListener != null)
-                    dialog.SetOnDismissListener(dismissListener);
-                if (dismissHandler != null)
-                    dialog.DismissEvent += dismissHandler;
-                if (cancelListener != null)
-                    dialog.SetOnCancelListener(cancelListener);
-                if (cancelHandler != null)
-                    dialog.CancelEvent += cancelHandler;
+                p.Apply(dialog.Alert);
                 return dialog;
             }
 

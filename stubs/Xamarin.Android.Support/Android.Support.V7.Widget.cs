@@ -1,6 +1,7 @@
 // Stand-in for the Xamarin.Android support libraries: Android.Support.V7.Widget (RecyclerView and its parts, SearchView,
-// ListPopupWindow, SwitchCompat, CardView, Toolbar). Views keep their state; filling a RecyclerView with item views
-// (its layout pass) is the running host's work, the Recycler hands those views out.
+// ListPopupWindow, SwitchCompat, CardView, Toolbar). Views keep their state. RecyclerView has one child per adapter
+// item, made through the adapter (OnCreateViewHolder + OnBindViewHolder) as its layout pass does: after the adapter,
+// the layout manager or the data changed, on the UI thread's next turn or when its children are read.
 namespace Android.Support.V7.Widget
 {
     using System;
@@ -28,6 +29,7 @@ namespace Android.Support.V7.Widget
         readonly RecyclerViewDataObserver observer;
         Adapter adapter;
         LayoutManager layoutManager;
+        bool dirty, fillPosted, filling;
 
         public RecyclerView(Context context) : this(context, null) { }
         public RecyclerView(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
@@ -67,8 +69,78 @@ namespace Android.Support.V7.Widget
                 adapter.RegisterAdapterDataObserver(observer);
                 adapter.OnAttachedToRecyclerView(this);
             }
-            RequestLayout();
+            MarkDirty();
         }
+
+        internal void MarkDirty()
+        {
+            dirty = true;
+            RequestLayout();
+            if (fillPosted)
+                return;
+            fillPosted = true;
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+            {
+                fillPosted = false;
+                SyncChildren();
+            });
+        }
+
+        // The layout pass, plain: every adapter position gets a holder (one of the same view type is bound again, as
+        // the recycler does; a new one is created otherwise) whose item view is a child, in adapter order. Without a
+        // layout manager there is no layout, as on Android.
+        internal override void SyncChildren()
+        {
+            if (!dirty || filling)
+                return;
+            filling = true;
+            dirty = false;
+            try
+            {
+                var scrap = new Dictionary<int, Queue<ViewHolder>>();
+                foreach (var child in RawChildren.ToArray())
+                {
+                    RemoveViewInLayout(child);
+                    var holder = GetChildViewHolderInt(child);
+                    if (holder == null)
+                        continue;
+                    if (!scrap.TryGetValue(holder.ItemViewType, out var queue))
+                        scrap[holder.ItemViewType] = queue = new Queue<ViewHolder>();
+                    queue.Enqueue(holder);
+                }
+                int count = layoutManager == null ? 0 : adapter?.ItemCount ?? 0;
+                for (int position = 0; position < count; position++)
+                {
+                    int type = adapter.GetItemViewType(position);
+                    var holder = scrap.TryGetValue(type, out var queue) && queue.Count > 0 ? queue.Dequeue() : adapter.CreateViewHolder(this, type);
+                    holder.OldPosition = holder.Position;
+                    adapter.BindViewHolder(holder, position);
+                    var layoutParams = holder.ItemView.LayoutParameters as LayoutParams;
+                    if (layoutParams == null)
+                        layoutParams = holder.ItemView.LayoutParameters != null ? new LayoutParams(holder.ItemView.LayoutParameters) : (LayoutParams)GenerateDefaultLayoutParams();
+                    layoutParams.ViewHolder = holder;
+                    if (holder.ItemView.Parent is ViewGroup parent && parent != this)
+                        parent.RemoveView(holder.ItemView);
+                    AddViewInLayout(holder.ItemView, -1, layoutParams);
+                }
+                foreach (var queue in scrap.Values)
+                    foreach (var holder in queue)
+                    {
+                        holder.Bound = false;
+                        adapter?.OnViewRecycled(holder);
+                    }
+            }
+            finally
+            {
+                filling = false;
+            }
+        }
+
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams()
+            => layoutManager?.GenerateDefaultLayoutParams() ?? new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
+        protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
+        protected override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
 
         public LayoutManager GetLayoutManager() => layoutManager;
 
@@ -85,7 +157,7 @@ namespace Android.Support.V7.Widget
                     throw new Java.Lang.IllegalArgumentException("LayoutManager " + layout + " is already attached to a RecyclerView: " + layout.RecyclerView);
                 layout.RecyclerView = this;
             }
-            RequestLayout();
+            MarkDirty();
         }
 
         public void AddItemDecoration(ItemDecoration decor) => itemDecorations.Add(decor);
@@ -154,11 +226,11 @@ namespace Android.Support.V7.Widget
         {
             readonly RecyclerView recyclerView;
             public RecyclerViewDataObserver(RecyclerView recyclerView) { this.recyclerView = recyclerView; }
-            public override void OnChanged() => recyclerView.RequestLayout();
-            public override void OnItemRangeChanged(int positionStart, int itemCount) => recyclerView.RequestLayout();
-            public override void OnItemRangeInserted(int positionStart, int itemCount) => recyclerView.RequestLayout();
-            public override void OnItemRangeRemoved(int positionStart, int itemCount) => recyclerView.RequestLayout();
-            public override void OnItemRangeMoved(int fromPosition, int toPosition, int itemCount) => recyclerView.RequestLayout();
+            public override void OnChanged() => recyclerView.MarkDirty();
+            public override void OnItemRangeChanged(int positionStart, int itemCount) => recyclerView.MarkDirty();
+            public override void OnItemRangeInserted(int positionStart, int itemCount) => recyclerView.MarkDirty();
+            public override void OnItemRangeRemoved(int positionStart, int itemCount) => recyclerView.MarkDirty();
+            public override void OnItemRangeMoved(int fromPosition, int toPosition, int itemCount) => recyclerView.MarkDirty();
         }
 
         public abstract class Adapter : Java.Lang.Object
@@ -658,14 +730,16 @@ namespace Android.Support.V7.Widget
         }
     }
 
-    // ListPopupWindow: keeps its anchor, size, adapter and listener; Show and Dismiss set IsShowing (drawing the list
-    // is the running host's work). PerformItemClick is the list's tap on a row.
+    // ListPopupWindow: Show puts a ListView of its adapter's items in a PopupWindow under the anchor (so it is among the
+    // showing popups); a click on an item reaches the item click listener, as Android's drop-down list hands it on.
     public class ListPopupWindow : Java.Lang.Object
     {
         public const int MatchParent = -1;
         public const int WrapContent = -2;
 
         AdapterView.IOnItemClickListener itemClickListener;
+        PopupWindow popup;
+        IListAdapter adapter;
 
         public ListPopupWindow(Context context) { Context = context; }
         public ListPopupWindow(Context context, IAttributeSet attrs) : this(context) { }
@@ -678,34 +752,57 @@ namespace Android.Support.V7.Widget
         public int HorizontalOffset { get; set; }
         public int VerticalOffset { get; set; }
         public int DropDownGravity { get; set; }
-        public bool IsShowing { get; private set; }
-        public IListAdapter Adapter { get; private set; }
-        public ListView ListView { get; internal set; }
+        public bool IsShowing => popup != null && popup.IsShowing;
+        public IListAdapter Adapter => adapter;
+        public ListView ListView { get; private set; }
 
         public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
         public event EventHandler DismissEvent;
 
-        public void SetAdapter(IListAdapter adapter) => Adapter = adapter;
-        public void SetOnItemClickListener(AdapterView.IOnItemClickListener listener) => itemClickListener = listener;
-
-        public void Show() => IsShowing = true;
-
-        public void Dismiss()
+        public void SetAdapter(IListAdapter adapter)
         {
-            if (!IsShowing)
-                return;
-            IsShowing = false;
-            DismissEvent?.Invoke(this, EventArgs.Empty);
+            this.adapter = adapter;
+            if (ListView != null)
+                ListView.Adapter = adapter;
         }
 
+        public void SetOnItemClickListener(AdapterView.IOnItemClickListener listener)
+        {
+            itemClickListener = listener;
+            if (ListView != null)
+                ListView.OnItemClickListener = listener;
+        }
+
+        public void Show()
+        {
+            if (popup == null)
+            {
+                ListView = new ListView(Context) { Adapter = adapter, OnItemClickListener = itemClickListener };
+                ListView.ItemClick += (sender, e) => ItemClick?.Invoke(this, e);
+                popup = new PopupWindow(ListView, Width, Height, Modal);
+                popup.DismissEvent += (sender, e) => DismissEvent?.Invoke(this, EventArgs.Empty);
+            }
+            if (popup.IsShowing)
+            {
+                popup.Update(AnchorView, Width, Height);
+                return;
+            }
+            popup.Width = Width;
+            popup.Height = Height;
+            if (AnchorView != null)
+                popup.ShowAsDropDown(AnchorView, HorizontalOffset, VerticalOffset);
+            else
+                popup.ShowAtLocation(null, GravityFlags.NoGravity, HorizontalOffset, VerticalOffset);
+        }
+
+        public void Dismiss() => popup?.Dismiss();
+
+        // The tap on row `position` of the shown list.
         public bool PerformItemClick(int position)
         {
-            if (!IsShowing || Adapter == null || position < 0 || position >= Adapter.Count)
+            if (!IsShowing || adapter == null || position < 0 || position >= adapter.Count)
                 return false;
-            long id = Adapter.GetItemId(position);
-            itemClickListener?.OnItemClick(ListView, null, position, id);
-            ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(ListView, null, position, id));
-            return true;
+            return ListView.PerformItemClick(ListView.GetChildAt(position - ListView.FirstVisiblePosition), position, adapter.GetItemId(position));
         }
     }
 

@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.GooglePlayServices.AppInvite: Android.Gms.AppInvite.
-// Plain: no invitation is ever found (the result's status is not a success and it has no intent),
-// as on a device without Google Play services.
+// Plain: the only invitation found is the link the activity was launched with (its intent's data),
+// handed over as Play services hands over a deep link; otherwise the result's status is not a success.
 using Android.App;
 using Android.Content;
 using Android.Gms.Common.Apis;
@@ -27,6 +27,9 @@ namespace Android.Gms.AppInvite
         {
             public PendingResult GetInvitation(GoogleApiClient client, Activity currentActivity, bool launchDeepLink)
             {
+                var link = currentActivity?.Intent?.DataString;
+                if (link != null)
+                    return new CompletedPendingResult(new InvitationResult(new Statuses(CommonStatusCodes.Success, null), new Intent().PutExtra(AppInviteReferral.ExtraDeepLink, link)));
                 return new CompletedPendingResult(new InvitationResult(new Statuses(CommonStatusCodes.Canceled, "No invitation found"), null));
             }
         }
@@ -46,7 +49,7 @@ namespace Android.Gms.AppInvite
 
     public sealed class AppInviteReferral : Java.Lang.Object
     {
-        private const string ExtraDeepLink = "com.google.android.gms.appinvite.DEEP_LINK";
+        internal const string ExtraDeepLink = "com.google.android.gms.appinvite.DEEP_LINK";
 
         public static string GetDeepLink(Intent referralIntent)
         {

@@ -175,7 +175,7 @@ namespace JallatiaPlatform.Common
 
         protected override ITelegramClient GetTelegramClientImpl()
         {
-            throw new NotSupportedException("The Telegram client is not part of the app yet; it comes with the chat.");
+            return new MobileBackend.TeacherSupportApi.TelegramClientImpl(PlatformSettings.ReadChatUrl());
         }
 
         protected override ILogWriter CreateLogWriterImpl(string logFilename, bool logToConsole, bool makeValidFileName)

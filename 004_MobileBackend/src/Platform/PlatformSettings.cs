@@ -5,12 +5,14 @@ namespace JallatiaPlatform.Common
 {
     /// <summary>
     /// Where the app finds its servers and keeps its data, read from the environment at start-up:
-    /// SOLVOVIA_SERVER_URL (every RPC service; the path carries the interface name) and
-    /// SOLVOVIA_DATA_DIR (downloaded resources, caches, the log and the user database).
+    /// SOLVOVIA_SERVER_URL (every RPC service; the path carries the interface name),
+    /// SOLVOVIA_DATA_DIR (downloaded resources, caches, the log and the user database) and
+    /// SOLVOVIA_CHAT_URL (the messaging service of the chat, tcp://host:port).
     /// </summary>
     public class PlatformSettings
     {
         public const string DEFAULT_SERVER_URL = "http://127.0.0.1:5080/";
+        public const string DEFAULT_CHAT_URL = "tcp://127.0.0.1:5081";
 
         public readonly string serverUrl;
         public readonly string dataFolder;
@@ -30,6 +32,15 @@ namespace JallatiaPlatform.Common
                 string.IsNullOrWhiteSpace(dataFolder)
                     ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".solvovia")
                     : dataFolder);
+        }
+
+        /// <summary>
+        /// Read each time a chat client is made.
+        /// </summary>
+        public static string ReadChatUrl()
+        {
+            var chatUrl = Environment.GetEnvironmentVariable("SOLVOVIA_CHAT_URL");
+            return string.IsNullOrWhiteSpace(chatUrl) ? DEFAULT_CHAT_URL : chatUrl;
         }
     }
 }
