@@ -207,6 +207,9 @@ namespace Example
                 case RecyclerView recycler when recycler.FindViewHolderForAdapterPosition(position)?.ItemView is View item:
                     item.PerformClick();
                     return null;
+                case Android.Support.Design.Widget.TabLayout tabs when position >= 0 && position < tabs.TabCount:
+                    tabs.GetTabAt(position).Select();
+                    return null;
                 default:
                     return "no item " + position;
             }

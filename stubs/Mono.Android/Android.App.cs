@@ -784,7 +784,8 @@ namespace Android.App
             Message = message;
             if (messageView == null) return;
             messageView.Text = message;
-            messageView.Visibility = string.IsNullOrEmpty(message) ? ViewStates.Gone : ViewStates.Visible;
+            // As AlertController.setupContent: only a dialog without a message (null) hides the message view.
+            messageView.Visibility = message == null ? ViewStates.Gone : ViewStates.Visible;
         }
 
         public void SetView(View view) { View = view; ViewLayoutResId = 0; PlaceView(); }

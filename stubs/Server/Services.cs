@@ -49,6 +49,15 @@ namespace Server
                 store.rows.Remove(stored);
                 store.revision = (store.revision ?? new ObjectRevision()).next;
                 store.rows.Add(new SyncedRow {revision = store.revision, row = row});
+                // The account's registration is the one that counts (the app takes it from this reply after a
+                // sign-in): a profile sent with another one, e.g. the fresh profile a device makes when it signs
+                // in again, is stored with the account's and goes back.
+                var account = row is UserProfileData ? data.FindUser(caller)?.registrationData : null;
+                if (account != null && !account.isAnonymous && (((UserProfileData)row).registrationData.email != account.email || ((UserProfileData)row).registrationData.facebookId != account.facebookId))
+                {
+                    ((UserProfileData)row).registrationData = account;
+                    updates.Add(row);
+                }
             }
             var seen = lastSeenRevision ?? new ObjectRevision();
             updates.AddRange(store.rows.Where(r => r.revision > seen && !sent.Contains(Key(r.row))).Select(r => r.row));

@@ -1,6 +1,8 @@
 // Stand-in for Xamarin.Facebook.Android (Core and Login): Xamarin.Facebook and Xamarin.Facebook.Login.
 // Plain: no Facebook app or network; the login manager reports the outcome of a login straight to
-// the registered callback. Which outcome that is, is decided in LoginManager.NextLoginOutcome only.
+// the registered callback. Which outcome that is, is decided in LoginManager.NextLoginOutcome only:
+// a success with an access token for the test account named by the setting
+// SOLVOVIA_FACEBOOK_TEST_ACCOUNT (default facebook-test-user), the one the replacement server signs in.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -118,13 +120,18 @@ namespace Xamarin.Facebook.Login
             }
         }
 
+        public const string DefaultTestAccount = "facebook-test-user";
+
         /// <summary>
-        /// The single place that decides how a login ends: null means the user cancelled it.
-        /// For now every login is cancelled.
+        /// The single place that decides how a login ends (null would mean the user cancelled it): the
+        /// test account signs in, its access token being the account's name, with the permissions asked for.
         /// </summary>
         private static LoginResult NextLoginOutcome(Activity activity, ICollection<string> permissions)
         {
-            return null;
+            string account = Environment.GetEnvironmentVariable("SOLVOVIA_FACEBOOK_TEST_ACCOUNT");
+            if (string.IsNullOrWhiteSpace(account))
+                account = DefaultTestAccount;
+            return new LoginResult(new AccessToken(account, account), new List<string>(permissions ?? new string[0]), new List<string>());
         }
     }
 }
