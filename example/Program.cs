@@ -14,7 +14,7 @@ namespace Example
 {
     public static class Program
     {
-        const string Help = "? commands: tap <id|text> | type <id> <text> | pick <id> <position> | back | alarms | wait | quit";
+        const string Help = "? commands: tap <id[#n]|text> | type <id[#n]> <text> | enter <id> | pick <id> <position> | back | alarms | wait | quit";
 
         // Id names by value: the app's Resource.Id and the framework's Android.Resource.Id.
         static readonly Dictionary<int, string> IdNames = new[] {typeof(Android.Core.Resource.Id), typeof(Android.Resource.Id)}
@@ -69,6 +69,9 @@ namespace Example
                         field.SetSelection(field.Text.Length);
                         return null;
                     });
+                case "enter" when words.Length == 2:
+                    return Host.Run(() => Find(words[1], out var view) && view is EditText field
+                        ? (field.OnKeyDown(Keycode.Enter, new KeyEvent(KeyEventActions.Down, Keycode.Enter)) ? null : "no action") : "no field " + words[1]);
                 case "pick" when words.Length == 3 && int.TryParse(words[2], out var position):
                     return Host.Run(() => Find(words[1], out var view) ? Pick(view, position) : "no list " + words[1]);
                 case "back":
@@ -144,6 +147,10 @@ namespace Example
                 parts.Add("\"" + textView.Text.Replace("\n", "\\n") + "\"");
             if (!string.IsNullOrEmpty(textView?.Hint))
                 parts.Add("hint=\"" + textView.Hint + "\"");
+            if (!string.IsNullOrEmpty(textView?.Error))
+                parts.Add("error=\"" + textView.Error + "\"");
+            if (view is Android.Webkit.WebView web && web.Url != null)
+                parts.Add("url=" + web.Url + (web.LoadedData != null ? " html=\"" + new string(web.LoadedData.Take(80).ToArray()).Replace("\n", " ") + "…\"" : ""));
             if (view is ICheckable checkable)
                 parts.Add(checkable.Checked ? "[x]" : "[ ]");
             if (!view.Enabled)
@@ -168,7 +175,9 @@ namespace Example
             foreach (var window in Windows())
             {
                 var views = Visible(window).ToList();
-                found = views.FirstOrDefault(v => IdNames.TryGetValue(v.Id, out var id) && id == key)
+                var nth = key.LastIndexOf('#') is var at && at > 0 && int.TryParse(key.Substring(at + 1), out var n) ? n : 1;  // "edit_text#2": the 2nd of that id
+                var name = nth > 1 ? key.Substring(0, key.LastIndexOf('#')) : key;
+                found = views.Where(v => IdNames.TryGetValue(v.Id, out var id) && id == name).Skip(nth - 1).FirstOrDefault()
                         ?? views.FirstOrDefault(v => (v as TextView)?.Text == key)
                         ?? views.FirstOrDefault(v => (v as TextView)?.Text?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);
                 if (found != null)
@@ -181,6 +190,8 @@ namespace Example
         // A tap goes to the view or the nearest ancestor that takes clicks; an item of a list view is clicked as an item.
         static string Tap(View view)
         {
+            if (!(view is ViewGroup) && !view.Clickable && Touch(view))
+                return null;
             for (var v = view; v != null; v = v.Parent as View)
             {
                 if (v.Clickable && !v.Enabled)
@@ -195,6 +206,16 @@ namespace Example
             }
             view.PerformClick();
             return null;
+        }
+
+        // A finger's down and up on a view that takes touches itself (a touch listener); true if it took the down.
+        static bool Touch(View view)
+        {
+            var time = Android.OS.SystemClock.UptimeMillis();
+            if (!view.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, 0, 0, 0)))
+                return false;
+            view.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, 0, 0, 0));
+            return true;
         }
 
         static string Pick(View view, int position)

@@ -110,7 +110,9 @@ namespace Android.Core
 
         async Task TryRedeemVoucher()
         {
-
+            var result = await MobileBackend.UserData.UserProfile.ApplyFirebaseVoucherCode(PromoCodeEditText.Text);
+            if (result != null && !result.success)
+                Utils.ShowErrorDlg(result.errorMessage, Activity);
         }
     }
 }

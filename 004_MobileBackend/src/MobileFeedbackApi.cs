@@ -195,7 +195,8 @@ namespace MobileBackend
 				var dailyStatistics = await DailyStatistics.RetrieveTodaysStatistics().ConfigureAwait(false);
 				dailyStatistics.dailyExperiencePoints += experiencePoints;
 				dailyStatistics.experiencePoints       = userProfile.experiencePoints;
-				dailyStatistics.intelligentHintStatistics += intelligentHintStatistics;
+				// A day stored before any answer holds no hint statistics yet (the field can be null).
+				dailyStatistics.intelligentHintStatistics = (dailyStatistics.intelligentHintStatistics ?? new IntelligentHintStatistics()) + intelligentHintStatistics;
 
 				await dailyStatistics.UpdateCardsCounts(progress.learningItemId, oldMaxPhase, progress.maxPhase).ConfigureAwait(false);
 

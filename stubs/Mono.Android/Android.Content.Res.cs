@@ -250,7 +250,8 @@ namespace Android.Content.Res
         public virtual string GetResourceTypeName(int resid) => Find(resid).Type;
         public virtual string GetResourceName(int resid) { var e = Find(resid); return (e.Framework ? "android" : Android.App.ContextImpl.Default.PackageName) + ":" + e.Type + "/" + e.Name; }
 
-        public virtual string GetString(int id) => Value(id, "string")?.ToString() ?? "";
+        // As Android's getText: a value of another type (a color, an integer…) comes back coerced to its string.
+        public virtual string GetString(int id) => Value(Find(id)) is Color c ? "#" + c.ToArgb().ToString("x8") : Value(Find(id))?.ToString() ?? "";
         public virtual string GetString(int id, params Java.Lang.Object[] formatArgs) => JavaFormat(GetString(id), formatArgs);
         public virtual string GetText(int id) => GetString(id);
         public virtual ICharSequence GetTextFormatted(int id) => new Java.Lang.String(GetString(id));

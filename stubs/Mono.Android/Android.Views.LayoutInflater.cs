@@ -97,7 +97,7 @@ namespace Android.Views
             return view;
         }
 
-        // The attributes the stand-in views' constructors don't read: id, visibility, enabled, text, hint, orientation, checked.
+        // The attributes the stand-in views' constructors don't read: id, visibility, enabled, text, hint, singleLine, imeOptions, orientation, checked.
         void ApplyAttributes(View view, XmlAttributeSet attrs)
         {
             var res = Context.Resources;
@@ -119,6 +119,8 @@ namespace Android.Views
             {
                 if (Get("text") is string text) tv.Text = Text(text);
                 if (Get("hint") is string hint) tv.Hint = Text(hint);
+                if (Bool(Get("singleLine")) == true) tv.SetSingleLine(true);
+                if (Enum.TryParse(Resources.Pascal(Get("imeOptions")?.Split('|')[0].Replace("action", "") ?? ""), out Android.Views.InputMethods.ImeAction ime)) tv.ImeOptions = ime;
             }
             if (view is LinearLayout ll && Get("orientation") is string o) ll.Orientation = o == "vertical" || o == "1" ? Android.Widget.Orientation.Vertical : Android.Widget.Orientation.Horizontal;
             if (view is ICheckable c && Bool(Get("checked")) is bool isChecked) c.Checked = isChecked;

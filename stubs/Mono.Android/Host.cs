@@ -13,6 +13,7 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;
+using Android.Views;
 
 namespace Android.App
 {
@@ -104,8 +105,29 @@ namespace Android.App
                     catch (Exception e) { Log.Error("Host", "Uncaught exception on the UI thread: " + e); }
                     finally { dispatching = false; Interlocked.Exchange(ref lastBusy, SystemClock.UptimeMillis()); }
                 }
+                Traverse();
                 long now = SystemClock.UptimeMillis();
                 if (now >= nextAlarmCheck) { nextAlarmCheck = now + 1000; DeliverAlarms(false); }
+            }
+        }
+
+        // As the view root's traversal: the windows whose views asked for a layout are measured and laid out at the display's size.
+        static void Traverse()
+        {
+            var activity = CurrentActivity;
+            if (activity == null)
+                return;
+            var metrics = activity.Resources.DisplayMetrics;
+            foreach (var decor in Dialogs.Select(d => d.Window?.DecorView).Prepend(activity.Window?.DecorView))
+            {
+                if (decor == null || !decor.IsLayoutRequested)
+                    continue;
+                try
+                {
+                    decor.Measure(View.MeasureSpec.MakeMeasureSpec(metrics.WidthPixels, MeasureSpecMode.Exactly), View.MeasureSpec.MakeMeasureSpec(metrics.HeightPixels, MeasureSpecMode.Exactly));
+                    decor.Layout(0, 0, decor.MeasuredWidth, decor.MeasuredHeight);
+                }
+                catch (Exception e) { Log.Error("Host", "Uncaught exception laying out the window: " + e); }
             }
         }
 

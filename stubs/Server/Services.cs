@@ -163,9 +163,9 @@ namespace Server
     }
 
     /// <summary>
-    /// The main server's operations of this step; practice comes later.
+    /// The main server's notifications and reports; its practice is in PracticeService.cs.
     /// </summary>
-    public class MainService
+    public partial class MainService
     {
         private readonly ServerData data;
         private readonly Content content;

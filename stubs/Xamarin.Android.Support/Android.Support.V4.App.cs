@@ -216,7 +216,7 @@ namespace Android.Support.V4.App
             }
         }
 
-        // Android's initState: what a fragment taken out of its manager forgets.
+        // Android's initState: what a fragment taken out of its manager forgets (the support library's keeps mParentFragment).
         internal void InitState()
         {
             added = removing = hidden = detached = false;
@@ -225,7 +225,6 @@ namespace Android.Support.V4.App
             FragmentManager = null;
             childFragmentManager = null;
             host = null;
-            ParentFragment = null;
             Id = containerId = 0;
             Tag = null;
         }

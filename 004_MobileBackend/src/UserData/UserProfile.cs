@@ -327,18 +327,18 @@ namespace MobileBackend.UserData
 	    /// Empty codes are ignored. When signed out, the code is kept and redeemed by the login or
 	    /// registration flow.
 	    /// </summary>
-	    public static async Task ApplyFirebaseVoucherCode(string code)
+	    public static async Task<VoucherRedemptionResult> ApplyFirebaseVoucherCode(string code)
 	    {
 	         // ignore invalid codes silently
 	        if (code.IsNullOrEmpty())
-	            return;
+	            return null;
 
 	        var userProfile = Retrieve();
             // apply code immediatelly if logged in
 	        if (userProfile.isLoggedIn)
 	        {
 	            var oldCompany = userProfile.company;
-                await RedeemVoucherCode(code).ConfigureAwait(false);
+                var result = await RedeemVoucherCode(code).ConfigureAwait(false);
                 Subject.ResetCache();
 
                 // Company resources are downloaded again only when the voucher set a new company.
@@ -347,12 +347,14 @@ namespace MobileBackend.UserData
                 
                 // close voucher code dialog if opened
                 MobileSynchronization.PostRefreshUi();
+                return result;
 	        }
             // store for the next registration
             else
             {
                 await ApplicationSharedData.SetVoucherCode(code).ConfigureAwait(false);
             }
+	        return null;
 	    }
 
         /// <summary>

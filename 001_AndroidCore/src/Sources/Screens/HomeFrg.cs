@@ -259,6 +259,9 @@ namespace Android.Core.Sources.Screens
 					mPracticeButtonBage));
 			}
 
+			if (MainActivityInstance.IsHomeFragmentVisible() && UserProfile.ShowReviewPrompt())
+				new Home.RateDialog(Activity).Show();
+
 			mUserAvatar.StartAnimation(mModel.PercentInCurrentLevel, mModel.UserLevel);
 			mEarnedPointsBadge.setPointsEarned(mModel.LastEarnedExperiencePoints);
 
