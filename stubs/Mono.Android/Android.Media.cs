@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Android (Mono.Android): Android.Media. MediaPlayer keeps its data source and follows
-// Android's state machine without producing sound; ExifInterface reads integer tags of IFD0 from a JPEG file.
+// Android's state machine without producing sound, playing every source as one second of silence; ExifInterface reads integer tags of IFD0 from a JPEG file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,9 +22,18 @@ namespace Android.Media
         public string DataSource { get; private set; }
         public Android.Net.Uri DataSourceUri { get; private set; }
         public bool Looping { get; set; }
-        public int Duration => 0;
-        public bool IsPlaying => state == PlayerState.Started;
-        public int CurrentPosition => state == PlayerState.Started ? position + (int)(Android.OS.SystemClock.UptimeMillis() - startedAt) : position;
+        const int ClipMs = 1000;
+        public int Duration => ClipMs;
+        public bool IsPlaying { get { Advance(); return state == PlayerState.Started; } }
+        public int CurrentPosition { get { Advance(); return Elapsed(); } }
+
+        int Elapsed() => state == PlayerState.Started ? Math.Min(ClipMs, position + (int)(Android.OS.SystemClock.UptimeMillis() - startedAt)) : position;
+
+        // The clip's end is seen when the player is next asked.
+        void Advance()
+        {
+            if (state == PlayerState.Started && Elapsed() >= ClipMs) OnCompletion();
+        }
         public int AudioSessionId => 0;
 
         public event EventHandler Completion;
@@ -81,7 +90,7 @@ namespace Android.Media
         public void Pause()
         {
             Require("pause", PlayerState.Started, PlayerState.Paused, PlayerState.PlaybackCompleted);
-            if (state == PlayerState.Started) position = CurrentPosition;
+            if (state == PlayerState.Started) position = Elapsed();
             state = PlayerState.Paused;
         }
 
@@ -119,7 +128,7 @@ namespace Android.Media
         protected void OnCompletion()
         {
             if (Looping) { position = 0; startedAt = Android.OS.SystemClock.UptimeMillis(); return; }
-            position = CurrentPosition;
+            position = Elapsed();
             state = PlayerState.PlaybackCompleted;
             Completion?.Invoke(this, EventArgs.Empty);
         }
