@@ -39,7 +39,7 @@ namespace Server
     {
         private readonly TaskCompletionSource<bool> stop = new TaskCompletionSource<bool>();
         private readonly Dictionary<string, object> services;
-        private readonly ServerData data;
+        public readonly ServerData data;
 
         public readonly Task running;
 

@@ -23,6 +23,13 @@ namespace Server
         public ClassroomId classroom;
         public List<ChatEntry> chats = new List<ChatEntry>();
 
+        /// <summary>
+        /// The teacher support bought in the publisher's web shop, which is outside this server: nothing
+        /// here adds to it, and it is not kept in the files.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public List<TeacherSupportFeature> teacherSupport;
+
         public string email => registrationData?.email;
     }
 

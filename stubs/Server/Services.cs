@@ -148,12 +148,11 @@ namespace Server
         }
 
         /// <summary>
-        /// Teacher support is unlocked by a paid subscription, which no account here can have.
+        /// Teacher support is unlocked by what the account bought in the web shop; there is no trial.
         /// </summary>
         public TeacherSupportSubscription GetUserSubscription(UserId caller)
         {
-            Known(data, caller);
-            return new TeacherSupportSubscription(new List<TeacherSupportFeature>(), DateTime.MinValue);
+            return new TeacherSupportSubscription(Known(data, caller).teacherSupport ?? new List<TeacherSupportFeature>(), DateTime.MinValue);
         }
 
         internal static ServerUser Known(ServerData data, UserId userId)

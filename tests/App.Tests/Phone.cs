@@ -27,14 +27,18 @@ namespace App.Tests
         public const string FACEBOOK_ACCOUNT = "facebook-app-tests";
         static readonly string folder = Path.Combine(Path.GetTempPath(), "App.Tests-" + Guid.NewGuid().ToString("N"));
         public static readonly ServerSettings server = new ServerSettings(Loopback("http", "/"), Path.Combine(folder, "server"), Path.Combine(RepositoryRoot(), "content"), FACEBOOK_ACCOUNT);
+        public static SampleServer sampleServer;
+        public static MessagingService messaging;
 
         static readonly Lazy<bool> started = new Lazy<bool>(() =>
         {
             AppDomain.CurrentDomain.ProcessExit += (sender, args) => Directory.Delete(folder, true);
             PlatformImplementation.InitializeServer(server.dataFolder, Path.Combine(server.dataFolder, "platform.log"));
-            SampleServer.Start(server);
+            sampleServer = SampleServer.Start(server);
+            var chatUrl = Loopback("tcp", "");
+            messaging = MessagingService.Start(chatUrl, Path.Combine(server.dataFolder, "messaging"), server.contentFolder);
             Environment.SetEnvironmentVariable("SOLVOVIA_SERVER_URL", server.serverUrl);
-            Environment.SetEnvironmentVariable("SOLVOVIA_CHAT_URL", Loopback("tcp", ""));
+            Environment.SetEnvironmentVariable("SOLVOVIA_CHAT_URL", chatUrl);
             Environment.SetEnvironmentVariable("SOLVOVIA_DATA_DIR", Path.Combine(folder, "app"));
             Environment.SetEnvironmentVariable("ANDROID_HOST_DATA", Path.Combine(folder, "device"));
             Environment.SetEnvironmentVariable("SOLVOVIA_BRANDING", "Sample");
