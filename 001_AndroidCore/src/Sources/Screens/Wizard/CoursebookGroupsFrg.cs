@@ -99,6 +99,7 @@ namespace Android.Core.Sources.Screens.Wizard
         protected virtual void ShowDetailsFragment(GroupBookViewModel model)
         {
             listView.ItemClick -= OnListItemClick;
+            NavigationActivity.PushFragment(new CoursebookGroupDetailsFrg(model) { FromStart = FromStart });
         }
 
         void InitTopNavagationView(View rootView)

@@ -9,6 +9,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Mobile.Core.ViewModel.Home;
+using Mobile.Home;
 using Mobile.Tools;
 using static Mobile.Tools.FirebaseEventsLoggingHelper;
 
@@ -151,16 +152,22 @@ namespace Android.Core.Sources.Screens.Wizard
         }
 
 
-        protected virtual void AddCoursebookClicked(object sender, System.EventArgs eventArgs)
+        protected virtual async void AddCoursebookClicked(object sender, System.EventArgs eventArgs)
         {
             // Only real taps from the footer carry a sender and count as an analytics event.
             if (sender != null) {
                 FirebaseEventLogger.LogEvent(FirebaseEvent.WordListsAddClicked);
             }
 
+            // This page shows again, refreshed, once the add flow is popped.
+            NavigationActivity.SetRootFragment(this);
             // Detaches item clicks while the add flow runs; OnResume and DidAppearFromBackStack
             // attach them again.
             listView.ItemClick -= OnListItemClick;
+            // A single group has no list of groups to choose from: its books show on one page.
+            var groups = new GroupBooksViewModel(GroupBooksViewModel.State.Menu);
+            await groups.FetchAsync();
+            NavigationActivity.PushFragment(groups.GroupBookViewModels.Count == 1 ? new CoursebookGroupDetailsFrg(groups.GroupBookViewModels[0]) { SinglePage = true } : (Android.Support.V4.App.Fragment)new CoursebookGroupsFrg());
         }
 
         protected virtual void OnListItemClick(object sender, AdapterView.ItemClickEventArgs e)
