@@ -124,6 +124,7 @@ namespace Android.Views
             }
             if (view is LinearLayout ll && Get("orientation") is string o) ll.Orientation = o == "vertical" || o == "1" ? Android.Widget.Orientation.Vertical : Android.Widget.Orientation.Horizontal;
             if (view is ICheckable c && Bool(Get("checked")) is bool isChecked) c.Checked = isChecked;
+            if (view is ViewGroup g && Bool(Get("animateLayoutChanges")) == true) g.LayoutTransition = new Android.Animation.LayoutTransition();
         }
 
         // The parent's layout params for the child, with the sizes (wrap_content where not given), margins, weight and gravity.

@@ -49,6 +49,22 @@ namespace App.Tests
             Phone.Type("search_src_text", text);
         }
 
+        /// <summary>A finger's down and up on this word of a text view, found through the view's text layout.</summary>
+        static void TouchWord(string idName, string word)
+        {
+            var view = (TextView)Phone.View(idName);
+            Phone.Until(() => view.Text.Contains(word) ? "" : null);
+            Host.Run(() =>
+            {
+                var layout = view.Layout;
+                var at = view.Text.IndexOf(word);
+                float x = view.TotalPaddingLeft + layout.GetPrimaryHorizontal(at) + 1, y = view.TotalPaddingTop + layout.GetLineTop(layout.GetLineForOffset(at)) + 1;
+                var time = Android.OS.SystemClock.UptimeMillis();
+                view.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, x, y, 0));
+                view.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, x, y, 0));
+            });
+        }
+
         [Fact]
         public void HomeShowsTheChosenBooksAndTheDueCards()
         {
@@ -79,6 +95,45 @@ namespace App.Tests
             Search("the cat eats");
             TapRow("recycler_view", "the cat eats");
             Phone.Until(() => Phone.Texts().Contains("the cat essen") ? "" : null);
+        }
+
+        [Fact]
+        public void TappingAWordOfTheTranslationOpensThatWord()
+        {
+            Search("apple eats");
+            TapRow("recycler_view", "apple eats");
+            TouchWord("output_tv", "essen");
+            Phone.View("senses_list");
+            Phone.Until(() => Phone.Texts().Contains("to put food in your mouth and swallow it") ? "" : null);
+        }
+
+        [Fact]
+        public void AWordNotFoundIsRequestedFromTheServer()
+        {
+            Search("zzqx");
+            TapRow("recycler_view", "zzqx");
+            TouchWord("output_tv", "zzqx");
+            TouchWord("gt_instruction_label", "request a word");
+            Phone.Tap("Button1");
+            Phone.Until(() => Phone.Texts().Contains("Thank you for requesting this word") ? "" : null);
+            var requested = System.IO.Path.Combine(Phone.server.dataFolder, "requested-words.txt");
+            Assert.Contains("\"zzqx\"", System.IO.File.ReadAllText(requested));
+            Phone.Tap("Button3");
+        }
+
+        [Fact]
+        public void TheAudioOfASensePlaysWithoutAnError()
+        {
+            Search("apple");
+            TapRow("recycler_view", "apple noun");
+            Phone.Tap("sense_container");
+            Phone.Until(() => Phone.Texts().Contains("She eats an apple every day.") ? "" : null);
+            var audio = Host.Run(() => Descendants(Host.CurrentActivity.Window.DecorView).OfType<Android.Core.Sources.Widgets.AudioPlaybackBtn>().Last(v => v.IsShown));
+            Phone.Tap(audio);
+            System.Threading.Thread.Sleep(1500);
+            Host.WaitIdle();
+            Assert.Empty(Host.Dialogs);
+            Assert.Contains("She eats an apple every day.", Phone.Texts());
         }
     }
 }
