@@ -14,7 +14,7 @@ namespace Example
 {
     public static class Program
     {
-        const string Help = "? commands: tap <id[#n]|text> | type <id[#n]> <text> | enter <id> | pick <id> <position> | back | alarms | wait | quit";
+        const string Help = "? commands: tap <id[#n]|text> | type <id[#n]> <text> | enter <id> | pick <id> <position> | gallery <file> | back | alarms | wait | quit";
 
         // Id names by value: the app's Resource.Id and the framework's Android.Resource.Id.
         static readonly Dictionary<int, string> IdNames = new[] {typeof(Android.Core.Resource.Id), typeof(Android.Resource.Id)}
@@ -74,6 +74,8 @@ namespace Example
                         ? (field.OnKeyDown(Keycode.Enter, new KeyEvent(KeyEventActions.Down, Keycode.Enter)) ? null : "no action") : "no field " + words[1]);
                 case "pick" when words.Length == 3 && int.TryParse(words[2], out var position):
                     return Host.Run(() => Find(words[1], out var view) ? Pick(view, position) : "no list " + words[1]);
+                case "gallery" when rest != "":  // the device's gallery answers the app's request for a picture with that file
+                    return Host.Answer(Result.Ok, new Android.Content.Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(System.IO.Path.GetFullPath(rest))))) ? null : "no picture asked for";
                 case "back":
                     Host.Back();
                     return null;

@@ -143,8 +143,11 @@ namespace Android.Core
 			// gallery is handled in OnActivityResult.
 			if (!isStartedFromActivityResult)
 			{
-				isStartedFromActivityResult = false;
 				await InitMessagesUI();
+			}
+			else
+			{
+				isStartedFromActivityResult = false;
 			}
 		}
 

@@ -146,12 +146,12 @@ namespace Android.App
         public override void StartActivity(Intent intent, Bundle options) => StartActivity(this, intent, -1, options);
 
         // An intent for one of the app's activities is queued for the host's UI thread; one for another app is
-        // written as a line and kept in Host.ExternalIntents.
+        // written as a line and kept in Host.ExternalIntents (one for a result waits for Host.Answer).
         internal static void StartActivity(Context source, Intent intent, int requestCode, Bundle options)
         {
             if (intent == null) throw new NullPointerException();
             var type = Host.ResolveActivity(intent);
-            if (type == null) { Host.External(intent); return; }
+            if (type == null) { Host.External(intent, requestCode >= 0 ? source as Activity : null, requestCode); return; }
             var copy = new Intent(intent);
             if (copy.Component?.Type != type) copy.SetComponent(new ComponentName(source, type));
             lock (ActivityStarts) ActivityStarts.Add(new ActivityStart(source, copy, requestCode, options));

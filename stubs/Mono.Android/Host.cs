@@ -38,6 +38,7 @@ namespace Android.App
         static readonly object sync = new object();
         static readonly List<Record> stack = new List<Record>();
         static readonly List<Intent> external = new List<Intent>();
+        static (Activity Caller, int RequestCode)? waiting;
         static readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
         static List<Type> appTypes = new List<Type>();
         static Thread uiThread;
@@ -285,12 +286,25 @@ namespace Android.App
             return i.Type != null ? types.Any(t => t == "*/*" || t == i.Type || t.EndsWith("/*") && i.Type.StartsWith(t.Substring(0, t.Length - 1))) : types.Length == 0;
         }
 
-        // An intent for another app: one line, and kept.
-        internal static void External(Intent intent)
+        // An intent for another app: one line, and kept; one started for a result waits for that app's answer.
+        internal static void External(Intent intent, Activity caller = null, int requestCode = -1)
         {
-            lock (external) external.Add(new Intent(intent));
+            lock (external) { external.Add(new Intent(intent)); if (caller != null) waiting = (caller, requestCode); }
             Console.WriteLine("Intent: " + Describe(intent));
         }
+
+        // The other app (e.g. the gallery) answers the intent last started for a result: the caller gets
+        // OnActivityResult, as when that app finishes. False when no intent waits.
+        public static bool Answer(Result resultCode, Intent data) => Run(() =>
+        {
+            (Activity Caller, int RequestCode)? answered;
+            lock (external) { answered = waiting; waiting = null; }
+            var record = answered == null ? null : Live().FirstOrDefault(r => r.Activity == answered.Value.Caller);
+            if (record == null) return false;
+            record.Results.Add(() => record.Activity.PerformActivityResult(answered.Value.RequestCode, resultCode, data));
+            RequestPump();
+            return true;
+        });
 
         static string Describe(Intent i)
         {

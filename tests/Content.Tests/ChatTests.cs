@@ -58,6 +58,13 @@ namespace App.Tests
 
         static System.Collections.Generic.IEnumerable<Android.Views.View> All(Android.Views.View view) => new[] {view}.Concat(view is Android.Views.ViewGroup g ? Enumerable.Range(0, g.ChildCount).SelectMany(i => All(g.GetChildAt(i))) : new Android.Views.View[0]);
 
+        /// <summary>The last chat row of holder type T whose picture is shown, or null (on the UI thread).</summary>
+        static Android.Views.View PictureRow<T>() where T : Android.Support.V7.Widget.RecyclerView.ViewHolder =>
+            Phone.Shown("messages_list") is Android.Support.V7.Widget.RecyclerView list
+                ? Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildViewHolder(list.GetChildAt(i))).OfType<T>().Select(h => h.ItemView)
+                    .LastOrDefault(row => row.FindViewById<ImageView>(Id("message_imageview")).Drawable != null)
+                : null;
+
         void Show(string step) => output.WriteLine($"== {step}: {Host.CurrentActivity?.GetType().Name}\n{Phone.Texts()}");
 
         [Fact]
@@ -101,6 +108,25 @@ namespace App.Tests
                 Assert.StartsWith("Sent message", Phone.messaging.Execute("reply +491701234567 Apfel is apple."));
                 Phone.Until(() => Phone.Texts().Contains("Apfel is apple.") ? "" : null);
                 Show("replied");
+
+                // A photo from the gallery: a 1x1 PNG the device keeps, picked when the app asks for a picture.
+                var png = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDcim).AbsolutePath, "apple.png");
+                Directory.CreateDirectory(Path.GetDirectoryName(png));
+                File.WriteAllBytes(png, System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
+                Phone.Tap("picture_button");
+                var choices = Phone.Until(() => Host.Dialogs.OfType<AlertDialog>().LastOrDefault()?.ListView);
+                Host.Run(() => choices.PerformItemClick(null, Enumerable.Range(0, choices.Count).First(i => choices.GetItemAtPosition(i).ToString() == Mobile.Tools.Localized.German.Chat.Actions.Library), 0));
+                Assert.True(Host.Answer(Result.Ok, new Android.Content.Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(png)))));
+                var stored = Phone.Until(() => Regex.Match(File.ReadAllText(Path.Combine(Phone.server.dataFolder, "messaging", "messaging.log")), @"from \+491701234567 .*: photo (\S+);") is var p && p.Success ? p.Groups[1].Value : null);
+                Assert.Equal(File.ReadAllBytes(png), File.ReadAllBytes(stored));
+                Phone.Until(() => PictureRow<Android.Core.OutgoingImageMessageViewHolder>());
+
+                // The teacher's photo shows in the chat and opens in the preview.
+                Assert.StartsWith("Sent message", Phone.messaging.Execute("photo +491701234567 " + png));
+                Phone.Tap(Phone.Until(() => PictureRow<Android.Core.IncomingImageMessageViewHolder>()));
+                var preview = (ImageView)Phone.View("image_preview");
+                Assert.Equal(1, Phone.Until(() => (preview.Drawable as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap).Width);
+                Show("photos");
             }
             finally
             {
