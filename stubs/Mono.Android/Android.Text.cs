@@ -398,9 +398,10 @@ namespace Android.Text
         public static void SetSelection(ISpannable text, int start, int stop)
         {
             int len = text.Length();
-            if (start < 0 || start > len || stop < 0 || stop > len) throw new IndexOutOfBoundsException("setSelection (" + start + " ... " + stop + ") out of range of length " + len);
+            // As on Android, the range is checked only where the selection moves (setSpan's check): an unchanged one, even none (-1), stays.
             if (GetSelectionStart(text) != start || GetSelectionEnd(text) != stop)
             {
+                if (start < 0 || start > len || stop < 0 || stop > len) throw new IndexOutOfBoundsException("setSelection (" + start + " ... " + stop + ") out of range of length " + len);
                 text.SetSpan(SelectionStart, start, start, SpanTypes.PointPoint | SpanTypes.Intermediate);
                 text.SetSpan(SelectionEnd, stop, stop, SpanTypes.PointPoint);
             }

@@ -85,6 +85,9 @@ namespace Server
 
             var session = new ExerciseSession(exercise, type, info);
             session.availableHints = Hints(session, sense).Where(h => h != null).ToList();
+            // The app takes tap the word for an activation, whose hints cost no stars (it plays the audio hint on the right word).
+            if (type == UiExerciseType.TAP_THE_WORD)
+                session.availableHints.ForEach(h => typeof(BaseHint).GetProperty(nameof(BaseHint.cost)).SetValue(h, 0));
             session.defaultHint = exercise.GetDefaultHints(type, info.userDefaultHint, session.availableHints).Where(h => h != null).ToList();
             return session;
         }
