@@ -7,6 +7,7 @@ using Android.Core.Sources.Screens.Registration;
 using System.Linq;
 using Android.Views;
 using Android.Widget;
+using Mobile.Core.ViewModel.Practice;
 using Xunit;
 using Tab = Android.Core.Sources.Models.Tab;
 
@@ -83,6 +84,22 @@ namespace App.Tests
             Key(CustomKeyboard.CodeSkipOrAnswer);
         }
 
+        /// <summary>Taps the hint of this kind on the hint panel, and USE HINT where it costs.</summary>
+        static T UseHint<T>() where T : class, IHintViewModel
+        {
+            var hint = Host.Run(() =>
+            {
+                var hints = ((PracticeActivity)Host.CurrentActivity).Model.HintsViewModel;
+                var at = Enumerable.Range(0, hints.HintsCount).First(i => hints.GetViewModel(Mobile.Core.Tools.IndexPath.CreateFlat(i)) is T);
+                ((Android.Support.V7.Widget.RecyclerView)Phone.Shown("hint_panel")).FindViewHolderForAdapterPosition(at).ItemView.PerformClick();
+                return (T)hints.GetViewModel(Mobile.Core.Tools.IndexPath.CreateFlat(at));
+            });
+            if (!hint.IsFree)
+                Phone.Tap("buttonUseHint");
+            Host.WaitIdle();
+            return hint;
+        }
+
         static string Gap() => Host.Run(() => ((EditText)Phone.Shown("edit_text")).Text);
 
         static string Feedback(string start) => Phone.Until(() => Host.Run(() => All(Host.CurrentActivity.Window.DecorView).OfType<TextView>()
@@ -144,7 +161,8 @@ namespace App.Tests
         /// <summary>
         /// The due cards are presented, then on later days chosen, put together from their parts,
         /// tapped in a sentence and typed into its gap; a wrong option, part or word keeps the
-        /// exercise; in the gap a wrong word, a slip, a hint, giving up and a report on the feedback.
+        /// exercise; in the gap a wrong word, a slip, a hint, giving up and a report on the feedback,
+        /// and in the next the other hints.
         /// </summary>
         [Fact]
         public void DueCards_ArePresented_ThenChosen_PutTogether_Tapped_AndTyped_OnLaterDays()
@@ -227,22 +245,32 @@ namespace App.Tests
                 var slip = right.Remove(right.Length - 2, 1);
                 Answer(slip);
                 Feedback($"Almost! Check the spelling of '{slip}'");
-                Host.Run(() =>
-                {
-                    var hints = ((PracticeActivity)Host.CurrentActivity).Model.HintsViewModel;
-                    var firstLetter = Enumerable.Range(0, hints.HintsCount).First(i => hints.GetViewModel(Mobile.Core.Tools.IndexPath.CreateFlat(i)) is Mobile.Core.ViewModel.Practice.FirstLetterHintViewModel);
-                    ((Android.Support.V7.Widget.RecyclerView)Phone.Shown("hint_panel")).FindViewHolderForAdapterPosition(firstLetter).ItemView.PerformClick();
-                });
-                Phone.Tap("buttonUseHint");
+                UseHint<FirstLetterHintViewModel>();
                 Assert.Matches($"\\W{right[0]}\\W", Gap());
                 Answer(right.Substring(1));
                 Feedback("Correct!");
                 Assert.Contains($" {right} ", Gap().Replace('\u00a0', ' '));
                 Phone.Tap("continue_button");
 
-                // Giving up on the next gap shows the word.
+                // The next gap's hints, then giving up shows the word.
                 Phone.Until(() => Correct() != right ? "" : null);
                 right = Correct();
+                // The hints: the definition and the translation service's word show under the sentence, the jumbled
+                // letters leave the word's keys on, the audio plays, and a tapped one of the four options fills the gap.
+                var definition = UseHint<DefinitionHintViewModel>();
+                Assert.Contains(definition.Definition, Phone.Texts());
+                var translated = UseHint<ExternalTranslationHintViewModel>();
+                Phone.Until(() => !string.IsNullOrEmpty(translated.Definition) && Phone.Texts().Contains(translated.Definition) ? "" : null);
+                UseHint<HighlightHintViewModel>();
+                var keys = Host.Run(() => ((CustomKeyboard)Phone.Shown("keyboard")).GetKeyboard().Keys.Select(k => k.Codes[0]).ToList());
+                Assert.All(right.ToLower(), letter => Assert.Contains(letter, keys));
+                Assert.DoesNotContain(keys, k => k >= 'a' && k <= 'z' && !right.ToLower().Contains((char)k));
+                Assert.True(UseHint<AudioHintViewModel>().IsActivated);
+                var options = UseHint<MultipleChoiceHintViewModel>();
+                var wrong = Host.Run(() => Enumerable.Range(0, options.OptionsCount).Select(options.GetOption).First(o => o != right));
+                Phone.Tap(Host.Run(() => All(Phone.Shown("multipleoption_container")).OfType<TextView>().First(t => t.Text == wrong.ToUpper())));
+                Assert.Contains(wrong, Gap());
+                Assert.Null(Phone.Shown("multipleoption_container"));
                 Key(CustomKeyboard.CodeGiveUp);
                 Feedback($"The word we were looking for is '{right}'");
                 Phone.Tap("continue_button");
