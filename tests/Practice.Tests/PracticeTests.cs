@@ -276,6 +276,12 @@ namespace App.Tests
                 Phone.Tap("continue_button");
                 PractiseToTheSummary();
                 Assert.Contains("DONE!", Phone.Texts());
+                // With the experience earned, the home screen explains the due cards' badge in an onboarding tooltip.
+                Host.Run(() => Host.Back());
+                Phone.On<MainActivity>();
+                Phone.TapTab(Tab.HOME_SCREEN);
+                var showing = (System.Collections.Generic.List<PopupWindow>)typeof(PopupWindow).GetField("Showing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+                Phone.Until(() => showing.SelectMany(p => All(p.ContentView)).OfType<TextView>().FirstOrDefault(t => t.Text.Contains("how many words you need to practise today")));
             }
             finally
             {
