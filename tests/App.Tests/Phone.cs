@@ -140,6 +140,28 @@ namespace App.Tests
             });
         }
 
+        /// <summary>The view and all its descendants, shown or not.</summary>
+        public static IEnumerable<View> All(View view) => new[] {view}.Concat(view is ViewGroup g ? Enumerable.Range(0, g.ChildCount).SelectMany(i => All(g.GetChildAt(i))) : new View[0]);
+
+        /// <summary>The popup windows shown now (tooltips, popup lists).</summary>
+        public static List<PopupWindow> Popups() => Host.Run(() => ((List<PopupWindow>)typeof(PopupWindow).GetField("Showing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).ToList());
+
+        /// <summary>Taps the row of the shown popup list that reads text (the row itself when it takes clicks, else as the list's item).</summary>
+        public static void TapPopupItem(string text)
+        {
+            var row = Until(() => Popups().SelectMany(p => All(p.ContentView)).OfType<TextView>().FirstOrDefault(t => t.Text == text));
+            Host.Run(() =>
+            {
+                View item = row;
+                while (!item.Clickable && !(item.Parent is AdapterView))
+                    item = (View)item.Parent;
+                if (item.Clickable)
+                    item.PerformClick();
+                else
+                    ((AdapterView)item.Parent).PerformItemClick(item, ((AdapterView)item.Parent).GetPositionForView(item), 0);
+            });
+        }
+
         /// <summary>The texts on screen, top window first.</summary>
         public static string Texts() => Host.Run(() => string.Join("\n", Windows().SelectMany(Visible).OfType<TextView>().Select(t => t.Text).Where(t => !string.IsNullOrEmpty(t))));
 

@@ -42,22 +42,6 @@ namespace App.Tests
             Host.Run(() => field.mEditText.Text = text);
         }
 
-        /// <summary>Taps the row of the shown popup list that reads text.</summary>
-        static void TapPopupItem(string text)
-        {
-            var showing = (System.Collections.Generic.List<PopupWindow>)typeof(PopupWindow).GetField("Showing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-            var row = Phone.Until(() => showing.SelectMany(p => All(p.ContentView)).OfType<TextView>().FirstOrDefault(t => t.Text == text));
-            Host.Run(() =>
-            {
-                Android.Views.View item = row;
-                while (!(item.Parent is AdapterView))
-                    item = (Android.Views.View)item.Parent;
-                ((AdapterView)item.Parent).PerformItemClick(item, ((AdapterView)item.Parent).GetPositionForView(item), 0);
-            });
-        }
-
-        static System.Collections.Generic.IEnumerable<Android.Views.View> All(Android.Views.View view) => new[] {view}.Concat(view is Android.Views.ViewGroup g ? Enumerable.Range(0, g.ChildCount).SelectMany(i => All(g.GetChildAt(i))) : new Android.Views.View[0]);
-
         /// <summary>The last chat row of holder type T whose picture is shown, or null (on the UI thread).</summary>
         static Android.Views.View PictureRow<T>() where T : Android.Support.V7.Widget.RecyclerView.ViewHolder =>
             Phone.Shown("messages_list") is Android.Support.V7.Widget.RecyclerView list
@@ -96,7 +80,7 @@ namespace App.Tests
                 Reg("phone_number", "+491701234567");
                 var country = Phone.View("country");
                 Host.Run(() => country.PerformClick());
-                TapPopupItem("Germany");
+                Phone.TapPopupItem("Germany");
                 Phone.Tap("register_phone_next");
                 var code = Phone.Until(() => Regex.Match(File.ReadAllText(Path.Combine(Phone.server.dataFolder, "messaging", "messaging.log")), @"Code for \+491701234567 by \w+: (\d+)") is var m && m.Success ? m.Groups[1].Value : null);
                 Reg("phone_verification_number", code);

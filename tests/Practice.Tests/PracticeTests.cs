@@ -39,9 +39,7 @@ namespace App.Tests
 
         static string Correct() => Host.Run(() => ((PracticeActivity)Host.CurrentActivity).Model.CurrentExerciseSession.exercise.correctAnswer.value);
 
-        static System.Collections.Generic.IEnumerable<View> All(View view) => new[] {view}.Concat(view is ViewGroup g ? Enumerable.Range(0, g.ChildCount).SelectMany(i => All(g.GetChildAt(i))) : new View[0]);
-
-        static string[] Options() => Host.Run(() => All(Phone.Shown("options_container")).OfType<TextView>().Select(t => t.Text).Where(t => !string.IsNullOrEmpty(t)).ToArray());
+        static string[] Options() => Host.Run(() => Phone.All(Phone.Shown("options_container")).OfType<TextView>().Select(t => t.Text).Where(t => !string.IsNullOrEmpty(t)).ToArray());
 
         static string[] Snippets() => Host.Run(() => ((PracticeActivity)Host.CurrentActivity).Model.Snippets.Select(s => s.text).ToArray());
 
@@ -54,7 +52,7 @@ namespace App.Tests
         });
 
         /// <summary>The word part of the drag and drop board that is still to place.</summary>
-        static View Piece(string text) => Host.Run(() => All(Phone.Shown("uncombined_grid")).OfType<SnippetContainerView.ZigZagLinearLayout>().First(p => p.Enabled && p.TextView.Text == text));
+        static View Piece(string text) => Host.Run(() => Phone.All(Phone.Shown("uncombined_grid")).OfType<SnippetContainerView.ZigZagLinearLayout>().First(p => p.Enabled && p.TextView.Text == text));
 
         /// <summary>Touches this word of the tap-the-word sentence, found through the text's layout.</summary>
         static void TapWord(string word)
@@ -102,7 +100,7 @@ namespace App.Tests
 
         static string Gap() => Host.Run(() => ((EditText)Phone.Shown("edit_text")).Text);
 
-        static string Feedback(string start) => Phone.Until(() => Host.Run(() => All(Host.CurrentActivity.Window.DecorView).OfType<TextView>()
+        static string Feedback(string start) => Phone.Until(() => Host.Run(() => Phone.All(Host.CurrentActivity.Window.DecorView).OfType<TextView>()
             .FirstOrDefault(t => t.Id == Id("messageTextView") && t.IsShown && t.Text.StartsWith(start))?.Text));
 
         /// <summary>Moves the date on a day at a time, past the days with nothing due (declining the offered unit), to the practice that shows this view.</summary>
@@ -235,7 +233,7 @@ namespace App.Tests
                 Answer("table");
                 Feedback("'table' is not the word");
                 Phone.Tap("feedbackButton");
-                Phone.Tap(Host.Run(() => All(Host.Dialogs.Last().Window.DecorView).OfType<TextView>().First(t => t.Text == "I think this feedback is wrong")));
+                Phone.Tap(Host.Run(() => Phone.All(Host.Dialogs.Last().Window.DecorView).OfType<TextView>().First(t => t.Text == "I think this feedback is wrong")));
                 Phone.Type("message", "It says table is wrong.");
                 Phone.Tap("send");
                 Phone.Until(() => Host.Dialogs.Any() ? null : "");
@@ -268,7 +266,7 @@ namespace App.Tests
                 Assert.True(UseHint<AudioHintViewModel>().IsActivated);
                 var options = UseHint<MultipleChoiceHintViewModel>();
                 var wrong = Host.Run(() => Enumerable.Range(0, options.OptionsCount).Select(options.GetOption).First(o => o != right));
-                Phone.Tap(Host.Run(() => All(Phone.Shown("multipleoption_container")).OfType<TextView>().First(t => t.Text == wrong.ToUpper())));
+                Phone.Tap(Host.Run(() => Phone.All(Phone.Shown("multipleoption_container")).OfType<TextView>().First(t => t.Text == wrong.ToUpper())));
                 Assert.Contains(wrong, Gap());
                 Assert.Null(Phone.Shown("multipleoption_container"));
                 Key(CustomKeyboard.CodeGiveUp);
@@ -280,8 +278,7 @@ namespace App.Tests
                 Host.Run(() => Host.Back());
                 Phone.On<MainActivity>();
                 Phone.TapTab(Tab.HOME_SCREEN);
-                var showing = (System.Collections.Generic.List<PopupWindow>)typeof(PopupWindow).GetField("Showing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-                Phone.Until(() => showing.SelectMany(p => All(p.ContentView)).OfType<TextView>().FirstOrDefault(t => t.Text.Contains("how many words you need to practise today")));
+                Phone.Until(() => Phone.Popups().SelectMany(p => Phone.All(p.ContentView)).OfType<TextView>().FirstOrDefault(t => t.Text.Contains("how many words you need to practise today")));
             }
             finally
             {

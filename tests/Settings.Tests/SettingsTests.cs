@@ -56,26 +56,7 @@ namespace App.Tests
             return Host.Run(() => read(view));
         }
 
-        static IEnumerable<View> All(View view) => new[] {view}.Concat(view is ViewGroup g ? Enumerable.Range(0, g.ChildCount).SelectMany(i => All(g.GetChildAt(i))) : new View[0]);
-
-        /// <summary>Taps the row of the shown popup list that reads text (the row itself when it takes clicks, else as the list's item).</summary>
-        static void TapPopupItem(string text)
-        {
-            var showing = (List<PopupWindow>)typeof(PopupWindow).GetField("Showing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-            var row = Phone.Until(() => showing.SelectMany(p => All(p.ContentView)).OfType<TextView>().FirstOrDefault(t => t.Text == text));
-            Host.Run(() =>
-            {
-                View item = row;
-                while (!item.Clickable && !(item.Parent is AdapterView))
-                    item = (View)item.Parent;
-                if (item.Clickable)
-                    item.PerformClick();
-                else
-                    ((AdapterView)item.Parent).PerformItemClick(item, ((AdapterView)item.Parent).GetPositionForView(item), 0);
-            });
-        }
-
-        static T Shown<T>() where T : View => Phone.Until(() => Host.Dialogs.Reverse().Select(d => d.Window.DecorView).Concat(new[] {Host.CurrentActivity.Window.DecorView}).SelectMany(All).OfType<T>().FirstOrDefault());
+        static T Shown<T>() where T : View => Phone.Until(() => Host.Dialogs.Reverse().Select(d => d.Window.DecorView).Concat(new[] {Host.CurrentActivity.Window.DecorView}).SelectMany(Phone.All).OfType<T>().FirstOrDefault());
 
         [Fact]
         public void Statistics_ShowTheExperienceChartAndLevel_TheStrategyAndABadgeWithItsInfo()
@@ -110,13 +91,13 @@ namespace App.Tests
             Host.Back();
 
             Phone.Tap("panelCardsPerSession");
-            TapPopupItem("15");
+            Phone.TapPopupItem("15");
             Assert.Equal("15 max words per session", Text("labelMaxCards"));
             Phone.Tap("default_activation_hint_container");
-            TapPopupItem("Definition");
+            Phone.TapPopupItem("Definition");
             Assert.Equal("Definition", Text("default_activation_hint_label"));
             Phone.Tap("audio_profile_container");
-            TapPopupItem("American English");
+            Phone.TapPopupItem("American English");
             Assert.Equal("American English", Text("audio_profile_label"));
 
             Settings();
