@@ -18,7 +18,7 @@ namespace App.Tests
 {
     /// <summary>
     /// The replacement server on a free loopback port with a fresh data folder and the repository's
-    /// content, and the app started once per test run beside it as the device starts it, pointed
+    /// content (or SOLVOVIA_CONTENT_DIR's), and the app started once per test run beside it as the device starts it, pointed
     /// at it through the settings it reads. The helpers do what a user does: tap a view named by
     /// its id, type into a field, wait for a screen.
     /// </summary>
@@ -26,7 +26,7 @@ namespace App.Tests
     {
         public const string FACEBOOK_ACCOUNT = "facebook-app-tests";
         static readonly string folder = Path.Combine(Path.GetTempPath(), "App.Tests-" + Guid.NewGuid().ToString("N"));
-        public static readonly ServerSettings server = new ServerSettings(Loopback("http", "/"), Path.Combine(folder, "server"), Path.Combine(RepositoryRoot(), "content"), FACEBOOK_ACCOUNT);
+        public static readonly ServerSettings server = new ServerSettings(Loopback("http", "/"), Path.Combine(folder, "server"), Environment.GetEnvironmentVariable("SOLVOVIA_CONTENT_DIR") ?? Path.Combine(RepositoryRoot(), "content"), FACEBOOK_ACCOUNT);
         public static SampleServer sampleServer;
         public static MessagingService messaging;
 

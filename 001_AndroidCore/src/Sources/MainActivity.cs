@@ -617,7 +617,7 @@ namespace Android.Core.Sources
                .Add(lockingTargetFrg, "work")
                .Commit();
 
-            mSubscriptionPlansFrg = new FullVersionFrg();
+            mSubscriptionPlansFrg = FullVersionFrg.getInstance(new Mobile.Core.ViewModel.Dictionary.FeaturesViewModel(UserProfile.freemium.wholeApplication));
             mSubscriptionPlansFrg.SetTargetFragment(lockingTargetFrg, 202);
             // The plans fragment replaces the main container and goes onto the back stack, so a
             // back press or HideSubscriptionLockerDialog pops it.

@@ -175,11 +175,11 @@ namespace Mobile.Core.ViewModel.Dictionary
 		}
 
         /// <summary>
-        /// SubscriptionPlansInfo is never cleared, so calling this twice adds every plan a second
-        /// time.
+        /// Lists the plans afresh: the screen calls this each time its view is built.
         /// </summary>
         public async Task FetchPrices(Func<string, string> priceProvider)
         {
+            SubscriptionPlansInfo.Clear();
             // Select is lazy, so the tasks start only when WhenAll enumerates them; ProductIds is
             // read once at that point.
             var tasks = ProductIds.Select(id => AddSubscriptionPlanInfoItem(priceProvider, id));
