@@ -9,6 +9,7 @@ using Android.Core.Sources.Screens.Splash;
 using Android.Core.Sources.Tutorial;
 using MobileBackend.UserData;
 using SolvoVia.Synchronization;
+using SolvoVia.UserData;
 using Xunit;
 using Tab = Android.Core.Sources.Models.Tab;
 
@@ -231,6 +232,30 @@ namespace App.Tests
 
             Assert.False(SignedIn);
             Assert.NotNull(Phone.View("signin_email"));
+        }
+
+        /// <summary>
+        /// A setting changed on this device reaches the server through the app's synchronisation, which
+        /// hands it to another device of the user: one that has seen nothing yet asks from the first revision.
+        /// </summary>
+        [Fact]
+        public void Sync_ASettingChangedOnThisDevice_ReachesAnotherDeviceOfTheUser()
+        {
+            if (!SignedIn)
+                SignIn(account.Value.email, PASSWORD);
+            Settings();
+            Phone.Tap("panelCardsPerSession");
+            Phone.TapPopupItem("15");
+            // The app synchronises while the home screen is shown.
+            Phone.TapTab(Tab.HOME_SCREEN);
+
+            UserProfileData profile = null;
+            for (var deadline = DateTime.UtcNow.AddSeconds(30); profile == null && DateTime.UtcNow < deadline; System.Threading.Thread.Sleep(200))
+                profile = ISynchronizationService.instance.Synchronize(new ObjectRevision(), new System.Collections.Generic.List<BaseDatabaseObject>()).Result
+                    .updates.OfType<UserProfileData>().SingleOrDefault(p => p.maxExercisesInPracticeSession == 15);
+
+            Assert.NotNull(profile);
+            Assert.Equal(AppUser, profile.registrationData.userId);
         }
     }
 }
