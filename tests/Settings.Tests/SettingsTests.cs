@@ -107,6 +107,24 @@ namespace App.Tests
             Assert.Equal("Daily at 07:30", Text("dailyAtLabel"));
         }
 
+        /// <summary>A dictionary language is added in the settings (free in the trial), downloaded, and the dictionary finds its words.</summary>
+        [Fact]
+        public void DictionaryLanguage_AddedInTheSettings_IsDownloadedAndSearched()
+        {
+            Settings();
+            Phone.Tap("labelLanguage");
+            Phone.Tap("add_textView");
+            Phone.TapItem("list_view", "French");
+            Phone.Tap("ok_butt");
+            var languages = (TextView)Phone.View("labelCurrentLang");
+            Phone.Until(() => languages.Text.Contains("French") ? "" : null);
+
+            Home();
+            Phone.Tap("search_view");
+            Phone.Type("search_src_text", "pomme");
+            Phone.Until(() => Phone.Texts().Contains("pomme noun") ? "" : null);
+        }
+
         /// <summary>
         /// The English dialect is a choice only for brandings with the American dictionary: the sample's has none, so
         /// the settings show the audio accent instead and the dialect stays British whatever is chosen.
