@@ -105,6 +105,7 @@ namespace Server
 
         public VoucherRedemptionResult RedeemVoucherCode(UserId userId, VoucherCode voucherCode, UserProfileData ignored)
         {
+            data.Log($"Voucher {voucherCode.value} of {userId} refused");
             return VoucherRedemptionResult.Failed("This server cannot verify vouchers.");
         }
 

@@ -89,6 +89,20 @@ namespace App.Tests
             Assert.Empty(((SolvoVia.UserData.UserProfileData)MobileBackend.UserData.UserProfile.Retrieve()).GetActiveInAppPurchases());
         }
 
+        /// <summary>A voucher link opens the app, which redeems the code on the user's account; the server refuses it and nothing is unlocked.</summary>
+        [Fact]
+        public void AVoucherLinkRedeemsItsCodeOnTheServer()
+        {
+            PurchaseTests.Home();
+            Host.Run(() => Host.CurrentActivity.StartActivity(new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse("https://deeplinks-a.example/?code=SUMMER-2026"),
+                Host.CurrentActivity, typeof(Android.Core.Sources.Screens.Splash.SplashScreenActivity))));
+            Phone.On<MainActivity>();
+
+            var user = MobileBackend.UserData.UserProfile.Retrieve();
+            Phone.Until(() => Phone.ServerLog().Contains($"Voucher SUMMER-2026 of {user.registrationData.userId} refused") ? "" : null);
+            Assert.Empty(((SolvoVia.UserData.UserProfileData)user).GetActiveInAppPurchases());
+        }
+
         [Fact]
         public void TheDailyAlarmPostsTheServersReminder()
         {
