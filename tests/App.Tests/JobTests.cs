@@ -30,7 +30,7 @@ namespace App.Tests
             Phone.Tap("tutorial_start_btn");
             Phone.TapItem("lang_list", "German");
             Phone.Tap("button_ok");
-            Onward();
+            Phone.Onward();
             lock (Phone.shown)
                 return (Phone.shown.ToArray(), Phone.Texts());
         });
@@ -63,26 +63,8 @@ namespace App.Tests
         static void Home()
         {
             _ = firstRun.Value;
-            Onward();
+            Phone.Onward();
         }
-
-        static void Onward()
-        {
-            while (Phone.Until(() => Phone.Shown("listViewBooks") ?? Phone.Shown("btn_go_home") ?? Phone.Shown("tutorial_start_btn")
-                                     ?? Phone.Shown("skip_registration_button") ?? Phone.Shown("lang_list")
-                                     ?? (Host.CurrentActivity is RegistrationActivity ? Phone.Shown("close_button") : null)
-                                     ?? (Host.CurrentActivity is MainActivity ? Phone.TabView(Tab.HOME_SCREEN) : null)) is var next && next.Id != Id("listViewBooks"))
-            {
-                if (next.Id == Id("lang_list"))
-                {
-                    Phone.TapItem("lang_list", "German");
-                    next = Phone.View("button_ok");
-                }
-                Phone.Tap(next);
-            }
-        }
-
-        static int Id(string name) => (int)typeof(Android.Core.Resource.Id).GetField(name).GetValue(null);
 
         /// <summary>Opens the settings; the row under the user's data signs in, or out when signed in.</summary>
         static void Settings()

@@ -130,6 +130,28 @@ namespace App.Tests
             Host.Run(() => list.PerformItemClick(item, list.FirstVisiblePosition + list.IndexOfChild(item), 0));
         }
 
+        /// <summary>
+        /// Onward to the home screen with the coursebooks from where the app is: past the welcome
+        /// screens, the registration (skipped, or closed when opened from the settings), the language
+        /// choice (German) and the buttons named in alsoTap.
+        /// </summary>
+        public static void Onward(params string[] alsoTap)
+        {
+            while (Until(() => Shown("listViewBooks") ?? Shown("btn_go_home") ?? Shown("tutorial_start_btn")
+                               ?? Shown("skip_registration_button") ?? Shown("lang_list") ?? alsoTap.Select(Shown).FirstOrDefault(v => v != null)
+                               ?? (Host.CurrentActivity is Android.Core.Sources.Screens.Registration.RegistrationActivity ? Shown("close_button") : null)
+                               ?? (Host.CurrentActivity is Android.Core.Sources.MainActivity ? TabView(Android.Core.Sources.Models.Tab.HOME_SCREEN) : null)) is var next
+                   && next.Id != Id("listViewBooks"))
+            {
+                if (next.Id == Id("lang_list"))
+                {
+                    TapItem("lang_list", "German");
+                    next = View("button_ok");
+                }
+                Tap(next);
+            }
+        }
+
         public static void Type(string idName, string text)
         {
             var field = (EditText)View(idName);

@@ -19,21 +19,7 @@ namespace App.Tests
         /// <summary>
         /// Brings the app to the home screen: through the first run if it has not been made yet.
         /// </summary>
-        static void Home()
-        {
-            while (Phone.Until(() => Phone.Shown("listViewBooks") ?? Phone.Shown("btn_go_home") ?? Phone.Shown("tutorial_start_btn")
-                                     ?? Phone.Shown("skip_registration_button") ?? Phone.Shown("lang_list") ?? Phone.Shown("finish_practice")
-                                     ?? (Host.CurrentActivity is RegistrationActivity ? Phone.Shown("close_button") : null)
-                                     ?? (Host.CurrentActivity is MainActivity ? Phone.TabView(Tab.HOME_SCREEN) : null)) is var next && next.Id != Id("listViewBooks"))
-            {
-                if (next.Id == Id("lang_list"))
-                {
-                    Phone.TapItem("lang_list", "German");
-                    next = Phone.View("button_ok");
-                }
-                Phone.Tap(next);
-            }
-        }
+        static void Home() => Phone.Onward("finish_practice");
 
         static int Id(string name) => (int)typeof(Android.Core.Resource.Id).GetField(name).GetValue(null);
 
