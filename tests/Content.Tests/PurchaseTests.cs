@@ -122,17 +122,24 @@ namespace App.Tests
         readonly ITestOutputHelper output;
         public MessageTests(ITestOutputHelper output) { this.output = output; }
 
+        /// <summary>The home counts the server's messages for the user; a tap opens them, and one dismissed is counted no more.</summary>
         [Fact]
-        public void TheNotificationsScreenShowsTheServersMessages()
+        public void TheHomeCountsTheServersMessagesAndOpensThem()
         {
             PurchaseTests.Home();
-            Host.Run(() => Host.CurrentActivity.StartActivity(new Android.Content.Intent(Host.CurrentActivity, typeof(Android.Core.Sources.Screens.Home.HomeNotificationActivity))));
+            var messages = Newtonsoft.Json.Linq.JArray.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(Phone.server.dataFolder, "notifications.json"))).Count;
+            var count = (Android.Widget.TextView)Phone.View("home_notifications_count");
+            Phone.Until(() => count.Text == messages.ToString() ? "" : null);
+            Phone.Tap(count);
             Phone.On<Android.Core.Sources.Screens.Home.HomeNotificationActivity>();
             var texts = Phone.Until(() => Phone.Texts().Contains("Welcome to Everyday English") ? Phone.Texts() : null);
             output.WriteLine(texts);
             Assert.Contains("Start with the unit At home, then look up any word in the dictionary.", texts);
+            Phone.Tap("ok_button");
+            Phone.Until(() => Phone.Texts().Contains("Welcome to Everyday English") ? null : "");
             Phone.Tap("close_button");
             Phone.On<MainActivity>();
+            Phone.Until(() => count.Text == (messages - 1).ToString() ? "" : null);
         }
     }
 

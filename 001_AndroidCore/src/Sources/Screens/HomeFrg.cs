@@ -39,6 +39,7 @@ namespace Android.Core.Sources.Screens
 		LinearLayout llEarnedPracticeHolder;
 		EarnedPointsBadge mEarnedPointsBadge;
 		TextView mUserName;
+		TextView mNotificationsCount;
 
 		DialogFragment badgeDialog;
 
@@ -107,6 +108,8 @@ namespace Android.Core.Sources.Screens
 			mUserName.Text = Localized.Profile.Username;
 			llEarnedPracticeHolder = rootView.FindViewById<LinearLayout>(Resource.Id.llEarnedPracticeHolder);
 			mEarnedPointsBadge = rootView.FindViewById<EarnedPointsBadge>(Resource.Id.home_earned_point);
+			mNotificationsCount = rootView.FindViewById<TextView>(Resource.Id.home_notifications_count);
+			mNotificationsCount.Click += (a, b) => Activity?.StartActivity(typeof(HomeNotificationActivity));
 
 			userProfile = UserProfile.Retrieve();
 			if (userProfile != null)
@@ -288,6 +291,11 @@ namespace Android.Core.Sources.Screens
 					badgeDialog = new BadgeInfoDialog(blvm.ViewModels[imageIndex], BagesFrg.AllBadges[imageIndex][badgeLevel]);
 				}
 			}
+
+			var notifications = new UserNotificationsViewModel();
+			await notifications.FetchAsync();
+			mNotificationsCount.Text = notifications.NotificationsCount;
+			mNotificationsCount.Visibility = notifications.ShowNotifications ? ViewStates.Visible : ViewStates.Gone;
 		}
 
 		protected override async Task InitBooksAdapter(bool isForMobileSync = false)
