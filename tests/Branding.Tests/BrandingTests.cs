@@ -19,8 +19,9 @@ namespace App.Tests
 {
     /// <summary>
     /// The jobs a branding's configuration turns on, which the sample branding leaves off: the notice
-    /// that the users move to another app, the card list's views with its sort dialog, and a trial of
-    /// the whole app. The server serves a copy of the content whose configuration turns them on.
+    /// that the users move to another app, the card list's views with its sort dialog, a trial of
+    /// the whole app and voucher mode (an access code unlocks the app). The server serves a copy of
+    /// the content whose configuration turns them on.
     /// </summary>
     public class BrandingTests
     {
@@ -41,6 +42,7 @@ namespace App.Tests
             var config = JObject.Parse(File.ReadAllText(path));
             var branding = config["branding"];
             branding["mobile"]["learningItemsTestViewsEnabled"] = true;
+            branding["registration"]["registrationType"] = "VOUCHER_MODE";
             branding["mobile"]["userMigration"] = JObject.FromObject(new
             {
                 enableMigrationScreen = true, showCancelButton = true, migrationButtonUrl = MIGRATION_URL, disablePractice = false, hideCoursebookPurchaseButton = false,
@@ -117,6 +119,30 @@ namespace App.Tests
             Phone.Tap("Button1");
 
             Assert.Equal(words.AsEnumerable().Reverse(), Phone.Until(() => Host.Run(Words) is var shown && shown.First() == words.Last() ? shown : null));
+        }
+
+        [Fact]
+        public void VoucherMode_ALockedCoursebookAsksForAnAccessCode_WhichTheServerRefuses()
+        {
+            Home();
+            SystemDate.SetCurrentDate(DateTime.Now.AddDays(8));
+            try
+            {
+                Phone.Tap(Phone.Until(() => ((ViewGroup)Phone.Shown("listViewBooks"))?.GetChildAt(1)));
+                Phone.Until(() => Phone.Texts().Contains("Coursebook locked") ? "" : null);
+                Phone.Tap("banner_button");
+                Phone.Type("promo_code_edittext", "SPRING-2026");
+                Phone.Tap("get_started_button");
+
+                Assert.Contains("This server cannot verify vouchers.", Phone.Until(() => Host.Dialogs.Count > 0 ? Phone.Texts() : null));
+                Phone.Tap("Button1");
+                Assert.Empty(((SolvoVia.UserData.UserProfileData)UserProfile.Retrieve()).GetActiveInAppPurchases());
+                Assert.NotNull(Phone.Shown("promo_code_edittext"));
+            }
+            finally
+            {
+                SystemDate.ResetCurrentDate();
+            }
         }
 
         static List<string> Words() => Phone.All(Phone.Shown("recycler_view")).OfType<TextView>().Where(t => t.Id == Android.Core.Resource.Id.word).Select(t => t.Text.Trim()).ToList();

@@ -75,20 +75,6 @@ namespace App.Tests
         readonly ITestOutputHelper output;
         public VoucherAndReminderTests(ITestOutputHelper output) { this.output = output; }
 
-        [Fact]
-        public void ThePromoCodeScreenShowsTheServersRefusal()
-        {
-            PurchaseTests.Home();
-            Host.Run(() => ((Android.Core.NavigationActivity)Host.CurrentActivity).PushFragment(Android.Core.PromoCodeFragment.getInstance()));
-            Phone.Type("promo_code_edittext", "SPRING-2026");
-            Phone.Tap("get_started_button");
-            var message = Phone.Until(() => Host.Dialogs.Count > 0 ? Phone.Texts() : null);
-            output.WriteLine(message);
-            Assert.Contains("This server cannot verify vouchers.", message);
-            Phone.Tap("Button1");
-            Assert.Empty(((SolvoVia.UserData.UserProfileData)MobileBackend.UserData.UserProfile.Retrieve()).GetActiveInAppPurchases());
-        }
-
         /// <summary>A voucher link opens the app, which redeems the code on the user's account; the server refuses it and nothing is unlocked.</summary>
         [Fact]
         public void AVoucherLinkRedeemsItsCodeOnTheServer()

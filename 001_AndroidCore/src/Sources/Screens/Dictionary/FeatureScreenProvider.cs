@@ -9,10 +9,17 @@ namespace Android.Core.Sources.Screens.Dictionary
     {
         /// <summary>
         /// A single book purchase opens the dictionary details screen, and a multiple feature opens
-        /// the full version screen; anything else opens nothing.
+        /// the full version screen; anything else opens nothing. In voucher mode an access code
+        /// unlocks the app, not the store, so the access-code screen opens instead.
         /// </summary>
         public static void OpenPurchaseScreen(PurchaseDescription purchaseDescription, NavigationActivity navigationActivity)
         {
+            if (Mobile.Tools.Preferences.IsVoucherMode())
+            {
+                navigationActivity.PushFragment(PromoCodeFragment.getInstance());
+                return;
+            }
+
             NavigationFragment pushFragment = null;
 
             var bookDescription = purchaseDescription as BookDescription;
