@@ -20,8 +20,8 @@ namespace App.Tests
     /// <summary>
     /// The jobs a branding's configuration turns on, which the sample branding leaves off: the notice
     /// that the users move to another app, the card list's views with its sort dialog, a trial of
-    /// the whole app and voucher mode (an access code unlocks the app). The server serves a copy of
-    /// the content whose configuration turns them on.
+    /// the whole app, the personal dictionary on the home and voucher mode (an access code unlocks the
+    /// app). The server serves a copy of the content whose configuration turns them on.
     /// </summary>
     public class BrandingTests
     {
@@ -42,6 +42,7 @@ namespace App.Tests
             var config = JObject.Parse(File.ReadAllText(path));
             var branding = config["branding"];
             branding["mobile"]["learningItemsTestViewsEnabled"] = true;
+            branding["mobile"]["showPersonalDictionaryOnTheFirstPage"] = true;
             branding["registration"]["registrationType"] = "VOUCHER_MODE";
             branding["mobile"]["userMigration"] = JObject.FromObject(new
             {
@@ -119,6 +120,30 @@ namespace App.Tests
             Phone.Tap("Button1");
 
             Assert.Equal(words.AsEnumerable().Reverse(), Phone.Until(() => Host.Run(Words) is var shown && shown.First() == words.Last() ? shown : null));
+        }
+
+        [Fact]
+        public void PersonalDictionary_TheTileOpensItsCardListAndItsPractice()
+        {
+            Home();
+            Phone.Tap("search_view");
+            Phone.Type("search_src_text", "apple");
+            Phone.Tap(Phone.Until(() => Phone.All(Phone.Shown("recycler_view")).OfType<TextView>().FirstOrDefault(t => t.Text == "apple noun")));
+            Phone.Tap("sense_container");
+            Phone.Tap("add_to_practice");
+            Phone.Until(() => Phone.Texts().Contains("Remove from practice") ? "" : null);
+
+            Home();
+            Phone.Tap(Phone.Until(() => Phone.All(Phone.Shown("listViewBooks")).OfType<TextView>().FirstOrDefault(t => t.Text == "Personal Dictionary")));
+            Phone.Until(() => Host.Run(Words).Contains("apple noun") ? "" : null);
+            Phone.Tap("practice_button");
+            Phone.On<Android.Core.Sources.Practice.PracticeActivity>();
+            Phone.Until(() => Phone.Texts().Contains("apple") && Phone.Texts().Contains("Apfel") ? "" : null);
+
+            Phone.Tap("close_practice");
+            Phone.Tap("dialog_negative_button");
+            Phone.Tap("start_practice_button");
+            Phone.On<MainActivity>();
         }
 
         [Fact]

@@ -140,8 +140,8 @@ namespace Android.Core.Sources.Screens
         private bool IsLearningMode => Mobile.Tools.Application.Current.GetTarget.config.practiceWorkflow.isUnitSpecificPracticeAvailable;
 
         /// <summary>
-        /// Card-list mode is entered when the target fragment is a units overview. The cast on the
-        /// next lines assumes GetCardListMode already checked this.
+        /// Card-list mode is entered when the target fragment is a units overview or a card list
+        /// was given. The cast on the next lines assumes GetCardListMode already checked this.
         /// </summary>
         protected virtual async Task InitCardListMode(View rootView)
         {
@@ -149,7 +149,7 @@ namespace Android.Core.Sources.Screens
             cardListHeaderRoot.Visibility = ViewStates.Visible;
             ChangeSearchPanelVisibility(false);
 
-            var unitModel = ((Home.UnitsOverviewFrg)TargetFragment).GetUnitViewModel();
+            var unitModel = cardListModel?.UnitViewModel ?? ((Home.UnitsOverviewFrg)TargetFragment).GetUnitViewModel();
             // With no unit there is no card list, and the tab events are never assigned.
             if (unitModel == null) return;
             cardListModel = new Mobile.Core.ViewModel.Home.CardListViewModel(unitModel);
@@ -185,8 +185,7 @@ namespace Android.Core.Sources.Screens
         /// </summary>
         protected virtual async Task UpdateCardListMode()
         {
-            if (!(TargetFragment is Home.UnitsOverviewFrg)) return;
-            var unitModel = (((Home.UnitsOverviewFrg)TargetFragment)?.GetUnitViewModel());
+            var unitModel = cardListModel?.UnitViewModel ?? (TargetFragment as Home.UnitsOverviewFrg)?.GetUnitViewModel();
             if (unitModel == null) return;
             if (cardListModel == null)
             {
@@ -219,7 +218,7 @@ namespace Android.Core.Sources.Screens
         /// </summary>
         protected virtual async void OnSortClicked(object sender, EventArgs eventArgs)
         {
-            var unitModel = ((Home.UnitsOverviewFrg)TargetFragment).GetUnitViewModel();
+            var unitModel = cardListModel?.UnitViewModel ?? ((Home.UnitsOverviewFrg)TargetFragment).GetUnitViewModel();
             if (unitModel == null) return;
 
             if (personalDictionaryViewModel == null)
@@ -305,9 +304,7 @@ namespace Android.Core.Sources.Screens
         /// </summary>
         protected virtual void OnWordActiveChanged()
         {
-            if (!(TargetFragment is Home.UnitsOverviewFrg)) return;
-
-            var unitModel = (((Home.UnitsOverviewFrg)TargetFragment)?.GetUnitViewModel());
+            var unitModel = cardListModel?.UnitViewModel ?? (TargetFragment as Home.UnitsOverviewFrg)?.GetUnitViewModel();
             if (unitModel == null) return;
             UpdatePracticeButtonVisibility(unitModel);
         }
@@ -458,6 +455,18 @@ namespace Android.Core.Sources.Screens
             return new DictWordsListFrg
             {
                 Arguments = searchArgs
+            };
+        }
+
+        /// <summary>
+        /// The card list of a model that is not a unit of a units overview, such as the personal
+        /// dictionary's.
+        /// </summary>
+        public static DictWordsListFrg GetInstance(Mobile.Core.ViewModel.Home.CardListViewModel cardList)
+        {
+            return new DictWordsListFrg
+            {
+                cardListModel = cardList
             };
         }
 
@@ -864,7 +873,7 @@ namespace Android.Core.Sources.Screens
 
         protected virtual bool GetCardListMode()
         {
-            return (TargetFragment is Home.UnitsOverviewFrg);
+            return (TargetFragment is Home.UnitsOverviewFrg) || cardListModel != null;
         }
 
         protected virtual async Task InitDictionaryData()

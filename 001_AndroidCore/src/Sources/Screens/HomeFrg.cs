@@ -343,6 +343,11 @@ namespace Android.Core.Sources.Screens
 
 			if (adapter.ItemCount > position && position >= 0)
 			{
+				if (adapter.GetViewModel(position) is Mobile.Home.PersonalDictionaryViewModel personalDictionary)
+				{
+					ReplaceFragment(DictWordsListFrg.GetInstance(await personalDictionary.GetCardListViewModel()));
+					return;
+				}
 				Fragment overviewFrg = UnitsOverviewFrg.GetInstance(adapter.GetViewModel(position));
 				ReplaceFragment(overviewFrg);
 			}

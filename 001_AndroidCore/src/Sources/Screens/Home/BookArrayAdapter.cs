@@ -20,6 +20,8 @@ namespace Android.Core.Sources.Screens.Home
             // Keeps the caller's list rather than a copy. Changes to it show up only after a
             // notify call.
             mViewModels = items;
+            if (Mobile.Tools.Preferences.ShowPersonalDictionaryOnTheFirstPage())
+                mViewModels.Add(new Mobile.Home.PersonalDictionaryViewModel());
         }
 
         public int GetItemsTotal()
