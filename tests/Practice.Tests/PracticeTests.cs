@@ -185,8 +185,15 @@ namespace App.Tests
                 PractiseToTheSummary();
                 Assert.Contains("DONE!", Phone.Texts());
 
-                // Drag and drop: a part out of turn stays on the board, the parts in turn make the word.
+                // With the experience earned, the home screen asks for a rating, with its title and buttons; Not now closes it.
                 Host.Run(() => Host.Back());
+                Home();
+                var rating = new[] {"title_text_view", "no_button", "yes_button"}.Select(id => (TextView)Phone.View(id)).ToList();
+                Assert.Equal(new[] {"Rate the app", "Not now", "Rate now"}, Host.Run(() => rating.Select(t => t.Text).ToArray()));
+                Phone.Tap("no_button");
+                Phone.Until(() => Host.Dialogs.Any() ? null : "");
+
+                // Drag and drop: a part out of turn stays on the board, the parts in turn make the word.
                 OnALaterDay("uncombined_grid", ref day);
                 var parts = Snippets();
                 if (parts.Length > 1)
