@@ -165,6 +165,11 @@ namespace App.Tests
                 Phone.Tap("labelSetupClassrooms");
                 Phone.Tap("my_classes_join_class_btn");
             }
+            // No Join button before a class is looked up; an empty code is refused on the field, not with an error dialog.
+            Enter("");
+            Assert.Null(Phone.Shown("join_class_accept_btn"));
+            Assert.Equal("Invitation code is not valid", Get<EditText, string>("join_class_invitation_code", e => e.Error));
+            Assert.Empty(Host.Run(() => Host.Dialogs.ToList()));
             Enter("WRONG1");
             Assert.Equal("Invitation code is not valid", Get<EditText, string>("join_class_invitation_code", e => e.Error));
             Enter("SAMPLE1");
