@@ -571,7 +571,8 @@ namespace Android.Support.V7.Widget
     }
 
     // SearchView: as on Android, the query lives in its query field (a SearchAutoComplete child, given the app's
-    // search_src_text id); changes of that text reach the query listener, and SetQuery can also submit the query.
+    // search_src_text id, single-line with the search action); changes of that text reach the query listener, and the
+    // field's action (the keyboard's Enter) or SetQuery can submit the query.
     public class SearchView : LinearLayoutCompat
     {
         readonly SearchAutoComplete queryField;
@@ -586,7 +587,9 @@ namespace Android.Support.V7.Widget
         public SearchView(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
         public SearchView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
-            queryField = new SearchAutoComplete(context) { FocusableInTouchMode = true, Focusable = true };
+            queryField = new SearchAutoComplete(context) { FocusableInTouchMode = true, Focusable = true, ImeOptions = Android.Views.InputMethods.ImeAction.Search };
+            queryField.SetSingleLine();
+            queryField.EditorAction += (sender, e) => OnSubmitQuery();
             int id = context?.Resources?.GetIdentifier("search_src_text", "id", null) ?? 0;
             if (id != 0)
                 queryField.Id = id;
@@ -635,7 +638,7 @@ namespace Android.Support.V7.Widget
         public void SetQuery(string query, bool submit)
         {
             queryField.Text = query ?? "";
-            if (submit && Query.Length > 0)
+            if (submit)
                 OnSubmitQuery();
         }
 
@@ -657,6 +660,8 @@ namespace Android.Support.V7.Widget
 
         void OnSubmitQuery()
         {
+            if (Query.Trim().Length == 0)
+                return;
             bool handled = queryTextListener?.OnQueryTextSubmit(Query) ?? false;
             QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(handled, Query));
         }
