@@ -1575,6 +1575,7 @@ namespace Android.Widget
         {
             oldAdapter?.UnregisterDataSetObserver(observer);
             newAdapter?.RegisterDataSetObserver(observer);
+            RemoveAllViewsInLayout();  // as Android's resetList: the new adapter's items get views of their own, none of the old adapter's
             MarkDirty();
         }
         internal void MarkDirty() { dirty = true; RequestLayout(); Invalidate(); }
