@@ -112,20 +112,23 @@ namespace Android.App
             }
         }
 
-        // As the view root's traversal: the windows whose views asked for a layout are measured and laid out at the display's size.
+        // As the view root's traversal: the windows whose views asked for a layout are measured and laid out at the display's
+        // size; a popup's window at its content's size, within the display's.
         static void Traverse()
         {
             var activity = CurrentActivity;
             if (activity == null)
                 return;
             var metrics = activity.Resources.DisplayMetrics;
-            foreach (var decor in Dialogs.Select(d => d.Window?.DecorView).Prepend(activity.Window?.DecorView))
+            var windows = Dialogs.Select(d => d.Window?.DecorView).Prepend(activity.Window?.DecorView).Select(d => (decor: d, mode: MeasureSpecMode.Exactly))
+                .Concat(Android.Widget.PopupWindow.Showing.ToList().Select(p => (decor: p.DecorView, mode: MeasureSpecMode.AtMost)));
+            foreach (var (decor, mode) in windows)
             {
                 if (decor == null || !decor.IsLayoutRequested)
                     continue;
                 try
                 {
-                    decor.Measure(View.MeasureSpec.MakeMeasureSpec(metrics.WidthPixels, MeasureSpecMode.Exactly), View.MeasureSpec.MakeMeasureSpec(metrics.HeightPixels, MeasureSpecMode.Exactly));
+                    decor.Measure(View.MeasureSpec.MakeMeasureSpec(metrics.WidthPixels, mode), View.MeasureSpec.MakeMeasureSpec(metrics.HeightPixels, mode));
                     decor.Layout(0, 0, decor.MeasuredWidth, decor.MeasuredHeight);
                 }
                 catch (Exception e) { Log.Error("Host", "Uncaught exception laying out the window: " + e); }
