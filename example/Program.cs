@@ -5,7 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using Android.App;
+using Android.Core.Sources.Keyboard;
 using Android.Views;
 using Android.Widget;
 using RecyclerView = Android.Support.V7.Widget.RecyclerView;
@@ -14,7 +16,7 @@ namespace Example
 {
     public static class Program
     {
-        const string Help = "? commands: tap <id[#n]|text> | type <id[#n]> <text> | enter <id> | pick <id> <position> | gallery <file> | back | alarms | wait | quit";
+        const string Help = "? commands: tap <id[#n]|text> | word <id[#n]> <word> | key <label> … | time <hh:mm> | type <id[#n]> <text> | enter <id> | pick <id> <position> | gallery <file> | back | alarms | wait | quit";
 
         // Id names by value: the app's Resource.Id and the framework's Android.Resource.Id.
         static readonly Dictionary<int, string> IdNames = new[] {typeof(Android.Core.Resource.Id), typeof(Android.Resource.Id)}
@@ -59,6 +61,19 @@ namespace Example
             {
                 case "tap" when rest != "":
                     return Host.Run(() => Find(rest, out var view) ? Tap(view) : "no view " + rest);
+                case "word" when words.Length == 3:
+                    return Host.Run(() => Find(words[1], out var view) && view is TextView text ? TapWord(text, words[2]) : "no text " + words[1]);
+                case "key" when rest != "":
+                    return Keys(rest);
+                case "time" when TimeSpan.TryParse(rest, out var time):  // the time picker's hour and minute, as turned by the user
+                    return Host.Run(() =>
+                    {
+                        if (!(Windows().SelectMany(Visible).OfType<TimePicker>().FirstOrDefault() is TimePicker picker))
+                            return "no time picker";
+                        picker.Hour = time.Hours;
+                        picker.Minute = time.Minutes;
+                        return null;
+                    });
                 case "type" when words.Length == 3:
                     return Host.Run(() =>
                     {
@@ -88,13 +103,21 @@ namespace Example
             }
         }
 
-        // The windows on screen, the top one first: dialogs (newest first), popups, the activity.
+        // The windows a tap reaches, the top one first: the top dialog; else the popups (newest first) down to one that
+        // takes the focus, and the activity under popups that don't (a touch outside such a popup goes to the window under it).
         static IEnumerable<View> Windows()
         {
-            foreach (var dialog in Host.Dialogs.Reverse())
+            if (Host.Dialogs.LastOrDefault() is Dialog dialog)
+            {
                 yield return dialog.Window.DecorView;
+                yield break;
+            }
             foreach (var popup in Popups().Reverse())
+            {
                 yield return popup.ContentView;
+                if (popup.Focusable)
+                    yield break;
+            }
             if (Host.CurrentActivity != null)
                 yield return Host.CurrentActivity.Window.DecorView;
         }
@@ -153,6 +176,8 @@ namespace Example
                 parts.Add("error=\"" + textView.Error + "\"");
             if (view is Android.Webkit.WebView web && web.Url != null)
                 parts.Add("url=" + web.Url + (web.LoadedData != null ? " html=\"" + new string(web.LoadedData.Take(80).ToArray()).Replace("\n", " ") + "…\"" : ""));
+            if (view is TimePicker picker)
+                parts.Add($"{picker.Hour:00}:{picker.Minute:00}");
             if (view is ICheckable checkable)
                 parts.Add(checkable.Checked ? "[x]" : "[ ]");
             if (!view.Enabled)
@@ -171,15 +196,15 @@ namespace Example
                         yield return child;
         }
 
-        // By id name, else by the exact text, else by a text containing the key; the top window first.
+        // By id name, else by the exact text, else by a text containing the key; in the windows a tap reaches, the top one first.
         static bool Find(string key, out View found)
         {
             foreach (var window in Windows())
             {
                 var views = Visible(window).ToList();
-                var nth = key.LastIndexOf('#') is var at && at > 0 && int.TryParse(key.Substring(at + 1), out var n) ? n : 1;  // "edit_text#2": the 2nd of that id
-                var name = nth > 1 ? key.Substring(0, key.LastIndexOf('#')) : key;
-                found = views.Where(v => IdNames.TryGetValue(v.Id, out var id) && id == name).Skip(nth - 1).FirstOrDefault()
+                var nth = key.LastIndexOf('#') is var at && at > 0 && int.TryParse(key.Substring(at + 1), out var n) ? n : 0;  // "edit_text#2": the 2nd of that id
+                var name = nth > 0 ? key.Substring(0, key.LastIndexOf('#')) : key;
+                found = views.Where(v => IdNames.TryGetValue(v.Id, out var id) && id == name).Skip(Math.Max(nth, 1) - 1).FirstOrDefault()
                         ?? views.FirstOrDefault(v => (v as TextView)?.Text == key)
                         ?? views.FirstOrDefault(v => (v as TextView)?.Text?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);
                 if (found != null)
@@ -189,11 +214,33 @@ namespace Example
             return false;
         }
 
-        // A tap goes to the view or the nearest ancestor that takes clicks; an item of a list view is clicked as an item.
-        static string Tap(View view)
+        // A finger's down and up at a point of the view (its centre unless given), sent from its window's root as a touch on
+        // the screen goes; where the layout leaves the point off a parent (the layouts give views no sizes), from the highest
+        // parent it is on, and where it leaves it off the view, to the view. A view with no room for its centre gets a click.
+        static string Tap(View view, float? x = null, float? y = null)
         {
-            if (!(view is ViewGroup) && !view.Clickable && Touch(view))
-                return null;
+            float left = x ?? view.Width / 2f, top = y ?? view.Height / 2f;
+            var on = left >= 0 && top >= 0 && left < view.Width && top < view.Height;
+            if (!on && x == null)
+                return Click(view);
+            var from = view;
+            while (on && from.Parent is View parent)
+            {
+                float inParentLeft = left + from.Left + from.TranslationX - parent.ScrollX, inParentTop = top + from.Top + from.TranslationY - parent.ScrollY;
+                if (!(on = inParentLeft >= 0 && inParentTop >= 0 && inParentLeft < parent.Width && inParentTop < parent.Height))
+                    break;
+                (from, left, top) = (parent, inParentLeft, inParentTop);
+            }
+            var enabled = view.Enabled;
+            var time = Android.OS.SystemClock.UptimeMillis();
+            from.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, left, top, 0));
+            from.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, left, top, 0));
+            return enabled ? null : "disabled";
+        }
+
+        // The click of a view, or of its nearest ancestor that takes clicks; an item of a list view is clicked as an item.
+        static string Click(View view)
+        {
             for (var v = view; v != null; v = v.Parent as View)
             {
                 if (v.Clickable && !v.Enabled)
@@ -210,14 +257,37 @@ namespace Example
             return null;
         }
 
-        // A finger's down and up on a view that takes touches itself (a touch listener); true if it took the down.
-        static bool Touch(View view)
+        // Taps the middle of the word (or words, a link) in the text, found through the text's layout.
+        static string TapWord(TextView view, string word)
         {
-            var time = Android.OS.SystemClock.UptimeMillis();
-            if (!view.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, 0, 0, 0)))
-                return false;
-            view.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, 0, 0, 0));
-            return true;
+            var match = Regex.Match(view.Text, $@"\b{Regex.Escape(word)}\b");
+            var at = match.Success ? match.Index : view.Text.IndexOf(word, StringComparison.OrdinalIgnoreCase);
+            if (at < 0 || view.Layout == null)
+                return "no word " + word;
+            var line = view.Layout.GetLineForOffset(at += word.Length / 2);
+            return Tap(view, view.TotalPaddingLeft + view.Layout.GetPrimaryHorizontal(at) + 1, view.TotalPaddingTop + (view.Layout.GetLineTop(line) + view.Layout.GetLineBottom(line)) / 2f);
+        }
+
+        // Taps the keys of the app's keyboard with these labels: the whole text as one label ("Give up"), else each word in turn ("w i n").
+        static string Keys(string labels)
+        {
+            var whole = Host.Run(() => Key(labels).key != null);
+            foreach (var label in whole ? new[] {labels} : labels.Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries))
+            {
+                Host.WaitIdle();
+                var answer = Host.Run(() => Key(label) is (CustomKeyboard keyboard, Android.InputMethodServices.Keyboard.Key key)
+                    ? Tap(keyboard, keyboard.PaddingLeft + key.X + key.Width / 2f, keyboard.PaddingTop + key.Y + key.Height / 2f) : "no key " + label);
+                if (answer != null)
+                    return answer;
+            }
+            return null;
+        }
+
+        // The app's keyboard (the practice's) in the windows a tap reaches, and its key with this label.
+        static (CustomKeyboard keyboard, Android.InputMethodServices.Keyboard.Key key) Key(string label)
+        {
+            var keyboard = Windows().SelectMany(Visible).OfType<CustomKeyboard>().FirstOrDefault();
+            return (keyboard, keyboard?.GetKeyboard()?.Keys.FirstOrDefault(k => string.Equals(k.Label?.ToString(), label, StringComparison.OrdinalIgnoreCase)));
         }
 
         static string Pick(View view, int position)
