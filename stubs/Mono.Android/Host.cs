@@ -205,7 +205,7 @@ namespace Android.App
                 var resourceClass = launcher.Assembly.GetTypes().FirstOrDefault(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
                 Guard("Resources.LoadPackage", () => Android.Content.Res.Resources.LoadPackage(resourceClass,
                     System.IO.Path.Combine(AppContext.BaseDirectory, "Resources"), System.IO.Path.Combine(AppContext.BaseDirectory, "Assets")));
-                Guard("AndroidManifest.xml", () => context.ApplicationInfo.NonLocalizedLabel = ApplicationLabel(launcher.Assembly, applicationType, context));
+                Guard("AndroidManifest.xml", () => ReadManifest(launcher.Assembly, applicationType, context));
                 var application = applicationType == null ? new Application() : (Application)Instantiate(applicationType);
                 application.Attach(context);
                 context.Application = application;
@@ -216,15 +216,17 @@ namespace Android.App
             context.StartActivity(intent);
         }
 
-        // The application's label (the launcher and notifications show it): its [Application]'s, else the one of the
-        // AndroidManifest.xml that the assembly with the resources carries, as the package's manifest gives it.
-        static string ApplicationLabel(Assembly resources, Type applicationType, Context context)
+        // The package's manifest, which the assembly with the resources carries: the version name it gives, and the
+        // application's label (the launcher and notifications show it), unless its [Application] gives one.
+        static void ReadManifest(Assembly resources, Type applicationType, ContextImpl context)
         {
-            var label = applicationType?.GetCustomAttribute<ApplicationAttribute>()?.Label;
+            System.Xml.Linq.XNamespace android = "http://schemas.android.com/apk/res/android";
+            System.Xml.Linq.XElement root;
             using (var manifest = resources.GetManifestResourceStream("AndroidManifest.xml"))
-                if (label == null && manifest != null)
-                    label = (string)System.Xml.Linq.XDocument.Load(manifest).Root.Element("application")?.Attribute(System.Xml.Linq.XName.Get("label", "http://schemas.android.com/apk/res/android"));
-            return label != null && label.StartsWith("@") ? context.GetString(Reference(context, label) ?? 0) : label;
+                root = manifest == null ? null : System.Xml.Linq.XDocument.Load(manifest).Root;
+            context.PackageInfo.VersionName = (string)root?.Attribute(android + "versionName") ?? context.PackageInfo.VersionName;
+            var label = applicationType?.GetCustomAttribute<ApplicationAttribute>()?.Label ?? (string)root?.Element("application")?.Attribute(android + "label");
+            context.ApplicationInfo.NonLocalizedLabel = label != null && label.StartsWith("@") ? context.GetString(Reference(context, label) ?? 0) : label;
         }
 
         // The app's assemblies: the given one and those it references (transitively) that build on Mono.Android.
