@@ -215,27 +215,49 @@ namespace Example
         }
 
         // A finger's down and up at a point of the view (its centre unless given), sent from its window's root as a touch on
-        // the screen goes; where the layout leaves the point off a parent (the layouts give views no sizes), from the highest
-        // parent it is on, and where it leaves it off the view, to the view. A view with no room for its centre gets a click.
+        // the screen goes; where the layout leaves the point off a parent (the layouts give views no sizes) or draws another
+        // view over it there, from the highest parent it is on and on top, and where it leaves it off the view, to the view.
+        // A view with no room for its centre gets the touch itself, and a click where it takes no touch.
         static string Tap(View view, float? x = null, float? y = null)
         {
             float left = x ?? view.Width / 2f, top = y ?? view.Height / 2f;
             var on = left >= 0 && top >= 0 && left < view.Width && top < view.Height;
+            var enabled = view.Enabled;
             if (!on && x == null)
-                return Click(view);
+                return Touch(view, left, top) ? (enabled ? null : "disabled") : Click(view);
             var from = view;
-            while (on && from.Parent is View parent)
+            while (on && from.Parent is ViewGroup parent)
             {
                 float inParentLeft = left + from.Left + from.TranslationX - parent.ScrollX, inParentTop = top + from.Top + from.TranslationY - parent.ScrollY;
-                if (!(on = inParentLeft >= 0 && inParentTop >= 0 && inParentLeft < parent.Width && inParentTop < parent.Height))
+                if (!(on = inParentLeft >= 0 && inParentTop >= 0 && inParentLeft < parent.Width && inParentTop < parent.Height)
+                    || Covered(parent, from, inParentLeft + parent.ScrollX, inParentTop + parent.ScrollY))
                     break;
                 (from, left, top) = (parent, inParentLeft, inParentTop);
             }
-            var enabled = view.Enabled;
-            var time = Android.OS.SystemClock.UptimeMillis();
-            from.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, left, top, 0));
-            from.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, left, top, 0));
+            Touch(from, left, top);
             return enabled ? null : "disabled";
+        }
+
+        // Whether a visible child drawn after this one (above it) holds the point of the parent's content.
+        static bool Covered(ViewGroup parent, View child, float x, float y)
+        {
+            for (int i = parent.IndexOfChild(child) + 1; i < parent.ChildCount; i++)
+            {
+                var over = parent.GetChildAt(i);
+                float overLeft = x - over.Left - over.TranslationX, overTop = y - over.Top - over.TranslationY;
+                if (over.Visibility == ViewStates.Visible && overLeft >= 0 && overTop >= 0 && overLeft < over.Width && overTop < over.Height)
+                    return true;
+            }
+            return false;
+        }
+
+        // A finger's down and up at the point; whether the view took the down.
+        static bool Touch(View from, float left, float top)
+        {
+            var time = Android.OS.SystemClock.UptimeMillis();
+            var taken = from.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, left, top, 0));
+            from.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, left, top, 0));
+            return taken;
         }
 
         // The click of a view, or of its nearest ancestor that takes clicks; an item of a list view is clicked as an item.
@@ -283,11 +305,13 @@ namespace Example
             return null;
         }
 
-        // The app's keyboard (the practice's) in the windows a tap reaches, and its key with this label.
+        // The app's keyboard (the practice's) in the windows a tap reaches, and its key with this label, or with this code
+        // where the key shows an icon ("67" the delete key, "32" the space).
         static (CustomKeyboard keyboard, Android.InputMethodServices.Keyboard.Key key) Key(string label)
         {
             var keyboard = Windows().SelectMany(Visible).OfType<CustomKeyboard>().FirstOrDefault();
-            return (keyboard, keyboard?.GetKeyboard()?.Keys.FirstOrDefault(k => string.Equals(k.Label?.ToString(), label, StringComparison.OrdinalIgnoreCase)));
+            return (keyboard, keyboard?.GetKeyboard()?.Keys.FirstOrDefault(k => string.Equals(k.Label?.ToString(), label, StringComparison.OrdinalIgnoreCase)
+                                                                                 || k.Label == null && int.TryParse(label, out var code) && k.Codes.Contains(code)));
         }
 
         static string Pick(View view, int position)
