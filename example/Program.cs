@@ -217,14 +217,24 @@ namespace Example
         // A finger's down and up at a point of the view (its centre unless given), sent from its window's root as a touch on
         // the screen goes; where the layout leaves the point off a parent (the layouts give views no sizes) or draws another
         // view over it there, from the highest parent it is on and on top, and where it leaves it off the view, to the view.
-        // A view with no room for its centre gets the touch itself, and a click where it takes no touch.
+        // A view with no room for its centre gets the touch itself, then its parents up to a list in turn where it takes none
+        // (as a down that a child leaves goes on to its parent), and a click where none of them takes it (a list finds no item
+        // with no room).
         static string Tap(View view, float? x = null, float? y = null)
         {
             float left = x ?? view.Width / 2f, top = y ?? view.Height / 2f;
             var on = left >= 0 && top >= 0 && left < view.Width && top < view.Height;
             var enabled = view.Enabled;
             if (!on && x == null)
-                return Touch(view, left, top) ? (enabled ? null : "disabled") : Click(view);
+            {
+                for (var v = view; !Touch(v, left, top); )
+                {
+                    if (!(v.Parent is ViewGroup parent) || parent is AdapterView)
+                        return Click(view);
+                    (left, top, v) = (left + v.Left + v.TranslationX - parent.ScrollX, top + v.Top + v.TranslationY - parent.ScrollY, parent);
+                }
+                return enabled ? null : "disabled";
+            }
             var from = view;
             while (on && from.Parent is ViewGroup parent)
             {
@@ -251,12 +261,13 @@ namespace Example
             return false;
         }
 
-        // A finger's down and up at the point; whether the view took the down.
+        // A finger's down at the point, and its up where the view took the down; whether it did.
         static bool Touch(View from, float left, float top)
         {
             var time = Android.OS.SystemClock.UptimeMillis();
             var taken = from.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, left, top, 0));
-            from.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, left, top, 0));
+            if (taken)
+                from.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, left, top, 0));
             return taken;
         }
 

@@ -54,6 +54,7 @@ namespace Server
             var sense = SenseOf(id) ?? throw new Refusal(HttpStatusCode.NotFound, "The content has no sense " + id);
             var headword = sense.GetHeadwords(EnglishDialect.British).First();
             var others = OtherSenses(sense).ToList();
+            var otherWords = ExtensionMethods.DistinctBy(others.Select(s => s.GetHeadwords(EnglishDialect.British).First()), h => h.value).ToList();
             var phase = info.learningItemProgress.phase;
             Exercise exercise = null;
             var type = UiExerciseType.SENSE_CARD_NORMAL;
@@ -66,10 +67,10 @@ namespace Server
                     others.Where(s => s.hasImage).Select(s => PictureMultipleChoiceExercise.TitledImage.Create(s.GetHeadwords(EnglishDialect.British).First(), PictureOf(s))).ToArray(),
                     info.userData.culturalRegion != CulturalRegions.None);
             }
-            else if (phase == 1 && others.Count >= 3)
+            else if (phase == 1 && otherWords.Count >= 3)
             {
                 type = UiExerciseType.MULTIPLE_CHOICE;
-                exercise = new MultipleChoiceExercise(id, headword, others.Select(s => s.GetHeadwords(EnglishDialect.British).First()).Randomize().Take(3).ToArray());
+                exercise = new MultipleChoiceExercise(id, headword, otherWords.Randomize().Take(3).ToArray());
             }
             else if (phase == 2)
             {

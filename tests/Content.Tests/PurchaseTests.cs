@@ -108,7 +108,7 @@ namespace App.Tests
         readonly ITestOutputHelper output;
         public MessageTests(ITestOutputHelper output) { this.output = output; }
 
-        /// <summary>The home counts the server's messages for the user; a tap opens them, and one dismissed is counted no more.</summary>
+        /// <summary>The home counts the server's messages for the user; a tap opens them, and one dismissed is counted no more, after the next synchronisation too.</summary>
         [Fact]
         public void TheHomeCountsTheServersMessagesAndOpensThem()
         {
@@ -126,6 +126,9 @@ namespace App.Tests
             Phone.Tap("close_button");
             Phone.On<MainActivity>();
             Phone.Until(() => count.Text == (messages - 1).ToString() ? "" : null);
+            // The synchronisation of the next start does not bring the dismissed message back.
+            MobileBackend.UserData.UserNotification.DownloadAndSynchronize().Wait();
+            Assert.Equal(messages - 1, MobileBackend.UserData.UserNotification.GetAllActive().Result.Count);
         }
     }
 
