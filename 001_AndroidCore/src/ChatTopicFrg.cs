@@ -119,7 +119,8 @@ namespace Android.Core
 		/// </summary>
 		private async void InitAsyncData()
 		{
-			ViewModel = new ChatTypeListViewModel();
+			var viewModel = new ChatTypeListViewModel();
+			ViewModel = viewModel;
 			SetLoading(true);
 
 			try
@@ -128,9 +129,12 @@ namespace Android.Core
 			}
 			catch (Exception e) { Utils.HandleManagedErrorAndCreateDialog(Activity, e, null, Mobile.Core.Tools.CommonResources.ButtonText.Ok); }
 
-			await ViewModel.FetchAsync();
+			await viewModel.FetchAsync();
 
-			var adapter = new ChatTopicAdapter(ViewModel, this);
+			if (viewModel != ViewModel)
+				return;
+
+			var adapter = new ChatTopicAdapter(viewModel, this);
 			GridView.SetAdapter(adapter);
 
 			SetLoading(false);
