@@ -10,6 +10,7 @@ namespace Android.Core
     public class ChatTopicViewHolder : RecyclerView.ViewHolder, IViewModelView<ChatTypeViewModel>
     {
         public EventHandler<ChatTypeViewModel> clickHandler;
+        private EventHandler bgClick;
 
         public ChatTopicViewHolder(View itemView)
             : base(itemView)
@@ -18,8 +19,8 @@ namespace Android.Core
         }
 
         /// <summary>
-        /// Each call adds another Click handler to bg_layout, so a holder that is bound again fires
-        /// clickHandler once per binding.
+        /// Each call replaces the Click handler on bg_layout, so a holder that is bound again fires
+        /// clickHandler only for the current binding.
         /// </summary>
         public void Reload(ChatTypeViewModel viewModel)
         {
@@ -33,11 +34,15 @@ namespace Android.Core
                 // opacity.
                 ItemView.Alpha = viewModel.IsEnabled ? 1 : 0.4f;
 
-                ItemView.FindViewById<LinearLayout>(Resource.Id.bg_layout).Click += (sender, e) =>
+                var bgLayout = ItemView.FindViewById<LinearLayout>(Resource.Id.bg_layout);
+                if (bgClick != null)
+                    bgLayout.Click -= bgClick;
+                bgClick = (sender, e) =>
                 {
                     if (clickHandler != null)
                         clickHandler(this, viewModel);
                 };
+                bgLayout.Click += bgClick;
         }
     }
 }
