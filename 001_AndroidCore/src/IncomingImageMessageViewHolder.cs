@@ -16,6 +16,8 @@ namespace Android.Core
 	/// </summary>
 	public class IncomingImageMessageViewHolder : RecyclerView.ViewHolder, IViewModelView<ChatMessageViewModel>
 	{
+		private string currentKey;
+
 		public IncomingImageMessageViewHolder(View itemView) : base(itemView)
 		{
 		}
@@ -39,6 +41,7 @@ namespace Android.Core
 			// "incoming" + model + "0" + "3"; section 0 row 13 and section 10 row 3 would both end
 			// in "013".
 			string key = "incoming" + viewModel.Model?.ToString() + Convert.ToString(viewModel.IndexPath.Section) + Convert.ToString(viewModel.IndexPath.Row);
+			currentKey = key;
 			
 			Bitmap cachedBitmap = cache.GetBitmapFromMemCache(key);
 			if (cachedBitmap != null)
@@ -50,7 +53,7 @@ namespace Android.Core
 				progressBar.Visibility = ViewStates.Visible;
 				// Posted to the main looper so the bitmap and spinner are updated on the UI thread
 				// after the await. If the holder is recycled before the load finishes, the image
-				// lands in whatever row it now shows.
+				// is only cached and not shown.
 				new Handler(Looper.MainLooper).Post(async () =>
 				{
 					byte[] decodedString = await viewModel.LoadImage(true);
@@ -59,9 +62,12 @@ namespace Android.Core
 						// The decoded bitmap is scaled down with 300 as its size bound before
 						// being shown and cached.
 						var bmp = ImageLoader.LowResolutionBitmap(decodedString, 300);
-						messageImageView.SetImageBitmap(bmp);
 						cache.AddBitmapToMemoryCache(key, bmp);
-						progressBar.Visibility = viewModel.IsSent ? ViewStates.Gone : ViewStates.Visible;
+						if (currentKey == key)
+						{
+							messageImageView.SetImageBitmap(bmp);
+							progressBar.Visibility = viewModel.IsSent ? ViewStates.Gone : ViewStates.Visible;
+						}
 					}
 				});
 			}
