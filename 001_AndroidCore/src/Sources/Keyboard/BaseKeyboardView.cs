@@ -152,9 +152,11 @@ namespace Android.Core.Sources.Keyboard
 					// disposed.
 					_handler = new Handler(msg =>
 					{
+						int what = msg.What;
+						var obj = msg.Obj;
 						Post(() =>
 						{
-							switch (msg.What)
+							switch (what)
 							{
 								default:
 									return;
@@ -166,7 +168,7 @@ namespace Android.Core.Sources.Keyboard
 									}
 									break;
 								case MSG_LONGPRESS:
-									openPopupIfRequired((MotionEvent) msg.Obj);
+									openPopupIfRequired((MotionEvent) obj);
 									break;
 							}
 						});
