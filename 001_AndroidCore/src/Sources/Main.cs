@@ -276,9 +276,12 @@ namespace Android.Core.Sources
                 }
                 Android.Util.Log.Debug("MainApp", "## PlatformImplementation.Initialized!");
                 await SetDiscountIfNeeded().ConfigureAwait(false);
-                // Cleared only after a full run, which also overwrites any error the platform
-                // handler set above.
-                InitializationException = null;
+                // Cleared only after a full run that left the platform initialised: an error the
+                // handler set for a download that was retried goes, a failure stays.
+                if (IsInitialized)
+                {
+                    InitializationException = null;
+                }
             }
             catch (Exception ex)
             {
