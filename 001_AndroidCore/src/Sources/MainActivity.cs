@@ -239,6 +239,7 @@ namespace Android.Core.Sources
                     // inside the custom view.
                     var customTab = (ViewGroup)LayoutInflater.From(this).Inflate(Resource.Layout.custom_tab, null);
                     customTab.FindViewById<ImageView>(Resource.Id.custom_tab_icon).SetImageResource(t.IconResId);
+                    newTab.SetIcon(t.IconResId);
                     newTab.Icon.SetColorFilter(Mobile.Tools.Colors.DeselectedHomeIcon.ToAndroidColor(), PorterDuff.Mode.SrcIn);
                     newTab.SetCustomView(customTab);
                 }
