@@ -209,8 +209,8 @@ namespace Android.Core.Sources.Practice.Hints
                 FontsUtil.SetDefinitionPracticeValueFontSize(languageView);
                 imageView.SetImageDrawable(
                     ImageUtils.GetFlagDrawableByFilePathName(translation.FlagImageFile.Path,mContext));
-                // Insert index is i, so after a skipped entry i can exceed ChildCount.
-                TranslationsHolder.AddView(translationLayout, i);
+                // Rows are appended in order, so skipped entries leave no gaps.
+                TranslationsHolder.AddView(translationLayout);
             }
 
             // The container follows the label, so both disappear when every translation was
