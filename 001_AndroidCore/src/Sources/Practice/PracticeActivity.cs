@@ -70,6 +70,7 @@ namespace Android.Core.Sources.Practice
         private View mIntelligentFeedbackLayout;
         private MultipleChoiceHintViewModel mFourOptionModel;
         private ShowFourOptionsDialogDelegate mOptionClickHandler;
+        private bool mFourOptionClicksAttached;
         private ProgressDialogFrg mProgressDialogFrg;
         private LearnProgressWidget mProgressWidget;
         private ImageView mRemoveWordIcon;
@@ -327,6 +328,8 @@ namespace Android.Core.Sources.Practice
 
             Utils.Utils.UnbindDrawables(mRootView);
 
+            speechRecognizer?.Destroy();
+            StopSpeechRecognizer();
             Nullify();
         }
 
@@ -472,7 +475,7 @@ namespace Android.Core.Sources.Practice
                 };
             }
 
-            for (var i = 0; i < FourOptionControls.Length; i++)
+            for (var i = 0; i < FourOptionControls.Length && !mFourOptionClicksAttached; i++)
             {
                 var control = FourOptionControls[i];
                 FontsUtil.applyCustomFont(control, FontsUtil.BaufraDemibold);
@@ -489,6 +492,8 @@ namespace Android.Core.Sources.Practice
                         }
                     };
             }
+
+            mFourOptionClicksAttached = true;
 
             Model.CorrectAnswerWasShown = false;
         }
@@ -1989,6 +1994,7 @@ namespace Android.Core.Sources.Practice
             if (speechRecognizer == null)
             {
                 CheckMicrophonePermission();
+                if ((int)Build.VERSION.SdkInt >= 23 && CheckSelfPermission(Android.Manifest.Permission.RecordAudio) != Permission.Granted) return;
                 InitSpeechRecognizer();
             }
             else
@@ -2017,6 +2023,7 @@ namespace Android.Core.Sources.Practice
                 if (ActivityCompat.ShouldShowRequestPermissionRationale(this, Android.Manifest.Permission.RecordAudio))
                 {
                     Toast.MakeText(this, Localized.Practice.RecordingPermission, ToastLength.Long).Show();
+                    ActivityCompat.RequestPermissions(this, new string[] { Android.Manifest.Permission.RecordAudio }, microphonePermissionRequestCode);
                 }
                 else
                 {
@@ -2050,10 +2057,12 @@ namespace Android.Core.Sources.Practice
         class RecognitionListener : Java.Lang.Object, IRecognitionListener
         {
             private readonly PracticeActivity activity;
+            private readonly SpeechRecognizer recognizer;
 
-            public RecognitionListener(PracticeActivity activity)
+            public RecognitionListener(PracticeActivity activity, SpeechRecognizer recognizer)
             {
                 this.activity = activity;
+                this.recognizer = recognizer;
             }
 
             #region Implementation of IRecognitionListener
@@ -2073,6 +2082,7 @@ namespace Android.Core.Sources.Practice
             public void OnError([GeneratedEnum] SpeechRecognizerError error)
             {
                 activity.StopSpeechRecognizer();
+                recognizer.Destroy();
                 activity.ShowRecordingView(false);
             }
 
@@ -2091,6 +2101,7 @@ namespace Android.Core.Sources.Practice
             public async void OnResults(Bundle results)
             {
                 activity.StopSpeechRecognizer();
+                recognizer.Destroy();
                 activity.ShowRecordingView(false);
                 var result = string.Empty;
                 var stringArrayList = results.GetStringArrayList(SpeechRecognizer.ResultsRecognition);
@@ -2112,7 +2123,7 @@ namespace Android.Core.Sources.Practice
         private void InitSpeechRecognizer()
         {
             speechRecognizer = SpeechRecognizer.CreateSpeechRecognizer(this);
-            RecognitionListener listener = new RecognitionListener(this);
+            RecognitionListener listener = new RecognitionListener(this, speechRecognizer);
             speechRecognizer.SetRecognitionListener(listener);
         }
 
