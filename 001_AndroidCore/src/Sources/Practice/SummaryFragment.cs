@@ -10,6 +10,7 @@ using Android.Widget;
 using Mobile.Core.Tools;
 using Mobile.Core.ViewModel.Practice;
 using System;
+using System.Collections.Generic;
 using static Android.Widget.ScrollView;
 using SolvoVia.Common;
 using System.Threading.Tasks;
@@ -35,6 +36,7 @@ namespace Android.Core.Sources.Practice
         private ImageButton scrollButton;
         private PracticeViewModel.ScrollButtonState currentScrollState;
         private CallOnceGuard callOnce = new CallOnceGuard();
+        private readonly Dictionary<Button, EventHandler> buttonClickHandlers = new Dictionary<Button, EventHandler>();
 
         /// <summary>
         /// Parameterless constructor leaves mViewModel null, so OnCreateView returns no view for an
@@ -144,6 +146,10 @@ namespace Android.Core.Sources.Practice
             base.OnStart();
             BreadcrumbsCollector.GetInstance().LeaveBreadcrumb(BreadcrumbsCollector.BreadcrumbAction.Fragment_Started, BreadcrumbTag, BreadcrumbFile, "OnStart", 117);
             BreadcrumbsCollector.GetInstance().LeaveBreadcrumb(BreadcrumbsCollector.BreadcrumbAction.Tab_Selected, BreadcrumbTag, BreadcrumbFile, "OnStart", 119);
+            if (mViewModel == null)
+            {
+                return;
+            }
 
             // A cancelled session never offers a next one, and the && short-circuits so
             // NextSessionEnabled is not awaited in that case.
@@ -159,8 +165,8 @@ namespace Android.Core.Sources.Practice
             {
                 SetDefaultButton(practiceButton, Mobile.Tools.Localized.Practice.FinishPractice, FinishPractice);
             }
-            // Click handlers are added with +=, so each OnStart call attaches another handler to
-            // the same buttons; StartNextPractice is protected by callOnce, FinishPractice is not.
+            // Click handlers are replaced on each OnStart call, so each button keeps one handler;
+            // StartNextPractice is additionally protected by callOnce.
             nextButton.Visibility = nextSessionEnabled ? ViewStates.Visible : ViewStates.Gone;
         }
 
@@ -170,7 +176,7 @@ namespace Android.Core.Sources.Practice
             // Gives layout half a second to settle before the scrollable view measures its
             // content; calling it earlier could read sizes from before layout.
             await Task.Delay(500);
-            scrollableView.InitScroll();
+            scrollableView?.InitScroll();
         }
 
         public void InitScroll()
@@ -205,8 +211,8 @@ namespace Android.Core.Sources.Practice
             if (state == PracticeViewModel.ScrollButtonState.None)
             {
                 scrollButton.Visibility = ViewStates.Gone;
-                // Hiding returns before currentScrollState is updated, so the field keeps the last
-                // shown direction after a hide.
+                // Hiding records the Hidden state so a later show in any direction is applied.
+                currentScrollState = state;
                 return;
             }
 
@@ -237,7 +243,7 @@ namespace Android.Core.Sources.Practice
         {
             button.applyCustomFont(FontsUtil.BaufraDemibold);
             button.Text = title;
-            button.Click += (s, a) => onClick();
+            SetButtonClick(button, onClick);
             button.SetBackgroundResource(Resource.Drawable.wizard_button_background);
             button.SetTextColor(Color.White);
         }
@@ -246,9 +252,20 @@ namespace Android.Core.Sources.Practice
         {
             button.applyCustomFont(FontsUtil.BaufraDemibold);
             button.Text = title;
-            button.Click += (s, a) => onClick();
+            SetButtonClick(button, onClick);
             button.SetBackgroundResource(Resource.Drawable.blue_filled_frame);
             button.SetTextColor(Mobile.Tools.Application.Current.Colors.PrimaryCorporate.ToAndroidColor());
+        }
+
+        private void SetButtonClick(Button button, Action onClick)
+        {
+            if (buttonClickHandlers.TryGetValue(button, out EventHandler previous))
+            {
+                button.Click -= previous;
+            }
+            EventHandler handler = (s, a) => onClick();
+            buttonClickHandlers[button] = handler;
+            button.Click += handler;
         }
 
         private void FinishPractice()
