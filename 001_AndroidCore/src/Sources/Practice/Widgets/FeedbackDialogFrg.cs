@@ -87,7 +87,7 @@ namespace Android.Core.Sources.Practice.Widgets
                 if (Activity != null)
                     Toast.MakeText(Activity, message, ToastLength.Long).Show();
 
-                dialog?.Dismiss();
+                dialog?.DismissAllowingStateLoss();
                 // Allowing state loss lets the dismiss run even if the activity has already saved
                 // its state while the send was awaited.
                 DismissAllowingStateLoss();
