@@ -150,7 +150,7 @@ namespace Android.Core.Sources.Practice.Widgets
 				var resId = string.IsNullOrEmpty(model.Title) ? Resource.Dimension.base8dp : Resource.Dimension.translation_text_size;
 
 				var px = Context.Resources.GetDimension(resId);
-				mDetails.TextSize = px;
+				mDetails.SetTextSize(Android.Util.ComplexUnitType.Px, px);
 			}
 		}
 
@@ -188,7 +188,7 @@ namespace Android.Core.Sources.Practice.Widgets
 				FontsUtil.applyCustomFont(language, FontsUtil.BaufraDemibold);
 				FontsUtil.SetDefinitionPracticeValueFontSize(language);
 				imageView.SetImageDrawable(ImageUtils.GetFlagDrawableByFilePathName(item.FlagImageFile.Path, mTranslationsContainer.Context));
-				mTranslationsContainer.AddView(view, i);
+				mTranslationsContainer.AddView(view);
 			}
 			mDetails.Visibility = ViewStates.Gone;
 			mTranslationsContainer.Visibility = ViewStates.Visible;
