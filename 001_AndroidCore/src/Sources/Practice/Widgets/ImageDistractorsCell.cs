@@ -202,7 +202,7 @@ namespace Android.Core.Sources.Practice.Widgets
                     });
 
                 }
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         public void SetInfoButtonVisibility(bool visible)
