@@ -64,11 +64,11 @@ namespace Android.Core.Sources.Practice.Widgets
             {
                 view = new MultipleChoiceCell(context);
 
-                // The minimum height is computed from the screen height in dp, but it is capped in
-                // px. For example, 800dp gives (200 - 8) / 2 = 96, which is then capped at 80dp
-                // converted to px.
+                // The minimum height is computed from the screen height in dp and converted to px
+                // before it is capped. For example, 800dp gives (200 - 8) / 2 = 96dp, which is then
+                // capped at 80dp, both converted to px.
                 float screenHeightDp = Resources.System.DisplayMetrics.HeightPixels / Resources.System.DisplayMetrics.Density;
-                cellHeigth = (int)((screenHeightDp / 4) - standartPadding) / 2;
+                cellHeigth = Utils.Utils.DpToPx(context, (int)((screenHeightDp / 4) - standartPadding) / 2);
                 cellHeigth = cellHeigth > Utils.Utils.DpToPx(context, minCellHeight) ? Utils.Utils.DpToPx(context, minCellHeight) : cellHeigth;
 
                 view.SetMinimumHeight(cellHeigth);
