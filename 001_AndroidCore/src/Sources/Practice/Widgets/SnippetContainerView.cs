@@ -216,7 +216,9 @@ namespace Android.Core.Sources.Practice.Widgets {
             var moveCount = 0;
 
             containerLayout.Touch += (s, e) => {
-                if (e.Event.Action == MotionEventActions.Up) {
+                if (e.Event.Action == MotionEventActions.Down) {
+                    moveCount = 0;
+                } else if (e.Event.Action == MotionEventActions.Up) {
                     OnTap(item, containerLayout);
                 } else if (e.Event.Action == MotionEventActions.Move) {
                     // A drag starts only after more than 10 move events. An Up before that counts
