@@ -318,20 +318,21 @@ namespace Android.Core.Sources.Screens
         {
             h.UpdateCardListHeader(model, async () =>
             {
+                var unit = model.Model as MobileBackend.UserData.Unit;
                 if (IsLearningMode)
                 {
-                    await (model.Model as MobileBackend.UserData.Unit)?.StartPractice();
+                    if (unit != null) await unit.StartPractice();
                     MainActivityInstance?.StartPracticeActivity();
                     return;
                 }
 
                 if (model.IsActive)
                 {
-                    await (model.Model as MobileBackend.UserData.Unit)?.Deactivate();
+                    if (unit != null) await unit.Deactivate();
                 }
                 else
                 {
-                    await (model.Model as MobileBackend.UserData.Unit)?.Activate();
+                    if (unit != null) await unit.Activate();
                 }
 
                 // Resetting the pending item forces RefreshAdapter to redraw the whole list,
@@ -1286,6 +1287,10 @@ namespace Android.Core.Sources.Screens
 
             gtFlagsLayout.Touch += async (object sender, View.TouchEventArgs e) =>
             {
+                if (e.Event.Action != MotionEventActions.Up)
+                {
+                    return;
+                }
                 // Swapping targets needs two target languages. With only one the touch does
                 // nothing.
                 if (mDictModel.SecondTargetLanguage == SolvoVia.Dictionaries.Language.NULL)
