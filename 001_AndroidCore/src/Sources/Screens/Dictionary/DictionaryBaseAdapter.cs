@@ -23,6 +23,9 @@ namespace Android.Core.Sources.Screens.Dictionary
 
         private readonly DictionarySearchHelper mSearchHelper;
 
+        private readonly Dictionary<RecyclerView.ViewHolder, int> mBindTokens = new Dictionary<RecyclerView.ViewHolder, int>();
+        private int mNextBindToken;
+
         public abstract Mobile.Core.ViewModel.Dictionary.WordViewModel GetModel(int pos);
         public abstract void OnBindViewHolder(DictBaseVH holder, int position, Mobile.Core.ViewModel.Dictionary.WordViewModel model);
         public abstract override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
@@ -66,13 +69,19 @@ namespace Android.Core.Sources.Screens.Dictionary
         
         /// <summary>
         /// Binding is async void. The view holder may be recycled for another position before
-        /// FetchAsync returns, and the row then shows this model's data.
+        /// FetchAsync returns, so a bind that is no longer the holder's latest one is dropped.
         /// </summary>
         public override async void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             var model = GetModel(position);
+            var token = ++mNextBindToken;
+            mBindTokens[holder] = token;
 
             await model.FetchAsync();
+            if (mBindTokens[holder] != token)
+            {
+                return;
+            }
             var h = (DictBaseVH)holder;
 
             var colorGray = holder.ItemView.Resources.GetColor(Resource.Color.primary_dark_grey);
