@@ -251,17 +251,20 @@ namespace Android.Core.Sources.Screens.Dictionary
             // The mode is captured now so that after the delays a mode switch can be detected and
             // the row is not re-masked under a different mode.
             var originalView = model.CurrentMode;
+            var originalPosition = h.AdapterPosition;
 
 			// After the fade-in ends, alpha is pinned to fully visible, because AlphaAnimation
 			// only changes how the view is drawn and does not change its Alpha property.
 			await Task.Delay(animationLenght);
+            if (h.AdapterPosition != originalPosition)
+                return;
             viewToAnimate.Alpha = visibleViewAlpha;
 
             await Task.Delay(model.GetLearningDurationInMiliSec());
             
 
             //If user changed view in meantime, do not animate
-            if (!model.IsPracticeViewMode || CurrentMode != originalView)
+            if (!model.IsPracticeViewMode || CurrentMode != originalView || h.AdapterPosition != originalPosition)
                 return;
 			viewToAnimate.Alpha = invisibleViewAlpha;
 
