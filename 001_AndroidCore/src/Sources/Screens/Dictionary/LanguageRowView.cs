@@ -46,6 +46,8 @@ namespace Android.Core.Sources.Screens.Dictionary
 
         public bool IsLoaded { get; set; }
 
+        int reloadVersion;
+
         public LanguageRowView(Context context) : base(context)
         {
             Init(context);
@@ -72,6 +74,7 @@ namespace Android.Core.Sources.Screens.Dictionary
         public void Reload(LanguageViewModel viewModel)
         {
             IsLoaded = false;
+            var version = ++reloadVersion;
             // Clears the subtitle first, so a recycled row does not show the status of its
             // previous language while the new one loads.
             SubTitleTextView.Text = string.Empty;
@@ -87,12 +90,15 @@ namespace Android.Core.Sources.Screens.Dictionary
             Handler handler = new Handler(Looper.MainLooper);
             TickIcon.Visibility = viewModel.Selected ? ViewStates.Visible : ViewStates.Gone;
             ContentView.SetBackgroundColor(viewModel.Selected ? Mobile.Tools.Colors.WhiteGray.ToAndroidColor() : Color.White);
-            // IsLoaded stays false until both awaited values are set, and a recycled row may
-            // receive the result of an earlier Reload that finishes later.
+            // IsLoaded stays false until both awaited values are set, and the result of an
+            // earlier Reload that finishes later is ignored.
             handler.Post(async () =>
             {
-                WordsCountTextView.Text = await viewModel.GetWordsCountText();
+                var wordsCountText = await viewModel.GetWordsCountText();
+                if (version != reloadVersion) return;
+                WordsCountTextView.Text = wordsCountText;
                 var status = await viewModel.GetDownloadStatus();
+                if (version != reloadVersion) return;
                 SubTitleTextView.Text = status.Title;
                 SubTitleTextView.SetTextColor(status.TextColor.ToAndroidColor());
                 IsLoaded = true;
