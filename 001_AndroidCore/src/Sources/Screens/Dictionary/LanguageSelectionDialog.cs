@@ -115,7 +115,7 @@ namespace Android.Core.Sources.Screens.Dictionary
                     IndexPath ip = lViewModel.GetIndexPath(language);
                     await lViewModel.SelectOrDeselect(ip);
                     mListView.Adapter.GetView(ip.Row, null, mListView);
-                    (mListView.Adapter as LanguagesAdapter)?.NotifyDataSetChanged();
+                    adapter?.NotifyDataSetChanged();
                 });
             };
 
