@@ -476,6 +476,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 			mNoConnectionTv.Text = Localized.Common.Error.NoConnection;
 			UpdateAddToPracticeTextFromModel();
 			mProgress.SetTitlesVisibility(true);
+			mAddToPractice.Click -= OnAddToPracticeClick;
 			mAddToPractice.Click += OnAddToPracticeClick;
 		}
 
@@ -763,6 +764,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 				return;
 			}
 			var examplesView = rootView.FindViewById<LinearLayout>(Resource.Id.usages_list);
+			examplesView.RemoveAllViews();
 			for (int i = 0; i < mExamplesViewModel.GetRowsCount(0); i++)
 			{
 				var model = mExamplesViewModel.GetModel(IndexPath.CreateFlat(i));
@@ -913,6 +915,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 				// below hides the image.
 				if ((originalWidth / originalHeight) < 3)
 				{
+					imageContainer.Click -= OnImageTap;
 					imageContainer.Click += OnImageTap;
 					// Called once to switch the image to the collapsed state from the start.
 					OnImageTap(null, null);
