@@ -317,12 +317,17 @@ namespace Android.Core.Sources.Screens.Dictionary
             mAudioPlayback.Visibility = mWordModel.IsEnglish ? ViewStates.Visible : ViewStates.Gone;
 
             // The progress bar is hidden in finally, so a failed fetch does not leave it spinning.
-            // The exception still propagates out of this async void method.
+            // A failed fetch shows an error dialog and leaves the screen unfilled.
             mProgressBar.Visibility = ViewStates.Visible;
             try
             {
                 await mSensesModel.FetchAsync();
                 await mSensesModel.FetchSenses();
+            }
+            catch (System.Exception exp)
+            {
+                Android.Core.Sources.Utils.Utils.ShowExceptionHandledDlg(exp, Activity);
+                return;
             }
             finally
             {
@@ -399,8 +404,8 @@ namespace Android.Core.Sources.Screens.Dictionary
             FirebaseEventLogger.LogEvent(FirebaseEvents.SenseAudioTapped);
             var context = Activity;
             
-            // Wait blocks the UI thread until playback preparation finishes. The callbacks marshal
-            // back with RunOnUiThread, so they must not need this thread to finish first.
+            // Playback preparation runs in the background. The callbacks marshal back with
+            // RunOnUiThread.
             Task.Run(async () =>
             {
                 try
@@ -422,7 +427,7 @@ namespace Android.Core.Sources.Screens.Dictionary
                         mAudioPlayback?.HandleError();
                     });
                 }
-            }).Wait();
+            });
         }
 
         void ShowItemTooltip(View mView)
@@ -526,10 +531,8 @@ namespace Android.Core.Sources.Screens.Dictionary
 
             SpannableStringBuilder ComposeTranslations(TranslationsViewModel translationsViewModel, SenseViewHolder h)
             {
-                // Blocks the UI thread until the translations are fetched, because the spans below
-                // need the final list. A slow fetch stalls every bind that has translations
-                // available.
-                Task.Run(async () => await translationsViewModel.FetchAsync()).Wait();
+                // The caller fetches the translations before this runs, because the spans below
+                // need the final list.
                 var compositeTranslations = new SpannableStringBuilder("");
                 // The color resource string has its "ff" removed before use. This assumes the
                 // alpha prefix appears as "ff", and it also removes any other "ff" in the value.
@@ -579,8 +582,7 @@ namespace Android.Core.Sources.Screens.Dictionary
             
             /// <summary>
             /// This is async void, so the awaits below resume after the bind has returned. If the
-            /// holder has been recycled for another position by then, the late results, such as
-            /// units or the partner logo, land on that row.
+            /// holder has been rebound by then, the late results are dropped.
             /// </summary>
             public override async void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
             {
@@ -590,6 +592,7 @@ namespace Android.Core.Sources.Screens.Dictionary
                 System.Console.WriteLine("{0} = {1}", position, model.Definition);
 
                 SenseViewHolder h = (SenseViewHolder) holder;
+                var bindId = ++h.BindId;
                 // Only the first row of a section (Row == 0) shows the section header.
                 h.HeaderView.Visibility = model.IndexPath.Row == 0 ? ViewStates.Visible : ViewStates.Gone;
                 if (h.HeaderView.Visibility == ViewStates.Visible)
@@ -652,6 +655,9 @@ namespace Android.Core.Sources.Screens.Dictionary
                     {
                         h.TranslationUnavailable.Visibility = ViewStates.Gone;
                         h.Translation.Visibility = ViewStates.Visible;
+                        await translationsViewModel.FetchAsync();
+                        if (h.BindId != bindId)
+                            return;
                         var translations = ComposeTranslations(translationsViewModel, h);
                         if (string.IsNullOrEmpty(translations.ToString()))
                         {
@@ -679,6 +685,8 @@ namespace Android.Core.Sources.Screens.Dictionary
                     h.SenseContainer.SetBackgroundColor(context.Resources.GetColor(bgColor));
 
                     var unitsOfSense = await model.GetSubjectUnitsTitles();
+                    if (h.BindId != bindId)
+                        return;
                     // The unit row is hidden when the sense belongs to no unit titles.
                     if (unitsOfSense.IsNullOrEmpty())
                     {
@@ -699,6 +707,8 @@ namespace Android.Core.Sources.Screens.Dictionary
                 }
 
                 var partnerLogo = await model.GetPartnerLogoImageFile(Android.Core.Sources.Utils.Utils.GetDeviceScreenResulotion(h.PartnerLogoImageView.Context));
+                if (h.BindId != bindId)
+                    return;
                 h.PartnerLogoImageView.Visibility = string.IsNullOrEmpty(partnerLogo) ? ViewStates.Gone : ViewStates.Visible;
                 if (!string.IsNullOrEmpty(partnerLogo))
                 {
@@ -836,6 +846,7 @@ namespace Android.Core.Sources.Screens.Dictionary
                 public readonly View OneTabDetailsContainer;
                 public readonly TextView HeaderView;
                 public readonly ImageView PartnerLogoImageView;
+                public int BindId;
 
                 public SenseViewHolder(View itemView) : base(itemView)
                 {
