@@ -50,11 +50,16 @@ namespace Android.Core.Sources.Screens.Home
             if (model != null && h != null)
             {
                 h.BookTitle.Text = model.Name;
+                h.BoundModel = model;
                 try
                 {
-                    // Async void: if the holder is recycled while this is awaiting, the cover is
-                    // set on another row. Any failure leaves the previous images in place.
+                    // Async void: if the holder is rebound while this is awaiting, the result is
+                    // dropped. Any failure leaves the previous images in place.
                     var file = await model.CoverImageFile();
+                    if (h.BoundModel != model)
+                    {
+                        return;
+                    }
                     int drawableCoverImageId = Utils.Utils.BookCoverImagePathToDrawableId(h.BookCoverImage.Context, file.Path, false, false);
                     ImageUtils.SetAdjustedBitmapFromResourcesOrFromCache(h.BookCoverImage, drawableCoverImageId, false);
 
@@ -99,6 +104,7 @@ namespace Android.Core.Sources.Screens.Home
             public readonly ImageView BookCoverImage;
             public readonly ImageView BookCover;
             public readonly TextView BookTitle;
+            public BookViewModel BoundModel;
 
 
             public BookViewHolder(View itemView, Action<int> listener) : base(itemView)
