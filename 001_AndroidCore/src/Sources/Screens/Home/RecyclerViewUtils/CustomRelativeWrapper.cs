@@ -24,7 +24,7 @@ namespace Android.Core.Sources.Screens.Home.RecyclerViewUtils
         protected override void DispatchDraw(Canvas canvas)
         {
             if (mShouldClip)
-                canvas.ClipRect(Left, Top, Right, Bottom + mOffset);
+                canvas.ClipRect(0, 0, Right - Left, Bottom - Top + mOffset);
 
             base.DispatchDraw(canvas);
         }
