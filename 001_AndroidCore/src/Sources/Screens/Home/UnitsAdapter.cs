@@ -34,6 +34,7 @@ namespace Android.Core.Sources.Screens.Home
         private readonly HashSet<int> pendingPositionsSet;
         protected UnitsViewModel mDataSet;
         private View mHeader;
+        private bool mBinding;
 
         public Action BuyCoursebook { private get; set; }
 
@@ -137,10 +138,10 @@ namespace Android.Core.Sources.Screens.Home
 
         public void ToogleModel(int position)
         {
-            // Expects a dataset index here, yet NotifyItemChanged receives the same number as an
-            // adapter position.
+            // Expects a dataset index here; NotifyItemChanged receives it shifted past the
+            // header.
             mDataSet.Toggle(IndexPath.CreateFlat(position));
-            NotifyItemChanged(position);
+            NotifyItemChanged(position + 1);
         }
 
         protected virtual UnitViewHolderBase CreateViewHolder(ViewGroup parent)
@@ -165,8 +166,10 @@ namespace Android.Core.Sources.Screens.Home
                 // A locked unit shows the lock and hides its switch. An unlocked unit shows the
                 // switch and hides the lock.
                 viewHolder.UnitLock.Visibility = model.IsEnabled ? ViewStates.Gone : ViewStates.Visible;
-                // Setting Checked fires CheckedChange, and the listener on it calls ButtonClick.
+                // Setting Checked fires CheckedChange; ButtonClick ignores it while mBinding is set.
+                mBinding = true;
                 viewHolder.BtnActivate.Checked = model.IsActive;
+                mBinding = false;
                 viewHolder.BtnActivate.Visibility = model.IsEnabled ? ViewStates.Visible : ViewStates.Gone;
             }
         }
@@ -285,8 +288,8 @@ namespace Android.Core.Sources.Screens.Home
                 UnitLock.Click += delegate (object sender, EventArgs args)
                 {
                     // This handler is attached even when adapter is null, in which case the tap
-                    // would dereference null.
-                    mAdapter.BuyCoursebook?.Invoke();
+                    // does nothing.
+                    mAdapter?.BuyCoursebook?.Invoke();
                 };
 
                 if (adapter != null)
@@ -323,6 +326,10 @@ namespace Android.Core.Sources.Screens.Home
 
             protected void ButtonClick(bool isChecked)
             {
+                if (mAdapter.mBinding)
+                {
+                    return;
+                }
                 if (!isChecked)
                 {
                     // Passes the adapter position. Deactivate and Activate apply the header shift
@@ -348,8 +355,7 @@ namespace Android.Core.Sources.Screens.Home
                 {
                     OnboardingManager.NeedToShowTutorialPopup(new AndroidOnboardingItem(BaseOnboardingItem.Coursebook.UnitItemImage, UnitIcon));
                 }
-                // Header cards always show the progress bar. Inactive rows keep whatever progress
-                // visibility the recycled view already had.
+                // Header cards always show the progress bar. Inactive rows hide it.
                 if (model.IsActive || isHeader)
                 {
                     UnitIcon.SetImageResource(model.PracticeStatus == Unit.PracticeStatus.Repeat ? Resource.Drawable.unitreview : Resource.Drawable.unitpractice);
@@ -362,11 +368,13 @@ namespace Android.Core.Sources.Screens.Home
                 {
                     UnitIcon.SetImageResource(Resource.Drawable.check);
                     UnitRect.SetBackgroundResource(textColorId);
+                    ProgressVisibility = ViewStates.Gone;
                 }
                 else
                 {
                     UnitIcon.SetImageResource(Resource.Drawable.unit);
                     UnitRect.SetBackgroundResource(backgroundColorId);
+                    ProgressVisibility = ViewStates.Gone;
                 }
                 BtnActivate.Visibility = isHeader || !model.IsEnabled ? ViewStates.Gone : ViewStates.Visible;
             }
