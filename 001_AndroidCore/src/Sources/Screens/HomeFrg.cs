@@ -137,11 +137,12 @@ namespace Android.Core.Sources.Screens
 			llHomeBadge.Click += (a, b) =>
 			{
 				// badgeDialog is only set once a last badge with a valid image index has been
-				// loaded; the visibility check keeps a second tap from showing the same dialog
+				// loaded; the added check keeps a second tap from showing the same dialog
 				// twice.
-				if (badgeDialog != null && !badgeDialog.IsVisible)
+				if (badgeDialog != null && !badgeDialog.IsAdded)
 				{
 					badgeDialog?.Show(ChildFragmentManager, null);
+					ChildFragmentManager.ExecutePendingTransactions();
 				}
 			};
 
