@@ -75,6 +75,7 @@ namespace Android.Core.Sources.Screens
         private ProgressDialogFrg progress;
         protected HomeViewModel mModel;
         ActivationChangeReceiver mReceiver;
+        private bool mStarted;
         protected bool canShowTooltip;
         protected Button mPracticeButton;
         protected TextView mPracticeButtonBage;
@@ -146,9 +147,13 @@ namespace Android.Core.Sources.Screens
             base.OnStart();
 
             canShowTooltip = true;
+            mStarted = true;
             await InitHomeScreenModel();
             await InitBooksAdapter();
-            Activity.RegisterReceiver(mReceiver, new IntentFilter(ACTIVATION_CHANGED_TAG));
+            if (mStarted && Activity != null)
+            {
+                Activity.RegisterReceiver(mReceiver, new IntentFilter(ACTIVATION_CHANGED_TAG));
+            }
         }
 
         public override void OnStop()
@@ -156,6 +161,7 @@ namespace Android.Core.Sources.Screens
             base.OnStop();
 
             canShowTooltip = false;
+            mStarted = false;
             // OnStop can run before OnStart's awaits reach the registration, so the receiver may
             // not be registered at this point.
             Activity.UnregisterReceiverSafe(mReceiver);
@@ -253,14 +259,23 @@ namespace Android.Core.Sources.Screens
         async void ActivateUnitAndStartPractice(Unit unit)
         {
             // The button stays disabled while the unit activates, which blocks repeated taps. It
-            // is re-enabled after practice is started.
+            // is re-enabled after practice is started or activation fails.
             if (mPracticeButton != null) mPracticeButton.Enabled = false;
 
-            await unit.Activate();
+            try
+            {
+                await unit.Activate();
 
-            StartPractice();
-
-            if (mPracticeButton != null) mPracticeButton.Enabled = true;
+                StartPractice();
+            }
+            catch (Exception e)
+            {
+                Log.Error("HomeFrgBase", e.ToString());
+            }
+            finally
+            {
+                if (mPracticeButton != null) mPracticeButton.Enabled = true;
+            }
         }
 
         protected async void OnPracticeClick(object sender, EventArgs args)
