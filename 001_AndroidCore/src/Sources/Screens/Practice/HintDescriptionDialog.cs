@@ -21,8 +21,8 @@ namespace Android.Core.Sources.Screens.Practice
         public System.EventHandler OnUseHint;
 
         /// <summary>
-        /// Constructor for recreation by the system; mViewModel stays null, so OnViewCreated and
-        /// OnDismiss would throw.
+        /// Constructor for recreation by the system; mViewModel stays null, so the dialog closes
+        /// itself in OnViewCreated.
         /// </summary>
         public HintDescriptionDialog()
         {
@@ -38,7 +38,8 @@ namespace Android.Core.Sources.Screens.Practice
             base.OnDismiss(dialog);
             // Marks the hint as confirmed whenever the dialog closes, whether by the use button or
             // by back.
-            mViewModel.Confirmed = true;
+            if (mViewModel != null)
+                mViewModel.Confirmed = true;
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -65,6 +66,12 @@ namespace Android.Core.Sources.Screens.Practice
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {
             base.OnViewCreated(view, savedInstanceState);
+
+            if (mViewModel == null)
+            {
+                DismissAllowingStateLoss();
+                return;
+            }
 
             var titleText = view.FindViewById<TextView>(Resource.Id.hintTitle);
             titleText.Text = mViewModel.Name;
