@@ -109,6 +109,10 @@ namespace Android.Core.Sources.Screens.Practice
                     // GiveUpHintModel.
                     vh.ItemView.Visibility = ViewStates.Gone;
                 }
+                else
+                {
+                    vh.ItemView.Visibility = ViewStates.Visible;
+                }
 
                 var imagePath = model.GetImagePath();
                 int id = context.Resources.GetIdentifier(imagePath, "drawable", context.PackageName);
