@@ -51,6 +51,11 @@ namespace Android.Core.Sources.Screens.Practice
             try {
                 if (string.IsNullOrEmpty (mImageHintPath))
                 {
+                    if (mImageHint == null)
+                    {
+                        Dismiss();
+                        return;
+                    }
                     // Awaiting first means Result below never blocks the UI thread.
                     await mImageHint;
                     mImageHintPath = mImageHint.Result.Path;
@@ -65,8 +70,16 @@ namespace Android.Core.Sources.Screens.Practice
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (savedInstanceState != null && string.IsNullOrEmpty(mImageHintPath))
+                mImageHintPath = savedInstanceState.GetString("image_hint_path");
             // Full-screen black theme with no title bar; applied before the dialog is created.
             SetStyle(StyleNormal, Android.Resource.Style.ThemeBlackNoTitleBarFullscreen);
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            outState.PutString("image_hint_path", mImageHintPath);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
