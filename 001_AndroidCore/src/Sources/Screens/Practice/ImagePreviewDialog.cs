@@ -26,6 +26,10 @@ namespace Android.Core.Sources.Screens.Practice
 
 		public EventHandler OnShown;
 
+		public ImagePreviewDialog()
+		{
+		}
+
 		public ImagePreviewDialog(ChatMessageViewModel viewModel)
 		{
 			mViewModel = viewModel;
@@ -40,6 +44,11 @@ namespace Android.Core.Sources.Screens.Practice
 			byte[] imageBytes = null;
 			try
 			{
+				if (mViewModel == null)
+				{
+					Dismiss();
+					return;
+				}
 				imageBytes = await mViewModel.LoadImage(false);
                 int[] dims = Utils.Utils.GetScreenDimens(Activity);
 				int reqWidth = dims[0];
@@ -96,7 +105,9 @@ namespace Android.Core.Sources.Screens.Practice
 			Dismiss();
             // The bitmap is recycled only on the close button; other ways of dismissing leave it
             // alone.
+            mImageView?.SetImageDrawable(null);
             mBitmap?.Recycle();
+            mBitmap = null;
 		}
 
 		class BitmapLoader
