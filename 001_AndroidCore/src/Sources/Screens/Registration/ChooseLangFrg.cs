@@ -51,12 +51,19 @@ namespace Android.Core.Sources.Screens.Registration
 
         /// <summary>
         /// async void lets the fetch run after OnCreate returns, so the view can be built before
-        /// languages arrive; exceptions from the fetch are not caught here.
+        /// languages arrive; exceptions from the fetch are shown in a dialog.
         /// </summary>
         public override async void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            await langViewModel.FetchAsync();
+            try
+            {
+                await langViewModel.FetchAsync();
+            }
+            catch (Exception error)
+            {
+                global::Android.Core.Sources.Utils.Utils.ShowExceptionHandledDlg (error, mActivity);
+            }
         }
 
         public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -153,7 +160,7 @@ namespace Android.Core.Sources.Screens.Registration
             catch (Exception error)
             {
                 // Exceptions from sign-up are shown in a dialog instead of crashing the screen.
-                global::Android.Core.Sources.Utils.Utils.ShowExceptionHandledDlg (error, Activity);
+                global::Android.Core.Sources.Utils.Utils.ShowExceptionHandledDlg (error, mActivity);
             }
         }
 
