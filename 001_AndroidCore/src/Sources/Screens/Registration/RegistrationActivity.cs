@@ -148,6 +148,9 @@ namespace Android.Core.Sources.Screens.Registration
 		{
 			base.OnResume();
 
+			if (emailTextView == null)
+				return;
+
 			// An email already typed, or carried back from a popped fragment, wins over the stored
 			// last login email.
 			if (!string.IsNullOrEmpty(RegViewModel.Email))
@@ -420,9 +423,9 @@ namespace Android.Core.Sources.Screens.Registration
 		protected override void OnActivityResult(int requestCode, Android.App.Result resultCode, Intent data)
 		{
 			base.OnActivityResult(requestCode, resultCode, data);
-			// fbCallback exists only when the Facebook button was set up. Without it this line
-			// throws on any activity result.
-			fbCallback.OnActivityResult(requestCode, (int)resultCode, data);
+			// fbCallback exists only when the Facebook button was set up. Without it the result
+			// is not forwarded.
+			fbCallback?.OnActivityResult(requestCode, (int)resultCode, data);
 		}
 
 		public void OnCancel()
