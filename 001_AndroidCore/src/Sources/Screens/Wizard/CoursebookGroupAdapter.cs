@@ -104,8 +104,8 @@ namespace Android.Core.Sources.Screens.Wizard
             }
 
             /// <summary>
-            /// async void: callers cannot await it, and a faster later Reload can be overtaken by
-            /// an earlier one that finishes its cover load last.
+            /// async void: callers cannot await it; an earlier Reload whose cover load finishes
+            /// after the row was refilled leaves the row untouched.
             /// </summary>
             public async void Reload(GroupBookViewModel viewModel)
             {
@@ -122,6 +122,8 @@ namespace Android.Core.Sources.Screens.Wizard
                     if (string.IsNullOrEmpty(cover.Path))
                     {
                         cover = await viewModel.CoverImageFile();
+                        if (this.viewModel != viewModel)
+                            return;
                     }
                     
                     //Need this to done loading actual cover
@@ -135,7 +137,8 @@ namespace Android.Core.Sources.Screens.Wizard
                 }
                 catch (System.Exception)
                 {
-                    CoverImageView.SetImageBitmap(null);
+                    if (this.viewModel == viewModel)
+                        CoverImageView.SetImageBitmap(null);
                 }
             }
         }
