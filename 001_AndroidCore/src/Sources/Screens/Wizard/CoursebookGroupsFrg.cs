@@ -51,19 +51,20 @@ namespace Android.Core.Sources.Screens.Wizard
             // FromStart must be set before OnCreate, since it picks the view model state that
             // decides close button and OK behaviour.
             ViewModel = new GroupBooksViewModel(FromStart ? GroupBooksViewModel.State.Intro : GroupBooksViewModel.State.Menu);
-            // async void: the view may be built before fetching ends, so UpdateData on resume
-            // shows the loaded data later.
+            // async void: the view may be built before fetching ends, so UpdateData runs once
+            // fetching finishes if the view already exists.
             await ViewModel.FetchAsync();
+            if (View != null) UpdateData();
             await ViewModel.DownloadCovers();
         }
         
         public override void OnHiddenChanged(bool hidden)
         {
             base.OnHiddenChanged(hidden);
-            if (hidden)
+            if (!hidden)
             {
-                // Refreshes as the screen is hidden, so counts and list are current when it is
-                // shown again.
+                // Refreshes as the screen is shown again, so counts and list are current when it
+                // becomes visible.
                 UpdateData();
             }
         }
@@ -91,7 +92,7 @@ namespace Android.Core.Sources.Screens.Wizard
             var intent = new Intent(Activity, Main.Instance.MainActivityType);
             // ClearTask together with ClearTop starts a fresh main activity task, so the setup
             // screens cannot be reached with Back.
-            intent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.ClearTask);
+            intent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.ClearTask | ActivityFlags.NewTask);
             StartActivity(intent);
             FirebaseEventLogger.LogEvent(FirebaseEventsLoggingHelper.FirebaseEvent.OnboardingContentSelectorFinished);
         }
