@@ -178,6 +178,10 @@ namespace Android.Core.Sources.Screens.Wizard
                     if (string.IsNullOrEmpty(file.Path))
                     {
                         file = await viewModel.CoverImageFile();
+                        if (this.viewModel != viewModel)
+                        {
+                            return;
+                        }
                     }
                     ImageUtils.SetAdjustedBitmapFromFileOrFromCache(CoverImageView, file.Path, false, false, () =>
                     {
@@ -188,7 +192,8 @@ namespace Android.Core.Sources.Screens.Wizard
                 {
                     // Any failure while loading the cover leaves the image blank rather than
                     // ending the row binding.
-                    CoverImageView.SetImageBitmap(null);
+                    if (this.viewModel == viewModel)
+                        CoverImageView.SetImageBitmap(null);
                 }
             }
 
@@ -283,7 +288,7 @@ namespace Android.Core.Sources.Screens.Wizard
                 {
                     // At the selection limit the switch is turned back off and a notice is shown
                     // instead of adding the book.
-                    if(!groupBooksViewModel.AnotherSelectionEnabled)
+                    if(!groupBooksViewModel.AnotherSelectionEnabled && !viewModel.IsRecentlyAdded)
                     {
                         dlg.SetDialogMessage(Localized.Wizard.MaxBooksMessage);
                         dlg.SetPositiveButton(CommonResources.ButtonText.Ok, (a, b) =>
