@@ -67,10 +67,10 @@ namespace Android.Core.Sources.Screens.Wizard
 
 		void OnNextPressed(object sender, EventArgs eventArgs)
 		{
-			// ClearTask together with ClearTop starts the main activity as a new task root, so
+			// ClearTask together with NewTask starts the main activity as a new task root, so
 			// Back cannot return to the wizard.
 			Intent intent = new Intent(Activity, Main.Instance.MainActivityType);
-			intent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.ClearTask);
+			intent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.ClearTask | ActivityFlags.NewTask);
 			StartActivity(intent);
 		}
 
