@@ -51,8 +51,7 @@ namespace Android.Core.Sources.Utils
 		}
 		
 		/// <summary>
-		/// Returns the character offset under a touch point, or -1 when there is no layout or the
-		/// point is at or below the last content row.
+		/// Returns the character offset under a touch point, or -1 when there is no layout.
 		/// </summary>
 		public static int GetOffsetForPosition(TextView textView, float x, float y)
 		{
@@ -90,9 +89,8 @@ namespace Android.Core.Sources.Utils
 			y = Math.Min((float) bottom, y);
 			y += textView2.ScrollY;
 
-			// The comparison uses y after ScrollY is added, so when scrolled a touch can return -1
-			// even inside the view.
-			return y < (float) bottom ? textView2.Layout.GetLineForVertical((int) y) : -1;
+			// ScrollY is added after clamping, so the line is looked up in layout coordinates.
+			return textView2.Layout.GetLineForVertical((int) y);
 		}
 		
 		/// <summary>
