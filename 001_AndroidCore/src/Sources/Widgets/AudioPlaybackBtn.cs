@@ -154,9 +154,10 @@ namespace Android.Core.Sources.Widgets
             }
             catch (System.Exception)
             {
-                // Any failure in setup or playback is shown only as a toast; the progress loop is
-                // not started.
+                // Any failure in setup or playback is shown as a toast, the player is released and
+                // the end event is raised; the progress loop is not started.
                 Toast.MakeText(Context, Mobile.Tools.Localized.Common.Error.PlaySound, ToastLength.Long).Show();
+                HandleError();
             }
         }
 
