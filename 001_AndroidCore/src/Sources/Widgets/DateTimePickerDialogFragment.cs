@@ -47,6 +47,17 @@ namespace Android.Core.Sources.Widgets
             date = d;
         }
 
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            if (context == null)
+            {
+                // Recreated without context and listeners; close instead of building a picker.
+                ShowsDialog = false;
+                Dismiss();
+            }
+        }
+
         public override Dialog OnCreateDialog(Bundle savedState)
         {
             // Switches the locale to the UK before the picker is built so its layout follows that
