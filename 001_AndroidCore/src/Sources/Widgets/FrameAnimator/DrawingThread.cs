@@ -73,7 +73,7 @@ namespace Android.Core.Sources.Widgets.FrameAnimator
                     if (!run)
                         continue;
 
-                    start = SystemClock.CurrentThreadTimeMillis();
+                    start = SystemClock.UptimeMillis();
                     // The index wraps so that looping restarts from frame 0. For example, with 48
                     // frames, index 48 becomes 0.
                     i = i % frameModel.Count;
@@ -89,11 +89,11 @@ namespace Android.Core.Sources.Widgets.FrameAnimator
 
                 // Sleeps for whatever is left of the frame's duration after the draw, so the
                 // drawing time counts toward the frame's time on screen.
-                if (SystemClock.CurrentThreadTimeMillis() < start + frame.Duration)
+                if (SystemClock.UptimeMillis() < start + frame.Duration)
                 {
                     try
                     {
-                        Sleep(Java.Lang.Math.Max(start + frame.Duration - SystemClock.CurrentThreadTimeMillis(), 0));
+                        Sleep(Java.Lang.Math.Max(start + frame.Duration - SystemClock.UptimeMillis(), 0));
                     }
                     catch (InterruptedException e)
                     {
@@ -101,7 +101,7 @@ namespace Android.Core.Sources.Widgets.FrameAnimator
                     }
                 }
 
-                if (!IsIterative && i == frameModel.Count)
+                if (!IsIterative && i == frameModel.Count - 1)
                 {
                     stopDraw();
                 }
