@@ -144,7 +144,7 @@ namespace Android.Core.Sources.Widgets
                 SetMarginsForSection(sectionView, leftSpace, rightSpace);
 
                 sectionView.SetFraction(i == childWithProgressPosition ? currentProgressPart : 0.0);
-                sectionView.IsEmpty = i > childWithProgressPosition;
+                sectionView.IsEmpty = i > childWithProgressPosition || (i == childWithProgressPosition && currentProgressPart <= 0d);
                 sectionView.Invalidate();
                 Log.Debug("SectionedProgressBar", "## Child W: " + sectionView.MeasuredWidth + " (" + sectionView.Width + ")");
             }
