@@ -71,7 +71,7 @@ namespace Mobile.Chat
 				{
 					// Messages are matched by server id, so a change event for a message that
 					// isn't in the list is ignored.
-					int idx = Models.FindIndex((x) => x.id.Equals(message.id));
+					int idx = Models.FindIndex((x) => x.id != null && x.id.Equals(message.id));
 					if (idx >= 0)
 					{
 						Models[idx] = message;
@@ -81,7 +81,7 @@ namespace Mobile.Chat
 
 				Chat.messageDeletedEvent = (messageId) =>
 				{
-					int idx = Models.FindIndex((x) => x.id.Equals(messageId));
+					int idx = Models.FindIndex((x) => x.id != null && x.id.Equals(messageId));
 					if (idx >= 0)
 					{
 						Models.RemoveAt(idx);
