@@ -43,10 +43,10 @@ namespace Mobile.Core.ViewModel.Practice
         }
 
         /// <summary>
-        /// Not virtual, so the versions in the subclasses hide it and a call through this type or
-        /// IHintViewModel gets false.
+        /// Virtual, so the versions in the subclasses override it and a call through this type or
+        /// IHintViewModel gets their answer.
         /// </summary>
-        public bool RequiresUserInput
+        public virtual bool RequiresUserInput
         {
             get
             {
@@ -201,7 +201,7 @@ namespace Mobile.Core.ViewModel.Practice
             }
         }
 
-        public bool RequiresUserInput
+        public override bool RequiresUserInput
         {
             get
             {
@@ -284,7 +284,7 @@ namespace Mobile.Core.ViewModel.Practice
 
         public string FirstLetter { get; private set; }
 
-        public bool RequiresUserInput
+        public override bool RequiresUserInput
         {
             get
             {
