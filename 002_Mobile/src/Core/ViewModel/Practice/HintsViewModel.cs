@@ -13,7 +13,7 @@ namespace Mobile.Core.ViewModel.Practice
     public class HintsViewModel
     {
         private readonly List<IHintViewModel> activatedHints;
-        private List<BaseHint> baseHints;
+        private List<BaseHint> baseHints = new List<BaseHint>();
         private List<IHintViewModel> usedHints = new List<IHintViewModel>();
         private List<IHintViewModel> viewModels = new List<IHintViewModel>();
 
@@ -112,7 +112,7 @@ namespace Mobile.Core.ViewModel.Practice
         /// </summary>
         public IHintViewModel GetOnboardingHintViewModel()
         {
-            return viewModels.Where(x => !x.IsFree && !x.IsUsed && !x.IsActivated).FirstOrDefault();
+            return viewModels.Where(x => !x.IsFree && !usedHints.Contains(x) && !activatedHints.Contains(x)).FirstOrDefault();
         }
 
         public IHintViewModel GetViewModelByType(Type type)
