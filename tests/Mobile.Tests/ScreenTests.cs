@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Mobile.Statistics;
 using MobileBackend.UserData;
@@ -35,6 +36,27 @@ namespace Mobile.Tests
             Assert.Equal(expected, chart.ChartData);
             Assert.Equal(expected.Length, chart.ChartTitles.Count);
             Assert.Equal(expected.Length, chart.ChartDates.Count);
+        }
+
+        /// <summary>
+        /// The statistics screen's chart gives its points' dates oldest first, each beside its point, also for a
+        /// month met in two years and for a last practice more than a week ago.
+        /// </summary>
+        [Theory]
+        [InlineData(Refactored.ChartDataPeriod.Year, new[] { 364, 100, 0 })]
+        [InlineData(Refactored.ChartDataPeriod.Week, new[] { 10 })]
+        public void StatisticsChartDatesRunOldestFirstBesideTheirPoints(Refactored.ChartDataPeriod period, int[] daysAgo)
+        {
+            var chart = new Refactored.ChartViewModel
+            {
+                DailyStatisticsAll = daysAgo.Select((days, i) => new Model.DailyChartObjectAdapter(new DailyStatistics { date = DateTime.Now.AddDays(-days), experiencePoints = new ExperiencePoints(100 * (i + 1)) })).ToList()
+            };
+
+            chart.ReloadData((int)period);
+
+            Assert.Equal(chart.ChartDates.OrderBy(date => date), chart.ChartDates);
+            if (period == Refactored.ChartDataPeriod.Year)
+                Assert.Equal(chart.ChartDates.Skip(1), chart.ChartStatisticObjects.Skip(1).Select(point => point.date));
         }
 
         [Theory]

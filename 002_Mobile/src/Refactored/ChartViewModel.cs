@@ -60,7 +60,7 @@ namespace Mobile.Refactored
                 // other days keep their titles. These are the original objects, not copies, so the
                 // titles stay on DailyStatisticsAll.
                 LastStatistics
-                    .GroupBy(p => p.date.Month)
+                    .GroupBy(p => new { p.date.Year, p.date.Month })
                     .Select(g => g.ToList()).ToList()
                     .ForEach(listOfStat =>
                         {
@@ -85,10 +85,10 @@ namespace Mobile.Refactored
             {
                 ChartStatisticObjects.Insert(0, new DailyChartObjectAdapter());
 
-                // For a year the extra date is set back from today by the first day's day of month
+                // For a year the extra date is set back from the first statistic by its day of month
                 // plus one; otherwise it is the day before the first statistic.
                 DateTime newAdapterDate = Period == ChartDataPeriod.Year 
-                    ? DateTime.Now.AddDays(-(LastStatistics.ElementAt(0).date.Day + 1) ) 
+                    ? LastStatistics.ElementAt(0).date.AddDays(-(LastStatistics.ElementAt(0).date.Day + 1) ) 
                     : LastStatistics.ElementAt(0).date.AddDays(-1);
                 ChartDates.Insert(0, newAdapterDate);
                 EmptyTitleInserted = true;
@@ -152,7 +152,7 @@ namespace Mobile.Refactored
                 copyOfLastStatOfAll2.Title = DateTime.Now.ToString("MMM,dd", new System.Globalization.CultureInfo("en-GB"));
 
                 ChartStatisticObjects = new List<DailyChartObjectAdapter> { copyOfLastStatOfAll1, copyOfLastStatOfAll2 };
-                ChartDates = new List<DateTime> { DateTime.Now.AddDays(-7), copyOfLastStatOfAll2.date };
+                ChartDates = new List<DateTime> { DateTime.Now.AddDays(-7), DateTime.Now };
             }
             else if (LastStatistics.Any() && allDailyStatisticsCount > 0)
             {
