@@ -425,7 +425,7 @@ namespace Mobile.Tools
 
             // The count is read again on each pass, so an observer added to this same name during
             // dispatch is also called in this post. An observer that removes itself shifts the
-            // list, and the next observer is skipped for this post.
+            // list, and the index is stepped back so the next observer still runs in this post.
             for (int index = 0; index < notificationDelegates.Count; index++)
             {
                 var notificationDelegate = notificationDelegates[index];
@@ -433,6 +433,10 @@ namespace Mobile.Tools
                 // The null check guards against null entries in the list. AddObserver rejects null
                 // delegates, so entries added through it are never null.
                 notificationDelegate?.Invoke(notification);
+
+                if (index >= notificationDelegates.Count || !ReferenceEquals(notificationDelegates[index], notificationDelegate)) {
+                    index--;
+                }
             }
         }
     }
