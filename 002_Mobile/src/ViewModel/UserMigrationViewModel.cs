@@ -39,7 +39,7 @@ namespace Mobile.ViewModel
 		{
 			get
 			{
-				// Unlike showMigrationWindow, this and disablePractice do not check for a missing
+				// Unlike showMigrationWindow and disablePractice, this does not check for a missing
 				// configuration.
 				return userMigrationConfig.showCancelButton;
 			}
@@ -76,7 +76,7 @@ namespace Mobile.ViewModel
 		{
 			get
 			{
-				return userMigrationConfig.disablePractice;
+				return userMigrationConfig != null && userMigrationConfig.disablePractice;
 			}
 		}
 
