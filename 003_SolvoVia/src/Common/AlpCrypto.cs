@@ -94,6 +94,11 @@ namespace SolvoVia.Common
 
 			public override ArraySegment<byte> Write(ArraySegment<byte> buff)
 			{
+				var len = rijndael.GetUpdateOutputSize(buff.Count);
+				if (outputBuffer.Length < len)
+				{
+					outputBuffer = new byte[len];
+				}
 				var len2 = rijndael.ProcessBytes(buff.Array, buff.Offset, buff.Count, outputBuffer, 0);
 				return new ArraySegment<byte>(outputBuffer, 0, len2);
 			}
