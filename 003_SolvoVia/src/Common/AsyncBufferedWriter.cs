@@ -75,9 +75,10 @@ namespace SolvoVia.Common {
       }
 
       public override void Write(char value) {
-         lock (buffer) {
+         lock (bufferSync) {
             if (buffer.Count == 0) {
                buffer.Add(value.ToString());
+               Platform.StartTask<object>(typeof(AsyncBufferedWriter), WriteImpl);
                return;
             }
             buffer[buffer.Count - 1] += value.ToString();
