@@ -16,7 +16,7 @@ namespace SolvoVia.Common {
 
       public BackgroundList(IEnumerable<TValue> source, Func<IReadOnlyCollection<TValue>, IReadOnlyCollection<TValue>> finalConverter) {
          enumerator = source.GetEnumerator();
-         // For an empty source impl stays null and no task starts.
+         // For an empty source impl is an empty array and no task starts.
          if (enumerator.MoveNext()) {
             var temp = new SynchronizedList<TValue>();
             impl = temp;
@@ -27,6 +27,8 @@ namespace SolvoVia.Common {
                }
                impl = finalConverter.Invoke(impl);
             });
+         } else {
+            impl = new TValue[0];
          }
       }
 
