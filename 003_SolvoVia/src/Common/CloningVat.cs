@@ -82,7 +82,8 @@ namespace SolvoVia.Common {
             }
 
             var value = Clone(fieldInfo.GetValue(source));
-            fieldInfo.SetValue(target, value);
+            var targetField = targetAllFields.FirstOrDefault(f => f.Name == fieldInfo.Name) ?? fieldInfo;
+            targetField.SetValue(target, value);
          }
 
          // Runs OnDeserialized methods so the target can rebuild state, as after deserialization.
