@@ -33,7 +33,7 @@ namespace SolvoVia.Common.Collections
 					map = Json.Deserialize<Dictionary<TKey, TValue>>(reader.ReadToEnd());
 				}
 			}
-			catch(IOException)
+			catch(Exception e) when (e is IOException || e is JsonException)
 			{
 				if(initializer != null)
 				{
