@@ -124,6 +124,10 @@ namespace SolvoVia.Common
             var buffer = new byte[Math.Min(byteCount, 10 * 1024 * 1024)];
             while (readCount < byteCount)
             {
+                if (readCount == buffer.Length)
+                {
+                    Array.Resize(ref buffer, (int)Math.Min(byteCount, Math.Min(buffer.Length * 2L, int.MaxValue)));
+                }
                 int thisReadCount = stream.Read(buffer, readCount, buffer.Length - readCount);
                 if (thisReadCount <= 0)
                 {
@@ -342,9 +346,18 @@ namespace SolvoVia.Common
         public async Task<AcquiredInstance> AcquireInstance()
         {
             int instance = await GetFreeInstance().ConfigureAwait(false);
-            if (instances[instance].instance == null)
+            try
             {
-                instances[instance].instance = instanceProvider();
+                if (instances[instance].instance == null)
+                {
+                    instances[instance].instance = instanceProvider();
+                }
+            }
+            catch
+            {
+                instances[instance].isBusy.Decrement();
+                freeInstanceCount.Update(v => v + 1);
+                throw;
             }
             return new AcquiredInstance(this, instance);
         }
