@@ -22,9 +22,9 @@ namespace SolvoVia.Common
             foreach (object paramObject in paramObjects)
             {
                 var cell = paramObject.ToStringOrDefault(string.Empty);
-                if (cell.Contains(this.separator))
+                if (cell.Contains(this.separator) || cell.Contains("\""))
                 {
-                    cell = '"' + cell + '"';
+                    cell = '"' + cell.Replace("\"", "\"\"") + '"';
                 }
 
                 rowData.Add(cell);
@@ -39,9 +39,9 @@ namespace SolvoVia.Common
             foreach (string str in strings)
             {
                 string cell = str;
-                if (cell.Contains(this.separator))
+                if (cell.Contains(this.separator) || cell.Contains("\""))
                 {
-                    cell = '"' + cell + '"';
+                    cell = '"' + cell.Replace("\"", "\"\"") + '"';
                 }
 
                 rowData.Add(cell);
@@ -52,7 +52,7 @@ namespace SolvoVia.Common
 
         protected List<string> FromCsvLine(string csvLine)
         {
-            if (string.IsNullOrEmpty(csvLine))
+            if (csvLine == null)
             {
                 return null;
             }
@@ -60,19 +60,30 @@ namespace SolvoVia.Common
 
             string curValue = "";
             bool isInQuoted = false;
+            bool prevWasClosingQuote = false;
             foreach (var c in csvLine)
             {
                 if (c == separatorChar && !isInQuoted)
                 {
                     values.Add(curValue);
                     curValue = "";
+                    prevWasClosingQuote = false;
                     continue;
                 }
                 if (c == '"')
                 {
+                    if (prevWasClosingQuote && !isInQuoted)
+                    {
+                        curValue += c;
+                        isInQuoted = true;
+                        prevWasClosingQuote = false;
+                        continue;
+                    }
                     isInQuoted = !isInQuoted;
+                    prevWasClosingQuote = !isInQuoted;
                     continue;
                 }
+                prevWasClosingQuote = false;
                 curValue += c;
             }
             values.Add(curValue);
