@@ -74,6 +74,10 @@ namespace SolvoVia.Common
                 }
                 return result;
             }
+            if (reader.Value == null)
+            {
+                return null;
+            }
             AlpDebug.Verify(false, $"Unexpected json value type {reader.Value.GetFastType().GetFriendlyName()} for {reader.Value} when converting enum type {type.GetFriendlyName()}");
             return null;
         }
