@@ -323,7 +323,7 @@ namespace SolvoVia.Common {
       this.fileName = Path.GetFileNameWithoutExtension(fileName_);
     }
 
-    public async Task<TValue> GetAsync(TKey key, Func<Task<TValue>> computationFunction) {
+    public virtual async Task<TValue> GetAsync(TKey key, Func<Task<TValue>> computationFunction) {
       var loadTimer = Stopwatch.StartNew();
       // The Task itself is stored, so concurrent callers for the same key await one computation.
       var entry = await this.cacheEntries.GetOrAdd(key, async ignored => {
@@ -355,7 +355,7 @@ namespace SolvoVia.Common {
     public override IEnumerable<KeyValuePair<object, CacheEntry>> GetEntries() {
       // Pending tasks are skipped so that enumeration never blocks, and faulted ones are excluded
       // as well.
-      return this.cacheEntries.Where(e => e.Value.IsCompleted).Select(e => new KeyValuePair<object, CacheEntry>(e.Key, e.Value.Result));
+      return this.cacheEntries.Where(e => e.Value.Status == TaskStatus.RanToCompletion).Select(e => new KeyValuePair<object, CacheEntry>(e.Key, e.Value.Result));
     }
 
     public override long Count() => this.cacheEntries.Count;
@@ -375,7 +375,7 @@ namespace SolvoVia.Common {
     }
 
     [DebuggerHidden]
-    public new async Task<TValue> GetAsync(TKey key, [InstantHandle] Func<Task<TValue>> computationFunction) {
+    public override async Task<TValue> GetAsync(TKey key, [InstantHandle] Func<Task<TValue>> computationFunction) {
       Task<CacheEntry> foundCacheEntry;
       if(this.cacheEntries.TryGetValue(key, out foundCacheEntry)) {
         // This waits for a pending load to finish before the expiry check.
