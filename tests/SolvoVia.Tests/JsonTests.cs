@@ -57,6 +57,11 @@ namespace SolvoVia.Tests
             Assert.Equal(new[] { "attemptCount", "filledStars" }, JObject.Parse(diff).Properties().Select(p => p.Name).OrderBy(n => n));
             Assert.Equal((1, 2), (copy.filledStars, copy.attemptCount));
             Assert.Equal(Json.Serialize(updated), Json.Serialize(copy));
+
+            // A member that changes to its default value is carried and applied too.
+            var emptied = Json.Deserialize<ExerciseSession>(sessionJson.Replace("\"filledStars\":3", "\"filledStars\":0"));
+            Json.PopulateFromDiff(copy, Json.CreateDiff(old, emptied));
+            Assert.Equal(0, copy.filledStars);
         }
 
         [Fact]

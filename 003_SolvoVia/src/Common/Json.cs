@@ -341,7 +341,7 @@ namespace SolvoVia.Common {
         }
 
         static void DiffSettingsProvider(JsonSerializerSettings settings) {
-            settings.DefaultValueHandling = DefaultValueHandling.Ignore;
+            settings.DefaultValueHandling = DefaultValueHandling.Include;
         }
 
         public static string CreateDiff<TValue>(TValue oldValue, TValue newValue) {
