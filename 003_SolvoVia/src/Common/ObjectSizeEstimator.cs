@@ -7,9 +7,9 @@ namespace SolvoVia.Common
 	internal static class ObjectSizeEstimator
 	{
 		/// <summary>
-		/// This flag is static and shared by all threads, so it is visible to any serialization
-		/// running at the same time.
+		/// This flag is per thread, so it is visible only to serialization running on the same thread.
 		/// </summary>
+		[ThreadStatic]
 		public static bool serializingForCheckingSize = false;
 
 		private static readonly WriteOnceReadManyDictionary<Type, SizeInfo> typeSizes = new WriteOnceReadManyDictionary<Type, SizeInfo>();
