@@ -202,7 +202,7 @@ namespace SolvoVia.Common.Reflection
                 }
                 else
                 {
-                    var hashCodeMethodInfo = GetRuntimeMethods().First(m => m.Name == "GetHashCode");
+                    var hashCodeMethodInfo = GetRuntimeMethods().FirstOrDefault(m => m.Name == "GetHashCode");
 
                     // GetHashCode inherited from object, ValueType or ReflectionEquatable<> does
                     // not count as the type defining its own hash code.
