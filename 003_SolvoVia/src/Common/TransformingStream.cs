@@ -78,6 +78,7 @@ namespace SolvoVia.Common
 
 		public override int Read(byte[] buffer, int offset, int count)
 		{
+			start:
 			var copyFromBufferSize = Math.Min(count, readOutputBuffer.Count - readOutputBufferPosition);
 			if (copyFromBufferSize > 0)
 			{
@@ -110,9 +111,9 @@ namespace SolvoVia.Common
 
 			readOutputBufferPosition = 0;
 
-			// The method recurses until output is available or the stream ends. Empty transformer
+			// The method repeats until output is available or the stream ends. Empty transformer
 			// output just loops again.
-			return Read(buffer, offset, count);
+			goto start;
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
@@ -156,6 +157,7 @@ namespace SolvoVia.Common
 			// write happened.
 			if (wasWriting)
 			{
+				wasWriting = false;
 				var cont = true;
 				while (cont)
 				{
@@ -165,6 +167,7 @@ namespace SolvoVia.Common
 				}
 			}
 			transformer?.Dispose();
+			transformer = null;
 			source.Dispose();
 		}
 	}
