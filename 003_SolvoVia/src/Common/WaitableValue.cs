@@ -75,6 +75,7 @@ namespace SolvoVia.Common
 				if(awaiter.Complete ())
 					return awaiter.task;
 				awaiters.Add(awaiter);
+				Monitor.PulseAll(this);
 
 				// running a task here is thread-safe because no 2 tasks change waitTask simultaneously
 				// also no 2 tasks work over awaiters simultaneously
@@ -101,7 +102,7 @@ namespace SolvoVia.Common
 									if(closestTimeout == TimeSpan.MaxValue)
 										Monitor.Wait(this);	// wait without timeout
 									else
-										Monitor.Wait(this, closestTimeout);
+										Monitor.Wait(this, closestTimeout < TimeSpan.Zero ? TimeSpan.Zero : closestTimeout);
 								}
 							}
 
