@@ -88,11 +88,11 @@ namespace SolvoVia
                 }
 
                 // Only the sign matters: a shorter string with an equal common part sorts first.
-                // An empty x returns 0 here even when y is longer.
+                // An empty string sorts before any non-empty one.
                 if (x_len < y_len)
-                    return -x_len;
+                    return -1;
                 if (x_len > y_len)
-                    return y_len;
+                    return 1;
                 return 0;
             }
 
