@@ -17,6 +17,7 @@ namespace SolvoVia
             protected Query()
             {
                 this.allDocuments = ImmutableList<IEnumerable<string>>.Empty;
+                this.databaseName = DatabaseName.Default();
             }
 
             public Query(IImmutableList<IEnumerable<string>> allDocuments, DatabaseName databaseName = null)
@@ -44,7 +45,7 @@ namespace SolvoVia
                 return new Query<TDocument>(new List<IEnumerable<string>>
                     {
                         query.FetchIds()
-                    }.ToImmutableList()
+                    }.ToImmutableList(), query.databaseName
                 ); 
             }
 
@@ -52,7 +53,7 @@ namespace SolvoVia
             {
                 if (property == null)
                     return new AndQuery<TDocument>(allDocuments, databaseName);
-                return new AndQuery<TDocument>(allDocuments.Add(DocumentApi.Search(typeof(TDocument), property.GetType(), property.ToIndexedString())), databaseName);
+                return new AndQuery<TDocument>(allDocuments.Add(DocumentApi.Search(databaseName, typeof(TDocument), property.GetType(), property.ToIndexedString())), databaseName);
             }
 
             /// <summary>
@@ -88,7 +89,7 @@ namespace SolvoVia
             {
                 // Only this overload sorts its input. Plain property lookups are assumed to
                 // already yield sorted ids.
-                return new AndQuery<TDocument>(allDocuments.Add(SortPrefixQuery(parts, DocumentApi.Search(typeof(TDocument), typeof(TProperty), parts))), databaseName);
+                return new AndQuery<TDocument>(allDocuments.Add(SortPrefixQuery(parts, DocumentApi.Search(databaseName, typeof(TDocument), typeof(TProperty), parts))), databaseName);
             }
 
             public AndQuery<TDocument> And(Query<TDocument> query)
@@ -98,7 +99,7 @@ namespace SolvoVia
 
             public OrQuery<TDocument> Or(IIndexable property)
             {
-                return new OrQuery<TDocument>(allDocuments.Add(DocumentApi.Search(typeof(TDocument), property.GetType(), property.ToIndexedString())), databaseName);
+                return new OrQuery<TDocument>(allDocuments.Add(DocumentApi.Search(databaseName, typeof(TDocument), property.GetType(), property.ToIndexedString())), databaseName);
             }
 
             public OrQuery<TDocument> Or(Query<TDocument> query)
@@ -123,7 +124,7 @@ namespace SolvoVia
                 if (allDocuments.Count == 0)
                     return Query<TDocument>.GetAll();
 
-                return DocumentApi.IntersectSortedDocuments(allDocuments).Select(i => DocumentApi.GetDocument<TDocument>(databaseName, i));
+                return FetchIds().Select(i => DocumentApi.GetDocument<TDocument>(databaseName, i));
             }
 
             /// <summary>
