@@ -48,7 +48,7 @@ namespace SolvoVia.UserData
                 dotsfound = appVersion.IndexOf('.', dotsfound + 1);
                 if (dotsfound < 0)
                 {
-                    return new AlpVersion("1.0.0");
+                    return new AlpVersion(i == 2 ? appVersion : "1.0.0");
                 }
             }
             return new AlpVersion(appVersion.Substring(0, dotsfound));
