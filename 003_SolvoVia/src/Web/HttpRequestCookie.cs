@@ -36,8 +36,8 @@ namespace SolvoVia.Web
                 // trimmed.
                 var name = kvpString.Substring("", "=").Trim();
                 var value = kvpString.Substring("=", "").Trim();
-                // Add throws on a repeated cookie name, and a trailing ";" gives an empty piece.
-                result.Add(name, new HttpRequestCookie(name, value));
+                // A repeated cookie name keeps its first value, and a trailing ";" gives an empty piece.
+                if (!result.ContainsKey(name)) result.Add(name, new HttpRequestCookie(name, value));
             }
             return result;
         }
