@@ -37,6 +37,7 @@ namespace SolvoVia.Web
 		{
 			var buffer = new byte[bytesToRead];
 			var bytesRead = System.Math.Min(bytesToRead, peekedBytes.Count);
+			var alreadyPeeked = bytesRead;
 			peekedBytes.CopyTo(0, buffer, 0, bytesRead);
 
 			while (bytesRead < bytesToRead)
@@ -50,7 +51,7 @@ namespace SolvoVia.Web
 			}
 
 			buffer = buffer.Take(bytesRead).ToArray();
-			peekedBytes.AddRange(buffer);
+			peekedBytes.AddRange(buffer.Skip(alreadyPeeked));
 			return buffer;
 		}
 
