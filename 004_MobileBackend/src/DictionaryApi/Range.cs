@@ -17,6 +17,8 @@ namespace MobileBackend.DictionaryApi
 		{
 			int iLeft = collection.BinarySearch(valueFrom);
 			int iRight = collection.BinarySearch(valueTo);
+			if (iLeft >= 0) while (iLeft > 0 && collection[iLeft-1].CompareTo(valueFrom) == 0) iLeft--;
+			if (iRight >= 0) while (iRight < collection.Count-1 && collection[iRight+1].CompareTo(valueTo) == 0) iRight++;
 
 			// A miss gives the complement of the insertion point, so the left bound becomes the
 			// first element above valueFrom.
