@@ -259,8 +259,8 @@ namespace MobileBackend
 			public async Task<ExerciseSession> CreateExerciseSession(LearningItemProgress progress)
 			{
 				var info        = await ExerciseSessionMobileExt.Create(practiceSessionId, progress).ConfigureAwait(false);
-				currentSession = IJallatiaServer.instance.CreateExerciseSessionNew(info);
-				var finishedExerciseSession = await currentSession.ConfigureAwait(false);
+				var sessionTask = IJallatiaServer.instance.CreateExerciseSessionNew(info);
+				var finishedExerciseSession = await sessionTask.ConfigureAwait(false);
 				return finishedExerciseSession;
 			}
 
