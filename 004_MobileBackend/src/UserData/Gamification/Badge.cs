@@ -89,7 +89,7 @@ namespace MobileBackend.UserData.Gamification
             "For looking up #value words in the dictionary, adding them to your word list and practising them.");
 
         protected static string DAYS_IN_A_ROW_BADGE_SHORT_DESC = Localization.Translate(
-            "For #value correct first attempts in a row");
+            "For practising five days in a row over #value week(s)");
 
         /// <summary>
         /// Threshold multipliers; with a first level value of 3 the thresholds are 3, 6, 12, 24 and
