@@ -295,7 +295,8 @@ namespace MobileBackend.UserData
                             .Concat(coursebookActivatedItemsProgresses)
                             .Concat(activatedUnitExtraItemsProgresses)
                             .Where(p => !p.isLastPhase && !p.isRemoved)
-                            .ToDictionary(lp => lp.learningItemId, lp => lp);
+                            .GroupBy(lp => lp.learningItemId)
+                            .ToDictionary(g => g.Key, g => g.First());
 
                         if (cancellation.IsCancellationRequested) { return await CancellationValue().ConfigureAwait(false); }
 
