@@ -435,7 +435,7 @@ namespace MobileBackend.UserData
 						var all = await GetAll<OldPatternCard>().ConfigureAwait(false);
 						// Only activated cards whose learning item id begins with "^" are
 						// pattern-like cards taken into the migration.
-						return all.Where(c => c.activatedIndexed && c.learningItemIdIndexed.StartsWith("^")).ToList();
+						return all.Where(c => c.activated && c.learningItemId.StartsWith("^")).ToList();
 					}
 					return new List<OldPatternCard>();
 				}
