@@ -17,6 +17,8 @@ namespace Android.Core
 	/// </summary>
 	public class OutgoingImageMessageViewHolder : RecyclerView.ViewHolder, IViewModelView<ChatMessageViewModel>
 	{
+		private string currentKey;
+
 		public OutgoingImageMessageViewHolder(View itemView) : base(itemView)
 		{
 		}
@@ -37,6 +39,7 @@ namespace Android.Core
 			// The "outgoing" prefix keeps these keys from clashing with incoming images that share
 			// the same model, section and row.
 			string key = "outgoing" + viewModel.Model?.ToString() + Convert.ToString(viewModel.IndexPath.Section) + Convert.ToString(viewModel.IndexPath.Row);
+			currentKey = key;
 			
 			Bitmap cachedBitmap = cache.GetBitmapFromMemCache(key);
 			if (cachedBitmap != null)
@@ -52,11 +55,14 @@ namespace Android.Core
 					if (decodedString != null)
 					{
 						var bmp = ImageLoader.LowResolutionBitmap(decodedString, 300);
-						messageImageView.SetImageBitmap(bmp);
 						cache.AddBitmapToMemoryCache(key, bmp);
-						// The spinner is dismissed only when the message counts as sent; an unsent
-						// image keeps it spinning.
-						progressBar.Visibility = viewModel.IsSent ? ViewStates.Gone : ViewStates.Visible;
+						if (currentKey == key)
+						{
+							messageImageView.SetImageBitmap(bmp);
+							// The spinner is dismissed only when the message counts as sent; an unsent
+							// image keeps it spinning.
+							progressBar.Visibility = viewModel.IsSent ? ViewStates.Gone : ViewStates.Visible;
+						}
 					}
 				});
 			}
