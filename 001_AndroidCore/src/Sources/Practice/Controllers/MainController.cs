@@ -147,7 +147,7 @@ namespace Android.Core.Sources.Practice.Controllers
                     FontsUtil.SetDefinitionPracticeValueFontSize(senseLabel);
                     senseFlag.SetImageDrawable(ImageUtils.GetFlagDrawableByFilePathName(translation.FlagImageFile.Path, TranslationHintContainer.Context));
 
-                    TranslationHintContainer.AddView(clozeView, i);
+                    TranslationHintContainer.AddView(clozeView);
                 }
             }
             HintDetails.Visibility = ViewStates.Gone;
@@ -329,6 +329,7 @@ namespace Android.Core.Sources.Practice.Controllers
             if (state == ScrollButtonState.None)
             {
                 ScrollButton.Visibility = ViewStates.Gone;
+                currentScrollState = state;
                 return;
             }
 
