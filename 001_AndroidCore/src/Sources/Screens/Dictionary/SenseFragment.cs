@@ -696,17 +696,20 @@ namespace Android.Core.Sources.Screens.Dictionary
 		/// The order matters: SetUpPartnerLogoImage must finish before ShowUnitSubject, which runs
 		/// after this method and reads showDictionary.
 		/// </summary>
+		private void OnTransUnavailableClick(object sender, EventArgs args)
+		{
+			shouldReturnEssential = false;
+			OnBannerClick(true);
+		}
+
 		private async Task InitAsyncData()
 		{
 			await SetupImageDefinition();
 
-			// Subscribed on every call, so each extra run of InitAsyncData, for example on each
-			// OnStart, adds another handler.
-			mTransUnavailableView.Click += (object sender, EventArgs args) =>
-			{
-				shouldReturnEssential = false;
-				OnBannerClick(true);
-			};
+			// Removing before adding keeps a single handler when InitAsyncData runs again, for
+			// example on each OnStart.
+			mTransUnavailableView.Click -= OnTransUnavailableClick;
+			mTransUnavailableView.Click += OnTransUnavailableClick;
 			SetUpHeadword();
 			if (string.IsNullOrEmpty(mSenseViewModel.WordInflections))
 			{
