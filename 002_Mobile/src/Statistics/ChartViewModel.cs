@@ -124,7 +124,7 @@ namespace Mobile.Statistics
                 {
                     ChartData.Insert(0, 0); ChartTitles.Insert(0, ""); ChartDates.Insert(0, 
                         Period == ChartDataPeriod.Year
-                            ? DateTime.Now.AddDays(-(LastStatistics.ElementAt(0).date.Day + 1))
+                            ? LastStatistics.ElementAt(0).date.AddDays(-(LastStatistics.ElementAt(0).date.Day + 1))
                             : LastStatistics.ElementAt(0).date.AddDays(-1));
                     
                     EmptyTitleInserted = true;
@@ -233,7 +233,7 @@ namespace Mobile.Statistics
                 ChartDates = new List<DateTime>
                 {
                     DateTime.Now.AddDays(-7),
-                    entry.date
+                    DateTime.Now
                 };
                 
             }
