@@ -235,8 +235,8 @@ namespace SolvoVia {
 				var result = new List<Phrase>();
 				// Each ';'-separated part is expanded on its own. An empty part still reaches the
 				// split and gives an empty phrase, which callers filter out.
-				foreach (string _dict in phraseAlternativeWithIgnorableEndPart.Split(';')) {
-					result.AddRange(SplitSlashAlternativesImpl(_dict));
+				foreach (string part in phraseAlternativeWithIgnorableEndPart.Split(';')) {
+					result.AddRange(SplitSlashAlternativesImpl(part));
 				}
 					return result;
 			}
@@ -1148,12 +1148,12 @@ namespace SolvoVia {
 				public IEnumerable<SenseReference> synonyms {
 					get {
 						if (_synonyms.Any()) {
-							foreach (var cg in _synonyms) {
-								yield return cg;
+							foreach (var synonym in _synonyms) {
+								yield return synonym;
 							}
 						} else if (dictionaryOrigin != DictionaryName.Oald) {
-							foreach (var cg in equalOxfordSenseIds.SelectMany(equalOaldSenseId => equalOaldSenseId.sense._synonyms)) {
-								yield return cg;
+							foreach (var synonym in equalOxfordSenseIds.SelectMany(equalOaldSenseId => equalOaldSenseId.sense._synonyms)) {
+								yield return synonym;
 							}
 						}
 					}
@@ -1163,12 +1163,12 @@ namespace SolvoVia {
 				public IEnumerable<Phrase> antonyms {
 					get {
 						if (_antonyms.Any()) {
-							foreach (var cg in _antonyms) {
-								yield return cg;
+							foreach (var antonym in _antonyms) {
+								yield return antonym;
 							}
 						} else if (dictionaryOrigin != DictionaryName.Oald) {
-							foreach (var cg in equalOxfordSenseIds.SelectMany(equalOaldSenseId => equalOaldSenseId.sense._antonyms)) {
-								yield return cg;
+							foreach (var antonym in equalOxfordSenseIds.SelectMany(equalOaldSenseId => equalOaldSenseId.sense._antonyms)) {
+								yield return antonym;
 							}
 						}
 					}
@@ -1214,9 +1214,9 @@ namespace SolvoVia {
 
 					// The general UI mapping is tried first. The switch only handles strings it
 					// does not know.
-					Pos a = Pos.posToUiStringMapping.Where(i => i.Value == posstr).Select(i => i.Key).FirstOrDefault();
-					if (a != null) {
-						return a;
+					Pos uiPos = Pos.posToUiStringMapping.Where(i => i.Value == posstr).Select(i => i.Key).FirstOrDefault();
+					if (uiPos != null) {
+						return uiPos;
 					}
 					switch (posstr) {
 						case "verb, past participle":
@@ -1305,11 +1305,11 @@ namespace SolvoVia {
                             return essentialTranslations.ToDictionary(item => item.Key, item => item.Value.ToList());
                         }
                         var result = new Dictionary<Language, HashSet<TranslationString>>();
-                        foreach (var equalOaldSenseId in equalOxfordSenseIds.SelectMany(equalOaldSenseId => equalOaldSenseId.sense.essentialTranslations)) {
-                            if (!result.ContainsKey(equalOaldSenseId.Key)) {
-                                result[equalOaldSenseId.Key] = new HashSet<TranslationString>();
+                        foreach (var languageTranslations in equalOxfordSenseIds.SelectMany(equalOaldSenseId => equalOaldSenseId.sense.essentialTranslations)) {
+                            if (!result.ContainsKey(languageTranslations.Key)) {
+                                result[languageTranslations.Key] = new HashSet<TranslationString>();
                             }
-                            result[equalOaldSenseId.Key].AddRange(equalOaldSenseId.Value);
+                            result[languageTranslations.Key].AddRange(languageTranslations.Value);
                         }
                         return result.ToDictionary(item => item.Key, item => item.Value.ToList());
                     }

@@ -141,8 +141,8 @@ namespace SolvoVia
             {
                 var documentTypeName = GetFileNameForType(documentType);
 
-                var temp = dumpNumber.HasValue ? TEXT_DB_DIR_TMP : TEXT_DB_DIR;
-                string fileName = Path.Combine(temp, documentTypeName);
+                var directory = dumpNumber.HasValue ? TEXT_DB_DIR_TMP : TEXT_DB_DIR;
+                string fileName = Path.Combine(directory, documentTypeName);
 
                 if (!databaseName.isEmpty)
                     fileName = Path.Combine(new [] {fileName, databaseName.path});

@@ -345,21 +345,21 @@ namespace SolvoVia.Common
         /// </summary>
         public async Task<AcquiredInstance> AcquireInstance()
         {
-            int instance = await GetFreeInstance().ConfigureAwait(false);
+            int instanceIndex = await GetFreeInstance().ConfigureAwait(false);
             try
             {
-                if (instances[instance].instance == null)
+                if (instances[instanceIndex].instance == null)
                 {
-                    instances[instance].instance = instanceProvider();
+                    instances[instanceIndex].instance = instanceProvider();
                 }
             }
             catch
             {
-                instances[instance].isBusy.Decrement();
+                instances[instanceIndex].isBusy.Decrement();
                 freeInstanceCount.Update(v => v + 1);
                 throw;
             }
-            return new AcquiredInstance(this, instance);
+            return new AcquiredInstance(this, instanceIndex);
         }
 
         private class InstanceInfo
@@ -372,20 +372,20 @@ namespace SolvoVia.Common
         /// </summary>
         public class AcquiredInstance : IDisposable
         {
-            private readonly InstancePool<TValue> tls;
+            private readonly InstancePool<TValue> pool;
             private readonly int freeInstance;
             private bool disposed = false;
 
-            public AcquiredInstance(InstancePool<TValue> tls_, int freeInstanceIdx)
+            public AcquiredInstance(InstancePool<TValue> pool_, int freeInstanceIdx)
             {
-                tls = tls_;
+                pool = pool_;
                 freeInstance = freeInstanceIdx;
             }
 
             public TValue instance
             {
-                get { return tls.instances[freeInstance].instance; }
-                set { tls.instances[freeInstance].instance = value; }
+                get { return pool.instances[freeInstance].instance; }
+                set { pool.instances[freeInstance].instance = value; }
             }
 
             public void Dispose()
@@ -395,8 +395,8 @@ namespace SolvoVia.Common
                     return;
                 }
                 disposed = true;
-                tls.instances[freeInstance].isBusy.Decrement();
-                tls.freeInstanceCount.Update(v => v + 1);
+                pool.instances[freeInstance].isBusy.Decrement();
+                pool.freeInstanceCount.Update(v => v + 1);
             }
 
             ~AcquiredInstance()

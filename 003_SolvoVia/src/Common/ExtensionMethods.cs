@@ -1354,13 +1354,13 @@ namespace SolvoVia.Common
 				var buffer = new byte[65536];
 				while (true)
 				{
-					var bytes = stream.Read(buffer, 0, buffer.Length);
-					if (bytes == 0)
+					var bytesRead = stream.Read(buffer, 0, buffer.Length);
+					if (bytesRead == 0)
 						break;
 					// Every segment wraps the same buffer, which the next read overwrites. A
 					// consumer must copy a segment before moving to the next one, as ReadAllBytes
 					// does with AddRange.
-					yield return new ArraySegment<byte>(buffer, 0, bytes);
+					yield return new ArraySegment<byte>(buffer, 0, bytesRead);
 				}
 			}
 		}
@@ -1425,14 +1425,14 @@ namespace SolvoVia.Common
 			if (!AlpDebug.isDebug || !AlpDebug.IsDebuggerAttached || Platform.isMobile)
 				return source;
 
-			var first = false;
+			var hasPrevious = false;
 			TValue prev = default(TValue);
 			foreach (var current in source)
 			{
-				if (first)
+				if (hasPrevious)
 					AlpDebug.Verify(comparer.Compare(prev, current) <= 0);
 				prev = current;
-				first = true;
+				hasPrevious = true;
 			}
 			return source;
 		}

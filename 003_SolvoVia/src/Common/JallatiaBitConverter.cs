@@ -79,22 +79,22 @@ namespace SolvoVia.Common {
       /// Writes one integer to an output stream in a specific, binary, encoding.
       /// </summary>
       public static void WriteInteger(Stream outputStream, ulong value) {
-         var tmp = byteBuffer.Value;
-         Array.Clear(tmp, 0, tmp.Length);
+         var bytes = byteBuffer.Value;
+         Array.Clear(bytes, 0, bytes.Length);
          int numBits = 0;
          while (value != 0) {
             if ((value & 1) != 0)
-               SetTrueBit(tmp, numBits);
+               SetTrueBit(bytes, numBits);
             if ((numBits + 2) % 8 == 0 && value > 1) {
                numBits++;
-               SetTrueBit(tmp, numBits);
+               SetTrueBit(bytes, numBits);
             }
             value >>= 1;
             numBits++;
          }
          int numBytes = numBits / 8 + 1;
 
-         outputStream.Write(tmp, 0, numBytes);
+         outputStream.Write(bytes, 0, numBytes);
       }
 
       /// <summary>

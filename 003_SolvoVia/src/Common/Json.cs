@@ -60,10 +60,10 @@ namespace SolvoVia.Common {
                         AddOrUpdateProperty(properties, jsonProperty);
                 }
 
-                foreach (var str in members) {
-                    var jsonProperty = CreateProperty((FieldInfo)str, memberSerialization);
+                foreach (var field in members) {
+                    var jsonProperty = CreateProperty((FieldInfo)field, memberSerialization);
 
-                    FastMemberInfo relatedMember = str;
+                    FastMemberInfo relatedMember = field;
                     if (jsonProperty.PropertyName.StartsWith("<")) {
                         jsonProperty.PropertyName = jsonProperty.PropertyName.Substring("<", ">");
                         jsonProperty.UnderlyingName = jsonProperty.PropertyName;

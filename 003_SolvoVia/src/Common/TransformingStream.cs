@@ -102,11 +102,11 @@ namespace SolvoVia.Common
 			}
 			else
 			{
-				var targetSize = source.Read(readBuffer, 0, readBuffer.Length);
-				sourcePosition += targetSize;
-				if (targetSize == 0)
+				var bytesRead = source.Read(readBuffer, 0, readBuffer.Length);
+				sourcePosition += bytesRead;
+				if (bytesRead == 0)
 					finalizingRead = true;
-				readOutputBuffer = transformer.Read(new ArraySegment<byte>(readBuffer, 0, targetSize));
+				readOutputBuffer = transformer.Read(new ArraySegment<byte>(readBuffer, 0, bytesRead));
 			}
 
 			readOutputBufferPosition = 0;

@@ -58,9 +58,9 @@ namespace SolvoVia.Configuration
                 return Password.CreateFromHash(hash, null, rawPassword);
             }
 
-            string seen = AlpCrypto.HashPassword(rawPassword, email.ToLower()).ToUpper();
-            string notSeen = AlpCrypto.HashPassword(rawPassword, email).ToUpper();
-            return Password.CreateFromHash(seen, notSeen, null);
+            string passwordHash = AlpCrypto.HashPassword(rawPassword, email.ToLower()).ToUpper();
+            string caseSensitivePasswordHash = AlpCrypto.HashPassword(rawPassword, email).ToUpper();
+            return Password.CreateFromHash(passwordHash, caseSensitivePasswordHash, null);
         }
 
         public PublisherBrandingConfiguration config { get { return configurationCache.GetOrAdd(value, () => LoadConfig(value)); } }

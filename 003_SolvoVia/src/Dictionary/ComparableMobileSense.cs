@@ -14,11 +14,11 @@ namespace SolvoVia.Dictionary
         public abstract bool IsPracticed();
         public abstract string[] GetPosses();
 
-        public static IEnumerable<TSense> FilterAndSortSenses<TSense>(IEnumerable<TSense> uiSenses, Dictionaries.Language[] translations, DictionaryName[] dictionaryEqualSensesPriority, DictionaryName[] dictionarySortingPriority) where TSense : ComparableMobileSense
+        public static IEnumerable<TSense> FilterAndSortSenses<TSense>(IEnumerable<TSense> uiSenses, Dictionaries.Language[] translationLanguages, DictionaryName[] dictionaryEqualSensesPriority, DictionaryName[] dictionarySortingPriority) where TSense : ComparableMobileSense
         {
             // Pipeline order matters: equal senses are collapsed first, then senses whose
             // translations are already covered are dropped, and only then is the remainder ranked.
-            return SortSenses(FilterDuplicatedTranslations(SkipEqualSenses(uiSenses, dictionaryEqualSensesPriority), dictionaryEqualSensesPriority), translations, dictionarySortingPriority).Select(s => s as TSense);
+            return SortSenses(FilterDuplicatedTranslations(SkipEqualSenses(uiSenses, dictionaryEqualSensesPriority), dictionaryEqualSensesPriority), translationLanguages, dictionarySortingPriority).Select(s => s as TSense);
         }
 
         private static IEnumerable<MobileSenseId> SkipEqualSenses(IEnumerable<MobileSenseId> senseIds, DictionaryName[] dictionaryPriority)
@@ -83,7 +83,7 @@ namespace SolvoVia.Dictionary
             return result;
         }
 
-        private static IEnumerable<ComparableMobileSense> SortSenses(IEnumerable<ComparableMobileSense> apiSenses, Dictionaries.Language[] translations, DictionaryName[] dictionarySortingPriority)
+        private static IEnumerable<ComparableMobileSense> SortSenses(IEnumerable<ComparableMobileSense> apiSenses, Dictionaries.Language[] translationLanguages, DictionaryName[] dictionarySortingPriority)
         {
             var sensesList = apiSenses.ToList();
             var posesPriority = GetPosesPriorityMap(sensesList);
@@ -91,7 +91,7 @@ namespace SolvoVia.Dictionary
             // translations in the requested languages, then dictionary number.
             return sensesList.OrderByDescending(s => s.GetPosses().Max(p => posesPriority[p]))
                 .ThenBy(s => dictionarySortingPriority.IndexOf(s.GetId().dictionary, 100))
-                .ThenByDescending(s => s.GetTranslations().TakeWhile(t => translations.Contains(t.Key)).Sum(t => t.Value.Count))
+                .ThenByDescending(s => s.GetTranslations().TakeWhile(t => translationLanguages.Contains(t.Key)).Sum(t => t.Value.Count))
                 .ThenBy(s => s.GetId().dictionaryNumber);
         }
 

@@ -547,11 +547,11 @@ namespace SolvoVia.Dictionary
                     {
                         // The index comparer comes first so the final order agrees with the stored
                         // order. Later steps only break ties between keys that it treats as equal.
-                        var compareLength = textDbComparer.Compare((string)t1.translation, (string)t2.translation);
+                        var indexOrder = textDbComparer.Compare((string)t1.translation, (string)t2.translation);
 
-                        if (compareLength != 0)
+                        if (indexOrder != 0)
                         {
-                            return compareLength;
+                            return indexOrder;
                         }
 
                         // First translation starts with the searched string then goes first
@@ -560,11 +560,11 @@ namespace SolvoVia.Dictionary
                         {
                             // Among tied but different strings, one that starts with the exact
                             // input wins; otherwise plain ordinal order applies.
-                            var a1 = t1.translation.value.StartsWith(inputText, StringComparison.Ordinal);
-                            var b1 = t2.translation.value.StartsWith(inputText, StringComparison.Ordinal);
-                            if (a1 && !b1)
+                            var firstStartsWithInput = t1.translation.value.StartsWith(inputText, StringComparison.Ordinal);
+                            var secondStartsWithInput = t2.translation.value.StartsWith(inputText, StringComparison.Ordinal);
+                            if (firstStartsWithInput && !secondStartsWithInput)
                                 return -1;
-                            if (!a1 && b1)
+                            if (!firstStartsWithInput && secondStartsWithInput)
                                 return 1;
                             return compareResult;
                         }

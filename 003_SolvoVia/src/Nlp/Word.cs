@@ -24,7 +24,7 @@ namespace SolvoVia.Nlp
 		private static readonly char[] quotationMarkSymbols = { '\'', '"' };
 		private static readonly string[] measurementUnits = { "%", "mb", "m", "kg", "g", "km", "pm", "cm", "s", "mph", "¢" };
 		private static readonly string[] currencies = { "$", "£", "€" };
-		private static readonly Cache<Word, ImmutableList<Word>> inflectionCache2 = new Cache<Word, ImmutableList<Word>>();
+		private static readonly Cache<Word, ImmutableList<Word>> inflectionCache = new Cache<Word, ImmutableList<Word>>();
 		#endregion
 		#region Constructors
 		public Word(Word value) : this(value.value)
@@ -112,7 +112,7 @@ namespace SolvoVia.Nlp
 						GarbageStatus.GARBAGE;
 				}
 				var punctination = false; // punctuation symbols cannot follow punctuation symbols
-				var digit = false; // digits cannot follow digits
+				var afterLetter = false; // digits cannot follow letters
 				var allPunctinations = true;
 				for (var index = 0; index < value.Length; index++)
 				{
@@ -124,14 +124,14 @@ namespace SolvoVia.Nlp
 						return GarbageStatus.GARBAGE; // punctuation symbols may only be in the end of a word, except for '-'
 					if (char.IsDigit(c))
 					{
-						if (digit) return GarbageStatus.GARBAGE;
+						if (afterLetter) return GarbageStatus.GARBAGE;
 					}
 					else if (char.IsLetter(c))
 					{
 						allPunctinations = false;
-						// This sets the digit flag after a letter, so a digit that follows a
+						// This sets the afterLetter flag after a letter, so a digit that follows a
 						// letter makes the word garbage.
-						digit = true;
+						afterLetter = true;
 						if (char.IsUpper(c))
 							return GarbageStatus.GARBAGE;
 					}
@@ -252,7 +252,7 @@ namespace SolvoVia.Nlp
 		/// </summary>
 		public PosTaggedWord posTaggedWord => possiblePosTaggedWords.Count() == 1 ? possiblePosTaggedWords.First() : new PosTaggedWord(value, Pos.UNKNOWN);
 
-		public IEnumerable<Word> inflections => inflectionCache2.Get(new Word(this),
+		public IEnumerable<Word> inflections => inflectionCache.Get(new Word(this),
 			() => OxfordWordNew.ByWord(this).SelectMany(w => w.wordForms.Select(wf => wf.word)).Distinct().ToImmutableList());
 
 		private static readonly Regex wordBoundaryRegex = new Regex(@"\b");

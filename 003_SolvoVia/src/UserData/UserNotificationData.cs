@@ -39,19 +39,19 @@ namespace SolvoVia.UserData
             {
                 return new AlpVersion("1.0.0");
             }
-            var dotsfound = 0;
-            // Each pass finds the next dot after the previous one. After three passes, dotsfound
+            var dotIndex = 0;
+            // Each pass finds the next dot after the previous one. After three passes, dotIndex
             // points at the third dot, and everything before it is kept. For "2.8.7153.24000" the
             // third dot is at index 8, which gives "2.8.7153".
             for (var i = 0; i < 3; i++)
             {
-                dotsfound = appVersion.IndexOf('.', dotsfound + 1);
-                if (dotsfound < 0)
+                dotIndex = appVersion.IndexOf('.', dotIndex + 1);
+                if (dotIndex < 0)
                 {
                     return new AlpVersion(i == 2 ? appVersion : "1.0.0");
                 }
             }
-            return new AlpVersion(appVersion.Substring(0, dotsfound));
+            return new AlpVersion(appVersion.Substring(0, dotIndex));
         }
     }
 

@@ -55,7 +55,7 @@ namespace SolvoVia.Web
 				await client.WriteLine($"Access-Control-Allow-Origin: {request.origin}");
 			}
 
-			var allowHeaders = GetAccessControlAllowMethods(request);
+			var allowHeaders = GetAccessControlAllowHeaders(request);
 
 			await client.WriteLine("Access-Control-Allow-Methods: GET, POST");
 			await client.WriteLine("Access-Control-Allow-Headers: " + string.Join(",", allowHeaders));
@@ -75,7 +75,7 @@ namespace SolvoVia.Web
 			await client.stream.FlushAsync().ConfigureAwait(false);
 		}
 
-		private static List<string> GetAccessControlAllowMethods(HttpRequestHeader request)
+		private static List<string> GetAccessControlAllowHeaders(HttpRequestHeader request)
 		{
 			var result = new List<string> {"Content-Type"};
 			if (request == null)
