@@ -863,11 +863,7 @@ namespace SolvoVia
                     langs = session.exerciseSessionCreationInfo.userLanguages.Select(n => n).Concat(new List<Language>{session.nativeLanguage}).Reverse();
                 else
                 {
-                    IEnumerable<Language> obj = new List<Language>
-                    {
-                        session.nativeLanguage
-                    };
-                    langs = obj;
+                    langs = new List<Language> { session.nativeLanguage };
                 }
 
                 

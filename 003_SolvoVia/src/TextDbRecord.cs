@@ -84,8 +84,7 @@ namespace SolvoVia
 								var key = line.Substring(0, separator);
 								var value = line.Substring(separator + 1, line.Length - 1 - separator);
 
-								var newRecord = new TextDbRecord(key, value);
-                                yield return newRecord;
+                                yield return new TextDbRecord(key, value);
                             }
                         }
                     }

@@ -91,8 +91,7 @@ namespace SolvoVia.Common
 		{
 			get
 			{
-				bool isDebug = false;
-				return isDebug;
+				return false;
 			}
 		}
 

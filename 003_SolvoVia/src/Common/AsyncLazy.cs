@@ -24,8 +24,7 @@ namespace SolvoVia.Common {
             }
          }
 
-         var result = (computed = await taskCache);
-         return result;
+         return computed = await taskCache;
       }
    }
 

@@ -23,8 +23,7 @@ namespace SolvoVia.Nlp
             {
                 if (occurrence.elementOccurrences == 0L)
                 {
-                    Pmi pmi_ = new Pmi();
-                    return pmi_;
+                    return new Pmi();
                 }
             }
 

@@ -25,8 +25,7 @@ namespace SolvoVia.UserData {
         public override string databasePrimaryKey {
             get { return USER_PROFILE_ID; }
             set {
-                var expectedUserId = USER_PROFILE_ID;
-                SolvoVia.Common.AlpDebug.Verify(value == expectedUserId);
+                SolvoVia.Common.AlpDebug.Verify(value == USER_PROFILE_ID);
             }
         }
 

@@ -100,8 +100,7 @@ namespace SolvoVia.Common.Reflection
         /// </summary>
         public FastMemberInfo GetRuntimeMember(string name)
         {
-            var res = GetAllInstanceFieldsAndProperties().VerifySingle(p => p.Name == name);
-            return res;
+            return GetAllInstanceFieldsAndProperties().VerifySingle(p => p.Name == name);
         }
 
         public FastType[] GenericTypeArguments => _genericTypeArguments ??
@@ -404,8 +403,7 @@ namespace SolvoVia.Common.Reflection
                 return null;
             }
             // The factory runs only when the type is missing, keeping one FastType per Type.
-            var res = typeMapping.GetOrAdd(type, () => new FastType(type));
-            return res;
+            return typeMapping.GetOrAdd(type, () => new FastType(type));
         }
         public Type AsType()
         {
