@@ -176,7 +176,7 @@ namespace SolvoVia.Common
             }
             else if (primitiveType == typeof(int))
             {
-                return (int)Platform.random.Next();
+                return Platform.random.Next();
             }
             else if (primitiveType == typeof(uint))
             {

@@ -63,7 +63,7 @@ namespace SolvoVia.Common {
       // Usefulness is saved ticks per global read since creation, per byte. The +1 keeps the
       // divisor above zero for an entry made at the current revision. For example, 9000 saved
       // ticks over 2 revisions for a 300-byte entry gives 9000 / 3 / 300 = 10.
-      return savedTicks / (double) (GlobalCache.instance.currentRevision - creationRevision + 1d) / entrySize;
+      return savedTicks / (GlobalCache.instance.currentRevision - creationRevision + 1d) / entrySize;
     }
   
     public override string ToString() {

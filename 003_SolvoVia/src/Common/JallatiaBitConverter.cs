@@ -58,7 +58,7 @@ namespace SolvoVia.Common {
          // heuristics: try interpreting it as ANSI, whether it's ok
          bool isAscii = true;
          for (int i = 0; i < value.Length && isAscii; i++) {
-            const char recordTerminatorChar = (char)(byte)RECORD_TERMINATOR;
+            const char recordTerminatorChar = (char)RECORD_TERMINATOR;
             isAscii &= value[i] < recordTerminatorChar;
          }
          byte[] bytes;
