@@ -1254,7 +1254,7 @@ namespace SolvoVia
                     // Only an answer that is correct and still holds the full 14 filled stars
                     // counts as knowing the item. Any star lost turns the result into "didn't
                     // know".
-                    if (filledStars == 14 && isLastUserAnswerCorrect)
+                    if (filledStars == FeedbackApiResult.MAXIMUM_STARS && isLastUserAnswerCorrect)
                         return ExerciseSessionResult.USER_KNEW_LEARNING_ITEM;
                     else
                         return ExerciseSessionResult.USER_DIDNT_KNOW_LEARNING_ITEM;
@@ -1302,7 +1302,7 @@ namespace SolvoVia
             /// Each session has a budget of 14 stars. Stars already filled and stars greyed out by
             /// hints both reduce what is left.
             /// </summary>
-            public int starsThatCanBeEarned => (14 - filledStars) - greyStars;
+            public int starsThatCanBeEarned => (FeedbackApiResult.MAXIMUM_STARS - filledStars) - greyStars;
 
             #endregion
 

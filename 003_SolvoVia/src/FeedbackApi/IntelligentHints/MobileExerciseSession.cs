@@ -12,7 +12,7 @@ namespace SolvoVia.FeedbackApi.IntelligentHints
             {
                 // Stars left to earn out of a total of 14; e.g. 5 filled and 3 grey leave 6. Goes
                 // negative if filled plus grey exceed 14.
-                return 14 - filledStars - greyStars;
+                return FeedbackApiResult.MAXIMUM_STARS - filledStars - greyStars;
             }
         }
 
