@@ -114,7 +114,7 @@ namespace MobileBackend.TeacherSupportApi
 
 			AlpDebug.Verify(clientImpl.authenticatedUser != null);
 			var chatTitle = new ChatWithBotAndTeacherTitle(chatTopic, userProfile.registrationData.firstName, userProfile.registrationData.lastName, clientImpl.authenticatedUser.id);
-			var chatInitResult = (MessagesStatedMessageConstructor)(await clientImpl.CreateChat(chatTitle.value,
+			var chatInitResult = (await clientImpl.CreateChat(chatTitle.value,
 				new List<InputUser>
 				{
 					new InputUserContactConstructor(importedContact.chatUserId.value),

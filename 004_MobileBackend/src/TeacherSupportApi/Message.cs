@@ -103,7 +103,7 @@ namespace MobileBackend.TeacherSupportApi
             id = new Id(messageConstructor.id);
             date = ConvertDate(messageConstructor.date);
             fromId = new ChatUserId(messageConstructor.fromId);
-            toId = new ChatUserId(((MTProto.TLObject) messageConstructor.toId).Cast<MTProto.PeerUserConstructor>().userId);
+            toId = new ChatUserId(messageConstructor.toId.Cast<MTProto.PeerUserConstructor>().userId);
             sentByCurrentUser = messageConstructor.sentByCurrentUser;
             text = messageConstructor.message;
             picture = PictureInfo.Create(messageConstructor.media);
@@ -114,7 +114,7 @@ namespace MobileBackend.TeacherSupportApi
             id = new Id(messageConstructor.id);
             date = ConvertDate(messageConstructor.date);
             fromId = new ChatUserId(messageConstructor.fromId);
-            toId = new ChatUserId(((MTProto.TLObject) messageConstructor.toId).Cast<MTProto.PeerUserConstructor>().userId);
+            toId = new ChatUserId(messageConstructor.toId.Cast<MTProto.PeerUserConstructor>().userId);
             sentByCurrentUser = messageConstructor.sentByCurrentUser;
             text = messageConstructor.message;
             picture = PictureInfo.Create(messageConstructor.media);

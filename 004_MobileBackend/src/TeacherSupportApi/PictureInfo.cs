@@ -55,7 +55,7 @@ namespace MobileBackend.TeacherSupportApi
         /// </summary>
         public static PictureInfo Create(MTProto.MessageMedia messageMedia)
         {
-            var pictureObj = ((MTProto.TLObject) messageMedia).As<MTProto.MessageMediaPhotoConstructor>()?.photo.As<MTProto.PhotoConstructor>();
+            var pictureObj = messageMedia.As<MTProto.MessageMediaPhotoConstructor>()?.photo.As<MTProto.PhotoConstructor>();
             if (pictureObj == null || !pictureObj.sizes.Any())
                 return null;
             return new PictureInfo(pictureObj);

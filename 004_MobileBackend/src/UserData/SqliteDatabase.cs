@@ -234,7 +234,7 @@ namespace MobileBackend.UserData
 			return (await UseSqlLite(s =>
 			{
 				var mapping = s.GetMapping(type);
-				return (List<object>) s.Query(mapping, sql, args);
+				return s.Query(mapping, sql, args);
 			}).ConfigureAwait(false)).Cast<BaseDatabaseObject>().ToList();
 		}
 
