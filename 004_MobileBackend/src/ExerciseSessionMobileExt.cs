@@ -42,7 +42,7 @@ namespace MobileBackend
 
             var featuresAvailable = userProfile.GetAllAvailableFeatures().Select(f => f.id).ToList();
 
-            ExerciseSessionCreationInfo result = new ExerciseSessionCreationInfo(
+            return new ExerciseSessionCreationInfo(
                 practiceSessionid,
                 learningItemProgress,
                 registrationData,
@@ -55,8 +55,6 @@ namespace MobileBackend
                 subjectCefrLevels,
                 featuresAvailable,
                 userProfile.GetSelectedLanguages());
-
-            return result;
         }
 
         public static Task SubmitFeedbackReportAsync(this ExerciseSession session, string generalMessage, string userMessage, FeedbackApiResult feedbackResult)

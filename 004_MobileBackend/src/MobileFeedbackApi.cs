@@ -259,9 +259,7 @@ namespace MobileBackend
 			public async Task<ExerciseSession> CreateExerciseSession(LearningItemProgress progress)
 			{
 				var info        = await ExerciseSessionMobileExt.Create(practiceSessionId, progress).ConfigureAwait(false);
-				var sessionTask = IJallatiaServer.instance.CreateExerciseSessionNew(info);
-				var finishedExerciseSession = await sessionTask.ConfigureAwait(false);
-				return finishedExerciseSession;
+				return await IJallatiaServer.instance.CreateExerciseSessionNew(info).ConfigureAwait(false);
 			}
 
 			public async Task<ExerciseSession> PreloadNextExerciseSession()

@@ -309,8 +309,7 @@ namespace MobileBackend.DictionaryApi {
                 return Enumerable.Empty<SubjectDomain>();
             }
 
-            var values = EnumExt.GetValues<SubjectDomain>();
-            return values;
+            return EnumExt.GetValues<SubjectDomain>();
         }
 
         public static async Task<bool> RequestWord(string word) {

@@ -135,8 +135,7 @@ namespace MobileBackend.TeacherSupportApi
 		{
 			// Concurrent requests for the same topic share one AsyncLazy, so the bot handshake and
 			// chat creation run once per topic per client.
-			var chat = await chats.GetOrAdd(chatTopic, () => new AsyncLazy<Chat>(() => GetChatImpl(chatTopic))).GetAsync().ConfigureAwait(false);
-			return chat;
+			return await chats.GetOrAdd(chatTopic, () => new AsyncLazy<Chat>(() => GetChatImpl(chatTopic))).GetAsync().ConfigureAwait(false);
 		}
 
 		public MobilePhoneNumber GetCallPhoneNumber()
@@ -170,9 +169,7 @@ namespace MobileBackend.TeacherSupportApi
 			}
 
 			var chatId = phoneChats[chatTopic];
-			var chat = new Chat(botUserId, clientImpl, chatId, chatTopic);
-
-			return chat;
+			return new Chat(botUserId, clientImpl, chatId, chatTopic);
 		}
 
 		public async Task<bool> IsLoggedIn()

@@ -348,8 +348,7 @@ namespace MobileBackend.UserData
 					{
 						// The dictionary subject row is excluded and is not migrated as a
 						// coursebook.
-						var allSubjects = await SqliteDatabase.GetAllWhere<OldSubject>(s => s.databasePrimaryKey != DICTIONARY_SUBJECT_ID).ConfigureAwait(false);
-						return allSubjects;
+						return await SqliteDatabase.GetAllWhere<OldSubject>(s => s.databasePrimaryKey != DICTIONARY_SUBJECT_ID).ConfigureAwait(false);
 					}
 					return new List<OldSubject>();
 				}
