@@ -93,7 +93,7 @@ namespace MobileBackend
                 // The badge counts only when the first attempt is correct with all 14 stars still
                 // filled. Any other answer passes false, and the shown code does not say what
                 // OnUserAnswer does with that.
-                bool isSniperBadgeUnlocked = session.attemptCount == 1 && session.filledStars == 14 && session.isLastUserAnswerCorrect;
+                bool isSniperBadgeUnlocked = session.attemptCount == 1 && session.filledStars == FeedbackApiResult.MAXIMUM_STARS && session.isLastUserAnswerCorrect;
                 UserData.Gamification.SniperBadge.OnUserAnswer(isSniperBadgeUnlocked);
             }
         }
@@ -107,7 +107,7 @@ namespace MobileBackend
 
             // Grey stars are capped so filled plus grey never passes 14. With 10 filled, 3 grey
             // and a hint cost of 5, the result is min(8, 4) = 4.
-            session.greyStars = System.Math.Min(session.greyStars + hint.cost, 14 - session.filledStars);
+            session.greyStars = System.Math.Min(session.greyStars + hint.cost, FeedbackApiResult.MAXIMUM_STARS - session.filledStars);
             session.usedHints.Add(hint);
         }
     }
