@@ -21,7 +21,7 @@ namespace MobileBackend.DictionaryApi {
         [CanBeNull]
         CancellationTokenSource previousSearchCancellation;
 
-        #region step1 miscellaneous
+        #region miscellaneous
         public static void Initialize() {
         }
 
@@ -44,7 +44,7 @@ namespace MobileBackend.DictionaryApi {
         }
         #endregion
 
-        #region step2 SEARCH
+        #region SEARCH
 
         const int UI_REFRESH_INTERVAL_MILLISECONDS = 50;
         const int SUGGESTIONS_RESULT_LIMIT = 5;
