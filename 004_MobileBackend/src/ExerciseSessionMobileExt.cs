@@ -93,8 +93,8 @@ namespace MobileBackend
                 // The badge counts only when the first attempt is correct with all 14 stars still
                 // filled. Any other answer passes false, and the shown code does not say what
                 // OnUserAnswer does with that.
-                bool isSniperBadgeUnlocked = session.attemptCount == 1 && session.filledStars == FeedbackApiResult.MAXIMUM_STARS && session.isLastUserAnswerCorrect;
-                UserData.Gamification.SniperBadge.OnUserAnswer(isSniperBadgeUnlocked);
+                bool isCorrectFirstAttempt = session.attemptCount == 1 && session.filledStars == FeedbackApiResult.MAXIMUM_STARS && session.isLastUserAnswerCorrect;
+                UserData.Gamification.SniperBadge.OnUserAnswer(isCorrectFirstAttempt);
             }
         }
 

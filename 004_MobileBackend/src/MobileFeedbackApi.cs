@@ -83,7 +83,7 @@ namespace MobileBackend
 						.Reverse()
 						.Select(i => i.learningItemId)
 						.ToArray();
-				var session =
+				var sessionItems =
 					await IJallatiaServer.instance
 						.CreatePracticeSession(new PracticeSessionCreationInfo
 											   (
@@ -96,7 +96,7 @@ namespace MobileBackend
 
 				// The server items are cloned, so changes made during the session do not touch the
 				// objects the server returned.
-				var itemsToPractice = session.Select(i => i.CloneAs<LearningItemProgress>()).ToArray();
+				var itemsToPractice = sessionItems.Select(i => i.CloneAs<LearningItemProgress>()).ToArray();
 
 				for (var i = 0; i < itemsToPractice.Length; i++)
 				{
@@ -300,11 +300,11 @@ namespace MobileBackend
 
 			public void PreloadExercise(Exercise exercise, UiExerciseType exerciseType)
 			{
-				var exercise1 = exercise as PictureMultipleChoiceExercise;
-				if (exercise1 != null)
+				var pictureExercise = exercise as PictureMultipleChoiceExercise;
+				if (pictureExercise != null)
 				{
-					MobileResourceDownload.GetPicture(exercise1.correctAnswerTitledImage.imageFileName);
-					foreach (var im in exercise1.GetDistractors())
+					MobileResourceDownload.GetPicture(pictureExercise.correctAnswerTitledImage.imageFileName);
+					foreach (var im in pictureExercise.GetDistractors())
 					{
 						MobileResourceDownload.GetPicture(im.imageFileName);
 					}

@@ -202,8 +202,8 @@ namespace MobileBackend
         }
       }
       if (MobileResourceDownload.Initial.isResourcesAlreadyAvailable) {
-        var userProgress = serverResponse.updates.Any((u) => u is LearningItemProgressData || u is SubjectUserData);
-        if (userProgress)
+        var hasProgressUpdates = serverResponse.updates.Any((u) => u is LearningItemProgressData || u is SubjectUserData);
+        if (hasProgressUpdates)
             await LearningItemProgress.PracticeCache.Reset().ConfigureAwait(false);
       }
       // Whenever updates arrive from the server, we have to reload certain things. At minimum, anything that shows user progress, i.e. reload the home menu.

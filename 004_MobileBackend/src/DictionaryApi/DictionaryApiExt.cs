@@ -29,14 +29,14 @@ namespace MobileBackend.DictionaryApi
 		/// </summary>
 		public static IEnumerable<UiPattern> ToUiPatterns(this IEnumerable<LearningItemId> learningItemIds)
 		{
-			var lang = UserProfile.Retrieve();
+			var userProfile = UserProfile.Retrieve();
 			var dict = new Dictionary<PosTaggedWord, List<LearningItemId>>();
 			foreach (var lid in learningItemIds)
 			{
 				try
 				{
 					var sense = MobileSense.ById(lid.senseId);
-					foreach (var headword in sense.GetHeadwords(lang.GetEnglishDialect()))
+					foreach (var headword in sense.GetHeadwords(userProfile.GetEnglishDialect()))
 						foreach (var pos in sense.pos)
 							dict.GetOrAdd(new PosTaggedWord(headword.value, pos), ()=>new List<LearningItemId>()).Add(lid);
 				}

@@ -37,14 +37,14 @@ namespace MobileBackend.Resources
       // 7 bytes. The last 7 bytes are empty in 7-zip.
       var unknownBytes = new byte[16];
       compressedStream.Read(unknownBytes, 0, 16);
-      var new_header1 = new byte[1];
-      compressedStream.Read(new_header1, 0, new_header1.Length);
+      var lzmaProperties = new byte[1];
+      compressedStream.Read(lzmaProperties, 0, lzmaProperties.Length);
       // These reads assume the stream returns all the bytes requested. A short read would shift
       // the LZMA data.
       compressedStream.Read(unknownBytes, 0, 7);
 
       // Now we ready for reading the LZMA stream
-      return new LzmaStream(new_header1, compressedStream);
+      return new LzmaStream(lzmaProperties, compressedStream);
     }
   }
 }

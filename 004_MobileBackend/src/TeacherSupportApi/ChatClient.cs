@@ -103,7 +103,7 @@ namespace MobileBackend.TeacherSupportApi
 		/// Imports the teacher's phone for the topic as a contact, creates a group with the teacher
 		/// and the bot, then leaves it; only the returned chat id is kept.
 		/// </summary>
-		async Task<SolvoVia.TeacherSupportApi.ChatId> InitiateChat(ImportedContact botUserId, ChatTopic chatTopic)
+		async Task<SolvoVia.TeacherSupportApi.ChatId> InitiateChat(ImportedContact botContact, ChatTopic chatTopic)
 		{
 			var resolveContactsResult = await clientImpl.ImportContactByPhoneNumber(
 				config.chatPhones[chatTopic].value, "Support", "Teacher", true).ConfigureAwait(false);
@@ -118,7 +118,7 @@ namespace MobileBackend.TeacherSupportApi
 				new List<InputUser>
 				{
 					new InputUserContactConstructor(importedContact.chatUserId.value),
-					new InputUserForeignConstructor(botUserId.chatUserId.value, botUserId.accessHash),
+					new InputUserForeignConstructor(botContact.chatUserId.value, botContact.accessHash),
 				}).ConfigureAwait(false)).FromAbstract();
 
 			// The chat id is read from the service message announcing creation; any other response
@@ -146,11 +146,11 @@ namespace MobileBackend.TeacherSupportApi
 		async Task<Chat> GetChatImpl(ChatTopic chatTopic)
 		{
 			var botUser = (await clientImpl.ResolveUsername(config.chatBotUsernames[chatTopic]).ConfigureAwait(false));
-			var botUserId = ToImportedContact(botUser);
+			var botContact = ToImportedContact(botUser);
 
 			// The start command goes to the bot every time a chat object is built, even when a
 			// stored chat is reused.
-			await clientImpl.SendMessageToForeignContact(botUserId.chatUserId.value, botUserId.accessHash, Message.startCommandMessageText).ConfigureAwait(false);
+			await clientImpl.SendMessageToForeignContact(botContact.chatUserId.value, botContact.accessHash, Message.startCommandMessageText).ConfigureAwait(false);
 
 			var userProfile = UserProfile.Retrieve();
 			// Stored chats are keyed by the signed-in phone number, so a different phone creates
@@ -158,7 +158,7 @@ namespace MobileBackend.TeacherSupportApi
 			var phoneChats = userProfile.telegramChatsPerPhoneNumber.GetOrAdd(clientImpl.authenticatedUser.phone, () => new Dictionary<ChatTopic, SolvoVia.TeacherSupportApi.ChatId>());
 			if (!phoneChats.ContainsKey(chatTopic))
 			{
-				phoneChats[chatTopic] = await InitiateChat(botUserId, chatTopic).ConfigureAwait(false);
+				phoneChats[chatTopic] = await InitiateChat(botContact, chatTopic).ConfigureAwait(false);
 				// Stored before synchronization starts, so the new chat id is part of what gets
 				// synchronized.
 				userProfile.Store();
@@ -169,7 +169,7 @@ namespace MobileBackend.TeacherSupportApi
 			}
 
 			var chatId = phoneChats[chatTopic];
-			return new Chat(botUserId, clientImpl, chatId, chatTopic);
+			return new Chat(botContact, clientImpl, chatId, chatTopic);
 		}
 
 		public async Task<bool> IsLoggedIn()

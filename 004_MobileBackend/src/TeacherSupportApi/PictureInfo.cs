@@ -115,9 +115,9 @@ namespace MobileBackend.TeacherSupportApi
         {
             // Prefers the first size of at least 300 by 300. Otherwise it falls back to the last
             // size, or null for an empty list.
-            var portraitSize = availablePhotoSizes.FirstOrDefault(s => s.w >= 300 && s.h >= 300);
-            if (portraitSize != null)
-                return portraitSize;
+            var largeEnoughSize = availablePhotoSizes.FirstOrDefault(s => s.w >= 300 && s.h >= 300);
+            if (largeEnoughSize != null)
+                return largeEnoughSize;
 
             return availablePhotoSizes.LastOrDefault();
         }

@@ -79,9 +79,9 @@ namespace MobileBackend.UserData
 					{
 						var hadSynchronizableAttribute = false;
 						objectsToWrite.Add(writeQueue.Take());
-						while (writeQueue.TryTake(out var table))
+						while (writeQueue.TryTake(out var queuedObject))
 						{
-							objectsToWrite.Add(table);
+							objectsToWrite.Add(queuedObject);
 						}
 
 						foreach (BaseDatabaseObject obj in objectsToWrite)

@@ -68,8 +68,8 @@ namespace MobileBackend.UserData
         await ValidateActiveNotifictaions().ConfigureAwait(false);
         // This fetch includes removed rows, so server notifications the user dismissed still count
         // as shown and are not created again.
-        var activeNotifications = await GetAll().ConfigureAwait(false);
-        var shownNotificationIds = activeNotifications.Where(n => n.source == NotificationSource.CONFIG).Select(n => n.id).ToHashSet();
+        var allNotifications = await GetAll().ConfigureAwait(false);
+        var shownNotificationIds = allNotifications.Where(n => n.source == NotificationSource.CONFIG).Select(n => n.id).ToHashSet();
         var userProfile = UserProfile.Retrieve();
         var notifications = await ISynchronizationService.instance.GetUserNotifications(userProfile, shownNotificationIds).ConfigureAwait(false);
         foreach (var notification in notifications)
