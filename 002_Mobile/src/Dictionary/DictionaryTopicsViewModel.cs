@@ -18,8 +18,7 @@ namespace Mobile.Dictionary
 
 		public DictionaryTopicsViewModel()
 		{
-			// Casts the profile to UserProfileData; another profile type would throw here.
-			this.SelectedModels = ((UserProfileData)UserProfile.Retrieve()).dictionaryTopics
+			this.SelectedModels = UserProfile.Retrieve().dictionaryTopics
 				.Select(topicEnum => DictionaryTopic.Create(topicEnum)).ToList();
 		}
 

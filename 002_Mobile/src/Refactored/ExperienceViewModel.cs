@@ -25,9 +25,9 @@ namespace Mobile.Refactored
         /// Experience points are read from the stored profile on each access, so values follow the
         /// latest profile.
         /// </summary>
-        public int ExperiencePoints => (int)((UserProfileData)UserProfile.Retrieve()).experiencePoints.value;
+        public int ExperiencePoints => (int)UserProfile.Retrieve().experiencePoints.value;
 
-        public string AverageVelocityText => Localization.Translate("average increase since") + " " + ((UserProfileData)UserProfile.Retrieve()).creationTime.Date.ToString("dd MMM yyyy", new System.Globalization.CultureInfo("en-GB"));
+        public string AverageVelocityText => Localization.Translate("average increase since") + " " + UserProfile.Retrieve().creationTime.Date.ToString("dd MMM yyyy", new System.Globalization.CultureInfo("en-GB"));
         public double AverageExperiencePointsPerDay => UserProfile.Retrieve().averageExperiencePointsPerDay;
         public string AverageExperiencePointsPerDayString => string.Format("{0:0.#}", AverageExperiencePointsPerDay);
         public float ExperiencePointsProgress => (float)UserProfile.Retrieve().percentsToNextLevel;

@@ -24,7 +24,7 @@ namespace Mobile.Settings
 
         public string UserName
         {
-            get { return ((UserProfileData)UserProfile.Retrieve()).registrationData.nickname; }
+            get { return UserProfile.Retrieve().registrationData.nickname; }
             set { UserProfile.SetName(value); }
         }
 
@@ -49,17 +49,17 @@ namespace Mobile.Settings
         {
             // Falls back to a single space when the user has no classroom, so bound labels never
             // get null.
-            get { return ((UserProfileData)UserProfile.Retrieve()).classroom?.teacherName ?? " "; }
+            get { return UserProfile.Retrieve().classroom?.teacherName ?? " "; }
         }
 
         public string JoinToken
         {
-            get { return ((UserProfileData)UserProfile.Retrieve()).classroom?.joinToken ?? " "; }
+            get { return UserProfile.Retrieve().classroom?.joinToken ?? " "; }
         }
 
         public string UserClassName
         {
-            get { return ((UserProfileData)UserProfile.Retrieve()).classroom?.classroomName ?? " "; }
+            get { return UserProfile.Retrieve().classroom?.classroomName ?? " "; }
         }
 
         public string EditButtonImagePath
@@ -100,7 +100,7 @@ namespace Mobile.Settings
 
         public bool RegistrationNeeded
         {
-            get { return ((UserProfileData)UserProfile.Retrieve()).registrationData.isAnonymous; }
+            get { return UserProfile.Retrieve().registrationData.isAnonymous; }
         }
 
         public async Task LeaveClassroom()

@@ -60,7 +60,7 @@ namespace Mobile.Core.ViewMode.Intro
 			{
 				// True once the stored profile's registration data has a native language other
 				// than zero.
-				return ((UserProfileData)UserProfile.Retrieve()).registrationData.nativeLanguage != 0;
+				return UserProfile.Retrieve().registrationData.nativeLanguage != 0;
 			}
 		}
 		/// <summary>
@@ -134,7 +134,7 @@ namespace Mobile.Core.ViewMode.Intro
 				var oldRegistrationData = userProfile.registrationData;
 				
 				var result = UserProfile.CreateEmptyRegistrationData ();
-				return result.SetUserRegion (((UserProfileData) UserProfile.Retrieve ()).registrationData.twoLetterIsoRegionName);
+				return result.SetUserRegion (UserProfile.Retrieve ().registrationData.twoLetterIsoRegionName);
 			} else {
 				// The password is derived from email and password together, so changing the email
 				// changes what is sent as the password.
@@ -152,7 +152,7 @@ namespace Mobile.Core.ViewMode.Intro
 				if (LangViewModel.SelectedModels != null && LangViewModel.SelectedModels.Count > 1) {
 					json = json.SetNativeLanguage (LangViewModel.SelectedModels [1].Type);
 				} else if (State == StartUpViewModel.RegistrationState.Continue) {
-					json = json.SetNativeLanguage (((UserProfileData) UserProfile.Retrieve ()).registrationData.nativeLanguage);
+					json = json.SetNativeLanguage (UserProfile.Retrieve ().registrationData.nativeLanguage);
 				}
 
 				return json;

@@ -492,7 +492,7 @@ namespace Mobile.Core.ViewModel.Practice
 
         public DefinitionHintViewModel DefinitionHintViewModel => DefaultHints.FirstOrDefault(x => x is DefinitionHintViewModel) as DefinitionHintViewModel;
 
-        public AudioHintViewModel AudioHintViewModel => DefaultHints.FirstOrDefault(x => x is AudioHintViewModel) as AudioHintViewModel as AudioHintViewModel;
+        public AudioHintViewModel AudioHintViewModel => DefaultHints.FirstOrDefault(x => x is AudioHintViewModel) as AudioHintViewModel;
 
         public long UserXP  => UserProfile.Retrieve().experiencePoints.value;
 
