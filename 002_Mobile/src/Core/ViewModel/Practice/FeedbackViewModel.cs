@@ -49,7 +49,7 @@ namespace Mobile.Core.ViewModel.Practice
             FilledStarts = exerciseSession.filledStars;
             GrayStars = exerciseSession.greyStars;
             // The star display always has a fixed capacity of 14.
-            MaxStars = 14;
+            MaxStars = SolvoVia.FeedbackApiResult.MAXIMUM_STARS;
             // Two filled stars make one point; for example, 7 filled stars give 3.5 points.
             Points = exerciseSession.filledStars / 2f;
         }

@@ -306,7 +306,7 @@ namespace Mobile.Core.ViewModel.Practice
 
         public int StarsUsedCount => CurrentExerciseSession.greyStars;
 
-        public int StarsTotalCount => 14;
+        public int StarsTotalCount => FeedbackApiResult.MAXIMUM_STARS;
 
         public int StarsFilledCount { get; private set; }
 
