@@ -240,8 +240,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 
         public WordViewModel GetGTWordViewModel(UiPattern pattern)
         {
-            var path = IndexPath.Create(0, 0);
-            return new WordViewModel(pattern, path);
+            return new WordViewModel(pattern, IndexPath.Zero);
         }
 
         public async Task<string> GetServiceImageFile(SolvoVia.Common.ImageResolution resolution)

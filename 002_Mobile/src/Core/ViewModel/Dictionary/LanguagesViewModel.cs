@@ -391,7 +391,7 @@ namespace Mobile.Core.ViewModel.Dictionary
 			// Row 0 of the auto-detect list is always the Unknown entry, and real languages start
 			// at row 1.
 			Language language = Language.Create(AppLanguage.NULL);
-			GoogleTranslateModels.Add(new Mobile.Settings.LanguageViewModel(language, IndexPath.Create(0, 0)));
+			GoogleTranslateModels.Add(new Mobile.Settings.LanguageViewModel(language, IndexPath.Zero));
 
 			AppLanguage[] googleTranslateLanguages = DictionaryApi.GetGoogleTranslateAvailableLanguages();
 			// Languages are sorted by enum name, not by translated display name.

@@ -36,7 +36,7 @@ namespace Mobile.Core.ViewModel.Home
 		public UnitsViewModel (Subject model)
 		{
 			Subject = model;
-			CoursebookViewModel = new BookPurchaseViewModel (new CoursebookDescription (Subject), new IndexPath (0, 0));
+			CoursebookViewModel = new BookPurchaseViewModel (new CoursebookDescription (Subject), IndexPath.Zero);
 			// The parameterless constructor leaves Subject, CoursebookViewModel and this flag
 			// unset, and most members here read Subject or CoursebookViewModel.
 			IsUnitSpecificPracticeEnabled = UserProfile.publisherBranding.config.practiceWorkflow.isUnitSpecificPracticeAvailable;
