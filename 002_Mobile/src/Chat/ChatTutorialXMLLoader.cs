@@ -39,9 +39,8 @@ namespace Mobile.Chat
 
 		static List<ChatTutorialPageViewItem> LoadTutorialItems(XDocument xmlDoc)
 		{
-			var viewModelList = xmlDoc.Root.Elements("Page").Select(
+			return xmlDoc.Root.Elements("Page").Select(
 					   element => new ChatTutorialPageViewItem((string)element.Attribute("image"), (string)element.Attribute("title"), (string)element.Attribute("description"))).ToList();
-			return viewModelList;
 		}
 	}
 }

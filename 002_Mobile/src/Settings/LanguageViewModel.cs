@@ -126,11 +126,10 @@ namespace Mobile.Settings
 					TextColor = Colors.GreenLight,
 				};
 			}
-			var result = new DownloadStatus {
+			return new DownloadStatus {
 				Title = string.Format("{0:0.0}", await GetArchivedResourcesSize()) + " MB",
 				TextColor = Colors.GrayLightSuper,
 			};
-			return result;
 		}
 
 		public struct DownloadStatus {

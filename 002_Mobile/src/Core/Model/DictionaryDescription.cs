@@ -41,15 +41,13 @@ namespace Mobile.Core.Model
         public override Task<Mobile.Tools.File> CoverImageFile()
         {
             return Task.Run(() => {
-                var cover = Mobile.Tools.File.FromPath("Images/Covers/" + this.CoverImageName + "-wizard");
-                return cover;
+                return Mobile.Tools.File.FromPath("Images/Covers/" + this.CoverImageName + "-wizard");
             });
         }
         public override Task<Mobile.Tools.File> BackgroundImageFile()
         {
             return Task.Run(() => {
-                var cover = Mobile.Tools.File.FromPath("Images/Covers/" + this.CoverImageName);
-                return cover;
+                return Mobile.Tools.File.FromPath("Images/Covers/" + this.CoverImageName);
             });
         }
 

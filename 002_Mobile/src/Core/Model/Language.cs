@@ -43,12 +43,11 @@ namespace Mobile.Core.Model
         }
 
         public static Language Create(SolvoVia.Dictionaries.Language type) {
-            var language = new Language {
+            return new Language {
                 Name = GetLanguageName(type),
                 ImageName = GetFlagImagePath(type),
                 Type = type
             };
-            return language;
         }
 
         /// <summary>

@@ -130,11 +130,7 @@ namespace Mobile.Core.ViewMode.Intro
 			// Without an email only the stored region is sent, taken from the already saved
 			// profile, and all other fields are left empty.
 			if (string.IsNullOrEmpty (Email)) {
-				var userProfile = (UserProfileData) UserProfile.Retrieve ();
-				var oldRegistrationData = userProfile.registrationData;
-				
-				var result = UserProfile.CreateEmptyRegistrationData ();
-				return result.SetUserRegion (UserProfile.Retrieve ().registrationData.twoLetterIsoRegionName);
+				return UserProfile.CreateEmptyRegistrationData ().SetUserRegion (UserProfile.Retrieve ().registrationData.twoLetterIsoRegionName);
 			} else {
 				// The password is derived from email and password together, so changing the email
 				// changes what is sent as the password.

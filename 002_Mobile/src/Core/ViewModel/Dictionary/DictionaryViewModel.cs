@@ -159,11 +159,9 @@ namespace Mobile.Core.ViewModel.Dictionary
 
         public void SetFilterString(string filterString)
         {
-            var trimFilterStr = filterString;
-            
-            if (FilterString != trimFilterStr)
+            if (FilterString != filterString)
             {
-                FilterString = trimFilterStr;
+                FilterString = filterString;
                 IsSearchWordChanged = true;
             }
         }
@@ -187,11 +185,9 @@ namespace Mobile.Core.ViewModel.Dictionary
 
         public void SetGTFilterString(string filterString)
         {
-            var trimGTFilterStr = filterString;
-
-            if (GTFilterString != trimGTFilterStr)
+            if (GTFilterString != filterString)
             {
-                GTFilterString = trimGTFilterStr;
+                GTFilterString = filterString;
                 IsSearchWordChanged = true;
             }
         }

@@ -148,8 +148,7 @@ namespace Mobile.Core.ViewModel.Intro
         /// </summary>
         public async Task<string> GetLastUserEmailForLoginScreen()
         {
-            var s = await MobileBackend.Common.ApplicationSharedData.GetLastUserEmailForLoginScreen();
-            return s;
+            return await MobileBackend.Common.ApplicationSharedData.GetLastUserEmailForLoginScreen();
         }
 
 		/// <summary>

@@ -483,7 +483,6 @@ namespace Mobile.Core.ViewModel.Practice
         /// </summary>
         public static string GetTranslationsDefinition(this TranslationHint hint)
         {
-            string ret = string.Empty;
             var translations = hint.translations.Values.FirstOrDefault();
 
             if (translations != null)
@@ -491,7 +490,7 @@ namespace Mobile.Core.ViewModel.Practice
                 return string.Join(", ", translations);
             }
 
-            return ret;
+            return string.Empty;
         }
 
         public static System.Collections.Generic.List<Mobile.Core.ViewModel.Dictionary.Translation> GetTranslations(this TranslationHint hint)

@@ -20,8 +20,7 @@ namespace Mobile.Core.ViewModel.Statistics
 		{
 			return Task.Factory.StartNew (() => {
 				
-				var list = new List<Badge>(UserProfile.Retrieve().badges);
-				return list;
+				return new List<Badge>(UserProfile.Retrieve().badges);
 			});
 		}
 
