@@ -27,7 +27,7 @@ namespace Mobile.About
             return GetCompanyURL(company => company.GetSupportUrl(), Mobile.Tools.Preferences.Factory.CreateSupportURL() + UserIdAndXp());
         }
 
-        string GetCompanyURL(Func<Company, string> task, string defaultResult)
+        string GetCompanyURL(Func<Company, string> getCompanyUrl, string defaultResult)
         {
             if (!IsCompany)
             {
@@ -36,7 +36,7 @@ namespace Mobile.About
 
             try
             {
-                var companyResult = task?.Invoke(UserProfile.Retrieve().company);
+                var companyResult = getCompanyUrl?.Invoke(UserProfile.Retrieve().company);
                 return companyResult == null ? defaultResult : companyResult + UserIdAndXp();
             }
             catch

@@ -26,11 +26,11 @@ namespace Mobile.Chat
 			return null;
 		}
 
-		public static List<ChatTutorialPageViewItem> LoadTutorialItems(Stream resoucePath)
+		public static List<ChatTutorialPageViewItem> LoadTutorialItems(Stream resourceStream)
 		{
-			if(resoucePath != null)
+			if(resourceStream != null)
 			{
-				var doc = XDocument.Load(resoucePath);
+				var doc = XDocument.Load(resourceStream);
 				return ChatTutorialXMLLoader.LoadTutorialItems(doc);
 			}
 

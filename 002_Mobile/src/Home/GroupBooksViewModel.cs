@@ -118,20 +118,20 @@ namespace Mobile.Home
         public int GetDeactivatedBooksCount()
         {
             var returnedValue = 0;
-            foreach (var subject in GroupBookViewModels)
+            foreach (var groupBook in GroupBookViewModels)
             {
-                if (subject.Books == null) continue;
-                returnedValue += subject.Books.Count(arg => arg.IsRecentlyRemoved);
+                if (groupBook.Books == null) continue;
+                returnedValue += groupBook.Books.Count(arg => arg.IsRecentlyRemoved);
             }
             return returnedValue;
         }
         public int GetActivatedBooksCount()
         {
             var returnedValue = 0;
-            foreach (var subject in GroupBookViewModels)
+            foreach (var groupBook in GroupBookViewModels)
             {
-                if (subject.Books == null) continue;
-                returnedValue += subject.Books.Count(arg => arg.IsRecentlyAdded);
+                if (groupBook.Books == null) continue;
+                returnedValue += groupBook.Books.Count(arg => arg.IsRecentlyAdded);
             }
             return returnedValue;
         }
@@ -143,9 +143,9 @@ namespace Mobile.Home
                 // cover.
                 for (var i = 0; i < GroupBookViewModels.Count; i++)
                 {
-                    var covers = GroupBookViewModels[i];
+                    var groupBook = GroupBookViewModels[i];
                     var file = await GroupBookViewModels[i].CoverImageFile();
-                    covers.Cover = file;
+                    groupBook.Cover = file;
                 }
             }
             // Don't do anything if a cover image file is not there.
@@ -232,9 +232,9 @@ namespace Mobile.Home
                 {
                     for (var i = 0; i < Books.Count; i++)
                     {
-                        var covers = Books[i];
+                        var book = Books[i];
                         var file = await Books[i].CoverImageFile();
-                        covers.Cover = file;
+                        book.Cover = file;
                     }
                 }
                 // Don't do anything if a cover image file is not there.

@@ -7,7 +7,7 @@ namespace Mobile.Practice
 {
 	public class IntelligentHintViewModel : ViewModel<IntelligentHint>
 	{
-		public IntelligentHintViewModel(IntelligentHint viewModel) : base(viewModel)
+		public IntelligentHintViewModel(IntelligentHint model) : base(model)
 		{
 
 		}

@@ -65,32 +65,32 @@ namespace Mobile.Refactored
 
                 // Finds the level reached at the highest value; its start is marked when it lies
                 // within the shown range and is not level 1.
-                var upperLevelOfMin = UserLevel.Get(new ExperiencePoints(maxPoints));
-                var upperOfMinLevelExperiencePoints = (int)upperLevelOfMin.levelPoints.value;
+                var levelAtMax = UserLevel.Get(new ExperiencePoints(maxPoints));
+                var levelAtMaxExperiencePoints = (int)levelAtMax.levelPoints.value;
 
-                if (minPoints <= upperOfMinLevelExperiencePoints &&
-                    upperOfMinLevelExperiencePoints <= maxPoints &&
-                    upperLevelOfMin.value != 1)
+                if (minPoints <= levelAtMaxExperiencePoints &&
+                    levelAtMaxExperiencePoints <= maxPoints &&
+                    levelAtMax.value != 1)
                 {
-                    LevelLabelItems.Add(new LevelLabelItem($"{Localization.Translate("level")} {upperLevelOfMin.value}", upperLevelOfMin.levelPoints.value, Tools.Color.DorlezoBlueColor()));
+                    LevelLabelItems.Add(new LevelLabelItem($"{Localization.Translate("level")} {levelAtMax.value}", levelAtMax.levelPoints.value, Tools.Color.DorlezoBlueColor()));
                 }
 
                 // The following level is marked only if its start lies above the highest point but
                 // inside the headroom above the data. With RPlotterFillingValue 0.8 and a range of
                 // 100 to 200, the limit is 200 + 100 * 0.2 = 220.
-                var lowerLevelOfMax = upperLevelOfMin.GetNextUserLevel();
+                var nextLevel = levelAtMax.GetNextUserLevel();
 
                 // The current level has no next level, so no upper mark is drawn.
-                if (lowerLevelOfMax == null)
+                if (nextLevel == null)
                 {
                     return;
                 }
 
-                var lowerLevelOfMaxExperiencePoints = (int)lowerLevelOfMax.levelPoints.value;
+                var nextLevelExperiencePoints = (int)nextLevel.levelPoints.value;
 
-                if (maxPoints <= lowerLevelOfMaxExperiencePoints && lowerLevelOfMaxExperiencePoints <= maxPoints + (maxPoints - minPoints) * (1f-RPlotterFillingValue))
+                if (maxPoints <= nextLevelExperiencePoints && nextLevelExperiencePoints <= maxPoints + (maxPoints - minPoints) * (1f-RPlotterFillingValue))
                 {
-                    LevelLabelItems.Add(new LevelLabelItem($"{Localization.Translate("level")} {lowerLevelOfMax.value}", lowerLevelOfMax.levelPoints.value, Tools.Color.Bronze()));
+                    LevelLabelItems.Add(new LevelLabelItem($"{Localization.Translate("level")} {nextLevel.value}", nextLevel.levelPoints.value, Tools.Color.Bronze()));
                 }
 
             }

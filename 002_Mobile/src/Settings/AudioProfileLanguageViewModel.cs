@@ -39,9 +39,9 @@ namespace Mobile.Settings
 		/// </summary>
 		public void SaveSelectedAudioProfile (int pos)
 		{
-			var tmp = UserProfile.Retrieve ();
-			tmp.audioProfileLanguage = Models[pos];
-			tmp.Store ();
+			var userProfile = UserProfile.Retrieve ();
+			userProfile.audioProfileLanguage = Models[pos];
+			userProfile.Store ();
 		}
 
 		public int NumberOfRows

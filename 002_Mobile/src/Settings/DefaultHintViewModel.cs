@@ -41,9 +41,9 @@ namespace Mobile.Settings
 		/// </summary>
 		public void SaveDefaultHint(IndexPath indexPath)
 		{
-			var tmp = UserProfile.Retrieve ();
-			tmp.defaultHint = pv_items.ElementAt (indexPath.Row).Hint;
-			tmp.Store ();
+			var userProfile = UserProfile.Retrieve ();
+			userProfile.defaultHint = pv_items.ElementAt (indexPath.Row).Hint;
+			userProfile.Store ();
 		}
 
 		/// <summary>
@@ -60,11 +60,11 @@ namespace Mobile.Settings
 
 		public DefaultHintViewModel()
 		{
-			var tmp = new List<HintSettingItem>();
-			tmp.Add(HintSettingItem.TranslationHintSettingItem());
-			tmp.Add(HintSettingItem.DefinitionHintSettingItem());
-			tmp.Add(HintSettingItem.NoHintSettingItem());
-			this.pv_items = tmp;
+			var items = new List<HintSettingItem>();
+			items.Add(HintSettingItem.TranslationHintSettingItem());
+			items.Add(HintSettingItem.DefinitionHintSettingItem());
+			items.Add(HintSettingItem.NoHintSettingItem());
+			this.pv_items = items;
 		}
 	}
 }

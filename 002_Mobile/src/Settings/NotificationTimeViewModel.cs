@@ -13,9 +13,9 @@ namespace Mobile.Settings
 			get { return !UserProfile.Retrieve().isUserNotificationDisabled; }
 			set
 			{
-				var tmp = UserProfile.Retrieve();
-				tmp.isUserNotificationDisabled = !value;
-				tmp.Store();
+				var userProfile = UserProfile.Retrieve();
+				userProfile.isUserNotificationDisabled = !value;
+				userProfile.Store();
 			}
 		}
 
@@ -25,9 +25,9 @@ namespace Mobile.Settings
 			get { return UserProfile.Retrieve().pushNotificationTime.ToUniversalTime(); }
 			set
 			{
-				var tmp = UserProfile.Retrieve();
-				tmp.pushNotificationTime = value.ToUniversalTime();
-				tmp.Store();
+				var userProfile = UserProfile.Retrieve();
+				userProfile.pushNotificationTime = value.ToUniversalTime();
+				userProfile.Store();
 			}
 		}
 	}

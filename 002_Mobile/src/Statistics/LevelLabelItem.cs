@@ -8,8 +8,8 @@ namespace Mobile.Statistics
     /// </summary>
     public sealed class LevelLabelItem : Tuple<string, float, Mobile.Tools.Color>
     {
-        public LevelLabelItem(string one, float two, Tools.Color three)
-            : base(one, two, three)
+        public LevelLabelItem(string title, float positionY, Tools.Color color)
+            : base(title, positionY, color)
         {
         }
 

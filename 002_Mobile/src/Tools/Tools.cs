@@ -800,11 +800,11 @@ namespace Mobile.Tools
         }
 
 
-        public static List<PageViewItem> LoadTutorialItems(System.IO.Stream resoucePath)
+        public static List<PageViewItem> LoadTutorialItems(System.IO.Stream resourceStream)
         {
-            if (resoucePath != null)
+            if (resourceStream != null)
             {
-                XDocument xmlDoc = XDocument.Load(resoucePath);
+                XDocument xmlDoc = XDocument.Load(resourceStream);
                 return LoadTutorialItems(xmlDoc);
             }
             else
@@ -864,11 +864,11 @@ namespace Mobile.Tools
         {
             // Activator is used on typeof(T), so T's public parameterless constructor runs. The
             // new() constraint guarantees that constructor exists.
-            T character = (T)Activator.CreateInstance(type);
+            T item = (T)Activator.CreateInstance(type);
 
-            configurator(character, xElement);
+            configurator(item, xElement);
 
-            return character;
+            return item;
         }
 
     }

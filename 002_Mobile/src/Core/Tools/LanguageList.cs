@@ -54,12 +54,12 @@ namespace Mobile.Core.Tools
 		{
 			var relevantLanguages = CreateRelevantLanguages ();
 
-			var ol = GetOrderedAlphabeticalWithoutEnglish().ToHashSet();
+			var otherLanguages = GetOrderedAlphabeticalWithoutEnglish().ToHashSet();
 			// Relevant entries are removed from the rest, so no language appears twice. This
 			// depends on Language equality.
-			ol.RemoveRange(relevantLanguages);
+			otherLanguages.RemoveRange(relevantLanguages);
 
-			var restLanguage = ol.OrderBy (SortingStrategy);
+			var restLanguage = otherLanguages.OrderBy (SortingStrategy);
 
 			relevantLanguages.AddRange (restLanguage);
 			// Language.Create can return null for a key, and this call adds its result without

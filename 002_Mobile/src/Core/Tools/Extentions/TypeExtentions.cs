@@ -85,8 +85,8 @@ namespace Mobile.Core.Tools.Extentions
 			var dict = new System.Collections.Generic.Dictionary<string, string>(); 
 			// Only the text after the last '?' is parsed. With no '?', the whole string is read as
 			// parameters.
-			var echo = that.Split('?').LastOrDefault();
-			foreach (var pair in echo.Split('&'))
+			var query = that.Split('?').LastOrDefault();
+			foreach (var pair in query.Split('&'))
 			{
 				if (pair.Contains("=")) {
 					var parm = pair.Split('=');

@@ -134,7 +134,7 @@ namespace Mobile.Core.ViewMode.Intro
 			} else {
 				// The password is derived from email and password together, so changing the email
 				// changes what is sent as the password.
-				var json = UserProfile.CreateEmptyRegistrationData ()
+				var registrationData = UserProfile.CreateEmptyRegistrationData ()
 				.SetPassword (Application.Current.GetTarget.CreatePassword (Email, Password))
 				.SetEmail (Email)
 				.SetFirstName (FirstName)
@@ -146,12 +146,12 @@ namespace Mobile.Core.ViewMode.Intro
 				// The second selected language is the native one; without it, a continued
 				// registration reuses the native language already stored in the profile.
 				if (LangViewModel.SelectedModels != null && LangViewModel.SelectedModels.Count > 1) {
-					json = json.SetNativeLanguage (LangViewModel.SelectedModels [1].Type);
+					registrationData = registrationData.SetNativeLanguage (LangViewModel.SelectedModels [1].Type);
 				} else if (State == StartUpViewModel.RegistrationState.Continue) {
-					json = json.SetNativeLanguage (UserProfile.Retrieve ().registrationData.nativeLanguage);
+					registrationData = registrationData.SetNativeLanguage (UserProfile.Retrieve ().registrationData.nativeLanguage);
 				}
 
-				return json;
+				return registrationData;
 			}
 		}
 

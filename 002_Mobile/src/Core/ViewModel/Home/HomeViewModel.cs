@@ -424,11 +424,11 @@ namespace Mobile.Core.ViewModel.Home
 		/// Exceptions and missing data give null. The company can be null here, and it is up to the
 		/// supplied function whether that is handled.
 		/// </summary>
-		System.IO.Stream GetCompanyBackgound(Func<Company,System.IO.Stream> task)
+		System.IO.Stream GetCompanyBackgound(Func<Company,System.IO.Stream> getStream)
 		{
 			try
 			{
-				return task == null ? null : task(UserProfile.Retrieve ().company);
+				return getStream == null ? null : getStream(UserProfile.Retrieve ().company);
 			}
 			catch
 			{

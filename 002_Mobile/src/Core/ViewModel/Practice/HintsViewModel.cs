@@ -76,7 +76,7 @@ namespace Mobile.Core.ViewModel.Practice
         /// </summary>
         private IEnumerable<BaseHint> GetActivationModels()
         {
-            return viewModels.Select(x => x.Model).Where(viewModel => viewModel.GetType() != typeof(MultipleChoiceHint) && viewModel.GetType() != typeof(FirstLetterHint) && viewModel.GetType() != typeof(HighlightLettersHint)).ToList();
+            return viewModels.Select(x => x.Model).Where(hint => hint.GetType() != typeof(MultipleChoiceHint) && hint.GetType() != typeof(FirstLetterHint) && hint.GetType() != typeof(HighlightLettersHint)).ToList();
         }
 
         /// <summary>

@@ -667,24 +667,24 @@ namespace Mobile.Core.ViewModel.Practice
             var words = CurrentExercise.words;
             var maxWordLength = words.MaxBy(x => x.text.Length).text.Length;
 
-            var s = 0;
-            var e = 0;
+            var start = 0;
+            var end = 0;
 
             for (int i = 0; i < words.Count(); i++)
             {
                 // The word span includes its trailing separator, so taps on the space after a word
                 // select that word.
-                e = s + words[i].text.Length + words[i].separator.Length;
+                end = start + words[i].text.Length + words[i].separator.Length;
 
                 // The end bound is inclusive, so a character index exactly on a boundary selects
                 // the earlier word. Returns -1 when nothing matches or there is no exercise.
-                if (charIndex >= s && charIndex <= e)
+                if (charIndex >= start && charIndex <= end)
                 {
                     selectedWordIndex = i;
                     break;
                 }
 
-                s += words[i].text.Length + words[i].separator.Length;
+                start += words[i].text.Length + words[i].separator.Length;
             }
 
             return selectedWordIndex;

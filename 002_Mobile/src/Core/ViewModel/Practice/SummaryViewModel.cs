@@ -57,8 +57,8 @@ namespace Mobile.Core.ViewModel.Practice
 
 			// Works out the level the user had before this session by taking its XP off the
 			// current total; a different level means this session crossed a level boundary.
-			int checker = UserLevel.Get(UserProfile.Retrieve().experiencePoints - PracticeSession.totalExperiencePoints).value;
-			NextLevelUnlocked = !(checker == UserProfile.Retrieve().userLevel.value) ? true : false;
+			int levelBeforeSession = UserLevel.Get(UserProfile.Retrieve().experiencePoints - PracticeSession.totalExperiencePoints).value;
+			NextLevelUnlocked = !(levelBeforeSession == UserProfile.Retrieve().userLevel.value) ? true : false;
 			// A null next level means the user is on the top level, so the progress text shows
 			// "Max level" rather than a percentage.
 			MaxLevel = UserProfile.Retrieve().userLevel.GetNextUserLevel() == null;
