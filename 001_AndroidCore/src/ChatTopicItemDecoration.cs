@@ -12,13 +12,13 @@ namespace Android.Core
             var position = parent.GetChildAdapterPosition(view) + 1;
             // Items in the last ColumnCount positions get no bottom gap, so the final row has no
             // divider below it.
-            var isInAnyColumnCount = itemCount - position < ChatTopicFrg.ColumnCount;
+            var isInLastRow = itemCount - position < ChatTopicFrg.ColumnCount;
             // position is one-based here, so every ColumnCount-th item and the last item close a
             // row and get no right gap.
-            var isInRowCount = position % ChatTopicFrg.ColumnCount == 0 || position == itemCount;
+            var isLastInRow = position % ChatTopicFrg.ColumnCount == 0 || position == itemCount;
 
-            outRect.Right = isInRowCount ? 0 : 1;
-            outRect.Bottom = isInAnyColumnCount ? 0 : 1;
+            outRect.Right = isLastInRow ? 0 : 1;
+            outRect.Bottom = isInLastRow ? 0 : 1;
         }
     }
 }

@@ -13,9 +13,9 @@ namespace Android.Core.Sources.Base
         private static string ProgressDialogFrgTag = "ProgressDialogFrg";
         private readonly string msg;
 
-        public ProgressDialogFrg(string sg = null)
+        public ProgressDialogFrg(string message = null)
         {
-            msg = sg;
+            msg = message;
         }
 
         public ProgressDialogFrg()

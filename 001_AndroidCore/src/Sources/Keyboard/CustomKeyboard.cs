@@ -140,8 +140,8 @@ namespace Android.Core.Sources.Keyboard
             {
                 // Only the first code of each key is checked and replaced, so a key's alternate
                 // codes stay as they are.
-                var chq = (char)key.Codes[0];
-                if (!c.Contains(chq) && ((chq >= 'a') && (chq <= 'z') || chq == '-'))
+                var keyChar = (char)key.Codes[0];
+                if (!c.Contains(keyChar) && ((keyChar >= 'a') && (keyChar <= 'z') || keyChar == '-'))
                 {
                     // A disabled key still shows but sends DISABLED_KEY_CODE, which OnKey ignores.
                     key.Codes[0] = DISABLED_KEY_CODE;

@@ -64,33 +64,33 @@ namespace Android.Core.Sources.Utils
 			 return -1;
 		}
 		
-		private static int GetOffsetAtCoordinate(TextView textView2, int line, float x)
+		private static int GetOffsetAtCoordinate(TextView textView, int line, float x)
 		{
-			x = ConvertToLocalHorizontalCoordinate(textView2, x);
-			return textView2.Layout.GetOffsetForHorizontal(line, x);
+			x = ConvertToLocalHorizontalCoordinate(textView, x);
+			return textView.Layout.GetOffsetForHorizontal(line, x);
 		}
 
-		private static float ConvertToLocalHorizontalCoordinate(TextView textView2, float x)
+		private static float ConvertToLocalHorizontalCoordinate(TextView textView, float x)
 		{
-			x -= textView2.TotalPaddingLeft;
+			x -= textView.TotalPaddingLeft;
 			x = Math.Max(0.0f, x);
 			// Clamps x into the content area, e.g. width 200 with right padding 10 caps x at 189
 			// before scroll is added.
-			x = Math.Min(textView2.Width - textView2.TotalPaddingRight - 1, x);
-			x += textView2.ScrollX;
+			x = Math.Min(textView.Width - textView.TotalPaddingRight - 1, x);
+			x += textView.ScrollX;
 			return x;
 		}
 		
-		private static int GetLineAtCoordinate(TextView textView2, float y)
+		private static int GetLineAtCoordinate(TextView textView, float y)
 		{
-			y -= textView2.TotalPaddingTop;
+			y -= textView.TotalPaddingTop;
 			y = Math.Max(0.0f, y);
-			var bottom = textView2.Height - textView2.TotalPaddingBottom - 1;
+			var bottom = textView.Height - textView.TotalPaddingBottom - 1;
 			y = Math.Min((float) bottom, y);
-			y += textView2.ScrollY;
+			y += textView.ScrollY;
 
 			// ScrollY is added after clamping, so the line is looked up in layout coordinates.
-			return textView2.Layout.GetLineForVertical((int) y);
+			return textView.Layout.GetLineForVertical((int) y);
 		}
 		
 		/// <summary>

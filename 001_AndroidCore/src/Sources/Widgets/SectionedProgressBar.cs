@@ -124,13 +124,13 @@ namespace Android.Core.Sources.Widgets
 
             int firstChildIndex = part == 0 ? 0 : ChildCount / 2;
             int lastChildIndex = part == 0 ? ChildCount / 2 : ChildCount;
-            double progup2 = part == 0 ? pl1 : pl2;
-            int previousCompletedSectionIndex = (int)Java.Lang.Math.Floor(progup2);
-            double currentProgressPart = progup2 - previousCompletedSectionIndex;
+            double partProgress = part == 0 ? pl1 : pl2;
+            int previousCompletedSectionIndex = (int)Java.Lang.Math.Floor(partProgress);
+            double currentProgressPart = partProgress - previousCompletedSectionIndex;
             // Sections before this index are drawn full, this one is filled to
             // currentProgressPart, and later ones are empty. At exactly 1.0 the index falls past
             // the half, so all three are full.
-            int childWithProgressPosition = progup2 > 0d ? firstChildIndex + previousCompletedSectionIndex : -1;
+            int childWithProgressPosition = partProgress > 0d ? firstChildIndex + previousCompletedSectionIndex : -1;
 
             for (int i = firstChildIndex; i < lastChildIndex; i++)
             {
@@ -231,8 +231,8 @@ namespace Android.Core.Sources.Widgets
             private void DrawRect(Canvas canvas, double fraction = 0.0)
             {
                 double p = fraction > 0.0 ? Width * fraction : Width;
-                Rect oval1 = new Rect(0, 1, (int)p, Height - 1);
-                canvas.DrawRect(oval1, mPaint);
+                Rect rect = new Rect(0, 1, (int)p, Height - 1);
+                canvas.DrawRect(rect, mPaint);
             }
         }
     }

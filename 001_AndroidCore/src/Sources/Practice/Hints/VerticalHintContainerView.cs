@@ -236,9 +236,9 @@ namespace Android.Core.Sources.Practice.Hints
                 var hintModel = viewModel.DefaultHints.FirstOrDefault(x => x is ImageHintViewModel) as ImageHintViewModel;
                 if (hintModel != null)
                 {
-                    File imageUrl = await hintModel.LoadImageAsync();
+                    File imageFile = await hintModel.LoadImageAsync();
                     ImageView.Visibility = ViewStates.Visible;
-                    ImageUtils.SetAdjustedBitmapFromFileOrFromCache(ImageView, imageUrl.Path, true, true, () => { });
+                    ImageUtils.SetAdjustedBitmapFromFileOrFromCache(ImageView, imageFile.Path, true, true, () => { });
                 }
                 else
                 {

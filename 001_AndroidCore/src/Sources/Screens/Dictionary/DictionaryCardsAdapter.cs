@@ -215,8 +215,8 @@ namespace Android.Core.Sources.Screens.Dictionary
             ta.Recycle();
 
             // hack (workaround) to prevent "button press" gray color overlay
-            int[] position2 = new int[2];
-            h.root.GetLocationOnScreen(position2);
+            int[] screenLocation = new int[2];
+            h.root.GetLocationOnScreen(screenLocation);
             // A synthetic Cancel event at the row's screen location clears any pressed state left
             // on a recycled row, so a stale press highlight is not carried into the newly bound
             // row.
@@ -224,8 +224,8 @@ namespace Android.Core.Sources.Screens.Dictionary
                             SystemClock.UptimeMillis(),
                             SystemClock.UptimeMillis(),
                             MotionEventActions.Cancel,
-                            position2[0],
-                            position2[1],
+                            screenLocation[0],
+                            screenLocation[1],
                             0);
 
             // Practice rows get no ripple foreground, because a tap there reveals text rather than

@@ -183,7 +183,7 @@ namespace Android.Core.Sources.Screens.Dictionary
             {
                 footerTextView.Text = string.Empty;
                 string text = Localized.Dictionary.LanguageAvailableInFullVersion;
-                SpannableString str1 = new SpannableString(text);
+                SpannableString footerText = new SpannableString(text);
                 int moreInfo = text.IndexOf(Localized.Dictionary.MoreInfo, StringComparison.InvariantCulture);
 
                 // The two colours are applied only when the more-info phrase is found after the
@@ -192,10 +192,10 @@ namespace Android.Core.Sources.Screens.Dictionary
                 {
                     // For example, with a 40-character text and the phrase at index 30, characters
                     // 0 to 29 are bronze and characters 30 to 39 are blue.
-                    str1.SetSpan(new ForegroundColorSpan(footerTextView.Context.Resources.GetColor(Resource.Color.bronze_middle)), 0, moreInfo, SpanTypes.InclusiveExclusive);
-                    str1.SetSpan(new ForegroundColorSpan(footerTextView.Context.Resources.GetColor(Resource.Color.primary_blue)), moreInfo, text.Length, SpanTypes.InclusiveExclusive);
+                    footerText.SetSpan(new ForegroundColorSpan(footerTextView.Context.Resources.GetColor(Resource.Color.bronze_middle)), 0, moreInfo, SpanTypes.InclusiveExclusive);
+                    footerText.SetSpan(new ForegroundColorSpan(footerTextView.Context.Resources.GetColor(Resource.Color.primary_blue)), moreInfo, text.Length, SpanTypes.InclusiveExclusive);
                 }
-                footerTextView.TextFormatted = str1;
+                footerTextView.TextFormatted = footerText;
             }
 
             addFooterImageView.Visibility = lViewModel.AllLanguagesEnabled || lViewModel.MustAddLanguage ? ViewStates.Visible : ViewStates.Gone;

@@ -739,8 +739,8 @@ namespace Android.Core.Sources.Screens.Dictionary
 
 		private void SetUpHeadword()
 		{
-			var tv = rootView.FindViewById<ImageView>(Resource.Id.left_flag);
-			tv.SetImageDrawable(ImageUtils.GetFlagDrawableByFilePathName("Images/Controller/Dictionary/Flags/" + mSenseViewModel.FlagName, Context));
+			var leftFlag = rootView.FindViewById<ImageView>(Resource.Id.left_flag);
+			leftFlag.SetImageDrawable(ImageUtils.GetFlagDrawableByFilePathName("Images/Controller/Dictionary/Flags/" + mSenseViewModel.FlagName, Context));
 			rootView.FindViewById<ImageView>(Resource.Id.key_image).Visibility =
 				mSenseViewModel.Model.sense.isKeySense ? ViewStates.Visible : ViewStates.Gone;
 			var headwordView = rootView.FindViewById<TextView>(Resource.Id.primary_language);
@@ -1002,12 +1002,12 @@ namespace Android.Core.Sources.Screens.Dictionary
 			{
 				return;
 			}
-			UiPattern offset = null;
+			UiPattern pattern = null;
 			// A direct sense match opens that sense's list; otherwise a dictionary search is
 			// opened with the raw tapped text.
-			if (mSenseViewModel.TryGetSense(word, SolvoVia.Dictionaries.Language.ENGLISH, out offset))
+			if (mSenseViewModel.TryGetSense(word, SolvoVia.Dictionaries.Language.ENGLISH, out pattern))
 			{
-				OpenSensesScreen(offset);
+				OpenSensesScreen(pattern);
 			}
 			else
 			{

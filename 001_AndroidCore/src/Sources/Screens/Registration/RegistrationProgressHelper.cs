@@ -27,8 +27,8 @@ namespace Android.Core.Sources.Screens.Registration
             if (Application.mobileConfig.registration.oneStepSignupProcess)
 				return;
 			
-			var otpbar = view.FindViewById<ViewGroup> (Resource.Id.registr_step_bar_labels);
-			otpbar.Visibility = ViewStates.Visible;
+			var stepBarLabels = view.FindViewById<ViewGroup> (Resource.Id.registr_step_bar_labels);
+			stepBarLabels.Visibility = ViewStates.Visible;
 
             // Only step 2 counts as last: it gets an 18-size title instead of 20.
             var isLastStep = step == 2;
@@ -45,14 +45,14 @@ namespace Android.Core.Sources.Screens.Registration
             FontsUtil.applyCustomFont(desc, FontsUtil.BaufraDemibold);
 			FontsUtil.ApplyFontSize(desc, fontsize);
 
-			var dscstep = view.FindViewById<TextView> (Resource.Id.create_acc_geninfo_step);
+			var stepLabel = view.FindViewById<TextView> (Resource.Id.create_acc_geninfo_step);
 			// For step 1 this builds "1/2"; the span below colours only character 0, so a
 			// two-digit step would be half coloured.
 			var s = new SpannableString(step + "/" + TotalStepsCount);
 			s.SetSpan(new ForegroundColorSpan (view.Context.Resources.GetColor(Resource.Color.primary_blue)), 0, 1, Android.Text.SpanTypes.ExclusiveExclusive);
-			dscstep.TextFormatted = s;
-			FontsUtil.applyCustomFont(dscstep, FontsUtil.BaufraDemibold);
-			FontsUtil.ApplyFontSize(dscstep, fontsize);
+			stepLabel.TextFormatted = s;
+			FontsUtil.applyCustomFont(stepLabel, FontsUtil.BaufraDemibold);
+			FontsUtil.ApplyFontSize(stepLabel, fontsize);
 		}
 
 		static string GetProgressbarTitle (int step)

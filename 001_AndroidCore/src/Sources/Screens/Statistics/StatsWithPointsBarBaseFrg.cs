@@ -275,8 +275,8 @@ namespace Android.Core.Sources.Screens.Statistics
 
             // Using one colour for the background, plot area and border makes the plot frame
             // invisible against the screen.
-            var colorBux = Context.Resources.GetColor(Resource.Color.statistics_background);
-            var background = OxyColor.FromArgb(colorBux.A, colorBux.R, colorBux.G, colorBux.B);
+            var backgroundColor = Context.Resources.GetColor(Resource.Color.statistics_background);
+            var background = OxyColor.FromArgb(backgroundColor.A, backgroundColor.R, backgroundColor.G, backgroundColor.B);
             this.plotModel.Background = background;
             this.plotModel.PlotAreaBackground = background;
             this.plotModel.PlotAreaBorderColor = background;

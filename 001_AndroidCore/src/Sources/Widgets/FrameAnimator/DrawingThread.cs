@@ -142,10 +142,10 @@ namespace Android.Core.Sources.Widgets.FrameAnimator
                 // Two streams are opened because the first is used up by the bounds-only decode,
                 // and the second one decodes the pixels.
                 Stream inputStream =  streamProvider(context);
-	            Stream inputStream1 =  streamProvider(context);
-                bitmap = decodeSampledBitmapFromResource(inputStream, inputStream1, reqWidth, reqHeight);
+	            Stream pixelStream =  streamProvider(context);
+                bitmap = decodeSampledBitmapFromResource(inputStream, pixelStream, reqWidth, reqHeight);
                 inputStream.Close();
-	            inputStream1.Close();
+	            pixelStream.Close();
             }
             catch (Java.IO.IOException)
             {
@@ -154,7 +154,7 @@ namespace Android.Core.Sources.Widgets.FrameAnimator
             return bitmap;
         }
 
-        public static Bitmap decodeSampledBitmapFromResource(Stream inputStream, Stream inputStream1, int reqWidth, int reqHeight)
+        public static Bitmap decodeSampledBitmapFromResource(Stream inputStream, Stream pixelStream, int reqWidth, int reqHeight)
         {
             var options = new BitmapFactory.Options();
             // The first pass reads only the image size, which sets the sample size used by the
@@ -163,7 +163,7 @@ namespace Android.Core.Sources.Widgets.FrameAnimator
             BitmapFactory.DecodeStream(inputStream, null, options);
             options.InSampleSize = ImageLoader.CalculateInSampleSize(options, reqWidth, reqHeight);
             options.InJustDecodeBounds = false;
-            return BitmapFactory.DecodeStream(inputStream1, null, options);
+            return BitmapFactory.DecodeStream(pixelStream, null, options);
         }
 
         public void setImages(List<FrameModel> images)
