@@ -59,7 +59,7 @@ namespace Android.Core.Sources.Utils
         /// </summary>
         protected override int SizeOf(Object key, Object value)
         {
-            return ((Bitmap)(Object)value).ByteCount;
+            return ((Bitmap)value).ByteCount;
         }
 
         protected override void EntryRemoved(bool evicted, Object key, Object oldValue, Object newValue)
@@ -68,7 +68,7 @@ namespace Android.Core.Sources.Utils
 
             // A bitmap that is evicted or replaced is recycled, so any view still drawing it must
             // not keep a reference to it.
-            Bitmap b = (Object)oldValue as Bitmap;
+            Bitmap b = oldValue as Bitmap;
             if (b != null && !b.IsRecycled)
             {
                 b.Recycle();

@@ -280,7 +280,7 @@ namespace Android.Core.Sources.Utils
 				// Ignore
 			}
 			// A failed lookup gives "Unknown" instead of an exception.
-			return ai == null ? "Unknown" : (string)pm.GetApplicationLabel(ai);
+			return ai == null ? "Unknown" : pm.GetApplicationLabel(ai);
 		}
 
 		public static bool Is480_800(Context c)

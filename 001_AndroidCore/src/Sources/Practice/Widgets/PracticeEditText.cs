@@ -781,7 +781,7 @@ namespace Android.Core.Sources.Practice.Widgets
                 int fontDescent = paint.GetFontMetricsInt().Descent;
                 // Shifts the icon from the line bottom so it sits vertically centred on the text
                 // between ascent and descent.
-                int calcY = (int) (bottom - b.Bounds.Bottom + (transY - fontDescent + fontAscent) / 2);
+                int calcY = bottom - b.Bounds.Bottom + (transY - fontDescent + fontAscent) / 2;
                 canvas.Translate(x + PaddingLeft, calcY);
 
 
