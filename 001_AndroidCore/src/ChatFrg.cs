@@ -208,8 +208,7 @@ namespace Android.Core
 			// the stream.
 			adaptedBitmap.Compress(Bitmap.CompressFormat.Jpeg, 80, stream);
 			adaptedBitmap.Recycle();
-			var result = stream.ToArray();
-			return result;
+			return stream.ToArray();
 		}
 
 		async Task SendText(string text)

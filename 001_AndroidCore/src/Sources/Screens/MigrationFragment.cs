@@ -95,14 +95,13 @@ namespace Android.Core.Sources.Screens
 			// the map can resolve its language.
 			foreach (var key in localizedMap.Keys)
 			{
-				var f = key;
-				f.SetBackgroundColor(Android.Graphics.Color.White);
+				key.SetBackgroundColor(Android.Graphics.Color.White);
 
 				key.Click += (s, a) =>
 				{
 					this.OnLanguageChange(s);
 				};
-				f.SetBackgroundResource(ImageUtils.GetDrawableIdByName("flag_button_background", Context));
+				key.SetBackgroundResource(ImageUtils.GetDrawableIdByName("flag_button_background", Context));
 			}
 
 			// English is selected first so every label has text before the user chooses a flag.

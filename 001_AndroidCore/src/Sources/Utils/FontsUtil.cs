@@ -158,8 +158,7 @@ namespace Android.Core.Sources.Utils
             var totalDisplayScale = scale * metrics;
             // Divides by zero density or font scale only if the configuration reports zero, which
             // gives infinity.
-            var rawPxFontSize = rawValue / totalDisplayScale;
-            return rawPxFontSize;
+            return rawValue / totalDisplayScale;
         }
     }
 }

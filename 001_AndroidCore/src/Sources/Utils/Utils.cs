@@ -430,8 +430,7 @@ namespace Android.Core.Sources.Utils
 		{
 			var mesageStr = exception.TrySendReport();
 			var titleStr = Localized.Common.Alert.Error;
-			var dialog = CreateDialog(ctx, titleStr, mesageStr, positiveHandler, positiveButtonText);
-			return dialog;
+			return CreateDialog(ctx, titleStr, mesageStr, positiveHandler, positiveButtonText);
 		}
 
 		#region DLG

@@ -101,8 +101,7 @@ namespace Android.Core.Sources.Screens.Dictionary
                 AutoDetectLanguageSelected?.Invoke(dataSelectedItem.Model.Type);
                 Dismiss();
             };
-            AlertDialog alertDialog = builder.Create();
-            return alertDialog;
+            return builder.Create();
         }
 
         /// <summary>

@@ -129,9 +129,7 @@ namespace Android.Core.Sources.Screens.Dictionary
 
         public static SelectedLanguageRowView Inflate(ViewGroup parent, LanguageViewModel viewModel)
         {
-            var itemView = (SelectedLanguageRowView)LayoutInflater.From(parent.Context).Inflate(Resource.Layout.multilang_header_subview, parent, false);
-
-            return itemView;
+            return (SelectedLanguageRowView)LayoutInflater.From(parent.Context).Inflate(Resource.Layout.multilang_header_subview, parent, false);
         }
 
         Context context { get; set; }

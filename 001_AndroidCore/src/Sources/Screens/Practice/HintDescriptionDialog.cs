@@ -44,9 +44,7 @@ namespace Android.Core.Sources.Screens.Practice
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.hint_description, container, false);
-
-            return view;
+            return inflater.Inflate(Resource.Layout.hint_description, container, false);
         }
 
         public override Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
