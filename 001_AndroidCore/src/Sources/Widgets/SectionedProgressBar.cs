@@ -114,13 +114,13 @@ namespace Android.Core.Sources.Widgets
                 return;
             }
 
-            int sectionWidth = Width / 6;
+            int sectionWidth = Width / SectionsCount;
             double space = Java.Lang.Math.Max(1d, sectionWidth * 0.05);
 
             // A fraction becomes a count of sections in its half. For example, 0.5 × 3 = 1.5 gives
             // one full section and half of the second.
-            double pl1 = mProgress1 * 6d / 2d;
-            double pl2 = mProgress2 * 6d / 2d;
+            double pl1 = mProgress1 * SectionsCount / 2d;
+            double pl2 = mProgress2 * SectionsCount / 2d;
 
             int firstChildIndex = part == 0 ? 0 : ChildCount / 2;
             int lastChildIndex = part == 0 ? ChildCount / 2 : ChildCount;
