@@ -31,7 +31,7 @@ namespace Android.Core.Sources.Screens.Registration
 			stepBarLabels.Visibility = ViewStates.Visible;
 
             // Only step 2 counts as last: it gets an 18-size title instead of 20.
-            var isLastStep = step == 2;
+            var isLastStep = step == TotalStepsCount;
 
             var r = view.FindViewById<ProgressBar> (Resource.Id.create_acc_progress);
 			r.ProgressDrawable.SetColorFilter(view.Context.Resources.GetColor(Resource.Color.statistic_primary_color), PorterDuff.Mode.SrcIn);
