@@ -392,7 +392,7 @@ namespace Android.Core.Sources.Practice.Controllers
                 // debug. In that case the answer is kept.
                 if (!AppliedCorrectAnswerInDebug)
                 {
-                    vh.EditText?.SetAnswer("", false); //fix for PB-1847
+                    vh.EditText?.SetAnswer("", false);
                     Log.Debug("PracticeAct controller", "## Answer EditText was not cleared OnShowKeyboard Event in DEBUG");
                 }
 
