@@ -346,6 +346,7 @@ namespace SolvoVia.Common
         public async Task<AcquiredInstance> AcquireInstance()
         {
             int instanceIndex = await GetFreeInstance().ConfigureAwait(false);
+            var acquired = new AcquiredInstance(this, instanceIndex);
             try
             {
                 if (instances[instanceIndex].instance == null)
@@ -355,11 +356,11 @@ namespace SolvoVia.Common
             }
             catch
             {
-                instances[instanceIndex].isBusy.Decrement();
-                freeInstanceCount.Update(v => v + 1);
+                // Frees the slot again, as disposing an acquired instance does.
+                acquired.Dispose();
                 throw;
             }
-            return new AcquiredInstance(this, instanceIndex);
+            return acquired;
         }
 
         private class InstanceInfo
