@@ -121,9 +121,9 @@ namespace Android.Core
 		private void OnCallConfirmClick(string aNumber)
 		{
 			TelephonyManager telMgr = (TelephonyManager)ParentFragment.Context.GetSystemService(Context.TelephonyService);
-			// A null line number is taken to mean the device cannot place calls, so an error
-			// dialog is shown instead of the call intent.
-			if (telMgr.Line1Number == null)
+			// A device without a phone radio cannot place calls, so an error dialog is shown
+			// instead of the call intent.
+			if (telMgr.PhoneType == PhoneType.None)
 			{
 				new AlertDialog.Builder(Context).SetTitle(Mobile.Tools.Localized.Common.Alert.Error)
 				.SetMessage(Mobile.Tools.Localized.German.Chat.Registration.ErrorMessages.DeviceCannotCall)

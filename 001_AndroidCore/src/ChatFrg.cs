@@ -181,14 +181,18 @@ namespace Android.Core
 			{
 				var loadingDialog = ProgressDialogFrg.PresentInFragment(this);
 				// Decoding, rotating and compressing the bitmap runs off the UI thread; the
-				// loading dialog stays up until the bytes exist.
+				// loading dialog stays up until the bytes exist. The activity is taken now, as the
+				// user may leave the chat meanwhile.
+				var activity = Activity;
 				ThreadPool.QueueUserWorkItem(state =>
 				{
-					byte[] imageBytes = LoadByteArrayFromUri(imageUri);
+					byte[] imageBytes = LoadByteArrayFromUri(imageUri, activity.ContentResolver);
 					GC.Collect();
 
-					ParentFragment.Activity.RunOnUiThread(async () =>
+					activity.RunOnUiThread(async () =>
 					{
+						// A chat left meanwhile has no messages to add the image to.
+						if (!IsAdded) { loadingDialog.DismissInFragment(this); return; }
 						// The chat and its event handlers are set up again before the image is
 						// added, so the new message lands in a live adapter.
 						await InitMessagesUI();
@@ -199,9 +203,9 @@ namespace Android.Core
 			}
 		}
 
-		byte[] LoadByteArrayFromUri(Android.Net.Uri uri)
+		byte[] LoadByteArrayFromUri(Android.Net.Uri uri, ContentResolver contentResolver)
 		{
-			var bitmap = ImageLoader.LowResolutionBitmap(uri, Context.ContentResolver, 1024);
+			var bitmap = ImageLoader.LowResolutionBitmap(uri, contentResolver, 1024);
 			var stream = new MemoryStream();
 			var adaptedBitmap = ImageLoader.RotateImageIfNeeded(bitmap, uri);
 			// Recycled right after compressing, because the JPEG bytes (quality 80) already sit in
@@ -238,7 +242,7 @@ namespace Android.Core
 			{
 				// The send may finish after the fragment has left its activity, so the toast is
 				// skipped then.
-				if (ParentFragment.Activity != null)
+				if (ParentFragment?.Activity != null)
 				{
 					Toast.MakeText(ParentFragment.Activity,
 								   Chat.Registration.ErrorMessages.NoConnection,

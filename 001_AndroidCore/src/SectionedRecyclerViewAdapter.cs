@@ -146,11 +146,14 @@ namespace Android.Core
         }
 
         /// <summary>
-        /// This runs even when sections are off; it returns the index of the first row-0 item whose
-        /// running count equals the position, otherwise 0.
+        /// With sections off positions map one to one; otherwise it returns the index of the first
+        /// row-0 item whose running count equals the position, otherwise 0.
         /// </summary>
         public int SectionedPositionToPosition(int sectionedPosition)
         {
+            if (!IsSectionsEnabled)
+                return sectionedPosition;
+
             int lastSectionNumber = 0;
             int itemsInSection = 0;
 

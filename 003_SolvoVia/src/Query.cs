@@ -128,11 +128,11 @@ namespace SolvoVia
             }
 
             /// <summary>
-            /// Counts the intersection even for OrQuery, because Count does not use FetchIds.
+            /// Counts the ids that Fetch reads: the intersection for AndQuery, the union for OrQuery.
             /// </summary>
             public long Count()
             {
-                return DocumentApi.IntersectSortedDocuments(allDocuments).Count();
+                return FetchIds().Count();
             }
 
             protected virtual IEnumerable<string> FetchIds()

@@ -186,6 +186,25 @@ namespace App.Tests
             Assert.Equal(ServerUser(email), AppUser);
         }
 
+        /// <summary>A link with a token the server doesn't know fails to sign in, and keeps the user signed in.</summary>
+        [Fact]
+        public void TokenLogin_WithAnUnknownToken_KeepsTheSignedInUser()
+        {
+            if (!SignedIn)
+                SignIn(account.Value.email, PASSWORD);
+            var user = AppUser;
+
+            Host.Run(() => Host.CurrentActivity.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://deeplinks-a.example/?user=unknown"), Host.CurrentActivity, typeof(SplashScreenActivity))));
+            // Continue to the login, then OK to its error.
+            Phone.Tap("dialog_negative_button");
+            Phone.Until(() => Phone.Texts().Contains(Mobile.Tools.Localized.Common.Alert.Error) ? "" : null);
+            Phone.Tap("dialog_negative_button");
+            Home();
+
+            Assert.True(SignedIn);
+            Assert.Equal(user, AppUser);
+        }
+
         [Fact]
         public void FacebookSignIn_SignsInTheTestAccount()
         {

@@ -76,5 +76,17 @@ namespace Mobile.Tests
             Assert.Equal(name, language.Name);
             Assert.Equal("Images/Controller/Dictionary/Flags/" + flag, language.ImageName);
         }
+
+        /// <summary>The chat's messages are grouped by the local day they were sent on, also when less than a day apart.</summary>
+        [Fact]
+        public void ChatMessagesOfAnEveningAndTheNextMorningFallIntoTwoDays()
+        {
+            var evening = new DateTime(2026, 3, 1, 23, 0, 0, DateTimeKind.Local);
+            MobileBackend.TeacherSupportApi.Message SentAt(DateTime local) => new MobileBackend.TeacherSupportApi.Message(null, null, null, null, local.ToUniversalTime(), true, "Hello", null);
+
+            var days = new Chat.ChatListViewModel(new SolvoVia.TeacherSupportApi.ChatTopic("English")).GetSections(new[] { SentAt(evening.AddHours(9)), SentAt(evening) }.ToList());
+
+            Assert.Equal(new[] { 1, 1 }, days.Select(day => day.Count));
+        }
     }
 }

@@ -77,5 +77,19 @@ namespace SolvoVia.Tests
             Assert.Equal(first.GetHashCode(), second.GetHashCode());
             Assert.NotEqual(first, other);
         }
+
+        public class WordList { public readonly System.Collections.Generic.IList<string> words = new System.Collections.Generic.List<string> { "apple" }; }
+
+        /// <summary>A copy (CloningVat, as the user data's CopyWith makes) does not share a list that a readonly field holds under an interface type.</summary>
+        [Fact]
+        public void CloneCopiesAListHeldInAReadonlyInterfaceField()
+        {
+            var source = new WordList();
+
+            var copy = CloningVat.Clone(source);
+            source.words.Add("pear");
+
+            Assert.Equal(new[] { "apple" }, copy.words);
+        }
     }
 }

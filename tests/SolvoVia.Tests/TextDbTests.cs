@@ -85,6 +85,14 @@ namespace SolvoVia.Tests
             Assert.Equal(new DictionaryName("D" + id), DocumentApi.GetDocument<MobileDictionary>(db, id).id);
         }
 
+        [Fact]
+        public void AnOrQueryCountsTheUnionOfItsLists()
+        {
+            var query = new OrQuery<MobileDictionary>(System.Collections.Immutable.ImmutableList.Create<IEnumerable<string>>(new[] { "1", "2" }, new[] { "2", "3" }), DatabaseName.Create("or"));
+
+            Assert.Equal(3, query.Count());
+        }
+
         [Theory]
         [InlineData("uber", new[] { "Über|adj=s6" })]
         [InlineData("ÜBER|ADJ", new[] { "Über|adj=s6" })]

@@ -124,10 +124,9 @@ namespace Mobile.Chat
 				List<Message> todayMessages = new List<Message>();
 				foreach (var message in models.ToList())
 				{
-					// A new section starts once at least a full 24 hours have passed since the
-					// first message of the current section. Example: 23:00 and 08:00 the next day
-					// are 9 hours apart, so both land in the same section.
-					if ((message.date - lastDate).Days > 0)
+					// A new section starts with each local calendar day. Example: 23:00 and 08:00
+					// the next day are 9 hours apart, but land in two sections.
+					if (message.date.ToLocalTime().Date != lastDate.ToLocalTime().Date)
 					{
 						todayMessages = new List<Message>();
 						result.Add(todayMessages);

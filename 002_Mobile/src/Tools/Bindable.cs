@@ -8,9 +8,9 @@ namespace Mobile.Tools
     public class Bindable<T>
     {
         /// <summary>
-        /// Nothing here assigns DidChange, so the setter's null check makes it a no-op.
+        /// Set by the consumer that wants to hear of each assignment; unset, the setter calls nothing.
         /// </summary>
-        Action<T> DidChange;
+        public Action<T> DidChange;
         T pv_value = default;
         public T value
         {

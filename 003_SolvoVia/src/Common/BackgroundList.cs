@@ -7,7 +7,8 @@ using JetBrains.Annotations;
 namespace SolvoVia.Common {
    /// <summary>
    /// The first item is read synchronously and the rest on a background task. impl is then replaced
-   /// by the output of finalConverter, so Count grows while loading.
+   /// by the output of finalConverter, so Count grows while loading. A failed load throws its error
+   /// from Count and GetEnumerator.
    /// </summary>
    class BackgroundList<TValue> : IReadOnlyCollection<TValue> {
       IReadOnlyCollection<TValue> impl;
@@ -33,6 +34,7 @@ namespace SolvoVia.Common {
       }
 
       public IEnumerator<TValue> GetEnumerator() {
+         if (loadingTask != null && loadingTask.IsFaulted) loadingTask.GetAwaiter().GetResult();
          return impl.GetEnumerator();
       }
 
@@ -41,7 +43,10 @@ namespace SolvoVia.Common {
       }
 
       public int Count {
-         get { return impl.Count; }
+         get {
+            if (loadingTask != null && loadingTask.IsFaulted) loadingTask.GetAwaiter().GetResult();
+            return impl.Count;
+         }
       }
    }
 }

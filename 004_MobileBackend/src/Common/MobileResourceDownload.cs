@@ -169,9 +169,8 @@ namespace MobileBackend.Common {
 						
 						using(var output = Platform.resources.GetResource((ResourceName)targetName, ResourceMode.Create))
 						{
-							// When plainSize is 0 the output resource is still opened for writing,
-							// but nothing is copied into it.
-							if(file.plainSize != 0) // file.plainSize might be missing for some files, including older database versions
+							// file.plainSize might be missing for some files, including older database
+							// versions, so the data is copied whatever it says.
 							{
 								try
 								{

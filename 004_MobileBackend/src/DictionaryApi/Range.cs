@@ -59,8 +59,8 @@ namespace MobileBackend.DictionaryApi
 		}
 
 		/// <summary>
-		/// Keeps ranges ordered by CompareTo; comp is zero only for a range identical to one
-		/// already held.
+		/// Keeps ranges ordered by CompareTo; comp is zero for a range that intersects one already
+		/// held, and the two are merged, with any later ones the merged range reaches.
 		/// </summary>
 		public void Add(Range range)
 		{
@@ -78,6 +78,7 @@ namespace MobileBackend.DictionaryApi
 					for (var other = ranges.TryGetElementAt(i+1); other != null && other.CompareTo(ranges[i]) == 0; other = ranges.TryGetElementAt(i+1))
 					{
 						ranges[i] = ranges[i].MergeIntersectingRange(other);
+						ranges.RemoveAt(i+1);
 					}
 					return;
 				}
@@ -126,11 +127,11 @@ namespace MobileBackend.DictionaryApi
 
 		public int CompareTo(Range other)
 		{
-			if (left == other.left && right == other.right)
+			if (IntersectsWith(other))
 				return 0;
 
 			// On equal left ends the range with the greater right end sorts later; zero comes only
-			// from equal ends.
+			// from intersecting ranges.
 			int compResult = left < other.left ? -1 : left > other.left ? 1 : 0;
 			if (compResult==0)
 			{

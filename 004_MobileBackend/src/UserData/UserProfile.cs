@@ -226,8 +226,8 @@ namespace MobileBackend.UserData
 			LoginResult result = await loginProvider().ConfigureAwait(false);
 
 			// Signing in as a different account first clears every local trace of the previous
-			// one. Re-signing into the same account keeps local data.
-			if (wasLoggedIn && currentUserId != result.userId)
+			// one. Re-signing into the same account, or a failed login, keeps local data.
+			if (result.success && wasLoggedIn && currentUserId != result.userId)
 			{
 				await Logout().ConfigureAwait(false);
 				// Logout replaced the cached instance, so the old reference is stale.

@@ -66,10 +66,10 @@ namespace Android.Core.Sources.Utils
         {
             base.EntryRemoved(evicted, key, oldValue, newValue);
 
-            // A bitmap that is evicted or replaced is recycled, so any view still drawing it must
-            // not keep a reference to it.
+            // A bitmap that is replaced or removed is recycled. An evicted one may still be drawn by
+            // a view, so it is left to the garbage collector.
             Bitmap b = oldValue as Bitmap;
-            if (b != null && !b.IsRecycled)
+            if (!evicted && b != null && !b.IsRecycled)
             {
                 b.Recycle();
                 b.Dispose();

@@ -251,6 +251,12 @@ namespace SolvoVia.Common.Reflection
                 return false;
             }
 
+            // An interface or object has no fields of its own, but its values may be mutable.
+            if (impl.IsInterface || implType == typeof(object))
+            {
+                return false;
+            }
+
             // Every instance field down the base chain must be readonly and of an immutable type;
             // a type with no such fields counts as immutable.
             foreach (var fieldInfo in GetAllInstanceFields())

@@ -127,7 +127,7 @@ namespace Android.Core.Sources.Screens.Registration
             }
 
             // The thank-you screen is shown before sign-up completes, so the user waits on it
-            // while the request runs.
+            // while the request runs; a failed sign-up goes back from it to the languages.
             mActivity.ShowFragment(new ThankFrg(signUpViewModel));
             
             Log.Debug ("ThankFrg", "## Registering RegViewModel:");
@@ -137,6 +137,7 @@ namespace Android.Core.Sources.Screens.Registration
                 // A returned error is shown as a toast and no analytics events are logged.
                 if (error != null)
                 {
+                    mActivity.SupportFragmentManager.PopBackStack();
                     Toast.MakeText (mActivity, error.Message, ToastLength.Long).Show();
                 }
                 else
@@ -160,6 +161,7 @@ namespace Android.Core.Sources.Screens.Registration
             catch (Exception error)
             {
                 // Exceptions from sign-up are shown in a dialog instead of crashing the screen.
+                mActivity.SupportFragmentManager.PopBackStack();
                 global::Android.Core.Sources.Utils.Utils.ShowExceptionHandledDlg (error, mActivity);
             }
         }

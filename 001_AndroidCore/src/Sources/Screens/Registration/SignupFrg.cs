@@ -256,6 +256,8 @@ namespace Android.Core.Sources.Screens.Registration
 						Error err = await viewModel.SignUp();
 						if (err != null)
 						{
+							// Back from the thank-you screen to the form, which is made editable below.
+							mActivity.SupportFragmentManager.PopBackStack();
 							Toast.MakeText(mActivity, err.Message, ToastLength.Long).Show();
 						}
 						else
@@ -278,6 +280,7 @@ namespace Android.Core.Sources.Screens.Registration
 					}
 					catch (System.Exception e)
 					{
+						mActivity.SupportFragmentManager.PopBackStack();
 						Utils.ShowExceptionHandledDlg(e, Activity);
 					}
 				}

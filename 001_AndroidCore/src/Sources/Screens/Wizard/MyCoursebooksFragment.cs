@@ -98,13 +98,14 @@ namespace Android.Core.Sources.Screens.Wizard
             listView.ItemClick -= OnListItemClick;
             listView.ItemClick += OnListItemClick; 
       
+            // Refetched first, so coursebooks added in the add flow count.
+            await viewModel.FetchAsync();
             overlayView.Visibility = viewModel.ViewModels.Count == 0 ? ViewStates.Visible : ViewStates.Gone;
 
             // With no coursebooks, the list is not refreshed and the tabs are left as they are,
             // and the overlay stays as the hint.
             if(viewModel.ViewModels.Count > 0)
             {
-                await viewModel.FetchAsync();
                 adapter.UpdateList(viewModel.ViewModels);
                 (Activity as MainActivity).HideTabs(false);
             }
