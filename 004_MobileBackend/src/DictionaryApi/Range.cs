@@ -130,17 +130,8 @@ namespace MobileBackend.DictionaryApi
 			if (IntersectsWith(other))
 				return 0;
 
-			// On equal left ends the range with the greater right end sorts later; zero comes only
-			// from intersecting ranges.
-			int compResult = left < other.left ? -1 : left > other.left ? 1 : 0;
-			if (compResult==0)
-			{
-				if (right >= other.right)
-					return 1;
-				else
-					return -1;
-			}
-			return compResult;
+			// Ranges that don't intersect have different left ends, and sort by them.
+			return left < other.left ? -1 : 1;
 		}
 
 		[CanBeNull]
